@@ -1,0 +1,8 @@
+/*
+ * A MonoBehaviour with no members.
+ */
+using UnityEngine;
+
+public class DroneAntigravController : MonoBehaviour
+{
+}

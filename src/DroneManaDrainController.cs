@@ -1,0 +1,7 @@
+/*
+ * An empty component with no fields or methods; it only marks an object.
+ */
+using UnityEngine;
+
+public class DroneManaDrainController : MonoBehaviour {
+}

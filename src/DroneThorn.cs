@@ -1,0 +1,11 @@
+/*
+ * A drone subclass that adds only references to its normal and fever particle objects.
+ */
+using UnityEngine;
+using DG;
+
+public class DroneThorn : Drone {
+
+    public GameObject normalParticles;
+    public GameObject feverParticles;
+}

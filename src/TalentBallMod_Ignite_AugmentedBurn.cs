@@ -1,0 +1,42 @@
+using UnityEngine;
+
+public class TalentBallMod_Ignite_AugmentedBurn : TalentBallMod_Ignite {
+
+    private int additionalStackLevel = 1;
+    public float passedFireInitDegreeMultiplier = 1.3f;
+    public float fireDamageTimerIntervalMultiplier = 0.75f;
+
+    public TalentBallMod_Ignite_AugmentedBurn(Talent.SerializedData _data)
+    {
+        this.data = _data;
+
+        // Each parameter gets its own fallback, because a failed TryParse writes 0 into the field.
+        if (!int.TryParse(data.param_1, out additionalStackLevel)) {
+            additionalStackLevel = 1;
+        }
+
+        if (!float.TryParse(data.param_2, out passedFireInitDegreeMultiplier)) {
+            passedFireInitDegreeMultiplier = 1.3f;
+        }
+
+        if (!float.TryParse(data.param_3, out fireDamageTimerIntervalMultiplier)) {
+            fireDamageTimerIntervalMultiplier = 0.75f;
+        }
+
+        fx_fire_overrideStartColor = new Color(1f, 0.2f, 0.6f);
+    }
+
+    public override string GetDescription()
+    {
+        // Uses the indexer, so a missing "_d" entry throws instead of falling back to
+        // descriptionRaw.
+        return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], additionalStackLevel);
+    }
+
+    public override void DecorateEffect(BattleEffectBurn battleEffectBurn)
+    {
+        base.DecorateEffect(battleEffectBurn);
+
+        battleEffectBurn.stackMod = 1;
+    }
+}

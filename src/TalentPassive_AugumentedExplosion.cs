@@ -1,0 +1,58 @@
+/*
+ * While active, multiplies the BattleController's additionalExplosionRadiusMultiplier by a factor
+ * from param_1 (default 1.5); End sets it to 1.
+ */
+using System;
+using UnityEngine;
+using KeywordEventSystem;
+
+public class TalentPassive_AugumentedExplosion : TalentPassive
+{
+    public float additionalExplosionRadiusMultiplier = 1.5f;
+
+    public TalentPassive_AugumentedExplosion(Talent.SerializedData _data)
+    {
+        data = _data;
+        if (!float.TryParse(data.param_1, out additionalExplosionRadiusMultiplier))
+        {
+            additionalExplosionRadiusMultiplier = 1.5f;
+        }
+    }
+
+    public override string GetDescription()
+    {
+        try
+        {
+            // The factor is shown as a percentage above normal, so the default 1.5 shows as 50.
+            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], (additionalExplosionRadiusMultiplier - 1) * 100);
+        }
+        catch (FormatException)
+        {
+            return base.GetDescription();
+        }
+    }
+
+    public override void Start(Hero hero)
+    {
+        if (isActivated)
+        {
+            return;
+        }
+        base.Start(hero);
+
+        // Multiplying lets factors stack: two talents of 1.5 each turn 1 into 2.25. End then sets
+        // the value straight back to 1.
+        SingleInstance<BattleController>.Instance.additionalExplosionRadiusMultiplier *= additionalExplosionRadiusMultiplier;
+    }
+
+    public override void End(Hero hero)
+    {
+        if (!isActivated)
+        {
+            return;
+        }
+        base.End(hero);
+
+        SingleInstance<BattleController>.Instance.additionalExplosionRadiusMultiplier = 1;
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Stores its configuration only; this class adds no behaviour of its own.
+/// </summary>
+public class TalentSkill_Alien_CrushingBlackhole : TalentSkill
+{
+	public TalentSkill_Alien_CrushingBlackhole(Talent.SerializedData _data)
+	{
+		data = _data;
+	}
+}

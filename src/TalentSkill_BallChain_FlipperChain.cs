@@ -1,0 +1,37 @@
+using UnityEngine;
+
+public class TalentSkill_BallChain_FlipperChain : TalentSkill {
+
+	private float damageMultplierMod = 0.05f;
+
+    public TalentSkill_BallChain_FlipperChain(Talent.SerializedData _data)
+    {
+        data = _data;
+		// TryParse writes 0 on failure, so the default 0.05 is restored.
+		if (!float.TryParse (data.param_1, out damageMultplierMod)) {
+			damageMultplierMod = 0.05f;
+		}
+    }
+
+    public override string GetDescription()
+    {
+		try {
+			// Shown as a percent, e.g. 0.05 becomes 5.
+			return string.Format (Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], damageMultplierMod*100f);
+		} catch (System.FormatException) {
+			// Falls back to the unformatted template text.
+			return Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"];
+		}
+    }
+
+    public override void Init(UltimateSkill skill)
+    {
+        base.Init(skill);
+        // Only BallChain ultimates are changed; any other skill is left alone.
+        if (skill is UltimateSkill_BallChain)
+        {
+            var bling = skill as UltimateSkill_BallChain;
+            bling.enableFlipperChain = true;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class TalentSkill_BallChain_SaberMode : TalentSkill {
+
+	private float saberRadius = 6f;
+	private float saberRotateSpeed = 360f;
+
+	public TalentSkill_BallChain_SaberMode(Talent.SerializedData _data)
+    {
+        data = _data;
+		// A failed parse leaves these at 0, not at their field defaults.
+		float.TryParse (data.param_1, out saberRadius);
+		float.TryParse (data.param_2, out saberRotateSpeed);
+    }
+
+    public override void Init(UltimateSkill skill)
+    {
+        base.Init(skill);
+    }
+}

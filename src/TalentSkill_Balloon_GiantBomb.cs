@@ -1,0 +1,24 @@
+using UnityEngine;
+using System;
+
+public class TalentSkill_Balloon_GiantBomb : TalentSkill_Balloon 
+{
+	private float bombAmountMultiplier = 1.5f;
+	public TalentSkill_Balloon_GiantBomb (Talent.SerializedData _data)
+	{
+		data = _data;
+		float.TryParse(data.param_1, out bombAmountMultiplier);
+	}
+
+	public override string GetDescription()
+	{
+		try{
+			// Multiplier 1.5 displays as 50, the percent gained over the normal bomb.
+			return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], ((this.bombAmountMultiplier - 1f) * 100f));
+		}
+		catch(FormatException)
+		{
+			return base.GetDescription();
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public class TalentSkill_Balloon_SelfExplosion : TalentSkill_Balloon {
+
+    private float bombAmountMultiplier = 1.5f;
+
+   public TalentSkill_Balloon_SelfExplosion(Talent.SerializedData _data)
+    {
+        this.data = _data;
+		// No fallback: a failed parse leaves the multiplier at 0.
+		float.TryParse (data.param_1, out bombAmountMultiplier);
+	}
+
+    public override string GetDescription()
+    {
+		try {
+			// Shown as a percentage increase, e.g. 1.5 becomes 50.
+			return string.Format (Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], (bombAmountMultiplier-1)*100f);
+		} catch (System.FormatException) {
+			return base.GetDescription ();
+		}
+    }
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public class TalentSkill_Blackhole_Wormhole : TalentSkill {
+
+	public float swapZombieRatio = 0.3f;
+
+	public TalentSkill_Blackhole_Wormhole(Talent.SerializedData _data)
+    {
+        data = _data;
+		// A failed parse leaves the ratio at 0.
+		float.TryParse (data.param_1, out swapZombieRatio);
+    }
+
+    public override string GetDescription()
+    {
+		try {
+			// Shown as a percent, e.g. 0.3 becomes 30.
+			return string.Format (Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], swapZombieRatio*100f);
+		} catch (System.FormatException) {
+			return base.GetDescription();
+		}
+    }
+}

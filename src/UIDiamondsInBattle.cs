@@ -1,0 +1,19 @@
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+
+public class UIDiamondsInBattle : MonoBehaviour
+{
+
+    // Use this for initialization
+    void Start()
+    {
+
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        gameObject.GetComponent<Text>().text = Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gems].ToString();
+    }
+}
