@@ -57,7 +57,7 @@ public class BallModifier_Rolling : BallModifier_KnockDown
 		// Level or attribute changes only take effect on the next enable. Without an owner the
 		// previous value is kept.
 		if(owner!=null)
-			extraDamage.damage=(int)(owner.GetAttribute(Character.AttrType.damage).CurrentValue*ExtraDamageMultiplier);
+			extraDamage.damage=(int)(owner.GetAttribute((int)CharacterAttributeName.Damage).CurrentValue*ExtraDamageMultiplier);
 	}
 	protected override void OnDisable ()
 	{
@@ -123,7 +123,7 @@ public class BallModifier_Rolling : BallModifier_KnockDown
 						}
 						// Owner damage times aoe_damageMultiplier, truncated. For example, 50
 						// damage at 2 gives 100.
-						aoe_damageData.damage=((int)(owner.GetAttribute(Character.AttrType.damage).CurrentValue*aoe_damageMultiplier));
+						aoe_damageData.damage=((int)(owner.GetAttribute((int)CharacterAttributeName.Damage).CurrentValue*aoe_damageMultiplier));
 
 						int amountToTarget=Physics.OverlapSphereNonAlloc(transform.position, aoe_radius, aoe_heap, GlobalSettings.enemyLayer);
 						for(int i=0;i<amountToTarget;i++)
@@ -157,7 +157,7 @@ public class BallModifier_Rolling : BallModifier_KnockDown
 			{
 				// The area blast above has already read IsDirectShoot before the direct shoot is
 				// consumed here.
-				pinballGameLogic.ConsumeDirectShoot();
+				pinballGameLogic.ConsumeDirectShoot(1);
 
 				var normalBounceLogic = target.gameObject.GetComponent<NormalBounceLogic>();
 				playAudio(audio_chargedRollingImpact); 

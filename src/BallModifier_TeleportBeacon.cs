@@ -51,8 +51,8 @@ public class BallModifier_TeleportBeacon : BallModifier {
     [Header ("Level 3-5")]
     public float baseSlow = 0;
     public float slowPerLevel = 0;
-    protected CharacterAttributeModifier attributeModifierData = null;
-    protected AttributeModifier attributeModifier = null;
+    protected CharacterAttributeModifier attributeModifierData;
+    protected AttributeModifier attributeModifier;
 
     [Header ("Level 5")]
     public bool dealsAdditionalDamage = false;
@@ -575,7 +575,7 @@ public class BallModifier_TeleportBeacon : BallModifier {
             yield return null;
         }
         // The slow ends here, when the enemy has fully grown back.
-        if (attributeModifierData != null) removeModifier (obj.GetComponent<ZombieLogic> ().ZombieInstance.GetAttribute ((int) attributeModifierData.attributeName));
+        if (Level >= 3) removeModifier (obj.GetComponent<ZombieLogic> ().ZombieInstance.GetAttribute ((int) attributeModifierData.attributeName));
         // The lerp stops just short of 1, so the exact scale is set last.
         obj.transform.localScale = initScaleValue;
     }
@@ -645,7 +645,7 @@ public class BallModifier_TeleportBeacon : BallModifier {
             //data.Key -> zombie game object
             target.Key.GetComponent<Collider> ().enabled = true;
             ExecuteEvents.Execute<IChangeColorMod> (target.Key, null, (x, y) => x.RemoveColorChange (zombieColorModWhenTeleporting.name));
-            if (attributeModifierData != null) removeModifier (target.Key.GetComponent<ZombieLogic> ().ZombieInstance.GetAttribute ((int) attributeModifierData.attributeName));
+            if (Level >= 3) removeModifier (target.Key.GetComponent<ZombieLogic> ().ZombieInstance.GetAttribute ((int) attributeModifierData.attributeName));
         }
     }
 

@@ -399,7 +399,7 @@ public class BallifyLogic : MonoBehaviour, IElemental
         {
             for (int i = 0; i < bglList.Length; i++)
             {
-                if (bglList[i].type == BorderGroupLogic.BorderGroupType.ZOMBIE_BALLIFY)
+                if (bglList[i].type == BorderGroupLogic.Type.zombie)
                 {
                     if (!bglList[i].IsWithinBorder(target.obj))
                     {

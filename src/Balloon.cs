@@ -311,7 +311,7 @@ public class Balloon : MonoBehaviour, IHasOwner<Character>, IMovable, IAttackabl
 						burn = Singleton<BattleEffectPool>.Instance.Get (BattleEffectName.burn, burnParam, owner);
 						if (burn != null)
 						{
-							effectable.Add (burn, updateTimigEffectColor: false);
+							effectable.Add (burn);
 						}
 					}
 				}

@@ -60,7 +60,7 @@ public class BattleEffectPool : Singleton<BattleEffectPool> {
         }
         return inst;
     }
-    public BattleEffect Get(BattleEffectName name, Character sender) {
+    public BattleEffect Get(BattleEffectName name, Character sender = null) {
 
         List<BattleEffect> theList = null;
         dictionary.TryGetValue(name, out theList);

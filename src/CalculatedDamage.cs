@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Kingdom;
 
 public static class DamageCalculator
 {
@@ -24,7 +25,7 @@ public static class DamageCalculator
         return multi;
     }
 
-    public static CalculatedDamageData Calculate(Character attacker, Character defender, float damageMultiplier, GameObject source, Param param)
+    public static CalculatedDamageData Calculate(Character attacker, Character defender, float damageMultiplier, GameObject source, Param param = default(Param))
     {
         float damage = 0;
 

@@ -163,6 +163,11 @@ public abstract class Character : IEvolvable
         return outAttribute;
     }
 
+    public CustomAttribute GetAttribute(CharacterAttributeName name)
+    {
+        return GetAttribute((int)name);
+    }
+
     public void ClearAttributeModifier()
     {
         foreach (KeyValuePair<CharacterAttributeName, CustomAttribute> item in attributeMap)

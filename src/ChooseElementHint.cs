@@ -8,6 +8,7 @@
  * turns the component off.
  */
 using UnityEngine;
+using PELSARA;
 
 public class ChooseElementHint : HintComponent
 {

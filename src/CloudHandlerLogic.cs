@@ -191,7 +191,7 @@ public class CloudHandlerLogic : MonoBehaviour
 
 			if (knocksZombieDown == true)
 			{
-				ExecuteEvents.Execute<IFaintable>(col.gameObject, null, (x, y) => x.FallDown(knockdownDuration, rotate: true, force: true));
+				ExecuteEvents.Execute<IFaintable>(col.gameObject, null, (x, y) => x.FallDown(knockdownDuration, true, true));
 			}
 			if (ExecuteEvents.CanHandleEvent<IEffectable> (col.gameObject))
 			{

@@ -4,7 +4,6 @@
  */
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Tween;
 
 public class CollectiveHP : CollectiveItem
 {

@@ -7,7 +7,6 @@
  */
 using UnityEngine;
 using UnityEngine.UI;
-using Tween;
 using UnityEngine.EventSystems;
 
 public class CollectiveItem : MonoBehaviour, IPickable, IDroppable

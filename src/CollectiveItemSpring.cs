@@ -7,7 +7,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using Tween;
 using UnityEngine.EventSystems;
 
 public class CollectiveItemSpring : CollectiveItem

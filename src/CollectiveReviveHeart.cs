@@ -6,7 +6,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Tween;
 
 public class CollectiveReviveHeart : CollectiveItem
 {

@@ -6,7 +6,6 @@
  */
 using UnityEngine;
 using UnityEngine.UI;
-using Tween;
 
 public class CollectiveReward : CollectiveItem
 {

@@ -3,6 +3,18 @@ using System.Collections.Generic;
 
 public class CustomAttribute : BaseStat
 {
+    /// <summary>
+    /// Attribute indexes for Character.GetAttribute used by the level challenges.
+    /// </summary>
+    public static class Type
+    {
+        public const int maxHPMultiplier = (int)CharacterAttributeName.Health;
+        public const int baseAttackDamageMultiplier = (int)CharacterAttributeName.Attack;
+        public const int critChance = (int)CharacterAttributeName.CritChance;
+        public const int moveSpeedMultiplier = (int)CharacterAttributeName.MovementSpeed;
+        public const int attackRange = (int)CharacterAttributeName.AttackRange;
+    }
+
     //Base Attributes
     public int upgradeLevel = 0;
     public bool enableMod = true;

@@ -9,7 +9,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
-using Rotorz.Tile;
 using System.Linq;
 
 [RequireComponent(typeof(InfoQueue))]

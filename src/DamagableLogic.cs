@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Animations;
-using UnityEngine.Audio;
 
 /// <summary>
 /// Health, damage, death and disappearance of an object, with its HP bar and effects.

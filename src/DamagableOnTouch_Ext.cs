@@ -8,7 +8,6 @@
  * a time, and OnDisable resets both the list and that flag.
  */
 using System.Collections.Generic;
-using BattleStates;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -17,7 +16,7 @@ public class DamagableOnTouch_Ext: DamagableOnTouch
     [Header("Effect")]
     public ElementType elementType;
     public BattleEffectName additionalEffect = BattleEffectName.none;
-    public BattleEffect.BasicParam effectParam = null;
+    public BattleEffect.BasicParam effectParam;
     public bool freezeIfChilled;
     public bool ignoreSuicideBombs;
     public AudioClip[] audio_hitAudio;

@@ -6,7 +6,6 @@
  */
 using UnityEngine;
 using System.Collections;
-using BattleStates;
 
 public class DamagableOnTouch_ThornWall : DamagableOnTouch_Ext
 {

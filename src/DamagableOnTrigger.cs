@@ -6,7 +6,6 @@
  * DamageTarget takes the current hero as owner, builds the damage, and applies sound, damage, FX,
  * stun, a pooled effect and an attribute modifier. Dead targets are pruned afterwards.
  */
-using BattleStates;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -28,7 +27,7 @@ public class DamagableOnTrigger: MonoBehaviour, IHasOwner<Character>, IEventSyst
 
     [Header("Effect")]
     public BattleEffectName additionalEffect = BattleEffectName.none;
-    public BattleEffect.BasicParam effectParam = null;
+    public BattleEffect.BasicParam effectParam;
     public bool freezeIfChilled;
     public bool ignoreSuicideBombs;
     public AudioClip[] audio_hitAudio;

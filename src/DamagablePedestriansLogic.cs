@@ -338,7 +338,7 @@ public class DamagablePedestriansLogic : DamagableLogic,
                         infoQueue.Enqueue(new BattleInfo("CRIT!", Color.white, infoLifeTime));
                     }
 
-                    if (damageData.elementEffect != ElementRelation.Effect.NONE && elementOwner != null)
+                    if (damageData.elementEffect != Relation.none && elementOwner != null)
                     {
                         elementOwner.ShowUIIndicator(false);
                     }

@@ -497,7 +497,7 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
                         infoQueue.Enqueue(ui_battleInfo_crit);
                     }
 
-                    if (damageData.elementEffect != ElementRelationEffect.Neutral && elementOwner != null)
+                    if (damageData.elementEffect != Relation.none && elementOwner != null)
                     {
                         elementOwner.ShowUIIndicator(false);
                     }

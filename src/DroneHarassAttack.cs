@@ -9,7 +9,6 @@
  */
 using UnityEngine.EventSystems;
 using UnityEngine;
-using DG;
 
 using System;
 

@@ -2,7 +2,6 @@
  * A drone subclass that adds only references to its normal and fever particle objects.
  */
 using UnityEngine;
-using DG;
 
 public class DroneThorn : Drone {
 

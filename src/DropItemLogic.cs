@@ -23,7 +23,7 @@ public struct DropItemInfo
     public float dropAmountDiff;
     public GameObject prefab;
 
-    public DropItemInfo(DropItemGenre _genre, float _rate, int _amount, float _diff)
+    public DropItemInfo(DropItemGenre _genre, float _rate, int _amount, float _diff = 0f)
     {
         genre = _genre;
         dropRate = _rate;

@@ -8,9 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 public class ElementalBarrier: MonoBehaviour {
     public ElementType myElementType;

@@ -107,7 +107,7 @@ public class ExplosiveAmmo : GenericAmmo, IElemental
 
                 if (ExecuteEvents.CanHandleEvent<IEffectable>(collider.gameObject))
                 {
-                    if (additionalEffect != BattleEffect.BattleEffectType.None)
+                    if (additionalEffect != BattleEffectName.None)
                     {
                         // A separate effect is fetched from the pool for each target, and a null
                         // result skips that target.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using HighlightingSystem;
 using UnityEngine.EventSystems;
 
 /// <summary>

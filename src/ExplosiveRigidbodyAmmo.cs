@@ -75,7 +75,7 @@ public class ExplosiveRigidbodyAmmo : RigidbodyAmmo, IElemental
 
                 if (ExecuteEvents.CanHandleEvent<IEffectable>(collider.gameObject))
                 {
-                    if (additionalEffect != BattleEffect.BattleEffectType.None)
+                    if (additionalEffect != BattleEffectName.None)
                     {
                         BattleEffect effect = Singleton<BattleEffectPool>.Instance.Get(additionalEffect, effectParam, owner);
                         if (effect != null)

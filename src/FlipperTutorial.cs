@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using PELSARA;
-using PELSARA.Theme;
 
 /// <summary>
 /// 彈球控制教學

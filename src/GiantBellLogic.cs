@@ -84,7 +84,7 @@ public class GiantBellLogic : NormalBounceLogic {
         Destroy(gameObject);
 	}
 
-	public virtual void OnBallHit(Collider ball,Vector3 position)
+	public override void OnBallHit(Collider ball,Vector3 position)
 	{
         base.OnBallHit(ball, position);
 		for (int i = 0; i< zombiesInside.Count; i++){

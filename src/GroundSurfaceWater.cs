@@ -330,7 +330,7 @@ public class GroundSurfaceWater : GroundSurfaceObject
         BattleEffect effect = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.shock, Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero);
         if (effect != null)
         {
-            effect.param = new BattleEffect.BasicParam(dur);
+            effect.param = new BattleEffect.BasicParam(dur, 0, false);
 
             ExecuteEvents.Execute<IEffectable>(zombie, null, (x, y) =>
             {

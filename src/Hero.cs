@@ -364,7 +364,7 @@ public class Hero : Character, ILevelable
 		get
 		{
 			int count = 0;
-			foreach (Costume costume in ZombieRollerz.Singleton<ItemPool>.Instance.CostumeList)
+			foreach (Costume costume in Singleton<ItemPool>.Instance.CostumeList)
 			{
 				// Counts locked costumes of this hero whose unlock condition is already met.
 				// Always-success conditions are excluded.

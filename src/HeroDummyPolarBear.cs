@@ -91,19 +91,19 @@ public class HeroDummyPolarBear : HeroDummy
         // each mentor step waits until isShowing is false, so lines never overlap and play in the
         // order bear, knight, bear, mentor, mentor, knight, bear, mentor, bear.
         yield return new WaitUntil(()=>bubble == null);
-        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.FireKnight, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat2 }, writeAtOnce: false, waitAfterShow: true, fadeIn: false, showDuration: 999f);
+        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.FireKnight, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat2 }, isMovingIn: false, _maxWait: 999f);
         yield return new WaitWhile(()=>Singleton<UIGlobalCanvas>.Instance.uiMentor.isShowing);
         bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat3, DialogManager.DialogBubbleStyle.lowerRight_small, 0.7f);
         yield return new WaitUntil(() => bubble == null);
-        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.Mentor, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat4 }, writeAtOnce: true, waitAfterShow: true, fadeIn: false, showDuration: 999f);
+        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.Mentor, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat4 }, isMovingIn: false, _maxWait: 999f);
         yield return new WaitWhile(()=>Singleton<UIGlobalCanvas>.Instance.uiMentor.isShowing);
-        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.Mentor, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat9 }, writeAtOnce: true, waitAfterShow: true, fadeIn: false, showDuration: 999f);
+        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.Mentor, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat9 }, isMovingIn: false, _maxWait: 999f);
         yield return new WaitWhile(() => Singleton<UIGlobalCanvas>.Instance.uiMentor.isShowing);
-        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.FireKnight, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat5 }, writeAtOnce: false, waitAfterShow: true, fadeIn: false, showDuration: 999f);
+        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.FireKnight, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat5 }, isMovingIn: false, _maxWait: 999f);
         yield return new WaitWhile(()=>Singleton<UIGlobalCanvas>.Instance.uiMentor.isShowing);
         bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat6, DialogManager.DialogBubbleStyle.lowerRight_small, 0.7f);
         yield return new WaitUntil(() => bubble == null);
-        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.Mentor, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat7 }, writeAtOnce: true, waitAfterShow: true, fadeIn: false, showDuration: 999f);
+        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.Mentor, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat7 }, isMovingIn: false, _maxWait: 999f);
         yield return new WaitWhile(()=>Singleton<UIGlobalCanvas>.Instance.uiMentor.isShowing);
         bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat8, DialogManager.DialogBubbleStyle.lowerRight_small, 0.7f);
         yield return new WaitUntil(() => bubble == null);
@@ -196,7 +196,7 @@ public class HeroDummyPolarBear : HeroDummy
         // walls.
         SingleInstance<BattleController>.Instance.RetrieveBall(SingleInstance<BattleController>.Instance.MainBall, true, true);
         Singleton<UIGlobalCanvas>.Instance.uiMentor.SetPositions(6);
-        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { content = Singleton<TextDatabase>.Instance.dialogData.tutorial_changeBall_shootBallIntoIcewall, speaker = CharacterAvatar.IceBear, leftRight = LeftRight.right }, writeAtOnce: true, waitAfterShow: true, fadeIn: false, showDuration: 999f);
+        Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { content = Singleton<TextDatabase>.Instance.dialogData.tutorial_changeBall_shootBallIntoIcewall, speaker = CharacterAvatar.IceBear, leftRight = LeftRight.right }, isMovingIn: false, _maxWait: 999f);
         // Holds the tutorial until the player leaves strategy mode.
         yield return new WaitWhile(() => SingleInstance<BattleController>.Instance.InStrategyMode);
         UIDialogBubble bubble = Singleton<DialogManager>.Instance.FirstHeroFastDialog(Singleton<TextDatabase>.Instance.dialogData.rescue_bear_burn, 0.1f, 2f);

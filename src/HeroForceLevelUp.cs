@@ -1,5 +1,4 @@
 using PELSARA;
-using PELSARA.Localization;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -286,7 +286,7 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
     public void FindPowerupFromManager()
     {
         // A none genre skips the lookup and leaves m_Powerup as it was.
-        if (powerupData.genre == PowerupGenre.none) return;
+        if (powerupData.genre == PowerUp.Genre.none) return;
 
         m_Powerup = SingleInstance<BattleController>.Instance.powerupManager.GetPowerupInstance(powerupData.genre);
 

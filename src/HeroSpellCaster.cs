@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections;
-using Spine;
-using Spine.Unity;
 
 /// <summary>
 /// Casts this hero's ultimate skill. The cooldown starts at once, then the cast waits for its turn,

@@ -517,7 +517,7 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 						x.SetClassInstance(instance);
 					});
 				}
-				int tier = (SingleInstance<BattleController>.Instance.CurrentDifficulty != StageDifficulty.easy) ? 2 : 1;
+				int tier = (SingleInstance<BattleController>.Instance.CurrentDifficulty != LevelDifficulty.normal) ? 2 : 1;
 				ExecuteEvents.Execute<IEvolvable>(base.gameObject, null, delegate(IEvolvable x, BaseEventData y)
 				{
 					x.SetTier(tier);

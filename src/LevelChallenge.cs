@@ -39,7 +39,8 @@ public abstract class LevelChallenge
         completedOnce,
         running,
         success,
-        failed
+        failed,
+        notStarted
     }
 
     public LevelChallenge.Type type;

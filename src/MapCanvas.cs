@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using PlayFab;
 using UnityEngine;
-using UnityEngine.UI.ProceduralImage;
 
 public class MapCanvas : SingleInstance<MapCanvas>
 {

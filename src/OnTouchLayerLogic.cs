@@ -16,7 +16,7 @@ public class OnTouchLayerLogic : MonoBehaviour {
     public int damageToSelf = 9999999;
 
     private void Awake () {
-        calculatedDamageData = new CalculatedDamageData (damageToSelf);
+        calculatedDamageData = new CalculatedDamageData (damageToSelf, Relation.none, false);
     }
 
     public void OnCollisionEnter (Collision col) {

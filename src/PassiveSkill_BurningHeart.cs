@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using LorviNor;
 using UnityEngine.EventSystems;
 
 /// <summary>

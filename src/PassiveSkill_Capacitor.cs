@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using BayatGames.SaveGameFree;
 
 /// <summary>
 /// If any Nature hero is present, it multiplies attributes of every hero. From level 5 it also

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using BayatGames.SaveGameFree;
 
 /// <summary>
 /// Multiplies attributes of Water heroes only. The second factor applies above level 3.

@@ -62,7 +62,7 @@ public class PassiveSkill_ThornyGround : PassiveSkill {
 
 		// If the stage is already running when this is enabled, the thorns are made now; otherwise
 		// the stage start event makes them.
-		if (SingleInstance<BattleController>.Instance.CurrentBattleState != BattleController.BattleState.initiation) {
+		if (SingleInstance<BattleController>.Instance.CurrentBattleState != BattleController.State.initializing) {
 			StartCoroutine(createThorns());
 		}
 	}

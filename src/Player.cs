@@ -3,12 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using PlayFab;
 using UnityEngine;
-using UnityEngine.Analytics;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using ZombieRollerz;
 using System.Linq;
-using ModestTree;
 using System.Security.Cryptography;
 
 /// <summary>

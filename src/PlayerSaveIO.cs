@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.IO;
 
-using BayatGames.SaveGamePro;
 
 /// <summary>
 /// Static store for two separate JSON files: the player save, and the meta info that holds

@@ -212,7 +212,7 @@ public class PropMaker : MonoBehaviour, IControlableBySwitch
     IEnumerator waitForBattleControllerInitialization()
     {
         // Polls once per frame until the battle controller exists and is no longer in Prepare.
-        while (SingleInstance<BattleController>.Instance == null || SingleInstance<BattleController>.Instance.CurrentBattleState == BattleController.BattleState.Prepare)
+        while (SingleInstance<BattleController>.Instance == null || SingleInstance<BattleController>.Instance.CurrentBattleState == BattleController.State.initializing)
         {
             yield return null;
         }

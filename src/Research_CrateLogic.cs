@@ -110,7 +110,7 @@ public class Research_CrateLogic : DropItemLogic, IDeath
                     }
 
                     // Rounded up, so any positive ratio deals at least 1.
-                    CalculatedDamageData damageData = new CalculatedDamageData(Mathf.CeilToInt(dmg));
+                    CalculatedDamageData damageData = new CalculatedDamageData(Mathf.CeilToInt(dmg), Relation.none, false);
 
                     ExecuteEvents.Execute<IOnAppyDamage>(col.gameObject, null,
                         (x, y) => x.OnApplyDamage(damageData, true)

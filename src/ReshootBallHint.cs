@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using PELSARA;
 
 /// <summary>
 /// Points a finger at the reload button when the ball is still past an anchor some seconds after

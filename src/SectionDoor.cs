@@ -8,7 +8,6 @@
  */
 using UnityEngine;
 using System.Collections;
-using Rewired.UI.ControlMapper;
 
 public class SectionDoor : MonoBehaviour
 {

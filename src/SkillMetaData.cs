@@ -58,13 +58,17 @@ public class SkillMetaData : ILevelable
         ballModifier,
         ultimate,
         passive,
-        unknown = 100
+        unknown = 100,
+        active = ballModifier,
+        ballMod = ballModifier,
+        normal = ballModifier
     }
     public enum Rarity
     {
         normal,
         epic,
-        legendary
+        legendary,
+        common = normal
     }
 
     SerializedData serializedData;

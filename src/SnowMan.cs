@@ -9,7 +9,6 @@
 using Rewired;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 public class SnowMan : IceWall, IBallHit {
 
     // Shooting

@@ -3,7 +3,6 @@
  * BattleEffectName.none and 1 when either fails to parse, and defines no other behavior.
  */
 using UnityEngine;
-using KeywordEventSystem;
 
 public class TalentPassive_AccelerateBallMaxSpeed_BattleEffect : TalentPassive
 {

@@ -5,7 +5,6 @@
  * isActivated guard.
  */
 using UnityEngine;
-using KeywordEventSystem;
 
 public class TalentPassive_AccelerateSkillCooldown_Crit : TalentPassive
 {

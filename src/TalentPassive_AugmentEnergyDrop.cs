@@ -5,7 +5,6 @@
  */
 using System;
 using UnityEngine;
-using KeywordEventSystem;
 
 public class TalentPassive_AugmentEnergyDrop : TalentPassive
 {

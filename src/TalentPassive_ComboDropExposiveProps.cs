@@ -7,7 +7,6 @@
  */
 using System;
 using UnityEngine;
-using KeywordEventSystem;
 
 public class TalentPassive_ComboDropExposiveProps : TalentPassive
 {

@@ -8,7 +8,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using KeywordEventSystem;
 
 public class TalentPassive_Fury : TalentPassive
 {

@@ -10,7 +10,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using KeywordEventSystem;
 using UnityEngine.EventSystems;
 
 public class TalentPassive_IceBlock : TalentPassive

@@ -7,7 +7,6 @@
  */
 using System;
 using UnityEngine;
-using KeywordEventSystem;
 using UnityEngine.EventSystems;
 
 public class TalentPassive_Ignite_ComboMeteor : TalentPassive

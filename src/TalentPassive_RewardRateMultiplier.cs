@@ -4,7 +4,6 @@
  */
 using System;
 using UnityEngine;
-using KeywordEventSystem;
 
 public class TalentPassive_RewardRateMultiplier : TalentPassive
 {

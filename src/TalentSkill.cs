@@ -2,7 +2,6 @@
  * Base for talents tied to an ultimate skill, with empty virtual Init, Start and End hooks for
  * subclasses to override.
  */
-using JetBrains.Annotations;
 using UnityEngine;
 
 public class TalentSkill : Talent

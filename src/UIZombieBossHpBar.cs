@@ -2,7 +2,6 @@
  * Boss health bar that ignores tier changes, so its rank icons stay hidden.
  */
 using UnityEngine;
-using UnityEngine.UI.ProceduralImage;
 using UnityEngine.EventSystems;
 
 public class UIZombieBossHpBar : UIZombieHpBar

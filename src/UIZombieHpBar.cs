@@ -5,7 +5,6 @@
  */
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.ProceduralImage;
 using UnityEngine.EventSystems;
 
 public class UIZombieHpBar : MonoBehaviour, IEvolvable

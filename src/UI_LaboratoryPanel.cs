@@ -12,7 +12,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using PowerUp;
+using static PowerUp;
 using UnityEngine.UI;
 
 public class UI_LaboratoryPanel : MonoBehaviour

@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using Tayx.Graphy.Utils.NumString;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

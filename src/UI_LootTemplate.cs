@@ -9,11 +9,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Tayx.Graphy.Utils.NumString;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using ZombieRollerz;
 
 

@@ -7,7 +7,6 @@
  */
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using ZombieRollerz;
 
 public class UI_LootTemplate_Skill : MonoBehaviour

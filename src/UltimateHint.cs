@@ -5,6 +5,7 @@
  * finger object lives in hintInstance and is destroyed both on hide and on disable.
  */
 using UnityEngine;
+using PELSARA;
 
 public class UltimateHint : HintComponent
 {

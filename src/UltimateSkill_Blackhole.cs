@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.AddressableAssets;
 using Object = UnityEngine.Object;
 
 /// <summary>

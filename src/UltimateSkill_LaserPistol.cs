@@ -1,4 +1,3 @@
-using DeckCreature;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Kingdom;
 
 /// <summary>
 /// Ultimate skill where the player taps ground spots to place bombs. When MaxBombAmount spots are

@@ -66,7 +66,7 @@ public class ZombieDevourerLogic : ZombieLogic
             delegateOnDiveUnderground(this);
     }
 
-    public override void CrawlOntoGround(System.Action<ZombieLogic> onOutOfGround)
+    public override void CrawlOntoGround(System.Action<ZombieLogic> onOutOfGround = null)
     {
         Vector3 fxHolePos = transform.position;
         fxHolePos.y = 0;

@@ -527,7 +527,7 @@ public class ZombieLauncherLogic : MonoBehaviour, IBallHit {
 		currentHits = 0;
 
 		//Calculate the TIER that will be passed into the spawn
-		int tier = (SingleInstance<BattleController>.Instance.CurrentDifficulty == Difficulty.normal) ? 1 : 2;
+		int tier = (SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.normal) ? 1 : 2;
 		// Tier defaults to 1 on normal difficulty and 2 on any other. Example: an entry tier of 3
 		// always gives tier 3, while -1 keeps the difficulty tier.
 		if( overrideTier > 0 ) {

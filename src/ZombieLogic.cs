@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
+using Kingdom;
 
 public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeContainerReference<Character>, IFaintable, CharacterPhysics, IEvolvable, ICrawl, IRegression
 {

@@ -68,10 +68,7 @@ public class ZombieShieldTutorial : TutorialComponent
 		Singleton<UIGlobalCanvas>.Instance.uiMentor.SetPositions(2);
 		Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(
 			new SingleDialogData() { speaker = CharacterAvatar.Mentor, content = Singleton<TextDatabase>.Instance.dialogData.tutorial_zombie_shield_intro },
-			forceGameOn: true,
-			hideCurrentAfter: false,
-			showJustOnce: true,
-			timeOut: 999f);
+			_maxWait: 999f);
 
 		yield return new WaitWhile(() => { return Singleton<UIGlobalCanvas>.Instance.uiMentor.isShowing; });
 
@@ -91,10 +88,7 @@ public class ZombieShieldTutorial : TutorialComponent
 
 		Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(
 			new SingleDialogData() { speaker = CharacterAvatar.Mentor, content = Singleton<TextDatabase>.Instance.dialogData.tutorial_zombie_shield_back },
-			forceGameOn: true,
-			hideCurrentAfter: false,
-			showJustOnce: true,
-			timeOut: 999f);
+			_maxWait: 999f);
 
 		hitBack = true;
 
@@ -120,10 +114,7 @@ public class ZombieShieldTutorial : TutorialComponent
 
 		Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(
 			new SingleDialogData() { speaker = CharacterAvatar.Mentor, content = Singleton<TextDatabase>.Instance.dialogData.tutorial_tryagain },
-			forceGameOn: true,
-			hideCurrentAfter: false,
-			showJustOnce: true,
-			timeOut: 999f);
+			_maxWait: 999f);
 		
 		SingleInstance<BattleController>.Instance.RetrieveBall(SingleInstance<BattleController>.Instance.MainBall, true, true);
 	}
@@ -139,10 +130,7 @@ public class ZombieShieldTutorial : TutorialComponent
 
 		Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(
 			Singleton<TextDatabase>.Instance.dialogData.zombieshield_good[0],
-			forceGameOn: true,
-			hideCurrentAfter: false,
-			showJustOnce: true,
-			timeOut: 999f);
+			_maxWait: 999f);
 
 		hitInAir = true;
 		if (hitBack && hitInAir) {

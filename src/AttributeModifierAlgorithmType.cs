@@ -1,0 +1,6 @@
+public enum AttributeModifierAlgorithmType
+{
+    LinearMultiplication,
+    Addition,
+    Equal,
+}

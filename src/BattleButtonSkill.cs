@@ -1,0 +1,66 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The battle button of the current hero's ultimate skill: shows its icon and energy cost, and
+/// pressing it raises OnSkillButtonClicked. It is in cooldown while the player lacks the energy.
+/// It stays hidden until the skill tutorial is passed, and while forceHidden.
+/// </summary>
+public class BattleButtonSkill : MonoBehaviour
+{
+    public static event Action OnSkillButtonClicked;
+
+    public Button button;
+    public Image icon;
+    public Text energyText;
+    public bool passedTutorial;
+    private bool hidden;
+    private int energyCost;
+
+    public bool forceHidden
+    {
+        get { return hidden; }
+        set
+        {
+            hidden = value;
+            Show();
+        }
+    }
+
+    public bool InCooldown
+    {
+        get { return Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentEnergy < energyCost; }
+    }
+
+    void Awake()
+    {
+        button.onClick.AddListener(Press);
+    }
+
+    public void Show()
+    {
+        button.gameObject.SetActive(passedTutorial && !hidden);
+    }
+
+    public void SetSkill(Hero hero)
+    {
+        icon.sprite = hero.SkillIcon;
+        UltimateSkill skill = hero.MyGameObject.GetComponent<HeroSpellCaster>().CurrentSkill;
+        SetEnergy(skill != null ? skill.EnergyCost : 0);
+    }
+
+    public void SetEnergy(int cost)
+    {
+        energyCost = cost;
+        energyText.text = cost.ToString();
+    }
+
+    public void Press()
+    {
+        if (!hidden && OnSkillButtonClicked != null)
+        {
+            OnSkillButtonClicked();
+        }
+    }
+}

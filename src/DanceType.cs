@@ -1,0 +1,7 @@
+/// <summary>
+/// Dance variant; the value is the animator's DanceWay blend.
+/// </summary>
+public enum DanceType
+{
+    fancy
+}

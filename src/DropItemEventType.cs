@@ -1,0 +1,5 @@
+public enum DropItemEventType
+{
+    onHit,
+    onDeath
+}

@@ -1,0 +1,7 @@
+public enum DropItemGenre
+{
+    coin,
+    hp,
+    energy,
+    diamond
+}

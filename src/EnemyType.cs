@@ -1,0 +1,4 @@
+public enum EnemyType
+{
+    Zombie_Male
+}

@@ -1,0 +1,7 @@
+public enum EquipmentState
+{
+    Init,
+    Equipped,
+    Unequipped,
+    Broken
+}

@@ -1,0 +1,6 @@
+public enum FaintAnimWay
+{
+    frozen,
+    paralysis,
+    ballify
+}

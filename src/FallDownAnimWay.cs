@@ -1,0 +1,6 @@
+public enum FallDownAnimWay
+{
+    random,
+    back,
+    front
+}

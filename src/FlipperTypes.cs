@@ -1,0 +1,6 @@
+/// <summary>
+/// Kind of a flipper paddle on the ship.
+/// </summary>
+public enum FlipperTypes
+{
+}

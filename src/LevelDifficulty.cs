@@ -1,0 +1,6 @@
+public enum LevelDifficulty
+{
+    normal,
+    elite,
+    solo
+}

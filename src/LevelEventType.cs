@@ -1,0 +1,9 @@
+public enum LevelEventType
+{
+    OnStart,
+    OnLevelStart,
+    OnPlayerWinBattle,
+    OnPlayerLoseBattle,
+    OnLevelFinished,
+    OnEnterPhase_2
+}

@@ -1,0 +1,9 @@
+public enum LevelMode
+{
+    normal,
+    adventure,
+    story,
+    stage,
+    survival,
+    weekly
+}

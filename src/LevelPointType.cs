@@ -1,0 +1,5 @@
+public enum LevelPointType
+{
+    Puzzle,
+    Hero
+}

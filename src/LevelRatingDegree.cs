@@ -1,0 +1,7 @@
+public enum LevelRatingDegree
+{
+    easy,
+    normal,
+    hard,
+    insane
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// A lighting preset for each moment of the day.
+/// </summary>
+[Serializable]
+public class LightingPresetPool
+{
+    [Serializable]
+    public class MomentPreset
+    {
+        public DayMoment moment;
+        public LightingPreset preset = new LightingPreset();
+    }
+
+    public List<MomentPreset> presets = new List<MomentPreset>();
+
+    /// <summary>
+    /// The moment's preset; a moment without one gets a default preset, kept for later.
+    /// </summary>
+    public LightingPreset GetLightingPreset(DayMoment moment)
+    {
+        MomentPreset entry = presets.Find(p => p.moment == moment);
+        if (entry == null)
+        {
+            entry = new MomentPreset { moment = moment };
+            presets.Add(entry);
+        }
+        return entry.preset;
+    }
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// The Resources folder a prefab sits in.
+/// </summary>
+public enum PrefabsGenre
+{
+    Particles,
+    Items,
+    UI,
+    Prop
+}

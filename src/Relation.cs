@@ -1,0 +1,7 @@
+public enum Relation
+{
+    none,
+    strong,
+    weak,
+    neutral,
+}

@@ -1,0 +1,6 @@
+public enum StaffTypes
+{
+    normal,
+    fire,
+    ice
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Movement of a suicide bomber: it walks on to its target until its explosion goes off.
+/// </summary>
+public class SuicideBomberMove : BasicCharacterMove
+{
+}

@@ -1,0 +1,5 @@
+public enum UseHeroMode
+{
+    canUseAllHeros,
+    canUseUnlockedHeroGradually
+}

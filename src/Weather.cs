@@ -1,0 +1,5 @@
+public enum Weather
+{
+    sunny,
+    rainy
+}

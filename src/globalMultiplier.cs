@@ -1,0 +1,7 @@
+public enum globalMultiplier
+{
+    CoinDropRate,
+    GemDropRate,
+    ItemDropChance,
+    ItemDropAmount
+}

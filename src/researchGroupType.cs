@@ -1,0 +1,5 @@
+public enum researchGroupType
+{
+    weapon,
+    ship
+}
