@@ -33,7 +33,8 @@ public static class AnalyticsManager
             return;
         }
         analyticToggleList.Add(key);
-        Player player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
+        GlobalGameController game = Object.FindObjectOfType<GlobalGameController>();
+        Player player = game == null ? null : game.CurrentPlayer;
         if (player != null && player.metaInfo != null && !player.metaInfo.analyticToggleList.Contains(key))
         {
             player.metaInfo.analyticToggleList.Add(key);

@@ -46,6 +46,14 @@ public class AudioManager : Singleton<AudioManager>
         }
     }
 
+    /// <summary>
+    /// Plays one of the clips, picked at random.
+    /// </summary>
+    public static void PlayAudio(AudioSource source, AudioClip[] clips, bool loop = false, float delay = 0f)
+    {
+        PlayAudio(source, CustomMethods.GetRandomItemFromArray(clips), loop, delay);
+    }
+
     public static void Stop(AudioSource source)
     {
         if (source != null)

@@ -38,6 +38,13 @@ public class BattleButtonSkill : MonoBehaviour
         button.onClick.AddListener(Press);
     }
 
+    void Start()
+    {
+        // A player past the skill tutorial has the button from the start.
+        passedTutorial |= Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.skill;
+        Show();
+    }
+
     public void Show()
     {
         button.gameObject.SetActive(passedTutorial && !hidden);

@@ -168,7 +168,7 @@ public static class CustomMethods
     /// <summary>
     /// A random item, or the default value when the list is empty.
     /// </summary>
-    public static T GetRandomItemFromList<T>(List<T> list)
+    public static T GetRandomItemFromList<T>(this List<T> list)
     {
         if (list == null || list.Count == 0)
         {
@@ -177,7 +177,15 @@ public static class CustomMethods
         return list[UnityEngine.Random.Range(0, list.Count)];
     }
 
-    public static T GetRandomItemFromArray<T>(T[] array)
+    /// <summary>
+    /// A random item of those that match, or the default value when none does.
+    /// </summary>
+    public static T GetRandomItemFromList<T>(this List<T> list, Predicate<T> match)
+    {
+        return list == null ? default(T) : list.FindAll(match).GetRandomItemFromList();
+    }
+
+    public static T GetRandomItemFromArray<T>(this T[] array)
     {
         if (array == null || array.Length == 0)
         {

@@ -117,6 +117,13 @@ public class GlobalGameController : Singleton<GlobalGameController>
 
     private void Awake()
     {
+        // a new controller starts a new boot, in the scene the engine has open
+        initialized = false;
+        if (SceneManager.sceneCount > 0)
+        {
+            firstScene = SceneManager.GetSceneAt(0).name;
+        }
+        currentScene = firstScene;
         DontDestroyOnLoad(gameObject);
         isLargePhone = (float)Mathf.Max(Screen.width, Screen.height) / Mathf.Min(Screen.width, Screen.height) >= 2f;
         spriteList_Shared.Build();
@@ -130,8 +137,12 @@ public class GlobalGameController : Singleton<GlobalGameController>
 
     private void Update()
     {
+        if (!forcingQuit || ForceQuit)
+        {
+            return;
+        }
         UILog log = Singleton<UIGlobalCanvas>.Instance.uiLog;
-        if (forcingQuit && !ForceQuit && (log == null || !log.isShowing))
+        if (log == null || !log.isShowing)
         {
             ForceQuit = true;
             Time.timeScale = 0f;
@@ -141,13 +152,7 @@ public class GlobalGameController : Singleton<GlobalGameController>
 
     private IEnumerator Boot()
     {
-        initialized = false;
         startGameTime = (int)Time.time;
-        if (SceneManager.sceneCount > 0)
-        {
-            firstScene = SceneManager.GetSceneAt(0).name;
-        }
-        currentScene = firstScene;
         Debug.Log(string.Format("Boot: {0} mode", offlineMode ? "offline" : "online"));
 
         LoadConfiguration();
@@ -157,6 +162,7 @@ public class GlobalGameController : Singleton<GlobalGameController>
 
         CurrentPlayer = gameObject.AddComponent<Player>();
         Debug.Log(string.IsNullOrEmpty(CurrentPlayer.metaInfo.savedID) ? "No saved player: a new one starts" : "Saved player read back: " + CurrentPlayer.metaInfo.savedID);
+        AnalyticsManager.analyticToggleList = new List<string>(CurrentPlayer.metaInfo.analyticToggleList);
         PlayFabManager playFab = Singleton<PlayFabManager>.Instance;
         if (!offlineMode)
         {
@@ -178,8 +184,7 @@ public class GlobalGameController : Singleton<GlobalGameController>
             {
                 CurrentPlayer.metaInfo.savedID = Guid.NewGuid().ToString("N");
             }
-            Singleton<ItemPool>.Instance.Init(ItemPool.LoadCatalog());
-            playFab.StartLocalClock();
+            playFab.StartOffline();
         }
 
         Singleton<SkillPool>.Instance.Init();

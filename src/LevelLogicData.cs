@@ -10,4 +10,8 @@ public class LevelLogicData
     public int[] finalRushEnemyAmountThreshold = new int[0];
     public Weather weather;
     public bool overrideCameraTransform;
+    /// <summary>
+    /// The stage's own lighting per moment of the day; without it the global presets are used.
+    /// </summary>
+    public LightingPresetPool lightingPresetPool;
 }

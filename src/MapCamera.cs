@@ -331,7 +331,7 @@ public class MapCamera : MonoBehaviour
         }
 
         currentLevelPoint = levelPoint;
-        levelPoint.Select();
+        levelPoint.Select(true);
         StartCoroutine(FocusToPosition(levelPoint.transform.position + cameraFocusOffset));
         OnHitLevelPoint?.Invoke(levelPoint);
         // The menu opens only after the focus tween ends and no menu or external hold remains.

@@ -37,7 +37,7 @@ public class PassiveSkill_ReserveMana : PassiveSkill
     protected virtual void Awake()
     {
         // A negative addition lowers max energy. The Level setter refreshes the value.
-        maxManaModifier = new AttributeModifier(-ReserveMana, AttributeModifierAlgorithmType.Addition,false);
+        maxManaModifier = new AttributeModifier(-ReserveMana, AttributeModifierAlgorithmType.Addition);
     }
 
     protected virtual void OnEnable()

@@ -92,7 +92,7 @@ public class PinballUtility : SingleInstance<PinballUtility>
     /// 300) gives x 350–450 and y 275–325. The result is then clamped to the inner 90% of the
     /// screen.
     /// </summary>
-    public void PopupIndicator(Vector2 screenPosition, string txt, float fontSize, bool isRandom, Color color, float _posOffset, UIDynamicText.PopupStyle style = UIDynamicText.PopupStyle.normal)
+    public void PopupIndicator(Vector2 screenPosition, string txt, float fontSize, bool isRandom, Color color, float _posOffset = 0f, UIDynamicText.PopupStyle style = UIDynamicText.PopupStyle.normal)
     {
         float x = 0f, y = 0f;
         if (isRandom)
@@ -263,7 +263,7 @@ public class PinballUtility : SingleInstance<PinballUtility>
         shortPause.OnShortPause(sTime);
     }
 
-    public void CreateMovieMask(MovieMaskStyle movieMaskStyle)
+    public void CreateMovieMask(MovieMaskStyle movieMaskStyle = MovieMaskStyle.normal)
     {
         // Style only matters on the call that creates the mask. While a mask exists, further calls
         // do nothing.

@@ -199,11 +199,12 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// Offline the clock runs from the device time.
+    /// Offline the clock runs from the device time and the catalog is the one shipped.
     /// </summary>
-    public void StartLocalClock()
+    public void StartOffline()
     {
         SetServerTime(DateTime.UtcNow);
+        SetCatalog(null);
     }
 
     private void SetServerTime(DateTime time)
@@ -508,7 +509,7 @@ public class PlayFabManager : Singleton<PlayFabManager>
     /// Sets a price text from the item's first price, coloured by whether the bank covers it.
     /// True when it does.
     /// </summary>
-    public bool setTextPrice(Text priceText, Image priceImage, CatalogItem item)
+    public bool setTextPrice(TMPro.TMP_Text priceText, Image priceImage, CatalogItem item)
     {
         if (item == null || item.VirtualCurrencyPrices == null)
         {

@@ -3,6 +3,7 @@
  * 1, and a new-item flag.
  */
 using UnityEngine;
+using ZombieRollerz;
 
 [System.Serializable]
 public class PowerupMetaData

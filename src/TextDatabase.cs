@@ -247,13 +247,14 @@ public class TextDatabase : Singleton<TextDatabase>
     protected TextDatabase() { }
 
     /// <summary>
-    /// The player's language; English before the player is loaded.
+    /// The player's language; English before the player is loaded (no boot is started for it).
     /// </summary>
     public Language currentLanguage
     {
         get
         {
-            Player player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
+            GlobalGameController game = FindObjectOfType<GlobalGameController>();
+            Player player = game == null ? null : game.CurrentPlayer;
             return player != null && player.metaInfo != null ? player.metaInfo.language : Language.enUS;
         }
     }

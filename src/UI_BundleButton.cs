@@ -16,6 +16,7 @@ using PlayFab.ClientModels;
 using UnityEngine.Purchasing;
 using System;
 using TMPro;
+using ZombieRollerz;
 
 public class UI_BundleButton : UI_PurchaseableBundle
 {

@@ -14,6 +14,7 @@ using PlayFab.ClientModels;
 using UnityEngine.Purchasing;
 using System;
 using TMPro;
+using ZombieRollerz;
 
 public class UI_BundleItem : UI_PurchaseableBundle
 {

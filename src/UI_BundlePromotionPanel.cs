@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using ZombieRollerz;
 
 /// <summary>
 /// Chooses timed offers from player state. Offer slots 0–7 each keep a last-shown time in

@@ -346,7 +346,7 @@ public class UI_LootTemplate : MonoBehaviour
     /// </summary>
     public void setItem(ItemMetaData imd)
     {
-        myItem = Singleton<ZombieRollerz.ItemPool>.Instance.items.Find(i => i.ItemId == imd.id);
+        myItem = Singleton<ItemPool>.Instance.items.Find(i => i.ItemId == imd.id);
         if (myItem != null)
         {
             lootImage.sprite = myItem.GetIconSprite();
@@ -366,7 +366,7 @@ public class UI_LootTemplate : MonoBehaviour
     /// </summary>
     public void setItem(ItemType itemType)
     {
-        myItem = Singleton<ZombieRollerz.ItemPool>.Instance.items.Find(i => i.getType() == itemType);
+        myItem = Singleton<ItemPool>.Instance.items.Find(i => i.getType() == itemType);
         if (myItem != null)
         {
             lootImage.sprite = myItem.GetIconSprite();
@@ -445,7 +445,7 @@ public class UI_LootTemplate : MonoBehaviour
     {
         myReward = re;
         lootAmount.text = re.amount.ToString();
-        myItem = Singleton<ZombieRollerz.ItemPool>.Instance.RewardToItem(re);
+        myItem = Singleton<ItemPool>.Instance.RewardToItem(re);
         if (myItem != null)
         {
             lootImage.sprite = myItem.GetIconSprite();

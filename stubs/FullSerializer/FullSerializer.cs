@@ -105,7 +105,13 @@ namespace FullSerializer
             protected override System.Collections.Generic.List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 var members = new System.Collections.Generic.List<MemberInfo>();
+                var chain = new System.Collections.Generic.List<Type>();
                 for (Type t = objectType; t != null && t != typeof(object); t = t.BaseType)
+                {
+                    chain.Insert(0, t);
+                }
+                // base class members first
+                foreach (Type t in chain)
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {

@@ -20,6 +20,7 @@ namespace PlayFab.ClientModels
     {
         public List<string> BundledItems;
         public Dictionary<string, uint> BundledVirtualCurrencies;
+        public List<string> BundledResultTables;
     }
 
     /// <summary>A store's entry; its prices, where set, replace the catalog's.</summary>

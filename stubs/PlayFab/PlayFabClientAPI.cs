@@ -70,7 +70,7 @@ namespace PlayFab
 
         /// <summary>
         /// Pays the price (the store's, else the catalog's) in the virtual currency and grants the item, with a bundle's
-        /// items and currencies.
+        /// items and currencies (no drop tables are held here, so a bundle's result tables grant nothing).
         /// </summary>
         public static void PurchaseItem(PurchaseItemRequest request, Action<PurchaseItemResult> resultCallback, Action<PlayFabError> errorCallback)
         {

@@ -104,7 +104,15 @@ namespace PlayFab
                 Replies.RemoveAll(r => r.Key < Time.frameCount);
                 foreach (KeyValuePair<int, Action> reply in due)
                 {
-                    reply.Value();
+                    // A callback that throws is logged, as the engine does, and the other replies still arrive.
+                    try
+                    {
+                        reply.Value();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
             }
         }

@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>
+/// Battle effects, a level challenge and a passive skill reaching zombies through the message bus
+/// (ExecuteEvents), with each zombie made of the components its prefab carries.
+/// </summary>
+public class BattleEffectTests : IDisposable
+{
+    public BattleEffectTests()
+    {
+        EngineHost.Reset();
+        // The settings set the layer masks (enemyLayer, ...) the battle code tests against.
+        new GlobalSettings();
+        stage = StartBattle();
+    }
+
+    readonly LevelLogic stage;
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+    }
+
+    /// <summary>
+    /// The battle as the scene holds it: the controller with its object pool and a stage, and the
+    /// player whose current hero is the first of its party. The boot (saves, configuration) is
+    /// left out.
+    /// </summary>
+    static LevelLogic StartBattle()
+    {
+        BattleController controller = new GameObject("BattleController").AddComponent<BattleController>();
+        controller.gameObjectPool = controller.gameObject.AddComponent<GameObjectPool>();
+        LevelLogic stage = new GameObject("Stage").AddComponent<LevelLogic>();
+        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, new List<LevelLogic> { stage });
+        // The zombie modifiers a level without extra zombie strength sets (all x1).
+        foreach (string mod in new[] { "globalZombieHpMod", "globalZombieAttackMod", "globalZombieElemAttackMod", "globalZombieMovespeedMod" })
+            typeof(BattleController).GetField(mod, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, new AttributeModifier(1f, AttributeModifierAlgorithmType.LinearMultiplication));
+
+        GlobalGameController game = Singleton<GlobalGameController>.Instance;
+        game.enabled = false;
+        Player player = game.gameObject.AddComponent<Player>();
+        typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        Hero hero = new Hero("Knight");
+        hero.LoadData(new HeroData { id = 1, name = "Knight", Element = ElementType.Water, BaseHighLvlHealth = 100, BaseHighLvlAttack = 50, BaseHighLvlMagic = 20 });
+        player.heroSequence.AddHero(hero);
+        return stage;
+    }
+
+    /// <summary>
+    /// A zombie as the pool spawns it: the prefab's components woken together, then its data
+    /// handed over through IAttributeContainerReference (as ZombiePool.Spawn does).
+    /// </summary>
+    static GameObject SpawnZombie(out Zombie zombie)
+    {
+        GameObject go = new GameObject("Farmer");
+        go.SetActive(false);
+        go.layer = LayerMask.NameToLayer("Enemy");
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<CapsuleCollider>();
+        EffectableObject effectable = go.AddComponent<EffectableObject>();
+        effectable.immunedElementType = new List<ElementType>();
+        go.AddComponent<ElementOwner>();
+        go.AddComponent<BasicCharacterMove>();
+        ZombieLogic logic = go.AddComponent<ZombieLogic>();
+        logic.tier_2_objects = new GameObject[0];
+        logic.tier_3_objects = new GameObject[0];
+        go.AddComponent<DamagableZombieLogic>().doShowDamage = false;
+        go.SetActive(true);
+
+        zombie = new Zombie("Farmer");
+        zombie.LoadData(new ZombieData { name = "Farmer", Health = 100, Attack = 10, MovementSpeed = 2, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 });
+        Zombie data = zombie;
+        ExecuteEvents.Execute<IAttributeContainerReference<Character>>(go, null, (x, y) => x.SetClassInstance(data));
+        return go;
+    }
+
+    static void Activate(GameObject zombieObject)
+    {
+        ExecuteEvents.Execute<IActive>(zombieObject, null, (x, y) => x.SetActive(true));
+    }
+
+    static float Value(Character character, CharacterAttributeName name)
+    {
+        return character.GetAttribute(name).CurrentValue;
+    }
+
+    [Fact]
+    public void ChillReachesZombieThroughIEffectableSlowsItAndEndsAfterItsDuration()
+    {
+        GameObject zombieObject = SpawnZombie(out Zombie zombie);
+        Activate(zombieObject);
+        float speed = Value(zombie, CharacterAttributeName.MovementSpeed);
+        float interval = Value(zombie, CharacterAttributeName.AttackInterval);
+
+        BattleEffect chill = new BattleEffectChill(zombie);
+        chill.param.duration = 2f;
+        bool reached = ExecuteEvents.Execute<IEffectable>(zombieObject, null, (x, y) => x.Add(chill, false));
+
+        IEffectable effectable = zombieObject.GetComponent<IEffectable>();
+        Assert.True(reached);
+        Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
+        // Chill multiplies move speed by its degree (0.4) and the attack interval by 1.5.
+        Assert.Equal(speed * 0.4f, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
+        Assert.Equal(interval * 1.5f, Value(zombie, CharacterAttributeName.AttackInterval), 3);
+
+        EngineHost.Step(90);
+        Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
+
+        EngineHost.Step(40);
+        Assert.False(effectable.ContainsEffect(BattleEffectName.chill));
+        Assert.Equal(speed, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
+        Assert.Equal(interval, Value(zombie, CharacterAttributeName.AttackInterval), 3);
+    }
+
+    [Fact]
+    public void FreezeReplacesChillAndAFrozenZombieTakesNoChill()
+    {
+        GameObject zombieObject = SpawnZombie(out Zombie zombie);
+        Activate(zombieObject);
+        float speed = Value(zombie, CharacterAttributeName.MovementSpeed);
+        IEffectable effectable = zombieObject.GetComponent<IEffectable>();
+        effectable.Add(new BattleEffectChill(zombie));
+
+        // The freeze's start particle, with the particle system its prefab carries.
+        Resources.Load<GameObject>(GlobalGameAssetManager.GetResourcePath("ZombieFroze_start", PrefabsGenre.Particles)).AddComponent<ParticleSystem>();
+        BattleEffect frozen = new BattleEffectFrozen(zombie);
+        frozen.param.duration = 1f;
+        effectable.Add(frozen);
+        Assert.True(effectable.ContainsEffect(BattleEffectName.frozen));
+        Assert.False(effectable.ContainsEffect(BattleEffectName.chill));
+        Assert.True(zombieObject.GetComponent<IFaintable>().InFaint);
+
+        effectable.Add(new BattleEffectChill(zombie));
+        Assert.False(effectable.ContainsEffect(BattleEffectName.chill));
+
+        EngineHost.Step(70);
+        Assert.False(effectable.ContainsEffect(BattleEffectName.frozen));
+        Assert.Equal(speed, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
+    }
+
+    [Fact]
+    public void ZombieMoveFasterChallengeChangesEachZombieActivatedWhileItRuns()
+    {
+        LevelChallengeZombieMoveFaster challenge = new LevelChallengeZombieMoveFaster();
+        challenge.StartTracking();
+        Assert.Equal(LevelChallenge.State.running, challenge.state);
+
+        GameObject zombieObject = SpawnZombie(out Zombie zombie);
+        float speed = Value(zombie, CharacterAttributeName.MovementSpeed);
+        Activate(zombieObject);
+
+        // Move speed +0.5 and health x0.9; the health component follows the new max.
+        Assert.Equal(speed + 0.5f, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
+        Assert.Equal(90f, Value(zombie, CharacterAttributeName.Health), 3);
+        Assert.Equal(90, zombieObject.GetComponent<IHealth>().MaxHP);
+
+        challenge.StopTracking();
+        GameObject later = SpawnZombie(out Zombie laterZombie);
+        Activate(later);
+        Assert.Equal(speed, Value(laterZombie, CharacterAttributeName.MovementSpeed), 3);
+    }
+
+    [Fact]
+    public void BlizzardSkillChillsTheStageZombiesWhenItsDelayEnds()
+    {
+        PassiveSkill_Blizzard skill = new GameObject("skill").AddComponent<PassiveSkill_Blizzard>();
+        GameObject zombieObject = SpawnZombie(out Zombie zombie);
+        Activate(zombieObject);
+        stage.AddZombie(zombieObject);
+        float speed = Value(zombie, CharacterAttributeName.MovementSpeed);
+        IEffectable effectable = zombieObject.GetComponent<IEffectable>();
+
+        // The first blizzard comes initBlizzardDelay (10 s) after the skill starts.
+        EngineHost.Step(590);
+        Assert.False(effectable.ContainsEffect(BattleEffectName.chill));
+        EngineHost.Step(20);
+        Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
+        // At level 1 the chill degree is 0.75.
+        Assert.Equal(speed * 0.75f, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
+
+        // A zombie that comes up during the blizzard is chilled as well.
+        GameObject late = SpawnZombie(out Zombie lateZombie);
+        Activate(late);
+        Assert.True(late.GetComponent<IEffectable>().ContainsEffect(BattleEffectName.chill));
+    }
+}
