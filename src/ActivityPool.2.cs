@@ -371,9 +371,7 @@ public class ActivityPool : Singleton<ActivityPool> {
             Singleton<PlayFabManager>.Instance.hideLoadingPanel();
         } , (error) => {
             //Need to remove the optimistic update, must remove from cache and save data since this failed
-            if(cachedAPA != null && cachedIndex < cachedAPA.ClaimedRewards.Count) {
-                // Remove on a List<int> removes the first element equal to cachedIndex, which is
-                // the tier index. It does not remove the element at that position.
+            if(cachedAPA != null) {
                 cachedAPA.ClaimedRewards.Remove(cachedIndex);
             }
 

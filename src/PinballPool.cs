@@ -12,8 +12,16 @@ public class PinballPool : Singleton<PinballPool>
 
     protected PinballPool() { }
 
+    /// <summary>
+    /// A ball asked for by name alone comes from Resources "Prefabs/Pinballs/" + name. The ball is
+    /// handed the parameters (owner, clone, grounded) through PinballGameLogic.Init.
+    /// </summary>
     public GameObject Spawn(SpawnPinballParam param)
     {
+        if (param.prefab == null)
+        {
+            param.prefab = Resources.Load<GameObject>("Prefabs/Pinballs/" + param.name);
+        }
         string key = param.prefab.name;
         GameObject ball = null;
         Queue<GameObject> queue;
@@ -34,6 +42,11 @@ public class PinballPool : Singleton<PinballPool>
         ball.transform.position = param.position;
         ball.transform.rotation = Quaternion.Euler(param.rotation);
         ball.SetActive(true);
+        PinballGameLogic logic = ball.GetComponent<PinballGameLogic>();
+        if (logic != null)
+        {
+            logic.Init(param);
+        }
         spawned.Add(ball);
         return ball;
     }

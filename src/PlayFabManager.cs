@@ -365,29 +365,34 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// Uses up every item the player holds.
+    /// Uses up every item the server holds for the player (the local list may already be cleared);
+    /// OnResetInventory tells the outcome on a later frame.
     /// </summary>
     public void ResetInventory()
     {
-        List<ItemMetaData> owned = new List<ItemMetaData>(CurrentPlayer.items);
-        if (owned.Count == 0)
+        PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), result =>
         {
-            RaiseBool(OnResetInventory, true);
-            return;
-        }
-        int answered = 0;
-        bool success = true;
-        foreach (ItemMetaData item in owned)
-        {
-            ConsumeItem(item.instanceId, item.amount, ok =>
+            List<ItemInstance> owned = result.Inventory.FindAll(i => i.RemainingUses > 0);
+            int answered = 0;
+            bool success = true;
+            Action<bool> done = ok =>
             {
                 success &= ok;
-                if (++answered == owned.Count)
+                if (++answered >= owned.Count)
                 {
                     RaiseBool(OnResetInventory, success);
                 }
-            });
-        }
+            };
+            if (owned.Count == 0)
+            {
+                done(true);
+            }
+            foreach (ItemInstance item in owned)
+            {
+                PlayFabClientAPI.ConsumeItem(new ConsumeItemRequest { ItemInstanceId = item.ItemInstanceId, ConsumeCount = item.RemainingUses.Value },
+                    r => done(true), error => { ErrorLog(error); done(false); });
+            }
+        }, error => { ErrorLog(error); RaiseBool(OnResetInventory, false); });
     }
 
     // ---- catalog, stores and purchases ----

@@ -1174,10 +1174,10 @@ public class Player : MonoBehaviour {
 		setBank (ItemType.realMoney, 0);
 	    setBank(ItemType.skillDust, 0);
 
-		// Offline or with a local save, a fresh PlayerSave is used. With loadServerData false, the
-		// current save is kept as is, which ResetData relies on.
+		// Offline or with a local save, the save is read through PlayerSaveIO. With loadServerData
+		// false, the current save is kept as is, which ResetData relies on.
 		if (Singleton<GlobalGameController>.Instance.offlineMode || Singleton<GlobalGameController>.Instance.m_initData.useLocalPlayerSave) {
-			currentSave = new PlayerSave ();
+			currentSave = PlayerSaveIO.Load ();
 		} else if(loadServerData) { //load from server
 		    var result = Singleton<PlayFabManager>.Instance.updateCurrentUserTitleData();
 		    if (!result) {
@@ -1273,6 +1273,8 @@ public class Player : MonoBehaviour {
 			if (uploadToServer) {
 				Singleton<PlayFabManager>.Instance.uploadCurrentUserTitleData();
 			}
+		} else {
+			PlayerSaveIO.Save (currentSave);
 		}
 	}
 

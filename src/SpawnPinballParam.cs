@@ -13,7 +13,7 @@ public class SpawnPinballParam
     public Character owner;
     public bool isClone;
     public bool isBallifyClone;
-    public bool onGround = true;
+    public bool onGround;
     public bool symbiosisWithMainball;
     public bool dontDestroyOnDisappear;
 }

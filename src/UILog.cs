@@ -56,7 +56,7 @@ public class UILog : MonoBehaviour
         {
             str = confirmText;
         }
-        confirm_button.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = str;
+        confirm_button.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = str;
 
         if (onConfirmButtonClicked != null)
         {

@@ -30,6 +30,15 @@ public class UI_ZombieCardButton : MonoBehaviour
         updateLevelText();
     }
 
+    /// <summary>
+    /// Opens the card panel on this zombie and tier.
+    /// </summary>
+    public void onPressed()
+    {
+        SingleInstance<UI_CanvasOverlay>.Instance.ZombieCardPanel.showPanel();
+        SingleInstance<UI_CanvasOverlay>.Instance.ZombieCardPanel.initPanel(myZombieData, myTier);
+    }
+
     public void updateLevelText()
     {
         levelText.text = myZCMD != null ? myZCMD.cardLevel.ToString() : string.Empty;

@@ -1,26 +1,27 @@
 /// <summary>
-/// A chance that changes with luck: a roll passes when below currentValue; each failure raises the
-/// chance by valueMod_fail and a success sets it back to its base.
+/// A chance that grows with bad luck: a roll passes when below currentValue plus the bonus of
+/// the failures since the last success; each failure adds valueMod_fail, a success clears it.
 /// </summary>
 [System.Serializable]
 public class Weight
 {
-    public int baseValue;
     public int currentValue;
     public int valueMod_fail;
 
+    private int failBonus;
+
     public bool CompareValue(int roll)
     {
-        return roll < currentValue;
+        return roll < currentValue + failBonus;
     }
 
     public void OnSuccess()
     {
-        currentValue = baseValue;
+        failBonus = 0;
     }
 
     public void OnFail()
     {
-        currentValue += valueMod_fail;
+        failBonus += valueMod_fail;
     }
 }

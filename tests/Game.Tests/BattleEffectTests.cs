@@ -67,6 +67,7 @@ public class BattleEffectTests : IDisposable
         go.AddComponent<ElementOwner>();
         go.AddComponent<BasicCharacterMove>();
         ZombieLogic logic = go.AddComponent<ZombieLogic>();
+        logic.fx_elite_eyes = new GameObject[0];
         logic.tier_2_objects = new GameObject[0];
         logic.tier_3_objects = new GameObject[0];
         go.AddComponent<DamagableZombieLogic>().doShowDamage = false;
@@ -94,8 +95,6 @@ public class BattleEffectTests : IDisposable
     {
         GameObject zombieObject = SpawnZombie(out Zombie zombie);
         Activate(zombieObject);
-        float speed = Value(zombie, CharacterAttributeName.MovementSpeed);
-        float interval = Value(zombie, CharacterAttributeName.AttackInterval);
 
         BattleEffect chill = new BattleEffectChill(zombie);
         chill.param.duration = 2f;
@@ -104,17 +103,17 @@ public class BattleEffectTests : IDisposable
         IEffectable effectable = zombieObject.GetComponent<IEffectable>();
         Assert.True(reached);
         Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
-        // Chill multiplies move speed by its degree (0.4) and the attack interval by 1.5.
-        Assert.Equal(speed * 0.4f, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
-        Assert.Equal(interval * 1.5f, Value(zombie, CharacterAttributeName.AttackInterval), 3);
+        // Chill multiplies move speed (2) by its degree (0.4) and the attack interval (2) by 1.5.
+        Assert.Equal(0.8f, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
+        Assert.Equal(3f, Value(zombie, CharacterAttributeName.AttackInterval), 3);
 
         EngineHost.Step(90);
         Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
 
         EngineHost.Step(40);
         Assert.False(effectable.ContainsEffect(BattleEffectName.chill));
-        Assert.Equal(speed, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
-        Assert.Equal(interval, Value(zombie, CharacterAttributeName.AttackInterval), 3);
+        Assert.Equal(2f, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
+        Assert.Equal(2f, Value(zombie, CharacterAttributeName.AttackInterval), 3);
     }
 
     [Fact]
@@ -122,7 +121,6 @@ public class BattleEffectTests : IDisposable
     {
         GameObject zombieObject = SpawnZombie(out Zombie zombie);
         Activate(zombieObject);
-        float speed = Value(zombie, CharacterAttributeName.MovementSpeed);
         IEffectable effectable = zombieObject.GetComponent<IEffectable>();
         effectable.Add(new BattleEffectChill(zombie));
 
@@ -140,7 +138,7 @@ public class BattleEffectTests : IDisposable
 
         EngineHost.Step(70);
         Assert.False(effectable.ContainsEffect(BattleEffectName.frozen));
-        Assert.Equal(speed, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
+        Assert.Equal(2f, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
     }
 
     [Fact]
@@ -151,28 +149,26 @@ public class BattleEffectTests : IDisposable
         Assert.Equal(LevelChallenge.State.running, challenge.state);
 
         GameObject zombieObject = SpawnZombie(out Zombie zombie);
-        float speed = Value(zombie, CharacterAttributeName.MovementSpeed);
         Activate(zombieObject);
 
-        // Move speed +0.5 and health x0.9; the health component follows the new max.
-        Assert.Equal(speed + 0.5f, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
+        // Move speed 2 gets +0.5 and health 100 x0.9; the health component follows the new max.
+        Assert.Equal(2.5f, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
         Assert.Equal(90f, Value(zombie, CharacterAttributeName.Health), 3);
         Assert.Equal(90, zombieObject.GetComponent<IHealth>().MaxHP);
 
         challenge.StopTracking();
         GameObject later = SpawnZombie(out Zombie laterZombie);
         Activate(later);
-        Assert.Equal(speed, Value(laterZombie, CharacterAttributeName.MovementSpeed), 3);
+        Assert.Equal(2f, Value(laterZombie, CharacterAttributeName.MovementSpeed), 3);
     }
 
     [Fact]
     public void BlizzardSkillChillsTheStageZombiesWhenItsDelayEnds()
     {
-        PassiveSkill_Blizzard skill = new GameObject("skill").AddComponent<PassiveSkill_Blizzard>();
+        new GameObject("skill").AddComponent<PassiveSkill_Blizzard>();
         GameObject zombieObject = SpawnZombie(out Zombie zombie);
         Activate(zombieObject);
         stage.AddZombie(zombieObject);
-        float speed = Value(zombie, CharacterAttributeName.MovementSpeed);
         IEffectable effectable = zombieObject.GetComponent<IEffectable>();
 
         // The first blizzard comes initBlizzardDelay (10 s) after the skill starts.
@@ -180,11 +176,11 @@ public class BattleEffectTests : IDisposable
         Assert.False(effectable.ContainsEffect(BattleEffectName.chill));
         EngineHost.Step(20);
         Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
-        // At level 1 the chill degree is 0.75.
-        Assert.Equal(speed * 0.75f, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
+        // At level 1 the chill degree is 0.75: move speed 2 becomes 1.5.
+        Assert.Equal(1.5f, Value(zombie, CharacterAttributeName.MovementSpeed), 3);
 
         // A zombie that comes up during the blizzard is chilled as well.
-        GameObject late = SpawnZombie(out Zombie lateZombie);
+        GameObject late = SpawnZombie(out _);
         Activate(late);
         Assert.True(late.GetComponent<IEffectable>().ContainsEffect(BattleEffectName.chill));
     }

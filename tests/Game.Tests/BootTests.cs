@@ -8,6 +8,7 @@ public class BootTests
     {
         EngineHost.Reset();
         Input.SetTouches();
+        PlayerSaveIO.DeleteSave();
     }
 
     /// <summary>

@@ -118,4 +118,19 @@ public class UiTests
 
         Assert.False(hint.isShowingHint);
     }
+
+    [Fact]
+    public void SlowMotionHoldsTheGameSlowForItsLengthThenGivesBackFullSpeed()
+    {
+        new GameObject("slow motion").AddComponent<SlowMotion>();
+        PinballUtility utility = new GameObject("utility").AddComponent<PinballUtility>();
+        EngineHost.Step();
+
+        utility.SlowMotionInstant(0.2f, 0.5f);
+        EngineHost.Step();
+        Assert.Equal(0.2f, Time.timeScale);
+        EngineHost.Step(40);
+
+        Assert.Equal(1f, Time.timeScale);
+    }
 }

@@ -18,7 +18,8 @@ namespace UnityEngine
         static string saves = Path.Combine(AppContext.BaseDirectory, "PersistentData");
 
         public static bool isPlaying => true;
-        public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Assets");
+        // The host may set it (a device running from its expansion file names that file).
+        public static string dataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Assets");
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         // The device's language; the host may set it.
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;

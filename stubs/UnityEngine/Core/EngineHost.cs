@@ -163,8 +163,10 @@ namespace UnityEngine
         // Destroys every object and sets the clock, the scenes and the loaded assets back to the start.
         public static void Reset()
         {
-            foreach (GameObject g in GameObject.all.ToArray())
-                if (g.tf.p == null) g.Die();
+            // an OnDestroy may make a new object (a manager's Instance): destroy those too
+            for (int pass = 0; pass < 10 && GameObject.all.Count > 0; pass++)
+                foreach (GameObject g in GameObject.all.ToArray())
+                    if (g.tf.p == null) g.Die();
             GameObject.all.Clear();
             Transform.roots.Clear();
             live.Clear();

@@ -70,7 +70,8 @@ namespace UnityEngine
             if (IsDown(id) != down)
             {
                 buttons[id] = down;
-                buttonChangeFrame[id] = Time.frameCount;
+                // The host sets input between frames: the change is seen by the next frame.
+                buttonChangeFrame[id] = Time.frameCount + 1;
             }
         }
 

@@ -36,7 +36,15 @@ namespace UnityEngine
             {
                 return null;
             }
-            return JsonConvert.DeserializeObject(json, type, settings);
+            try
+            {
+                return JsonConvert.DeserializeObject(json, type, settings);
+            }
+            catch (JsonException e)
+            {
+                // the engine reports text it cannot parse as an ArgumentException
+                throw new ArgumentException("JSON parse error: " + e.Message, e);
+            }
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)

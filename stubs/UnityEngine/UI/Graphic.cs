@@ -9,7 +9,11 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public virtual Material material { get; set; }
+        private static Material defaultMaterial;
+        private Material ownMaterial;
+
+        // As the engine's, a graphic without its own material reads the shared default one.
+        public virtual Material material { get => ownMaterial ?? (defaultMaterial ?? (defaultMaterial = new Material((Shader)null))); set => ownMaterial = value; }
         public virtual bool raycastTarget { get; set; } = true;
 
         public RectTransform rectTransform => GetComponent<RectTransform>();

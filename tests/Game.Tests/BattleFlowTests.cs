@@ -1,0 +1,521 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// A battle played through BattleController: the battle scene's objects made as the scene holds
+/// them, a stage with a group of zombies, and the frame loop stepped.
+/// </summary>
+public class BattleFlowTests : IDisposable
+{
+    BattleController battle;
+    LevelLogic stage;
+    CannonLogic cannon;
+    Player player;
+    Hero hero;
+    BattleUILogic ui;
+    bool alertOnStart;
+
+    public BattleFlowTests()
+    {
+        EngineHost.Reset();
+        new GlobalSettings();
+    }
+
+    public void Dispose()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+        EngineHost.Reset();
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static Zombie ZombieData(string name)
+    {
+        Zombie zombie = new Zombie(name);
+        zombie.LoadData(new ZombieData { name = name, prefab = "Prefabs/Zombies/" + name, Element = ElementType.Nature, Health = 100, Attack = 10, Defense = 5, MovementSpeed = 1, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1, score = 100, tiers = new List<ZombieData.ZombieCardStructure>() });
+        return zombie;
+    }
+
+    /// <summary>
+    /// A zombie as its prefab is made.
+    /// </summary>
+    static GameObject Zombie(GameObject go, string name)
+    {
+        go.layer = LayerMask.NameToLayer("Enemy");
+        GameObject model = Child(go, "Model");
+        model.AddComponent<Animator>();
+        model.AddComponent<ZombieAnimCallback>();
+        model.AddComponent<SkinnedMeshRenderer>();
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<CapsuleCollider>();
+        go.AddComponent<ZombieAnimLogic>();
+        go.AddComponent<EffectableObject>().immunedElementType = new List<ElementType>();
+        go.AddComponent<ElementOwner>();
+        go.AddComponent<BasicCharacterMove>();
+        go.AddComponent<NormalBounceLogic>();
+        ZombieLogic logic = go.AddComponent<ZombieLogic>();
+        logic.zombieName = name;
+        logic.fx_elite_eyes = new GameObject[0];
+        logic.tier_2_objects = new GameObject[0];
+        logic.tier_3_objects = new GameObject[0];
+        BasicCharacterMeleeAttack melee = go.AddComponent<BasicCharacterMeleeAttack>();
+        melee.attackableLayer = 1 << LayerMask.NameToLayer("Default");
+        melee.attackableUnitSpaceType = UnitSpaceType.ground;
+        DamagableZombieLogic damagable = go.AddComponent<DamagableZombieLogic>();
+        damagable.canBeDamagedByBall = true;
+        damagable.enrageThreshold = new float[0];
+        damagable.doShowDamage = false;
+        return go;
+    }
+
+    /// <summary>
+    /// The game controller with its player; the boot (sign-in, saves) is left out.
+    /// </summary>
+    GlobalGameController NewPlayer()
+    {
+        GlobalGameController game = Singleton<GlobalGameController>.Instance;
+        game.enabled = false;
+        player = game.gameObject.AddComponent<Player>();
+        typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        return game;
+    }
+
+    /// <summary>
+    /// The game-wide objects: the player with one hero, the zombie data and the global canvas.
+    /// Then a normal level (point 5, one stage) is entered as the map does; the scenes' objects
+    /// are made as they load.
+    /// </summary>
+    LevelPointProgressData EnterBattle()
+    {
+        GlobalGameController game = NewPlayer();
+        hero = new Hero("Knight");
+        hero.LoadData(new HeroData { id = 1, name = "Knight", prefab = "Prefabs/Heroes/Knight", defaultBall = "fire", Element = ElementType.Fire, BaseHighLvlHealth = 100, BaseHighLvlAttack = 50, BaseHighLvlMagic = 20 });
+        player.heroSequence.AddHero(hero);
+        // The hero's prefab and its ball's.
+        GameObject heroPrefab = Resources.Load<GameObject>("Prefabs/Heroes/Knight");
+        heroPrefab.AddComponent<EffectableObject>().immunedElementType = new List<ElementType>();
+        heroPrefab.AddComponent<DamagableHeroLogic>();
+        Child(heroPrefab, "Model").AddComponent<Animator>();
+        heroPrefab.AddComponent<HeroAnimLogic>();
+        heroPrefab.AddComponent<MoveToAnimation>();
+        heroPrefab.AddComponent<HeroSpellCaster>();
+        heroPrefab.AddComponent<HeroLogic>();
+        GameObject ballPrefab = Resources.Load<GameObject>("Prefabs/Pinballs/fire");
+        ballPrefab.layer = LayerMask.NameToLayer("Pinball");
+        ballPrefab.tag = GlobalSettings.tag_player;
+        ballPrefab.AddComponent<Rigidbody>().useGravity = false;
+        ballPrefab.AddComponent<SphereCollider>().radius = 0.5f;
+        ballPrefab.AddComponent<PinballPhysicalLogic>();
+        PinballGameLogic ballLogic = ballPrefab.AddComponent<PinballGameLogic>();
+        ballLogic.damageParam = new DamageCalculator.Param(1f, 1f, 1f, 1f);
+        ballLogic.particle_ball_disappear = Resources.Load<GameObject>("Prefabs/Particles/Particle_Ball_Disappear");
+        Singleton<ZombiePool>.Instance.zombies.Add(ZombieData("Farmer"));
+        Singleton<ZombiePool>.Instance.zombies.Add(ZombieData("Villager"));
+        // The zombie a dead villager turns into.
+        Singleton<ZombiePool>.Instance.zombies.Add(ZombieData("Boy"));
+        Zombie(Resources.Load<GameObject>("Prefabs/Zombies/Boy"), "Boy");
+        // The boot's data: configuration files, skills, research and statistics.
+        typeof(GlobalGameController).GetMethod("LoadConfiguration", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null);
+        Singleton<SkillPool>.Instance.Init();
+        Singleton<ResearchPool>.Instance.Init();
+        Singleton<Statistics>.Instance.Init();
+
+        UIGlobalCanvas canvas = Singleton<UIGlobalCanvas>.Instance;
+        canvas.loadingPage = Child(canvas.gameObject, "LoadingPage").AddComponent<LoadingPage>();
+        GameObject mentor = Child(canvas.gameObject, "Mentor");
+        mentor.SetActive(false);
+        canvas.uiMentor = mentor.AddComponent<UIMentor>();
+        canvas.uiInterlude = Child(canvas.gameObject, "Interlude").AddComponent<UIInterlude>();
+        canvas.uiInterlude.gameObject.SetActive(false);
+
+        DynamicLevelGenerationData level = new DynamicLevelGenerationData();
+        level.levelMode = LevelMode.normal;
+        level.fixedDifficulty = LevelDifficulty.normal;
+        level.fixedLevelAmount = 1;
+        level.SpecifiedLevels.Add(new SpecifiedLevelData { name = "Stage_1", id = 1 });
+        // Each star's reward: 100, 200, 300 gold.
+        level.starRatingParameters = new StarRatingDynamicParameters();
+        for (int i = 0; i < 3; i++)
+        {
+            level.starRatingParameters.rewards.Add(new RewardListData { rewardList = new List<Reward> { new Reward(ItemType.gold, 100 * (i + 1)) } });
+        }
+        LevelPointProgressData progress = new LevelPointProgressData(5, LevelStatus.unFinished);
+        SceneManager.sceneLoaded += OnSceneLoaded;
+        game.EnterBattle(level, progress, new List<int>());
+        // The fade, the stage's entrance and the cannon rolling in.
+        EngineHost.Step(300);
+        return progress;
+    }
+
+    void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name == "BattleScene")
+        {
+            BuildBattleScene();
+        }
+        else if (scene.name == "Stage_1")
+        {
+            // The stage's objects belong to its own scene.
+            Scene battleScene = SceneManager.GetActiveScene();
+            SceneManager.SetActiveScene(scene);
+            BuildStage();
+            SceneManager.SetActiveScene(battleScene);
+        }
+    }
+
+    /// <summary>
+    /// The battle scene: controller, ship, cannon, camera, UI, and the hero's ball.
+    /// </summary>
+    void BuildBattleScene()
+    {
+        new GameObject("InputController").AddComponent<InputController>();
+        GameObject utility = new GameObject("PinballUtility");
+        utility.AddComponent<PinballUtility>().slowMotion = utility.AddComponent<SlowMotion>();
+        GameObject controller = new GameObject("BattleController");
+        controller.SetActive(false);
+        controller.AddComponent<AudioSource>();
+        controller.AddComponent<LevelStarRatingLogic>();
+        battle = controller.AddComponent<BattleController>();
+        battle.comboManager = controller.AddComponent<ComboManager>();
+        battle.gameObjectPool = controller.AddComponent<GameObjectPool>();
+        controller.SetActive(true);
+        new GameObject("Scenes").AddComponent<ScenesGroup>();
+        GameObject cameraGroup = new GameObject("Main Camera Group");
+        cameraGroup.AddComponent<CameraLogic>();
+        GameObject mainCamera = Child(cameraGroup, "Main Camera");
+        mainCamera.AddComponent<Camera>();
+        mainCamera.AddComponent<CameraShakeLanvirel>();
+
+        GameObject uiObject = new GameObject("BattleUI");
+        ui = uiObject.AddComponent<BattleUILogic>();
+        GameObject icon = Child(uiObject, "HeroIcon");
+        icon.SetActive(false);
+        ui.heroSequenceUI.iconPrefab = icon.AddComponent<UIHeroIconInBattle>();
+        ui.heroSequenceUI.iconPrefab.icon = icon.AddComponent<Image>();
+        ui.heroSequenceUI.iconParent = uiObject.transform;
+        ui.enterStagePanel = Child(uiObject, "EnterStage");
+        ui.stageClearPanel = Child(uiObject, "StageClear");
+        ui.uiHeroAddXPPanel = Child(uiObject, "AddXP").AddComponent<UIHeroAddXPPanel>();
+        ui.uiHeroAddXPPanel.panel = Child(ui.uiHeroAddXPPanel.gameObject, "Panel");
+        ui.uiHeroAddXPPanel.xpTexts = new Text[0];
+        BattleUILogic.PostBattlePanel post = ui.postBattlePanel;
+        post.panel = Child(uiObject, "PostBattle");
+        post.panel.SetActive(false);
+        post.winTitle = Child(post.panel, "Win");
+        post.loseTitle = Child(post.panel, "Lose");
+        post.coinsText = Child(post.panel, "Coins").AddComponent<Text>();
+        post.gemsText = Child(post.panel, "Gems").AddComponent<Text>();
+        post.scoreText = Child(post.panel, "Score").AddComponent<Text>();
+        post.previousScoreText = Child(post.panel, "Previous").AddComponent<Text>();
+        post.extraRewardsText = Child(post.panel, "Extra").AddComponent<Text>();
+        GameObject reload = Child(uiObject, "Reload");
+        reload.SetActive(false);
+        ui.battleButtonReload = reload.AddComponent<BattleButtonReload>();
+        ui.battleButtonReload.button = reload.AddComponent<Button>();
+        reload.SetActive(true);
+        GamePausePanel pause = Child(uiObject, "Pause").AddComponent<GamePausePanel>();
+        pause.pauseButton = Child(pause.gameObject, "Button").AddComponent<Button>();
+        pause.pauseScreen = Child(pause.gameObject, "Screen");
+
+        GameObject ship = new GameObject("Ship");
+        ShipLogic shipLogic = ship.AddComponent<ShipLogic>();
+        shipLogic.heroSpotLight = Child(ship, "Spotlight").AddComponent<Light>();
+        shipLogic.heroStandPoint = Child(ship, "hero_standpoint").transform;
+        // What zombies attack: the ship's front, passing hits on to the hero.
+        shipLogic.shipStimPoint = Child(ship, "StimPoint");
+        shipLogic.shipStimPoint.AddComponent<BoxCollider>().size = new Vector3(6f, 2f, 1f);
+        DamagableShip front = shipLogic.shipStimPoint.AddComponent<DamagableShip>();
+        front.fx_damaged = Resources.Load<GameObject>("Prefabs/Particles/Particle_Ship_Damaged");
+        front.fx_damaged_anchors = new[] { shipLogic.shipStimPoint.transform };
+
+        // The cannon group: rest and retreat anchors beside the cannon, the wheels under its body.
+        GameObject cannonGroup = new GameObject("Cannon Group");
+        Child(cannonGroup, "OriginalPosition");
+        Child(cannonGroup, "BackwardPosition").transform.localPosition = new Vector3(0f, 0f, 2f);
+        GameObject cannonObject = Child(cannonGroup, "Cannon");
+        Child(cannonObject, "Model").AddComponent<Animator>();
+        GameObject body = Child(cannonObject, "Body");
+        Child(body, "Barrel");
+        Child(body, "LeftWheel");
+        Child(body, "RightWheel");
+        cannon = cannonObject.AddComponent<CannonLogic>();
+        cannon.shootPoint = Child(cannonObject, "ShootPoint").transform;
+        cannon.launchParticleTransform = cannon.shootPoint;
+        cannon.launchParticle = Resources.Load<GameObject>("Prefabs/Particles/Particle_Cannon_Launch");
+        cannon.shoot_guide = Child(cannonObject, "Guide");
+    }
+
+    /// <summary>
+    /// The stage scene: the stage, its actors and a group of one zombie waking in phase 1.
+    /// </summary>
+    void BuildStage()
+    {
+        GameObject stageObject = new GameObject("Stage_1");
+        stageObject.SetActive(false);
+        GameObject actors = Child(stageObject, "Actor Group");
+        GameObject enemies = Child(actors, "Enemy Group");
+        GameObject group = Child(enemies, "Group");
+        group.SetActive(false);
+        group.AddComponent<ZombieWave>();
+        ZombiePhaseGroup phaseGroup = group.AddComponent<ZombiePhaseGroup>();
+        phaseGroup.placeHolderGroupParam = new ZombiePlaceholder.Param();
+        phaseGroup.alertOnStart = alertOnStart;
+        GameObject zombie = new GameObject("Farmer");
+        zombie.SetActive(false);
+        zombie.transform.SetParent(group.transform, false);
+        zombie.transform.position = new Vector3(0f, 0f, -5f);
+        Zombie(zombie, "Farmer").SetActive(true);
+        group.SetActive(true);
+
+        // A villager in its cage.
+        GameObject villager = Child(actors, "Villager");
+        villager.SetActive(false);
+        villager.layer = LayerMask.NameToLayer("Character");
+        villager.transform.position = new Vector3(3f, 0f, -4f);
+        GameObject body = Child(villager, "Model");
+        body.AddComponent<Animator>();
+        villager.AddComponent<Rigidbody>();
+        villager.AddComponent<CapsuleCollider>();
+        villager.AddComponent<EffectableObject>().immunedElementType = new List<ElementType>();
+        villager.AddComponent<ElementOwner>();
+        villager.AddComponent<StimulatorLogic>();
+        DamagablePedestriansLogic damagable = villager.AddComponent<DamagablePedestriansLogic>();
+        damagable.doShowDamage = false;
+        damagable.enrageThreshold = new float[0];
+        HumanLogic human = villager.AddComponent<HumanLogic>();
+        human.zombieName = "Villager";
+        human.humanSkin = body.AddComponent<SkinnedMeshRenderer>();
+        villager.SetActive(true);
+
+        stage = stageObject.AddComponent<LevelLogic>();
+        stage.stageName = "Stage_1";
+        stage.data = new LevelLogicData { phaseLowEnemyThreshold = new int[] { 0 } };
+        stage.elite_data = stage.data;
+        stageObject.SetActive(true);
+    }
+
+    [Fact]
+    public void ALevelStartsItsStageAndKillingItsZombiesWinsWithStarsAndRewards()
+    {
+        LevelPointProgressData progress = EnterBattle();
+
+        Assert.Equal(BattleController.State.inStage, battle.CurrentBattleState);
+        Assert.Equal(1, stage.CurrentPhase);
+        GameObject zombie = Assert.Single(stage.alivedZombies);
+        Assert.True(cannon.IsActivated);
+        Assert.Same(hero.MyGameObject.GetComponent<HeroLogic>().MyBall, cannon.shootPoint.GetComponentInChildren<PinballGameLogic>());
+
+        // The server's gold balance, which the bank follows, starts empty.
+        PlayFab.PlayFabLocalServer.VirtualCurrency["GC"] = 0;
+        // The stage's last zombie dies and disappears.
+        ExecuteEvents.Execute<IDeath>(zombie, null, (x, y) => x.OnDeath(0, true));
+        EngineHost.Step(600);
+
+        Assert.Equal(BattleController.Result.win, battle.CurrentBattleResult);
+        Assert.Equal(BattleController.State.battleOver, battle.CurrentBattleState);
+        Assert.Equal(1, battle.ZombiesKilledAmount);
+        // A quick win scores past the last of the thresholds 4000/13000/18000: three stars, each
+        // with its reward, and the result page.
+        Assert.True(battle.starRatingLogic.totalScore >= 18000);
+        Assert.Equal(3, progress.n);
+        Assert.Equal(600, player.bank[ItemType.gold]);
+        Assert.True(ui.postBattlePanel.winTitle.activeInHierarchy);
+    }
+
+    [Fact]
+    public void DraggingDownAndReleasingFiresTheBallAndTheReloadButtonCallsItBack()
+    {
+        EnterBattle();
+        PinballGameLogic ball = hero.MyGameObject.GetComponent<HeroLogic>().MyBall;
+        Assert.Same(cannon.shootPoint, ball.transform.parent);
+
+        // A press, then a drag straight down past the full-charge length (150 pixels at a
+        // 640-pixel-high screen).
+        Vector3 press = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        Input.SetMouse(press, true);
+        EngineHost.Step(1);
+        Input.SetMouse(press + Vector3.down * Screen.height * 0.4f, true);
+        EngineHost.Step(2);
+        Assert.True(battle.InStrategyMode);
+        Assert.True(Time.timeScale < 1f);
+        Input.SetMouse(press + Vector3.down * Screen.height * 0.4f, false);
+        EngineHost.Step(1);
+
+        // Full charge straight ahead: the force of one physics step, along -z.
+        Assert.Null(ball.transform.parent);
+        Assert.False(cannon.HasBall);
+        Assert.False(cannon.IsActivated);
+        Assert.False(battle.InStrategyMode);
+        Vector3 velocity = ball.GetComponent<Rigidbody>().velocity;
+        Assert.Equal(-(cannon.forceMultiplier + cannon.forceAdder) * Time.fixedDeltaTime, velocity.z, 2);
+        Assert.Equal(0f, velocity.x, 2);
+
+        // The reload button calls the ball back into the cannon, in slowed strategy mode.
+        EngineHost.Step(60);
+        ui.battleButtonReload.button.onClick.Invoke();
+        EngineHost.Step(60);
+        Assert.Same(cannon.shootPoint, ball.transform.parent);
+        Assert.True(cannon.IsActivated);
+        Assert.True(battle.InStrategyMode);
+        Assert.Equal(battle.strategyModeSlowMotionDegree, Time.timeScale);
+    }
+
+    [Fact]
+    public void EscapePausesTheStageAndASecondPressAfterHalfASecondResumesIt()
+    {
+        EnterBattle();
+        GameObject pauseScreen = ui.GetComponentInChildren<GamePausePanel>().pauseScreen;
+
+        Input.SetKey(KeyCode.Escape, true);
+        EngineHost.Step(2);
+        Assert.True(battle.GamePaused);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(pauseScreen.activeSelf);
+
+        // Pressed again at once: ignored.
+        Input.SetKey(KeyCode.Escape, false);
+        EngineHost.Step(1);
+        Input.SetKey(KeyCode.Escape, true);
+        EngineHost.Step(1);
+        Assert.True(battle.GamePaused);
+
+        Input.SetKey(KeyCode.Escape, false);
+        EngineHost.Step(30);
+        Input.SetKey(KeyCode.Escape, true);
+        EngineHost.Step(2);
+        Assert.False(battle.GamePaused);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(pauseScreen.activeSelf);
+    }
+
+    [Fact]
+    public void AKilledPlayerLosesTheBattleUntilRevivedInPlaceWithTheBallBackInTheCannon()
+    {
+        EnterBattle();
+        PinballGameLogic ball = hero.MyGameObject.GetComponent<HeroLogic>().MyBall;
+        cannon.AutoShoot();
+        EngineHost.Step(60);
+        Assert.False(cannon.HasBall);
+
+        player.Die();
+        EngineHost.Step(2);
+        Assert.Equal(BattleController.State.battleOver, battle.CurrentBattleState);
+        Assert.Equal(BattleController.Result.lose, battle.CurrentBattleResult);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(SingleInstance<InputController>.Instance.canInput);
+
+        // The result page's revive.
+        battle.StartCoroutine(battle.ReviveHeroInSitu());
+        EngineHost.Step(60);
+        Assert.Equal(BattleController.State.inStage, battle.CurrentBattleState);
+        Assert.Equal(BattleController.Result.none, battle.CurrentBattleResult);
+        Assert.Equal(1, battle.numberOfDeathsAndRevives);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(SingleInstance<InputController>.Instance.canInput);
+        Assert.True(hero.MyGameObject.GetComponent<DamagableHeroLogic>().Invulnerable);
+        Assert.Same(cannon.shootPoint, ball.transform.parent);
+        Assert.True(cannon.IsActivated);
+        Assert.False(battle.InStrategyMode);
+    }
+
+    [Fact]
+    public void AnAlertedZombieWalksToTheShipAndItsAttackHurtsTheHero()
+    {
+        alertOnStart = true;
+        EnterBattle();
+        GameObject zombie = Assert.Single(stage.alivedZombies);
+        ZombieAnimCallback animation = zombie.GetComponentInChildren<ZombieAnimCallback>();
+        Assert.Same(battle.ShipStim, zombie.GetComponent<BasicCharacterMeleeAttack>().AttackTarget);
+        int hp = hero.MyHealth.CurrentHP;
+
+        // Out of reach, a swing hits nothing.
+        animation.OnAttackAnimHit();
+        Assert.Equal(hp, hero.MyHealth.CurrentHP);
+
+        // It walks up to its attack range (1) from the ship's front (0.5 deep) and stops there.
+        EngineHost.Step(300);
+        Assert.Equal(-1.5f, zombie.transform.position.z, 1);
+        animation.OnAttackAnimHit();
+        Assert.True(hero.MyHealth.CurrentHP < hp);
+    }
+
+    [Fact]
+    public void AVillagerFreedFromItsCageAndKilledRisesAsAZombieOfTheStage()
+    {
+        EnterBattle();
+        HumanLogic villager = stage.GetComponentInChildren<HumanLogic>();
+        Vector3 spot = villager.transform.position;
+        IHealth health = villager.GetComponent<IHealth>();
+        Assert.False(villager.IsActivated);
+
+        villager.OnCageBroken(null);
+        Assert.Equal(1, health.CurrentHP);
+        CalculatedDamageData hit = new CalculatedDamageData(5, Relation.none, false, stage.alivedZombies[0]);
+        ExecuteEvents.Execute<IOnAppyDamage>(villager.gameObject, null, (x, y) => x.OnApplyDamage(hit, false));
+        Assert.True(health.IsDead);
+        EngineHost.Step(200);
+
+        Assert.True(villager == null);
+        Assert.Equal(2, stage.alivedZombies.Count);
+        GameObject risen = stage.alivedZombies[1];
+        Assert.Equal("Boy", risen.GetComponent<ZombieLogic>().CharacterName);
+        Assert.Equal(spot, risen.transform.position);
+    }
+
+    [Fact]
+    public void TheDoubleLootVideoDoublesTheBattlesCoinsGemsAndPotionsOnlyOnline()
+    {
+        GlobalGameController game = NewPlayer();
+        player.collectedCoins = 15;
+        player.collectedDiamonds = 2;
+        player.tempRewardInBattle["xp_potion_S_1"] = 3;
+        CommunicationController communication = Singleton<CommunicationController>.Instance;
+
+        communication.VideoFinished();
+        Assert.Equal(30, player.collectedCoins);
+        Assert.Equal(4, player.collectedDiamonds);
+        Assert.Equal(6, player.tempRewardInBattle["xp_potion_S_1"]);
+
+        game.offlineMode = true;
+        communication.VideoFinished();
+        Assert.Equal(30, player.collectedCoins);
+    }
+
+    [Fact]
+    public void QuittingALostBattlePutsItsZombiesAwayKeepsTheResultAndRestoresTime()
+    {
+        EnterBattle();
+        GameObject zombie = stage.alivedZombies[0];
+        player.Die();
+        EngineHost.Step(2);
+        int quits = 0;
+        Action onQuit = () => quits++;
+        BattleController.OnBattleQuit += onQuit;
+        try
+        {
+            // The result page's quit.
+            battle.StartCoroutine(battle.QuitBattleCoroutine());
+            EngineHost.Step(12);
+        }
+        finally
+        {
+            BattleController.OnBattleQuit -= onQuit;
+        }
+
+        Assert.Equal(1, quits);
+        Assert.False(zombie.activeSelf);
+        Assert.Equal(BattleController.Result.lose, player.currentSave.basicData.lastBattleResult);
+        Assert.Equal(1f, Time.timeScale);
+    }
+}

@@ -1,0 +1,438 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>
+/// Ultimate skills, ball modifiers, talents, pickups, fever and the day moments in a battle, each
+/// object made of the components its prefab carries and skills built by the pools from the data
+/// files.
+/// </summary>
+public class BattleSystemsTests : IDisposable
+{
+    readonly BattleController controller;
+    readonly LevelLogic stage;
+    readonly Player player;
+
+    public BattleSystemsTests()
+    {
+        EngineHost.Reset();
+        Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+        // The settings set the layer masks (enemyLayer, ...) the battle code tests against.
+        GlobalSettings settings = new GlobalSettings();
+        controller = new GameObject("BattleController").AddComponent<BattleController>();
+        controller.gameObjectPool = controller.gameObject.AddComponent<GameObjectPool>();
+        controller.comboManager = controller.gameObject.AddComponent<ComboManager>();
+        controller.feverManager = controller.gameObject.AddComponent<HeroFeverManager>();
+        stage = new GameObject("Stage").AddComponent<LevelLogic>();
+        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, new List<LevelLogic> { stage });
+        // The zombie modifiers of a level without extra zombie strength (all x1).
+        foreach (string mod in new[] { "globalZombieHpMod", "globalZombieAttackMod", "globalZombieElemAttackMod", "globalZombieMovespeedMod" })
+            typeof(BattleController).GetField(mod, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, new AttributeModifier(1f, AttributeModifierAlgorithmType.LinearMultiplication));
+
+        // The boot (saves, server) is left out: the player and the configuration files are set here.
+        GlobalGameController game = Singleton<GlobalGameController>.Instance;
+        game.enabled = false;
+        player = game.gameObject.AddComponent<Player>();
+        typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        typeof(GlobalGameController).GetProperty("CurrentGlobalSetting").SetValue(game, settings);
+        LoadConfiguration("skill", SkillDatabase.path);
+        LoadConfiguration("talent", TalentDatabase.path);
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+    }
+
+    static void LoadConfiguration(string key, string path)
+    {
+        Singleton<GlobalGameController>.Instance.m_Configuration.files[key] = JsonIO.ImportJsonFromFile(Application.dataPath + path.Substring("Assets".Length));
+    }
+
+    static Hero MakeHero()
+    {
+        Hero hero = new Hero("Knight");
+        hero.LoadData(new HeroData { id = 10003, name = "Knight", Element = ElementType.Water, BaseHighLvlHealth = 100, BaseHighLvlAttack = 50, BaseHighLvlMagic = 20 });
+        return hero;
+    }
+
+    /// <summary>
+    /// A zombie as the pool spawns it: the prefab's components woken together, then its data
+    /// handed over and the zombie activated on the stage.
+    /// </summary>
+    GameObject SpawnZombie()
+    {
+        return SpawnZombie(out Zombie zombie);
+    }
+
+    GameObject SpawnZombie(out Zombie zombie)
+    {
+        GameObject go = new GameObject("Farmer");
+        go.SetActive(false);
+        go.layer = LayerMask.NameToLayer("Enemy");
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<CapsuleCollider>();
+        go.AddComponent<EffectableObject>().immunedElementType = new List<ElementType>();
+        go.AddComponent<ElementOwner>();
+        go.AddComponent<BasicCharacterMove>();
+        go.AddComponent<NormalBounceLogic>();
+        ZombieLogic logic = go.AddComponent<ZombieLogic>();
+        logic.fx_elite_eyes = new GameObject[0];
+        logic.tier_2_objects = new GameObject[0];
+        logic.tier_3_objects = new GameObject[0];
+        DamagableZombieLogic damagable = go.AddComponent<DamagableZombieLogic>();
+        damagable.canBeDamagedByBall = true;
+        damagable.enrageThreshold = new float[0];
+        damagable.doShowDamage = false;
+        go.SetActive(true);
+
+        Zombie data = zombie = new Zombie("Farmer");
+        zombie.LoadData(new ZombieData { name = "Farmer", Element = ElementType.Nature, Health = 100000, Attack = 10, Defense = 5, MovementSpeed = 2, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 });
+        ExecuteEvents.Execute<IAttributeContainerReference<Character>>(go, null, (x, y) => x.SetClassInstance(data));
+        ExecuteEvents.Execute<IActive>(go, null, (x, y) => x.SetActive(true));
+        stage.AddZombie(go);
+        return go;
+    }
+
+    /// <summary>
+    /// A ball in the air (as shot from the cannon) carrying the hero's bead, as HeroLogic.InitBallModifier attaches it.
+    /// </summary>
+    static PinballGameLogic BallWithChillBead(Hero hero)
+    {
+        GameObject prefab = Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + "BallModifier_Chill");
+        if (prefab.GetComponent<BallModifier_Chill>() == null)
+        {
+            prefab.AddComponent<SphereCollider>().enabled = false;
+            BallModifier_Chill chill = prefab.AddComponent<BallModifier_Chill>();
+            chill.hitLayer = GlobalSettings.enemyLayer;
+            chill.fx_frozen_Instance = new GameObject("fx_frozen");
+            chill.fx_frozen_Instance.transform.SetParent(prefab.transform);
+        }
+
+        GameObject go = new GameObject("ball");
+        go.layer = LayerMask.NameToLayer("Pinball");
+        go.tag = GlobalSettings.tag_player;
+        go.transform.position = new Vector3(0f, 1f, 1f);
+        go.AddComponent<Rigidbody>().useGravity = false;
+        go.AddComponent<SphereCollider>().radius = 0.5f;
+        go.AddComponent<PinballPhysicalLogic>();
+        PinballGameLogic ball = go.AddComponent<PinballGameLogic>();
+        ball.damageParam = new DamageCalculator.Param(1f, 1f, 1f, 1f);
+        BallModifier bead = (BallModifier)Singleton<SkillPool>.Instance.GetSkillLogicInstance("BallModifier_Chill", go.transform, 1);
+        bead.SetOwner(hero);
+        ball.m_Modifier = bead;
+        return ball;
+    }
+
+    [Fact]
+    public void DanceUltimateMakesEveryZombieDanceUntilItsDurationEnds()
+    {
+        Singleton<SkillPool>.Instance.Init();
+        UltimateSkill_Dance prefabSkill = Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + "UltimateSkill_Dance").AddComponent<UltimateSkill_Dance>();
+        prefabSkill.duration = 1;
+        Hero hero = MakeHero();
+        UltimateSkill skill = (UltimateSkill)Singleton<SkillPool>.Instance.GetSkillLogicInstance("UltimateSkill_Dance", new GameObject("hero").transform, 2);
+        UltimateSkill finished = null;
+        Action<UltimateSkill> onFinished = s => finished = s;
+        UltimateSkill.OnSkillFinished += onFinished;
+        try
+        {
+            GameObject zombie = SpawnZombie();
+            skill.CastSkillBegan(null, Vector3.zero);
+            GameObject late = SpawnZombie();
+
+            // Duration 1 grows by 2 a level: 3 s at level 2.
+            Assert.True(zombie.GetComponent<IEffectable>().ContainsEffect(BattleEffectName.dance));
+            Assert.True(late.GetComponent<IEffectable>().ContainsEffect(BattleEffectName.dance));
+            EngineHost.Step(170);
+            Assert.Null(finished);
+            EngineHost.Step(20);
+            Assert.Same(skill, finished);
+            Assert.False(skill.IsActivated);
+            Assert.Contains("UltimateSkill_Dance", player.currentSave.basicData.learnedSkills);
+        }
+        finally
+        {
+            UltimateSkill.OnSkillFinished -= onFinished;
+        }
+    }
+
+    [Fact]
+    public void ChillBeadChillsTheZombieTheBallHitsAndStacksOnTheNextHit()
+    {
+        Singleton<SkillPool>.Instance.Init();
+        Hero hero = MakeHero();
+        player.heroSequence.AddHero(hero);
+        GameObject zombie = SpawnZombie(out Zombie data);
+        // The cannon the ball came from sets how long a zombie hit in the air falls (its own
+        // working is not part of this test).
+        GameObject cannon = new GameObject("cannon");
+        cannon.SetActive(false);
+        typeof(BattleController).GetField("cannon", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, cannon.AddComponent<CannonLogic>());
+        PinballGameLogic ball = BallWithChillBead(hero);
+        EngineHost.Step(1);
+
+        Collision hit = new Collision(zombie.GetComponent<Collider>(), new ContactPoint(new Vector3(0f, 0f, 0.5f), Vector3.forward));
+        ball.gameObject.SendMessage("OnCollisionEnter", hit);
+        IEffectable effectable = zombie.GetComponent<IEffectable>();
+        BattleEffect chill = effectable.GetEffect(BattleEffectName.chill);
+        Assert.NotNull(chill);
+        Assert.Equal(1, chill.StackLevel);
+        // Level 1: a 6 s chill slowing move speed 2 to half.
+        Assert.Equal(1f, data.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
+
+        EngineHost.Step(20);
+        ball.gameObject.SendMessage("OnCollisionEnter", hit);
+        Assert.Equal(2, effectable.GetEffect(BattleEffectName.chill).StackLevel);
+    }
+
+    [Fact]
+    public void FeverTurnsTheBeadedBallIntoAFeverBallUntilTheFeverEnds()
+    {
+        Singleton<SkillPool>.Instance.Init();
+        Hero hero = MakeHero();
+        Resources.Load<GameObject>("Prefabs/Items/FeverModBallTrigger").AddComponent<BallModifierFeverModeTrigger>();
+        PinballGameLogic ball = BallWithChillBead(hero);
+        PinballPhysicalLogic physics = ball.GetComponent<PinballPhysicalLogic>();
+        float maxSpeed = physics.MaxSpeedAttribute.CurrentValue;
+
+        controller.feverManager.EnterFever(1f);
+        Assert.Equal(LayerMask.NameToLayer("IgnoreZombiePinball"), ball.gameObject.layer);
+        Assert.Equal(maxSpeed * 1.3f, physics.MaxSpeedAttribute.CurrentValue, 3);
+        Assert.True(ball.GetComponentInChildren<BallModifierFeverModeTrigger>().gameObject.activeSelf);
+
+        EngineHost.Step(70);
+        Assert.False(controller.feverManager.InFever);
+        Assert.Equal(LayerMask.NameToLayer("Pinball"), ball.gameObject.layer);
+        Assert.Equal(maxSpeed, physics.MaxSpeedAttribute.CurrentValue, 3);
+        Assert.Null(ball.GetComponentInChildren<BallModifierFeverModeTrigger>());
+    }
+
+    [Fact]
+    public void TalentBuiltFromItsDataNeedsItsTierAndSwitchesItsKeywordWhileActive()
+    {
+        Singleton<TalentPool>.Instance.Init();
+        Talent talent = Singleton<TalentPool>.Instance.GetTalent("augmentedshock");
+        Hero hero = MakeHero();
+        hero.InitFromMetaData(new HeroMetaData { id = 10003, tier = 1 });
+
+        TalentPassive passive = Assert.IsType<TalentPassive_AugmentedShockEffect>(talent);
+        Assert.False(talent.CheckPrerequisite(hero));
+        hero.SetTier(2);
+        Assert.True(talent.CheckPrerequisite(hero));
+        passive.Start(hero);
+        Assert.True(Singleton<KeywordPool>.Instance.IsKeywordTrue("effect_shock_appendDamage"));
+        passive.Clear();
+        Assert.False(Singleton<KeywordPool>.Instance.IsKeywordTrue("effect_shock_appendDamage"));
+    }
+
+    [Fact]
+    public void EnergyBeanDroppedIsPotentialEnergyAndPickedUpBecomesEnergy()
+    {
+        GameObject bean = new GameObject("energy bean");
+        bean.SetActive(false);
+        CollectiveEnergy energy = bean.AddComponent<CollectiveEnergy>();
+        energy.disappearAfterAnimation = true;
+        energy.fixAmount = true;
+        bean.SetActive(true);
+
+        energy.OnDrop(10);
+        Assert.Equal(10, player.PotentialEnergy);
+        energy.OnPickup();
+
+        Assert.Equal(10, player.CurrentEnergy);
+        Assert.Equal(0, player.PotentialEnergy);
+        Assert.False(bean.activeSelf);
+        Assert.True(player.CanAfford(10));
+        Assert.False(player.LoseEnergy(11));
+        Assert.True(player.LoseEnergy(10));
+    }
+
+    [Fact]
+    public void BallLightShinesOnlyAtDuskAndNight()
+    {
+        GameObject ball = new GameObject("ball");
+        GameObject lightObject = new GameObject("light");
+        lightObject.SetActive(false);
+        lightObject.transform.SetParent(ball.transform);
+        Light light = lightObject.AddComponent<Light>();
+        lightObject.AddComponent<DayMomentLightAdapter>();
+        lightObject.SetActive(true);
+
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.night, true);
+        Assert.True(light.enabled);
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.noon, false);
+        Assert.False(light.enabled);
+        ball.SetActive(false);
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.dusk, false);
+        Assert.False(light.enabled);
+    }
+
+    [Fact]
+    public void CrateHitByABallDropsCoinsChargedToTheLevelBudget()
+    {
+        controller.dropRateMultiplier = controller.dropAmountMultiplier = 1f;
+        controller.maxDroppableAmount_gold = 10;
+        GameObject coin = new GameObject("coin");
+        coin.AddComponent<CollectiveItem>();
+        GameObject crate = new GameObject("crate");
+        crate.AddComponent<BoxCollider>();
+        DropItemLogic drop = crate.AddComponent<DropItemLogic>();
+        drop.dropItemOnHitList = new List<DropItemInfo> { new DropItemInfo(DropItemGenre.coin, 1f, 10) { prefab = coin } };
+        GameObject ball = new GameObject("ball");
+        ball.tag = GlobalSettings.tag_player;
+        Collider ballCollider = ball.AddComponent<SphereCollider>();
+
+        EngineHost.Step(5);
+        ExecuteEvents.Execute<IBallHit>(crate, null, (x, y) => x.OnBallHit(ballCollider, crate.transform.position));
+        CollectiveItem dropped = Assert.Single(UnityEngine.Object.FindObjectsOfType<CollectiveItem>(), c => c.gameObject != coin);
+        Assert.Equal(10, dropped.amount);
+        Assert.Equal(0, controller.maxDroppableAmount_gold);
+
+        // A second hit within two frames of the first drops nothing.
+        ExecuteEvents.Execute<IBallHit>(crate, null, (x, y) => x.OnBallHit(ballCollider, crate.transform.position));
+        Assert.Equal(0, controller.maxDroppableAmount_gold);
+    }
+
+    [Fact]
+    public void SatellitePowerUpTakenByTheBallCirclesItWithOneDronePerTier()
+    {
+        LoadConfiguration("powerup", PowerupDatabase.path);
+        Singleton<PowerupPool>.Instance.Init();
+        Singleton<SkillPool>.Instance.Init();
+        GameObject dronePrefab = new GameObject("drone");
+        dronePrefab.AddComponent<DroneAttack>().tierFxs = new GameObject[0];
+        GameObject satellitePrefab = new GameObject("satellite");
+        satellitePrefab.SetActive(false);
+        satellitePrefab.AddComponent<AutoRotate>();
+        PowerUpSatellite prefab = satellitePrefab.AddComponent<PowerUpSatellite>();
+        prefab.genre = PowerUp.Genre.satellite;
+        prefab.dronePrefab = dronePrefab;
+        controller.powerupManager = controller.gameObject.AddComponent<HeroPowerUpManager>();
+        controller.powerupManager.powerupPrefabs.Add(prefab);
+        PinballGameLogic ball = BallWithChillBead(MakeHero());
+        ball.transform.position = new Vector3(3f, 0f, 4f);
+
+        // As HeroLogic.FindPowerupFromManager hands the hero's power-up to its ball.
+        PowerUpSatellite satellite = (PowerUpSatellite)controller.powerupManager.GetPowerupInstance(PowerUp.Genre.satellite);
+        satellite.gameObject.SetActive(true);
+        satellite.OnEnter(ball);
+        satellite.SetTier(2);
+        EngineHost.Step(1);
+
+        Assert.Equal(2, satellite.DroneNum);
+        // Tier 2 turns at 120 degrees a second, the drones 1.5 from the ball.
+        Assert.Equal(120f, satellite.GetComponent<AutoRotate>().rotateSpeed);
+        Assert.Equal(ball.transform.position, satellite.transform.position);
+        Assert.Equal(1.5f, Vector3.Distance(satellite.Drones[1].transform.position, ball.transform.position), 3);
+        satellite.OnExit(ball);
+        Assert.Equal(0, satellite.DroneNum);
+    }
+
+    [Fact]
+    public void SurvivalStageRunsAPhaseAtTheCurveDifficultyAndMovesOnWhenItsTimeRunsOut()
+    {
+        BattleUILogic ui = new GameObject("BattleUI").AddComponent<BattleUILogic>();
+        ui.timeCounter.text = new GameObject("time").AddComponent<UnityEngine.UI.Text>();
+        ui.banner.phaseBanner = new GameObject("phase banner");
+        ui.banner.phaseText = new GameObject("phase").AddComponent<UnityEngine.UI.Text>();
+        ui.banner.bossBanner = new GameObject("boss banner");
+        PinballUtility utility = new GameObject("PinballUtility").AddComponent<PinballUtility>();
+        utility.movieMaskPrefab = new GameObject("movie mask").AddComponent<MovieMaskGroup>().gameObject;
+        utility.canvas = new GameObject("canvas").AddComponent<Canvas>();
+        GameObject go = new GameObject("survival stage");
+        go.SetActive(false);
+        new GameObject("area").AddComponent<StageArea>().transform.SetParent(go.transform);
+        new GameObject("zombie spawners").AddComponent<SurvivalModeZombieSpawnerManager>().transform.SetParent(go.transform);
+        new GameObject("prop spawner").AddComponent<SurvivalModePropSpawner>().transform.SetParent(go.transform);
+        SurvivalModeStageController survival = go.AddComponent<SurvivalModeStageController>();
+        survival.specialModeList = new List<SurvivalModeSpecialModeController>();
+        survival.spawnSpecialModeAttribute = new SurvivalModeSpawnerAttribute();
+        survival.spawnChestAttribute = new SurvivalModeSpawnerAttribute();
+        survival.rainyAttribute = new SurvivalModeSpawnerAttribute { minPhase = 99 };
+        survival.specifiedRewardAtPhaseList = new List<SpecifiedRewardAtPhase>();
+        survival.specifiedDaymomentAtPhaseList = new List<SpecifiedDaymomentAtPhase> { new SpecifiedDaymomentAtPhase { phase = 1, moment = DayMoment.dusk } };
+        // Relative difficulty rising straight from 1 at the start of a period to 3 at its end.
+        survival.difficultyCurve = new AnimationCurve(new Keyframe(1f, 1f) { inTangent = 0.25f, outTangent = 0.25f }, new Keyframe(9f, 3f) { inTangent = 0.25f, outTangent = 0.25f });
+        go.SetActive(true);
+        controller.Stages[0] = survival;
+
+        survival.EnterPhase(1);
+        EngineHost.Step(125);
+        Assert.Equal(1, survival.CurrentPhase);
+        Assert.Equal(20, survival.LevelDifficulty);
+        Assert.Equal(DayMoment.dusk, Singleton<GlobalDayTimeController>.Instance.currentDayMoment);
+        Assert.Equal(BattleController.State.inStage, controller.CurrentBattleState);
+        // 60 s at the base difficulty; the first phase of a mini period has 0.7 of it.
+        Assert.Equal(42f, ui.timeCounter.time, 0);
+
+        EngineHost.Step(42 * 60);
+        Assert.Equal(2, survival.CurrentPhase);
+        Assert.True(ui.banner.phaseBanner.activeSelf);
+        Assert.Equal("2", ui.banner.phaseText.text);
+        // Phase 2 of 9 reads the curve at 2: 1.25 x 20.
+        Assert.Equal(25, survival.LevelDifficulty);
+    }
+
+    [Fact]
+    public void BattleTimeChallengeBuiltFromItsDataFailsOnceTheBattleRunsOverItsLimit()
+    {
+        // The battle starts now, as BattleController.StartBattle marks it.
+        typeof(BattleController).GetField("startBattleTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, (int)Time.time);
+        LevelChallengeData data = new LevelChallengeData(LevelChallenge.Type.battleTime) { param1 = "2" };
+        LevelChallenge quick = LevelChallenge.GetChallengeInstance(data);
+        LevelChallenge slow = LevelChallenge.GetChallengeInstance(data);
+        Assert.IsType<LevelChallengeBattleTime>(quick);
+        quick.StartTracking();
+        slow.StartTracking();
+
+        EngineHost.Step(150);
+        quick.StopTracking();
+        Assert.Equal(LevelChallenge.State.success, quick.state);
+        Assert.Equal(LevelChallenge.State.running, slow.state);
+        EngineHost.Step(40);
+        Assert.Equal(LevelChallenge.State.failed, slow.state);
+    }
+
+    [Fact]
+    public void FeverStageBringsUpDancingZombiesWhileTheFeverLastsAndKillsThemAtItsEnd()
+    {
+        // The zombie prefab, and the pool's entry for it from the zombie database.
+        GameObject prefab = Resources.Load<GameObject>("Prefabs/Zombies/Farmer");
+        prefab.layer = LayerMask.NameToLayer("Enemy");
+        prefab.AddComponent<Rigidbody>();
+        prefab.AddComponent<CapsuleCollider>();
+        prefab.AddComponent<EffectableObject>().immunedElementType = new List<ElementType>();
+        prefab.AddComponent<ElementOwner>();
+        prefab.AddComponent<BasicCharacterMove>();
+        ZombieLogic logic = prefab.AddComponent<ZombieLogic>();
+        logic.fx_elite_eyes = logic.tier_2_objects = logic.tier_3_objects = new GameObject[0];
+        prefab.AddComponent<DamagableZombieLogic>().doShowDamage = false;
+        Zombie farmer = new Zombie("Farmer");
+        farmer.LoadData(new ZombieData { name = "Farmer", prefab = "Prefabs/Zombies/Farmer", tiers = new List<ZombieData.ZombieCardStructure>(), Health = 100, Attack = 10, MovementSpeed = 2, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 });
+        Singleton<ZombiePool>.Instance.zombies.Add(farmer);
+        GameObject ship = new GameObject("ship");
+        ship.SetActive(false);
+        ship.AddComponent<ShipLogic>().shipStimPoint = new GameObject("stim point");
+        typeof(BattleController).GetField("ship", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, ship.GetComponent<ShipLogic>());
+        FeverModeStageController fever = new GameObject("fever stage").AddComponent<FeverModeStageController>();
+        fever.spawnZombieQuantity = 3;
+        // The kills are counted in the player's statistics.
+        Singleton<Statistics>.Instance.Init();
+
+        controller.feverManager.EnterFever(2f);
+        EngineHost.Step(5);
+        ZombieLogic[] dancers = stage.GetComponentsInChildren<ZombieLogic>();
+        Assert.Equal(3, dancers.Length);
+        Assert.All(dancers, z => Assert.True(z.GetComponent<IEffectable>().ContainsEffect(BattleEffectName.dance)));
+        // The next batch comes spawnZombieInterval (3 s) later: the fever ends first.
+        EngineHost.Step(120);
+        Assert.False(controller.feverManager.InFever);
+        Assert.Equal(3, stage.GetComponentsInChildren<ZombieLogic>(true).Length);
+        Assert.All(dancers, z => Assert.True(z.GetComponent<IHealth>().IsDead));
+    }
+}

@@ -1,0 +1,474 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using PlayFab;
+using PlayFab.ClientModels;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class MetaScreenTests : IDisposable
+{
+    public MetaScreenTests()
+    {
+        EngineHost.Reset();
+        Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+        GlobalGameController.currentScene = string.Empty;
+        EmptyServer();
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        EmptyServer();
+    }
+
+    /// <summary>The server as a run starts with it.</summary>
+    static void EmptyServer()
+    {
+        PlayFabLocalServer.TitleData.Clear();
+        PlayFabLocalServer.Catalog = new List<CatalogItem>();
+        PlayFabLocalServer.Stores.Clear();
+        PlayFabLocalServer.UserData.Clear();
+        PlayFabLocalServer.Inventory.Clear();
+        PlayFabLocalServer.VirtualCurrency.Clear();
+        PlayFabLocalServer.Statistics.Clear();
+    }
+
+    /// <summary>Boots online as the example does (the server seeded first) and steps until the map.</summary>
+    static Player Boot()
+    {
+        GlobalGameController controller = new GameObject("GlobalGameController").AddComponent<GlobalGameController>();
+        for (int i = 0; i < 600 && !(GlobalGameController.initialized && GlobalGameController.currentScene == "MapCore"); i++)
+        {
+            EngineHost.Step();
+        }
+        return controller.CurrentPlayer;
+    }
+
+    /// <summary>
+    /// Makes a component as its prefab would: each of its inspector fields holding an object or a component gets a
+    /// child of its own; its lists are empty.
+    /// </summary>
+    static T Make<T>() where T : Component
+    {
+        GameObject go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        T component = go.AddComponent<T>();
+        foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            if (field.GetValue(component) != null)
+            {
+                continue;
+            }
+            Type type = field.FieldType;
+            GameObject child = new GameObject(field.Name);
+            child.transform.SetParent(go.transform);
+            if (type == typeof(GameObject))
+            {
+                field.SetValue(component, child);
+            }
+            else if (type == typeof(Transform))
+            {
+                field.SetValue(component, child.transform);
+            }
+            else if (type.IsArray)
+            {
+                field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
+            }
+            else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            {
+                field.SetValue(component, child.AddComponent(type));
+            }
+        }
+        go.SetActive(true);
+        return component;
+    }
+
+    static void Overlay()
+    {
+        new GameObject("colors").AddComponent<UI_Global_PriceColorImage>().elementColors = new Color[7];
+        new GameObject("panels").AddComponent<UI_PanelController>();
+        new GameObject("audio").AddComponent<AudioDictionary>();
+    }
+
+    static UILog Log()
+    {
+        UILog log = Make<UILog>();
+        new GameObject("label").AddComponent<TextMeshProUGUI>().transform.SetParent(log.confirm_button.transform);
+        Singleton<UIGlobalCanvas>.Instance.uiLog = log;
+        return log;
+    }
+
+    /// <summary>The map scene's canvas with its ark panel and laboratory, and the model viewer.</summary>
+    static MapCanvas Map()
+    {
+        MapManager manager = new GameObject("map manager").AddComponent<MapManager>();
+        manager.modelHandler = new GameObject("models").AddComponent<ModelHandler>();
+        manager.currentMap = new GameObject("world").AddComponent<Map>();
+        MapCanvas map = new GameObject("map").AddComponent<MapCanvas>();
+        map.UIArkPanel = new GameObject("ark").AddComponent<UI_ArkPanel>();
+        map.UIArkPanel.eventDot = Make<UI_NoticeDot>();
+        map.UIArkPanel.laboratoryDot = Make<UI_NoticeDot>();
+        map.LaboratoryPanel = Make<UI_LaboratoryPanel>();
+        map.TopPanel = new GameObject("top panel");
+        map.TooltipController = Make<UI_TooltipController>();
+        return map;
+    }
+
+    [Fact]
+    public void LeaderboardRowStaysDisabledUntilTheProfileRequestIsAnswered()
+    {
+        Boot();
+        UI_LeaderboardItem row = new GameObject("row").AddComponent<UI_LeaderboardItem>();
+        Button button = row.gameObject.AddComponent<Button>();
+        row.pID = "FRIEND";
+
+        row.onPressed();
+        Assert.False(button.interactable);
+        EngineHost.Step(2);
+
+        Assert.True(button.interactable);
+    }
+
+    [Fact]
+    public void LimitedShopRefreshPaysGemsOnTheServerAndUsesOneRefresh()
+    {
+        PlayFabLocalServer.VirtualCurrency["GM"] = 50;
+        Player player = Boot();
+        Overlay();
+        PlayerSave.BasicData basic = player.currentSave.basicData;
+        basic.refreshLimitedStoreTimesLeft = GlobalSettings.MAX_REFRESH_LIMITED_TIMES;
+        player.currentSave.itemsData.hasPurchasedItems.Add("sword");
+        UI_Shop_RefreshLimited refresh = Make<UI_Shop_RefreshLimited>();
+        refresh.limitedShopReference = new GameObject("limited shop").AddComponent<PlayFabShop>();
+        refresh.updatePriceColor();
+
+        refresh.OnPressed();
+        EngineHost.Step(3);
+
+        Assert.Equal(47, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.Equal(47, player.bank[ItemType.gems]);
+        Assert.Equal(GlobalSettings.MAX_REFRESH_LIMITED_TIMES - 1, basic.refreshLimitedStoreTimesLeft);
+        Assert.Empty(player.currentSave.itemsData.hasPurchasedItems);
+        Assert.False(refresh.refresh_Button.interactable);
+    }
+
+    [Fact]
+    public void LoginRewardsListTheBestScoresTierAndTodaysTileIsClaimedOnce()
+    {
+        LoginRewardBundle bundle = new LoginRewardBundle { list = new[] { new LoginRewardBundle.Tier(), new LoginRewardBundle.Tier { threshold = 500 } } };
+        bundle.list[0].loginRewardList.rewardList.Add(new Reward(ItemType.gems, 1));
+        bundle.list[1].loginRewardList.rewardList.Add(new Reward(ItemType.gold, 100));
+        bundle.list[1].loginRewardList.rewardList.Add(new Reward(ItemType.gems, 5));
+        PlayFabLocalServer.TitleData[PlayFabManager.titleKey_loginRewards] = JsonUtility.ToJson(bundle);
+        Player player = Boot();
+        Overlay();
+        PlayerSave.BasicData basic = player.currentSave.basicData;
+        basic.showLoginRewardPanel = true;
+        basic.loginDays = 1;
+        player.currentSave.mapData.farthestLevelPointId = 3;
+        Singleton<Statistics>.Instance.setValue(Statistics.trackedStatistic.S_Highest_Survival_Score, 800);
+        UI_LoginRewardPanel panel = Make<UI_LoginRewardPanel>();
+        new GameObject("overlay").AddComponent<UI_CanvasOverlay>().LoginRewardPanel = panel;
+        UI_LoginReward tile = Make<UI_LoginReward>();
+        tile.myTooltipHandler = tile.gameObject.AddComponent<UI_TooltipHandler>();
+        panel.itemPrefab = tile.gameObject;
+        int gold = player.bank[ItemType.gold];
+
+        panel.showPanel();
+        EngineHost.Step(2);
+
+        UI_LoginReward[] tiles = panel.contentPanel.GetComponentsInChildren<UI_LoginReward>();
+        Assert.Equal(2, tiles.Length);
+        Assert.True(tiles[0].claimButton.interactable);
+        Assert.False(tiles[1].claimButton.interactable);
+        tiles[0].claim();
+        EngineHost.Step(180);
+        Assert.Equal(gold + 100, player.bank[ItemType.gold]);
+        Assert.Equal(2, basic.loginDays);
+        Assert.False(basic.showLoginRewardPanel);
+        Assert.Contains("\"loginDays\":2", PlayFabLocalServer.UserData["basic"].Value);
+    }
+
+    [Fact]
+    public void EventTierClaimedIsTakenBackWhenTheServerRefusesIt()
+    {
+        Boot();
+        Map();
+        Activity_PlayerAction action = new Activity_PlayerAction { activityID = "kills", currentAmount = 30 };
+        action.myRewards.Add(new tieredActivityReward { neededAmount = 10 });
+        action.myRewards.Add(new tieredActivityReward { neededAmount = 20, myRewards = { new Reward(ItemType.gems, 5) } });
+        EventActivity ea = new EventActivity { eventID = "week" };
+        ea.activities.Add(action);
+        Singleton<ActivityPool>.Instance.activities = new List<EventActivity> { ea };
+        UI_EventPanel_TieredRewardPanel tier = Make<UI_EventPanel_TieredRewardPanel>();
+        tier.init(1, action.myRewards[1], action);
+
+        tier.claim();
+        Assert.Equal(new[] { 1 }, action.ClaimedRewards);
+        Assert.False(tier.claimButton.interactable);
+        EngineHost.Step(2);
+
+        Assert.Empty(action.ClaimedRewards);
+        Assert.True(tier.claimButton.interactable);
+    }
+
+    [Fact]
+    public void PropResearchPaysGoldOnTheServerRaisesTheCardAndUploadsIt()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 2000;
+        Player player = Boot();
+        Overlay();
+        Map();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        overlay.PropCardPanel = Make<UI_PropCardPanel>();
+        researchMetaData crate = player.currentSave.upData.researchSaveData.Find(r => r.rType == researchType.prop_crate);
+        crate.rAmount = 8;
+        UI_PropCardButton card = Make<UI_PropCardButton>();
+        card.transform.SetParent(new GameObject("prop cards").transform);
+        card.isPropButton = true;
+        card.init(Singleton<ResearchPool>.Instance.getData(researchType.prop_crate));
+
+        card.onPressed();
+        Assert.Equal("1000", overlay.PropCardPanel.researchCostText.text);
+        overlay.PropCardPanel.research();
+        EngineHost.Step(180);
+
+        Assert.Equal(1000, PlayFabLocalServer.VirtualCurrency["GC"]);
+        Assert.Equal(1000, player.bank[ItemType.gold]);
+        Assert.Equal(1, crate.cardLevel);
+        Assert.Equal(10, crate.rAmount);
+        Assert.Contains("\"cardLevel\":1", PlayFabLocalServer.UserData["upgrades"].Value);
+    }
+
+    [Fact]
+    public void ZombieCardWithEnoughKillsIsResearchedFreeWithoutAServerCall()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 0;
+        Player player = Boot();
+        Overlay();
+        MapCanvas map = Map();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        overlay.ZombieCardPanel = Make<UI_ZombieCardPanel>();
+        overlay.ZombieCardPanel.ZombieCardButtonParent = map.LaboratoryPanel.zombieCardPanel;
+        ZombieCardMetaData boy = new ZombieCardMetaData("Boy", 1, false) { zombieKills = 12 };
+        player.currentSave.zombieData.knownZombies.Add(boy);
+        UI_ZombieCardButton card = Make<UI_ZombieCardButton>();
+        card.transform.SetParent(overlay.ZombieCardPanel.ZombieCardButtonParent);
+        card.init(Singleton<ZombiePool>.Instance.GetZombie("Boy").BaseData, 1);
+
+        card.onPressed();
+        Assert.True(overlay.ZombieCardPanel.researchButtonEnabled.activeSelf);
+        overlay.ZombieCardPanel.research();
+        EngineHost.Step(180);
+
+        Assert.Equal(1, boy.cardLevel);
+        Assert.Equal(12, boy.zombieKills);
+        Assert.Equal("1", card.levelText.text);
+        Assert.Equal(0, PlayFabLocalServer.VirtualCurrency["GC"]);
+        Assert.True(PlayFabLocalServer.UserData.ContainsKey("zombie"));
+    }
+
+    [Fact]
+    public void EnergyRefillRefusedByTheServerLeavesVitalityAndGemsAndReopensTheButton()
+    {
+        PlayFabLocalServer.VirtualCurrency["VT"] = 0;
+        PlayFabLocalServer.VirtualCurrency["GM"] = 100;
+        Player player = Boot();
+        Overlay();
+        player.currentSave.tutorialData.hasChooseVT = true;
+        UI_EnergyPanel panel = Make<UI_EnergyPanel>();
+        panel.showPanel();
+        EngineHost.Step();
+        Assert.True(panel.activeRefillButton.activeSelf);
+
+        panel.OnRefillPressed();
+        Assert.False(panel.activeRefillButton.activeSelf);
+        EngineHost.Step(3);
+
+        Assert.True(panel.activeRefillButton.activeSelf);
+        Assert.Equal(0, player.bank[ItemType.vitality]);
+        Assert.Equal(100, player.bank[ItemType.gems]);
+        Assert.Equal(0, player.currentSave.basicData.energyPurchasesAttemptedToday);
+    }
+
+    [Fact]
+    public void ResetDataEmptiesTheSaveAndTheServerInventoryThenReportsIt()
+    {
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "POTION", RemainingUses = 3 });
+        Player player = Boot();
+        Overlay();
+        player.currentSave.basicData.deathCount = 7;
+        Singleton<PlayFabManager>.Instance.uploadCurrentUserTitleData();
+        EngineHost.Step(180);
+        Assert.Contains("\"deathCount\":7", PlayFabLocalServer.UserData["basic"].Value);
+
+        player.StartCoroutine(player.ResetData());
+        EngineHost.Step(30);
+
+        Assert.Equal(0, player.currentSave.basicData.deathCount);
+        Assert.Contains("\"deathCount\":0", PlayFabLocalServer.UserData["basic"].Value);
+        Assert.Empty(PlayFabLocalServer.Inventory);
+        Assert.Equal(GlobalSettings.MAX_REFRESH_LIMITED_TIMES, player.currentSave.basicData.refreshLimitedStoreTimesLeft);
+    }
+
+    [Fact]
+    public void SkillUpgradeNeedsTheDustAndKeepsTheLevelWhenTheServerRefuses()
+    {
+        Player player = Boot();
+        Overlay();
+        new GameObject("overlay").AddComponent<UI_CanvasOverlay>().SkillPanel = Make<UI_SkillPanel>();
+        UI_SkillCardPanel card = Make<UI_SkillCardPanel>();
+        card.equippablePrefab.AddComponent<Image>();
+        card.equippablePrefab.AddComponent<UIToggleImageGreyScale>();
+        new GameObject("notice").AddComponent<TextMeshProUGUI>().transform.SetParent(card.equippablePrefab.transform);
+        UI_SkillDescriptionPanel panel = Make<UI_SkillDescriptionPanel>();
+        panel.upgradeButton.gameObject.AddComponent<UIToggleImageGreyScale>();
+        panel.upgradeButtonText.gameObject.AddComponent<UIToggleImageGreyScale>();
+        panel.skillDescriptionItemPrefab = Make<UI_SkillDescriptionItem>().gameObject;
+        SkillMetaData skill = Singleton<SkillPool>.Instance.GetSkill("BallModifier_Chill");
+        skill.Level = 1;
+        int price = Singleton<PlayFabManager>.Instance.GetSkillValueOfNextLevel(skill);
+        player.setBank(ItemType.skillDust, price - 1);
+
+        card.loadSkill(skill, 1, false);
+        card.OnPressSkillDustButton();
+        Assert.False(panel.upgradeButton.interactable);
+        player.setBank(ItemType.skillDust, price);
+        panel.initDustPanel(skill);
+        Assert.True(panel.upgradeButton.interactable);
+
+        panel.onPressUpgrade();
+        EngineHost.Step(2);
+        Assert.Equal(1, skill.Level);
+        Assert.True(panel.foreground.activeSelf);
+    }
+
+    static LevelPoint Point(Map map, int id)
+    {
+        GameObject go = new GameObject("level " + id);
+        go.SetActive(false);
+        go.transform.SetParent(map.transform);
+        go.AddComponent<DynamicLevelGenerater>().data = new DynamicLevelGenerationData { starRatingParameters = new StarRatingDynamicParameters() };
+        GameObject scene = new GameObject("scene");
+        scene.transform.SetParent(go.transform);
+        scene.AddComponent<LevelPointScene>().stars = new GameObject[0];
+        LevelPoint point = go.AddComponent<LevelPoint>();
+        point.id = id;
+        go.SetActive(true);
+        return point;
+    }
+
+    [Fact]
+    public void MapPointsReadTheSaveAndOnlyAnUnlockedPointEntersItsBattle()
+    {
+        Player player = Boot();
+        player.currentSave.mapData.GetOrAddLevelProgressData(1, LevelStatus.locked).st = LevelStatus.locked;
+        player.currentSave.mapData.GetOrAddLevelProgressData(2, LevelStatus.justUnlocked).st = LevelStatus.justUnlocked;
+        Map map = new GameObject("map").AddComponent<Map>();
+        LevelPoint locked = Point(map, 1), unlocked = Point(map, 2);
+        EngineHost.Step();
+        Assert.Equal(new[] { unlocked }, map.interestedLevels);
+
+        map.SelectLevelPoint(unlocked);
+        Assert.True(player.currentSave.tutorialData.hasTappedFirstMapItem);
+        locked.EnterBattle();
+        EngineHost.Step(3);
+        Assert.Equal("MapCore", GlobalGameController.currentScene);
+        unlocked.EnterBattle();
+        EngineHost.Step(3);
+
+        Assert.Equal("BattleScene", GlobalGameController.currentScene);
+        Assert.Same(unlocked.LevelProgressData, Singleton<GlobalGameController>.Instance.currentLevelPointData);
+        Assert.Equal(LevelStatus.unFinished, unlocked.LevelProgressData.st);
+    }
+
+    [Fact]
+    public void LimitedShopSellsItsItemForGoldOnceThenShowsItSoldOut()
+    {
+        PlayFabLocalServer.Catalog = ItemPool.LoadCatalog();
+        PlayFabLocalServer.Stores["LimitedStore"] = new List<StoreItem> { new StoreItem { ItemId = "xppotion_1", VirtualCurrencyPrices = new Dictionary<string, uint> { { "GC", 100 } } } };
+        PlayFabLocalServer.VirtualCurrency["GC"] = 250;
+        Player player = Boot();
+        Overlay();
+        Singleton<PlayFabManager>.Instance.storeIDs = new List<string> { "LimitedStore" };
+        GameObject ark = new GameObject("main ark");
+        ark.SetActive(false);
+        PlayFabShop shop = new GameObject("limited shop").AddComponent<PlayFabShop>();
+        shop.transform.SetParent(ark.transform);
+        shop.StoreID = "LimitedStore";
+        shop.isLimited = true;
+        shop.content = shop.transform;
+        shop.itemPrefab = Make<PlayFab_UI_ButtonItem>();
+        ark.AddComponent<UI_CanvasMainArk>();
+        ark.SetActive(true);
+        EngineHost.Step(2);
+
+        PlayFab_UI_ButtonItem button = Assert.Single(shop.GetComponentsInChildren<PlayFab_UI_ButtonItem>());
+        Assert.False(button.isSoldOut);
+        button.onClickPurchase();
+        EngineHost.Step(2);
+
+        Assert.Equal(150, PlayFabLocalServer.VirtualCurrency["GC"]);
+        Assert.Equal(150, player.bank[ItemType.gold]);
+        Assert.Equal(1, player.GetItemAmountByItemId("xppotion_1"));
+        Assert.True(button.isSoldOut);
+        Assert.Contains("xppotion_1", player.currentSave.itemsData.hasPurchasedItems);
+    }
+
+    [Fact]
+    public void HeroEvolveRefusedByTheServerKeepsTheTierAndSaysSo()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 100000;
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "soulstone_10001", ItemInstanceId = "STONES", RemainingUses = 100 });
+        Player player = Boot();
+        Overlay();
+        Map();
+        UILog log = Log();
+        UI_HeroInformationPanel panel = Make<UI_HeroInformationPanel>();
+        panel.skinNoticeDot = Make<UI_NoticeDot>();
+        Hero hero = player.heroInventory.GetHero(10001);
+        int tier = hero.Tier;
+
+        panel.setHero(hero);
+        panel.OnEvolveButtonPressed();
+        EngineHost.Step(3);
+
+        Assert.Equal(tier, hero.Tier);
+        Assert.Equal(100000, player.bank[ItemType.gold]);
+        Assert.Equal(100, player.GetItemAmountByItemId("soulstone_10001"));
+        Assert.Equal(Singleton<TextDatabase>.Instance.uielementData.error_evolve_internet, log.text.text);
+    }
+
+    [Fact]
+    public void PrebattleFightPaysTheLevelsVitalityAndEntersTheBattleWithTheDeck()
+    {
+        PlayFabLocalServer.VirtualCurrency["VT"] = 5;
+        Player player = Boot();
+        Overlay();
+        MapCanvas canvas = Map();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        overlay.helpBadgeWindowPanel = Make<UI_HelpBadgeWindowPanel>();
+        UI_PrebattlePanelScript prebattle = overlay.PrebattlePanelScript = Make<UI_PrebattlePanelScript>();
+        prebattle.imageTemplate = Make<UI_LootTemplate>().gameObject;
+        prebattle.BattleDeckPanel.AddComponent<HorizontalLayoutGroup>();
+        prebattle.BattleDeckPrefab = Make<UI_Ark_HeroButton>().gameObject;
+        prebattle.adventureModeBattleDeckSize = 3;
+        player.currentSave.mapData.GetOrAddLevelProgressData(1, LevelStatus.unFinished).st = LevelStatus.unFinished;
+        Map map = new GameObject("map").AddComponent<Map>();
+        LevelPoint point = Point(map, 1);
+        point.DynamicLevelData.vitalityCost = 2;
+        EngineHost.Step();
+
+        canvas.ShowInformationPanel(point);
+        canvas.StartBattle();
+        EngineHost.Step(60);
+
+        Assert.Equal("BattleScene", GlobalGameController.currentScene);
+        Assert.Equal(3, PlayFabLocalServer.VirtualCurrency["VT"]);
+        Assert.Equal(10001, player.heroSequence.heros[0].ID);
+    }
+}
