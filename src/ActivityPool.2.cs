@@ -286,8 +286,9 @@ public class ActivityPool : Singleton<ActivityPool> {
     /// </summary>
     public void LoadActivityDatabase() {
         string activityData;
-        Singleton<GlobalGameController>.Instance.m_Configuration.GetConfigurationFile("activity");
-        Singleton<PlayFabManager>.Instance.playfabTitleData.TryGetValue(PlayFabManager.titleKey_activity, out activityData);
+        // without the server's copy, the database shipped in the configuration is read
+        if (!Singleton<PlayFabManager>.Instance.playfabTitleData.TryGetValue(PlayFabManager.titleKey_activity, out activityData))
+            activityData = Singleton<GlobalGameController>.Instance.m_Configuration.GetConfigurationFile("activity");
 
         List<string> parsedData = parseActivityDatabase(activityData);
 
