@@ -23,14 +23,14 @@ public class UI_Global_PriceColorImage : SingleInstance<UI_Global_PriceColorImag
 
     /// <summary>
     /// tooPoorColor when the player has less of the currency than the price, else the
-    /// currency's own text colour.
+    /// currency's own text colour. Real money ("RM") is paid through the store, never from the bank.
     /// </summary>
     public Color getColorFromCodePrice(string code, int price)
     {
         int owned;
         ItemType type = Singleton<PlayFabManager>.Instance.cCodeToCurrency(code);
         Singleton<GlobalGameController>.Instance.CurrentPlayer.bank.TryGetValue(type, out owned);
-        if (owned < price)
+        if (code != "RM" && owned < price)
         {
             return tooPoorColor;
         }

@@ -162,11 +162,13 @@ namespace UnityEngine.Purchasing
                 }
             }
 
+            // Pending from the purchase on, so a confirmation made while the listener handles it counts.
             internal void Process(Product product)
             {
-                if (listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product }) == PurchaseProcessingResult.Pending)
+                unconfirmed.Add(product.definition.id);
+                if (listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product }) == PurchaseProcessingResult.Complete)
                 {
-                    unconfirmed.Add(product.definition.id);
+                    unconfirmed.Remove(product.definition.id);
                 }
             }
 

@@ -64,23 +64,15 @@ public class MetaScreenTests : IDisposable
                 continue;
             }
             Type type = field.FieldType;
-            GameObject child = new GameObject(field.Name);
-            child.transform.SetParent(go.transform);
-            if (type == typeof(GameObject))
-            {
-                field.SetValue(component, child);
-            }
-            else if (type == typeof(Transform))
-            {
-                field.SetValue(component, child.transform);
-            }
-            else if (type.IsArray)
+            if (type.IsArray)
             {
                 field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
             }
-            else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
             {
-                field.SetValue(component, child.AddComponent(type));
+                GameObject child = new GameObject(field.Name);
+                child.transform.SetParent(go.transform);
+                field.SetValue(component, type == typeof(GameObject) ? child : type == typeof(Transform) ? child.transform : (object)child.AddComponent(type));
             }
         }
         go.SetActive(true);
@@ -143,7 +135,6 @@ public class MetaScreenTests : IDisposable
         basic.refreshLimitedStoreTimesLeft = GlobalSettings.MAX_REFRESH_LIMITED_TIMES;
         player.currentSave.itemsData.hasPurchasedItems.Add("sword");
         UI_Shop_RefreshLimited refresh = Make<UI_Shop_RefreshLimited>();
-        refresh.limitedShopReference = new GameObject("limited shop").AddComponent<PlayFabShop>();
         refresh.updatePriceColor();
 
         refresh.OnPressed();
@@ -174,7 +165,6 @@ public class MetaScreenTests : IDisposable
         UI_LoginRewardPanel panel = Make<UI_LoginRewardPanel>();
         new GameObject("overlay").AddComponent<UI_CanvasOverlay>().LoginRewardPanel = panel;
         UI_LoginReward tile = Make<UI_LoginReward>();
-        tile.myTooltipHandler = tile.gameObject.AddComponent<UI_TooltipHandler>();
         panel.itemPrefab = tile.gameObject;
         int gold = player.bank[ItemType.gold];
 
@@ -296,7 +286,7 @@ public class MetaScreenTests : IDisposable
     }
 
     [Fact]
-    public void ResetDataEmptiesTheSaveAndTheServerInventoryThenReportsIt()
+    public void ResetDataEmptiesTheSaveAndTheServerInventoryAndStartsAFreshPlayer()
     {
         PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "POTION", RemainingUses = 3 });
         Player player = Boot();
@@ -470,5 +460,104 @@ public class MetaScreenTests : IDisposable
         Assert.Equal("BattleScene", GlobalGameController.currentScene);
         Assert.Equal(3, PlayFabLocalServer.VirtualCurrency["VT"]);
         Assert.Equal(10001, player.heroSequence.heros[0].ID);
+    }
+
+    [Fact]
+    public void TutorialGachaDrawsItsSetSkillWithoutTheServer()
+    {
+        Player player = Boot();
+        Overlay();
+        MapCanvas map = Map();
+        player.currentSave.tutorialData.fakeGatcha1 = true;
+        map.GatchaShop = new GameObject("gacha shop").AddComponent<GatchaShop>();
+        map.TopPanelToggler = Make<UI_TopPanelToggler>();
+        map.GatchaShop.tutorialGachaBallList = new List<TutorialGachaBall> { new TutorialGachaBall { gachaType = "normal", isFree = true, fakeSkill = new List<GatchaResult.SkillInfo> { new GatchaResult.SkillInfo { id = "BallModifier_Chill", level = 2 } } } };
+        Make<UI_GachaRewardPanel>().gachaAnimation = Make<UI_OpenGachaAnimation>();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        UI_PurchaseDescriptionPanel panel = overlay.PurchaseDescriptionPanel = Make<UI_PurchaseDescriptionPanel>();
+        panel.purchaseButton.image = panel.purchaseButton.gameObject.AddComponent<Image>();
+        overlay.bundlePromotionPanel = Make<UI_BundlePromotionPanel>();
+        panel.setNonCatalogItem("GM", 0, null, "Normal ball", "", 1, null, 0, 0, true, false, "normal");
+
+        panel.onClickPurchase();
+        EngineHost.Step(2);
+
+        Assert.Equal(2, player.GetSkillLevel("BallModifier_Chill"));
+        Assert.False(player.currentSave.tutorialData.fakeGatcha1);
+    }
+
+    [Fact]
+    public void PaidGemPackIsConfirmedAndItsGemsListedOnTheRewardPanel()
+    {
+        PlayFabLocalServer.Catalog = new List<CatalogItem> { new CatalogItem { ItemId = "gem_pack", Tags = new List<string> { "OnlyOneVC" }, Bundle = new CatalogItemBundleInfo { BundledVirtualCurrencies = new Dictionary<string, uint> { { "GM", 100 } } } } };
+        UnityEngine.Purchasing.UnityPurchasing.Prices["gem_pack"] = 0.99m;
+        Player player = Boot();
+        Overlay();
+        Map().TopPanelToggler = Make<UI_TopPanelToggler>();
+        UI_RewardPanel rewards = Make<UI_RewardPanel>();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        UI_PurchaseDescriptionPanel panel = overlay.PurchaseDescriptionPanel = Make<UI_PurchaseDescriptionPanel>();
+        panel.purchaseButton.image = panel.purchaseButton.gameObject.AddComponent<Image>();
+        Purchaser purchaser = Singleton<Purchaser>.Instance;
+        purchaser.addProduct("gem_pack", UnityEngine.Purchasing.ProductType.Consumable);
+        purchaser.InitPurchaser(ok => { });
+        panel.setItem("gem_pack", "RM", 99, PlayFabManager.catalogVersion, null, null, "Gems", "", 100, null, 99, true);
+
+        UnityEngine.Purchasing.UnityPurchasing.PaymentsAccepted = true;
+        try
+        {
+            panel.onClickPurchase();
+        }
+        finally
+        {
+            UnityEngine.Purchasing.UnityPurchasing.PaymentsAccepted = false;
+        }
+        EngineHost.Step(40);
+
+        UI_RewardPanel.IconName gems = Assert.Single(rewards.rewardList);
+        Assert.Equal(100, gems.amount);
+        Assert.True(rewards.foreground.activeSelf);
+        bool deliveredAgain = false;
+        Action<string> onBought = id => deliveredAgain = true;
+        Purchaser.onPurchaserCallback += onBought;
+        purchaser.InitPurchaser(ok => { });
+        Purchaser.onPurchaserCallback -= onBought;
+        Assert.False(deliveredAgain);
+    }
+
+    [Fact]
+    public void SectionDoorOffersItsUnlockOnlyWithEnoughStarsAndThenOpensTheSection()
+    {
+        Player player = Boot();
+        LevelPointProgressData previous = player.currentSave.mapData.GetOrAddLevelProgressData(10, LevelStatus.hasFinished);
+        previous.st = LevelStatus.hasFinished;
+        previous.n = 2;
+        player.currentSave.mapData.GetOrAddLevelProgressData(11, LevelStatus.locked).st = LevelStatus.locked;
+        UI_SectionUnlockLogic unlockPanel = Make<UI_SectionUnlockLogic>();
+        new GameObject("overlay").AddComponent<UI_CanvasOverlay>().SectionUnlockLogic = unlockPanel;
+        MapManager manager = new GameObject("map manager").AddComponent<MapManager>();
+        Map map = manager.currentMap = new GameObject("map").AddComponent<Map>();
+        LevelPoint behind = Point(map, 11);
+        BoxCollider collider = behind.GetComponentInChildren<LevelPointScene>().gameObject.AddComponent<BoxCollider>();
+        SectionDoor door = new GameObject("door").AddComponent<SectionDoor>();
+        door.doorID = 1;
+        door.lockedLevelId = 11;
+        door.previousLevelID = 10;
+        door.normaltarsCountThreshold = 3;
+        door.eliteStarCountThreshold = 0;
+        door.dimishParticle = new GameObject("particles").AddComponent<ParticleSystem>();
+        EngineHost.Step(3);
+        Assert.False(collider.enabled);
+
+        door.gameObject.SendMessage("OnMouseUpAsButton");
+        Assert.False(unlockPanel.unlockButton.gameObject.activeSelf);
+        previous.n = 3;
+        door.gameObject.SendMessage("OnMouseUpAsButton");
+        Assert.True(unlockPanel.unlockButton.gameObject.activeSelf);
+        unlockPanel.unlockButton.onClick.Invoke();
+
+        Assert.Equal(1, player.currentSave.mapData.unlockedDoorID);
+        Assert.True(collider.enabled);
+        Assert.False(door.gameObject.activeSelf);
     }
 }
