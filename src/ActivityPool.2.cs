@@ -572,7 +572,8 @@ public class EventActivity {
     }
 
     public static void applyCharacterAttributeBonuses(Character character) {
-        foreach (CharacterAttributeName names in Enum.GetValues(typeof(CharacterAttributeName))) {
+        // Distinct: several names of the enum stand for one attribute, which takes its bonus once
+        foreach (CharacterAttributeName names in Enum.GetValues(typeof(CharacterAttributeName)).Cast<CharacterAttributeName>().Distinct()) {
             if (character.GetAttribute((int)names) != null) {
                 CustomAttribute targetAttribute = character.GetAttribute((int)names);
                 if(targetAttribute != null) {
