@@ -207,6 +207,25 @@ public class MetaScreenTests : IDisposable
     }
 
     [Fact]
+    public void EventAttributeBonusRaisesEachAttributeOnce()
+    {
+        Activity_AttributeBonus bonus = new Activity_AttributeBonus();
+        bonus.bonuses.Add(new Activity_AttributeBonus.Activity_AttrValue(CharacterAttributeName.Health, 0.2f));
+        EventActivity ea = new EventActivity { eventID = "strong" };
+        ea.activities.Add(bonus);
+        Singleton<ActivityPool>.Instance.activities = new List<EventActivity> { ea };
+        Singleton<ActivityPool>.Instance.initialized = true;
+        Hero hero = new Hero("Knight");
+        hero.LoadData(new HeroData { id = 1, name = "Knight", BaseHighLvlHealth = 100, BaseHighLvlAttack = 50 });
+        float health = hero.GetAttribute(CharacterAttributeName.Health).CurrentValue, attack = hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue;
+
+        EventActivity.applyCharacterAttributeBonuses(hero);
+
+        Assert.Equal(health * 1.2f, hero.GetAttribute(CharacterAttributeName.Health).CurrentValue, 3);
+        Assert.Equal(attack, hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue, 3);
+    }
+
+    [Fact]
     public void PropResearchPaysGoldOnTheServerRaisesTheCardAndUploadsIt()
     {
         PlayFabLocalServer.VirtualCurrency["GC"] = 2000;
