@@ -58,11 +58,16 @@ public class BootTests
     [Fact]
     public void SecondBootReadsBackTheSavedPlayer()
     {
-        string savedId = Boot(true).CurrentPlayer.metaInfo.savedID;
+        Player player = Boot(true).CurrentPlayer;
+        string savedId = player.metaInfo.savedID;
         Assert.False(string.IsNullOrEmpty(savedId));
+        player.currentSave.basicData.deathCount = 7;
+        player.SaveData();
 
         EngineHost.Reset();
-        Assert.Equal(savedId, Boot(true).CurrentPlayer.metaInfo.savedID);
+        player = Boot(true).CurrentPlayer;
+        Assert.Equal(savedId, player.metaInfo.savedID);
+        Assert.Equal(7, player.currentSave.basicData.deathCount);
     }
 
     [Fact]
