@@ -11,10 +11,6 @@ namespace UnityEngine
         UnscaledTime = 2
     }
 
-    public class RuntimeAnimatorController : Object
-    {
-    }
-
     public class AnimationClip : Object
     {
     }
@@ -30,7 +26,6 @@ namespace UnityEngine
         }
 
         public int fullPathHash => fullPath == null ? 0 : Animator.StringToHash(fullPath);
-        public int shortNameHash => fullPath == null ? 0 : Animator.StringToHash(fullPath.Substring(fullPath.LastIndexOf('.') + 1));
         // Tags come from the controller asset, which the stand-in does not have.
         public int tagHash => 0;
         public float normalizedTime { get; }
@@ -49,7 +44,6 @@ namespace UnityEngine
 
         public float speed { get; set; } = 1f;
         public AnimatorUpdateMode updateMode { get; set; }
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool isInitialized => isActiveAndEnabled;
 
         // A stable hash per name; names seen here can be found again from their hash.

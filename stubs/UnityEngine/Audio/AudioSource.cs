@@ -28,8 +28,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
 
         private float Rate => Mathf.Abs(pitch);
 
@@ -94,15 +92,6 @@ namespace UnityEngine
             {
                 pausedAt = Elapsed();
                 paused = true;
-            }
-        }
-
-        public void UnPause()
-        {
-            if (paused)
-            {
-                paused = false;
-                startTime = Time.unscaledTime - pausedAt / Mathf.Max(Rate, 1e-6f);
             }
         }
 

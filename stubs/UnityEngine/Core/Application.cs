@@ -39,7 +39,6 @@ namespace UnityEngine
 
         public static void Log(object message) => Console.WriteLine(message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarning(object message) => Log("Warning: " + message);
         public static void LogError(object message) => Log("Error: " + message);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => LogError(exception);

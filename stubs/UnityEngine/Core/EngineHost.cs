@@ -22,7 +22,6 @@ namespace UnityEngine
         public static float unscaledTime => (float)ut;
         public static float unscaledDeltaTime => udt;
         public static float realtimeSinceStartup => (float)ut;
-        public static float fixedTime => (float)ft;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }

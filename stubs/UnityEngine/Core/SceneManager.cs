@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
     {
         internal int handle;
         public string name => SceneManager.names[handle];
-        public int buildIndex => SceneManager.indices[handle];
         public bool isLoaded => SceneManager.loaded.Contains(handle);
 
         // The scene's top objects, in order.

@@ -19,7 +19,6 @@ namespace UnityEngine.EventSystems
         }
 
         public bool pointerOverGameObject { get; set; }
-        public GameObject currentSelectedGameObject { get; private set; }
 
         protected virtual void OnEnable()
         {
@@ -28,7 +27,5 @@ namespace UnityEngine.EventSystems
 
         public bool IsPointerOverGameObject() => pointerOverGameObject;
         public bool IsPointerOverGameObject(int pointerId) => pointerOverGameObject;
-
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
     }
 }

@@ -53,6 +53,5 @@ namespace UnityEngine.EventSystems
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public InputButton button { get; set; }
-        public GameObject pointerPress { get; set; }
     }
 }

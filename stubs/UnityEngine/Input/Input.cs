@@ -11,7 +11,6 @@ namespace UnityEngine
         private static readonly Dictionary<int, int> buttonChangeFrame = new Dictionary<int, int>();
 
         public static bool touchSupported { get; set; }
-        public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition { get; set; }
         public static Gyroscope gyro { get; } = new Gyroscope();
 
@@ -49,9 +48,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => IsDown(button);
         public static bool GetMouseButtonDown(int button) => IsDown(button) && ChangedThisFrame(button);
         public static bool GetMouseButtonUp(int button) => !IsDown(button) && ChangedThisFrame(button);
-        public static bool GetKey(KeyCode key) => IsDown(1000 + (int)key);
         public static bool GetKeyDown(KeyCode key) => IsDown(1000 + (int)key) && ChangedThisFrame(1000 + (int)key);
-        public static bool GetKeyUp(KeyCode key) => !IsDown(1000 + (int)key) && ChangedThisFrame(1000 + (int)key);
 
         // For EngineHost.Reset: no touches, buttons or keys, the mouse at the origin.
         internal static void Reset()

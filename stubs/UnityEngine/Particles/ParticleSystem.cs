@@ -15,7 +15,6 @@ namespace UnityEngine
         public Vector3 intersection { get; set; }
         public Vector3 normal { get; set; }
         public Vector3 velocity { get; set; }
-        public Component colliderComponent { get; set; }
     }
 
     public partial class ParticleSystem : Component
@@ -35,7 +34,6 @@ namespace UnityEngine
 
         public bool isPlaying { get; private set; }
         public bool isPaused { get; private set; }
-        public bool isStopped => !isPlaying && !isPaused;
         public int particleCount { get; private set; }
 
         public MainModule main => new MainModule(this);

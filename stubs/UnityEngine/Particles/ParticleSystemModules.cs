@@ -103,7 +103,6 @@ namespace UnityEngine
             public MinMaxCurve rateOverDistance { get => ps.emissionRateOverDistance; set => ps.emissionRateOverDistance = value; }
             // The engine's older name for rateOverTime.
             public MinMaxCurve rate { get => ps.emissionRateOverTime; set => ps.emissionRateOverTime = value; }
-            public int burstCount => ps.emissionBursts.Length;
 
             public void SetBursts(Burst[] bursts) => SetBursts(bursts, bursts.Length);
 

@@ -58,11 +58,6 @@ namespace UnityEngine
             return transform.position + transform.rotation * local;
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            return ScreenToWorldPoint(new Vector3(position.x * Screen.width, position.y * Screen.height, position.z));
-        }
-
         // From the near plane through the screen point.
         public Ray ScreenPointToRay(Vector3 position)
         {

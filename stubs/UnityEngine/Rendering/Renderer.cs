@@ -108,8 +108,6 @@ namespace UnityEngine
             points[index] = position;
         }
 
-        public Vector3 GetPosition(int index) => points[index];
-
         // Takes all the given positions; the count follows the array.
         public void SetPositions(Vector3[] positions)
         {

@@ -42,6 +42,5 @@ namespace UnityEngine
 
         public static void EnableKeyword(string keyword) => keywords.Add(keyword);
         public static void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public static bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 }

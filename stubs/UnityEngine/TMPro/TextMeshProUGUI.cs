@@ -56,8 +56,6 @@ namespace TMPro
                 shared = value;
             }
         }
-
-        public void SetText(string sourceText) => text = sourceText;
     }
 
     public class TextMeshProUGUI : TMP_Text

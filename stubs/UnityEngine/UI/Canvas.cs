@@ -35,7 +35,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public class CanvasRenderer : Component
@@ -43,7 +42,6 @@ namespace UnityEngine
         private Color color = Color.white;
 
         public void SetAlpha(float alpha) => color.a = alpha;
-        public float GetAlpha() => color.a;
         public void SetColor(Color color) => this.color = color;
         public Color GetColor() => color;
     }

@@ -42,7 +42,6 @@ namespace UnityEngine.UI
     {
         public virtual string text { get; set; } = string.Empty;
         public int fontSize { get; set; } = 14;
-        public TextAnchor alignment { get; set; }
         public HorizontalWrapMode horizontalOverflow { get; set; }
 
         // Lines as laid out; with no font to measure, only line breaks in the text start new lines.
