@@ -11,19 +11,6 @@ using UnityEngine;
 public class TextDatabase : Singleton<TextDatabase>
 {
     [Serializable]
-    public class SkillStrings
-    {
-        public string className;
-        public string name;
-        public string description_1;
-        public string description_2;
-        public string description_3;
-        public string description_4;
-        public string description_5;
-        public string hint;
-    }
-
-    [Serializable]
     public class ChallengeTextData
     {
         public string type;
@@ -189,7 +176,7 @@ public class TextDatabase : Singleton<TextDatabase>
         public string z_ZombieHealthReduction_b;
         public string zombieFury;
         public string zombietonextlv;
-        public List<SkillStrings> skillStrings = new List<SkillStrings>();
+        public List<SkillMetaData.SkillString> skillStrings = new List<SkillMetaData.SkillString>();
         public List<ChallengeTextData> challenges = new List<ChallengeTextData>();
         public List<LevelDataWiID> levelDataList = new List<LevelDataWiID>();
     }
