@@ -152,32 +152,7 @@ public class BattleCharacterTests : IDisposable
 
     static GameObject SpawnZombie(LevelLogic stage, out Zombie zombie)
     {
-        GameObject go = new GameObject("Farmer");
-        // Built inactive, so the inspector values are in place when it wakes.
-        go.SetActive(false);
-        go.layer = LayerMask.NameToLayer("Enemy");
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<CapsuleCollider>();
-        EffectableObject effectable = go.AddComponent<EffectableObject>();
-        effectable.immunedElementType = new List<ElementType>();
-        go.AddComponent<ElementOwner>();
-        go.AddComponent<BasicCharacterMove>();
-        go.AddComponent<NormalBounceLogic>();
-        ZombieLogic logic = go.AddComponent<ZombieLogic>();
-        logic.fx_elite_eyes = new GameObject[0];
-        logic.tier_2_objects = new GameObject[0];
-        logic.tier_3_objects = new GameObject[0];
-        DamagableZombieLogic damagable = go.AddComponent<DamagableZombieLogic>();
-        damagable.canBeDamagedByBall = true;
-        damagable.enrageThreshold = new float[0];
-        // No floating damage text: the battle UI is not part of this test.
-        damagable.doShowDamage = false;
-        go.SetActive(true);
-
-        zombie = new Zombie("Farmer");
-        zombie.LoadData(new ZombieData { name = "Farmer", Element = ElementType.Nature, Health = 1000, Attack = 10, Defense = 5, MovementSpeed = 1, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 });
-        Zombie data = zombie;
-        ExecuteEvents.Execute<IAttributeContainerReference<Character>>(go, null, (x, y) => x.SetClassInstance(data));
+        GameObject go = ZombiePrefab.Spawn(new ZombieData { name = "Farmer", Element = ElementType.Nature, Health = 1000, Attack = 10, Defense = 5, MovementSpeed = 1, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 }, out zombie);
         ExecuteEvents.Execute<IActive>(go, null, (x, y) => x.SetActive(true));
         stage.AddZombie(go);
         // A second zombie on the stage keeps the last-zombie critical bonus out.

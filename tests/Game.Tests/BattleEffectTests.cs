@@ -51,33 +51,9 @@ public class BattleEffectTests : IDisposable
         return stage;
     }
 
-    /// <summary>
-    /// A zombie as the pool spawns it: the prefab's components woken together, then its data
-    /// handed over through IAttributeContainerReference (as ZombiePool.Spawn does).
-    /// </summary>
     static GameObject SpawnZombie(out Zombie zombie)
     {
-        GameObject go = new GameObject("Farmer");
-        go.SetActive(false);
-        go.layer = LayerMask.NameToLayer("Enemy");
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<CapsuleCollider>();
-        EffectableObject effectable = go.AddComponent<EffectableObject>();
-        effectable.immunedElementType = new List<ElementType>();
-        go.AddComponent<ElementOwner>();
-        go.AddComponent<BasicCharacterMove>();
-        ZombieLogic logic = go.AddComponent<ZombieLogic>();
-        logic.fx_elite_eyes = new GameObject[0];
-        logic.tier_2_objects = new GameObject[0];
-        logic.tier_3_objects = new GameObject[0];
-        go.AddComponent<DamagableZombieLogic>().doShowDamage = false;
-        go.SetActive(true);
-
-        zombie = new Zombie("Farmer");
-        zombie.LoadData(new ZombieData { name = "Farmer", Health = 100, Attack = 10, MovementSpeed = 2, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 });
-        Zombie data = zombie;
-        ExecuteEvents.Execute<IAttributeContainerReference<Character>>(go, null, (x, y) => x.SetClassInstance(data));
-        return go;
+        return ZombiePrefab.Spawn(new ZombieData { name = "Farmer", Health = 100, Attack = 10, MovementSpeed = 2, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 }, out zombie);
     }
 
     static void Activate(GameObject zombieObject)

@@ -71,28 +71,7 @@ public class BattleSystemsTests : IDisposable
 
     GameObject SpawnZombie(out Zombie zombie)
     {
-        GameObject go = new GameObject("Farmer");
-        go.SetActive(false);
-        go.layer = LayerMask.NameToLayer("Enemy");
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<CapsuleCollider>();
-        go.AddComponent<EffectableObject>().immunedElementType = new List<ElementType>();
-        go.AddComponent<ElementOwner>();
-        go.AddComponent<BasicCharacterMove>();
-        go.AddComponent<NormalBounceLogic>();
-        ZombieLogic logic = go.AddComponent<ZombieLogic>();
-        logic.fx_elite_eyes = new GameObject[0];
-        logic.tier_2_objects = new GameObject[0];
-        logic.tier_3_objects = new GameObject[0];
-        DamagableZombieLogic damagable = go.AddComponent<DamagableZombieLogic>();
-        damagable.canBeDamagedByBall = true;
-        damagable.enrageThreshold = new float[0];
-        damagable.doShowDamage = false;
-        go.SetActive(true);
-
-        Zombie data = zombie = new Zombie("Farmer");
-        zombie.LoadData(new ZombieData { name = "Farmer", Element = ElementType.Nature, Health = 100000, Attack = 10, Defense = 5, MovementSpeed = 2, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 });
-        ExecuteEvents.Execute<IAttributeContainerReference<Character>>(go, null, (x, y) => x.SetClassInstance(data));
+        GameObject go = ZombiePrefab.Spawn(new ZombieData { name = "Farmer", Element = ElementType.Nature, Health = 100000, Attack = 10, Defense = 5, MovementSpeed = 2, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 }, out zombie);
         ExecuteEvents.Execute<IActive>(go, null, (x, y) => x.SetActive(true));
         stage.AddZombie(go);
         return go;
