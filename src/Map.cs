@@ -43,5 +43,6 @@ public class Map : MonoBehaviour
     {
         currentPoint = levelPoint;
         levelPoint.Select(true);
+        SingleInstance<MapCanvas>.Instance.ShowInformationPanel(levelPoint);
     }
 }

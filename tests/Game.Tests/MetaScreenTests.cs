@@ -382,7 +382,7 @@ public class MetaScreenTests : IDisposable
         EngineHost.Step();
         Assert.Equal(new[] { unlocked }, map.interestedLevels);
 
-        map.SelectLevelPoint(unlocked);
+        unlocked.Select(true);
         Assert.True(player.currentSave.tutorialData.hasTappedFirstMapItem);
         locked.EnterBattle();
         EngineHost.Step(3);
