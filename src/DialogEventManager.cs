@@ -27,6 +27,11 @@ public class DialogEventManager : Singleton<DialogEventManager>
 
     protected DialogEventManager() { }
 
+    void Awake()
+    {
+        ReInit();
+    }
+
     /// <summary>
     /// Reads the chats again and forgets any chat in progress.
     /// </summary>
@@ -51,10 +56,6 @@ public class DialogEventManager : Singleton<DialogEventManager>
     /// </summary>
     public IEnumerator ChatCoroutine(string chatId, bool showBtns = true, bool gameOnForce = false, int timeOut = 0)
     {
-        if (chats == null)
-        {
-            ReInit();
-        }
         Chat chat = chats.Find(c => c.id == chatId);
         if (chat == null || chat.dialogs == null || chat.dialogs.Length == 0)
         {
