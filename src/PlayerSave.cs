@@ -103,11 +103,11 @@ public class PlayerSave
         public bool doubleloot;
         public bool cheatHpDrop;
         public bool firstGatcha;
-        public bool fakeGatcha1;
-        public bool fakeGatcha2;
-        public bool fakeGatcha3;
-        public bool fakeGatcha4;
-        public bool fakeGatcha5;
+        public bool fakeGatcha1 = true;
+        public bool fakeGatcha2 = true;
+        public bool fakeGatcha3 = true;
+        public bool fakeGatcha4 = true;
+        public bool fakeGatcha5 = true;
         public bool getHeroStone;
         public bool getpustone;
         public bool heroStone;
