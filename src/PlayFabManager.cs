@@ -541,7 +541,7 @@ public class PlayFabManager : Singleton<PlayFabManager>
         PlayerSave.BasicData basic = CurrentPlayer.currentSave.basicData;
         if (!free)
         {
-            int cost = Mathf.Min(GlobalSettings.REFRESH_LIMITED_BASE_COST + GlobalSettings.REFRESH_LIMITED_INCREMENT * (GlobalSettings.MAX_REFRESH_LIMITED_TIMES - basic.refreshLimitedStoreTimesLeft), GlobalSettings.REFRESH_LIMITED_MAX_COST);
+            int cost = GlobalSettings.REFRESH_LIMITED_BASE_COST + GlobalSettings.REFRESH_LIMITED_INCREMENT * (GlobalSettings.MAX_REFRESH_LIMITED_TIMES - basic.refreshLimitedStoreTimesLeft);
             subtractCurrency("GM", cost, true);
             basic.refreshLimitedStoreTimesLeft--;
         }

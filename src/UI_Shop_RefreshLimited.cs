@@ -108,6 +108,7 @@ public class UI_Shop_RefreshLimited : MonoBehaviour
                 limitedShopReference.clearChildrenAndDisplayPending();
                 Deactivate();
                 AnalyticsManager.storePurchaseEvent("LimitedRefresh", "GM", currentPrice);
+                PlayFabManager.onSubtractCurrencyCallback += onSubtractCallback;
                 Singleton<PlayFabManager>.Instance.refreshLimitedStore(false);
                 setButton(false);
             }

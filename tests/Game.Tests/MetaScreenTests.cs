@@ -144,7 +144,8 @@ public class MetaScreenTests : IDisposable
         Assert.Equal(47, player.bank[ItemType.gems]);
         Assert.Equal(GlobalSettings.MAX_REFRESH_LIMITED_TIMES - 1, basic.refreshLimitedStoreTimesLeft);
         Assert.Empty(player.currentSave.itemsData.hasPurchasedItems);
-        Assert.False(refresh.refresh_Button.interactable);
+        Assert.True(refresh.refresh_Button.interactable);
+        Assert.Equal("6", refresh.itemPrice.text);
     }
 
     [Fact]
