@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PlayFab.ClientModels;
 using UnityEngine;
 
@@ -45,6 +46,16 @@ public class PlayFabShop : MonoBehaviour
                 PlayFab_UI_ButtonItem button = Instantiate(itemPrefab, content);
                 button.isLimited = isLimited;
                 button.setHiddenVars(storeItem.ItemId, price.Key, (int)price.Value, PlayFabManager.catalogVersion, StoreID);
+                ZombieRollerz.Item item = Singleton<PlayFabManager>.Instance.FindItemFromCatalogItem(catalogItem);
+                button.itemName.text = item != null ? item.GetDisplayName() : catalogItem.DisplayName;
+                button.itemImage.sprite = item != null ? item.GetIconSprite() : null;
+                button.itemPrice.text = price.Value.ToString();
+                button.itemPriceImage.sprite = SingleInstance<UI_Global_PriceColorImage>.Instance.getImageFromCode(price.Key);
+                // A pack of one currency shows that currency's amount, a bundle its number of items.
+                bool pureCurrency = catalogItem.Tags != null && catalogItem.Tags.Contains("OnlyOneVC") && catalogItem.Bundle != null && catalogItem.Bundle.BundledVirtualCurrencies != null;
+                int amount = pureCurrency ? (int)catalogItem.Bundle.BundledVirtualCurrencies.Values.FirstOrDefault() : catalogItem.Bundle != null && catalogItem.Bundle.BundledItems != null ? catalogItem.Bundle.BundledItems.Count : 1;
+                button.setAmount(amount, pureCurrency);
+                button.updatePriceColor();
                 button.checkLimited();
                 break;
             }
