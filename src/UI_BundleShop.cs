@@ -69,6 +69,7 @@ public class UI_BundleShop : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
+        PlayFabManager.onReceivedStoreData += onStoreReceiveCurrencyItems;
         initLoadingStore();
         if (!loadEverything)
         {
@@ -80,6 +81,7 @@ public class UI_BundleShop : MonoBehaviour
 
     private void OnDisable()
     {
+        PlayFabManager.onReceivedStoreData -= onStoreReceiveCurrencyItems;
         if (!loadEverything)
         {
             Purchaser.onPurchaserCallback -= onReceivedPurchaserCallback;
@@ -117,7 +119,8 @@ public class UI_BundleShop : MonoBehaviour
     {
         coroutineWaiting = true;
 
-        yield return new WaitUntil(()=> Singleton<ItemPool>.Instance.initialized && Purchaser.Instance.IsInitialized());
+        // The purchaser is initialised by loadStore itself, once the store's products are added.
+        yield return new WaitUntil(()=> Singleton<ItemPool>.Instance.initialized);
 
         loadStore(result);
 
