@@ -80,11 +80,6 @@ public class PlayFabManager : Singleton<PlayFabManager>
     // save sections kept as user data, by key; the zipped ones go through PlayerSaveZipper
     private static readonly string[] zippedKeys = { "zombie", "questBasic", "questProgress" };
 
-    /// <summary>
-    /// Stores asked for by retrieveAllStores (set in the inspector).
-    /// </summary>
-    public List<string> storeIDs = new List<string>();
-
     public string PlayFabId { get; private set; }
     public string CustomId { get; private set; }
     public bool isLoggedIn { get; private set; }
@@ -444,9 +439,18 @@ public class PlayFabManager : Singleton<PlayFabManager>
         return storeId != null && storeCache.TryGetValue(storeId, out result) ? result : null;
     }
 
+    /// <summary>
+    /// Asks for each store the open scene's shops name, hidden shops included.
+    /// </summary>
     public void retrieveAllStores()
     {
-        foreach (string storeId in storeIDs)
+        List<string> storeIDs = new List<string>();
+        foreach (GameObject root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+        {
+            storeIDs.AddRange(Array.ConvertAll(root.GetComponentsInChildren<PlayFabShop>(true), shop => shop.StoreID));
+            storeIDs.AddRange(Array.ConvertAll(root.GetComponentsInChildren<UI_BundleShop>(true), shop => shop.StoreID));
+        }
+        foreach (string storeId in new HashSet<string>(storeIDs))
         {
             retrieveStore(storeId);
         }

@@ -1,7 +1,9 @@
 // Stand-in for the PlayFab client SDK's calls (namespace PlayFab): each call is answered from PlayFabLocalServer through its result or error callback on a later frame.
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 using PlayFab.ClientModels;
+using PlayFab.Json;
 using S = PlayFab.PlayFabLocalServer;
 
 namespace PlayFab
@@ -163,12 +165,24 @@ namespace PlayFab
             });
         }
 
-        /// <summary>No cloud script runs here: the game's server logic is not in this project.</summary>
+        /// <summary>Runs the game's server function of that name; an unknown name is refused.</summary>
         public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            S.Answer<ExecuteCloudScriptResult>(resultCallback, errorCallback, () =>
+            S.Answer<ExecuteCloudScriptResult>(result =>
             {
-                throw new S.Refusal(PlayFabErrorCode.CloudScriptNotFound, "Cloud script " + request.FunctionName + " does not run here: the game's server logic is not in this project");
+                // the SDK hands the result over as its plain JSON objects and lists
+                result.FunctionResult = PlayFabSimpleJson.Plain(result.FunctionResult as JToken);
+                resultCallback(result);
+            }, errorCallback, () =>
+            {
+                Func<JToken, object> function;
+                if (!CloudScript.Functions.TryGetValue(request.FunctionName, out function))
+                {
+                    throw new S.Refusal(PlayFabErrorCode.CloudScriptNotFound, "No cloud script " + request.FunctionName);
+                }
+                string text = request.FunctionParameter as string;
+                JToken parameter = text != null ? JToken.Parse(text) : JToken.FromObject(request.FunctionParameter ?? new object());
+                return new ExecuteCloudScriptResult { FunctionResult = function(parameter) };
             });
         }
     }

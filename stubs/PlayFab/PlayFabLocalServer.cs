@@ -1,6 +1,7 @@
-// Stand-in for the game's PlayFab server and sign-in service: what one run holds in memory (accounts, title data, catalog, stores, the player's data, inventory, currencies, statistics) and the frame pump that delivers its replies.
+// Stand-in for the game's PlayFab server and sign-in service: what one run holds in memory (accounts, title data, catalog, stores, the player's data, inventory, currencies, statistics; the title's part read from the game's data files) and the frame pump that delivers its replies.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Newtonsoft.Json;
 using PlayFab.ClientModels;
 using UnityEngine;
@@ -10,18 +11,47 @@ namespace PlayFab
     /// <summary>The host (example program, tests) may seed these before the game calls.</summary>
     public static class PlayFabLocalServer
     {
-        public static Dictionary<string, string> TitleData = new Dictionary<string, string>();
-        public static List<CatalogItem> Catalog = new List<CatalogItem>();
-        public static Dictionary<string, List<StoreItem>> Stores = new Dictionary<string, List<StoreItem>>();
-        public static Dictionary<string, UserDataRecord> UserData = new Dictionary<string, UserDataRecord>();
-        public static List<ItemInstance> Inventory = new List<ItemInstance>();
-        public static Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
-        public static Dictionary<string, int> Statistics = new Dictionary<string, int>();
+        public static Dictionary<string, string> TitleData;
+        public static List<CatalogItem> Catalog;
+        public static Dictionary<string, List<StoreItem>> Stores;
+        public static Dictionary<string, UserDataRecord> UserData;
+        public static List<ItemInstance> Inventory;
+        public static Dictionary<string, int> VirtualCurrency;
+        public static Dictionary<string, int> Statistics;
         /// <summary>PlayFabId by custom id.</summary>
         public static Dictionary<string, string> Accounts = new Dictionary<string, string>();
         public static uint DataVersion;
 
         private static Pump pump;
+
+        static PlayFabLocalServer()
+        {
+            Reset();
+        }
+
+        /// <summary>
+        /// The server as a run starts: the title's data, catalog and stores from the game's data files, no player data.
+        /// </summary>
+        public static void Reset()
+        {
+            TitleData = new Dictionary<string, string>
+            {
+                { "GlobalSetting", Shipped("Data/Global/GlobalSettings.json") },
+                { "Activities", Shipped("Data/Activities/ActivityDatabase.json") },
+                { "LoginRewards", Shipped("Data/Global/LoginRewards.json") }
+            };
+            Catalog = JsonConvert.DeserializeObject<List<CatalogItem>>(Shipped("Data/Catalog/Catalog.json"));
+            Stores = JsonConvert.DeserializeObject<Dictionary<string, List<StoreItem>>>(Shipped("Data/Catalog/Stores.json"));
+            UserData = new Dictionary<string, UserDataRecord>();
+            Inventory = new List<ItemInstance>();
+            VirtualCurrency = new Dictionary<string, int>();
+            Statistics = new Dictionary<string, int>();
+        }
+
+        private static string Shipped(string path)
+        {
+            return File.ReadAllText(Path.Combine(Application.dataPath, "Resources", path));
+        }
 
         /// <summary>
         /// Runs the call now and sends a copy of its result (as if it came over the network), or the PlayFabError of a

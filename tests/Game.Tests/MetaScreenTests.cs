@@ -28,13 +28,7 @@ public class MetaScreenTests : IDisposable
     /// <summary>The server as a run starts with it.</summary>
     static void EmptyServer()
     {
-        PlayFabLocalServer.TitleData.Clear();
-        PlayFabLocalServer.Catalog = new List<CatalogItem>();
-        PlayFabLocalServer.Stores.Clear();
-        PlayFabLocalServer.UserData.Clear();
-        PlayFabLocalServer.Inventory.Clear();
-        PlayFabLocalServer.VirtualCurrency.Clear();
-        PlayFabLocalServer.Statistics.Clear();
+        PlayFabLocalServer.Reset();
     }
 
     /// <summary>Boots online as the example does (the server seeded first) and steps until the map.</summary>
@@ -398,12 +392,10 @@ public class MetaScreenTests : IDisposable
     [Fact]
     public void LimitedShopSellsItsItemForGoldOnceThenShowsItSoldOut()
     {
-        PlayFabLocalServer.Catalog = ItemPool.LoadCatalog();
         PlayFabLocalServer.Stores["LimitedStore"] = new List<StoreItem> { new StoreItem { ItemId = "xppotion_1", VirtualCurrencyPrices = new Dictionary<string, uint> { { "GC", 100 } } } };
         PlayFabLocalServer.VirtualCurrency["GC"] = 250;
         Player player = Boot();
         Overlay();
-        Singleton<PlayFabManager>.Instance.storeIDs = new List<string> { "LimitedStore" };
         GameObject ark = new GameObject("main ark");
         ark.SetActive(false);
         PlayFabShop shop = new GameObject("limited shop").AddComponent<PlayFabShop>();
