@@ -708,7 +708,7 @@ public class PlayFabManager : Singleton<PlayFabManager>
     // ---- items ----
 
     /// <summary>
-    /// Uses (negative amount) an item on the client; adding uses is granted by cloud script.
+    /// Uses (negative amount) an item the player holds, or grants more of it.
     /// </summary>
     public void ModifyItemUses(string itemInstanceId, int amount)
     {
@@ -717,10 +717,7 @@ public class PlayFabManager : Singleton<PlayFabManager>
             ConsumeItem(itemInstanceId, -amount, null);
             return;
         }
-        RunCloudScript("modifyItemUses", new Dictionary<string, object> { { "ItemInstanceId", itemInstanceId }, { "UsesToAdd", amount } }, result =>
-        {
-            getCurrentUserInventory(null);
-        }, null);
+        GrantItem(new[] { CurrentPlayer.items.Find(i => i.instanceId == itemInstanceId).id }, amount);
     }
 
     private void ConsumeItem(string itemInstanceId, int count, Action<bool> done)
@@ -751,14 +748,16 @@ public class PlayFabManager : Singleton<PlayFabManager>
         RunCloudScript("grantItems", new Dictionary<string, object> { { "ItemIds", itemIds }, { "Amount", amount } }, result => getCurrentUserInventory(null), null);
     }
 
+    /// <summary>
+    /// Uses up a leftover random hero item.
+    /// </summary>
     public void CosumeRandomHeroItem(string itemInstanceId, int minStar, int maxStar, bool showLoading)
     {
         if (showLoading)
         {
             displayLoadingPanel(true);
         }
-        RunCloudScript("consumeRandomHeroItem", new Dictionary<string, object> { { "ItemInstanceId", itemInstanceId }, { "MinStar", minStar }, { "MaxStar", maxStar } },
-            result => { hideLoadingPanel(); getCurrentUserInventory(null); }, error => hideLoadingPanel());
+        ConsumeItem(itemInstanceId, CurrentPlayer.items.Find(i => i.instanceId == itemInstanceId).amount, ok => hideLoadingPanel());
     }
 
     /// <summary>

@@ -127,16 +127,7 @@ namespace PlayFab
         {
             S.Answer(resultCallback, errorCallback, () =>
             {
-                ItemInstance item = S.Inventory.Find(i => i.ItemInstanceId == request.ItemInstanceId);
-                if (item == null || (item.RemainingUses ?? 0) < request.ConsumeCount)
-                {
-                    throw new S.Refusal(PlayFabErrorCode.NoRemainingUses, "Item instance " + request.ItemInstanceId + " has not " + request.ConsumeCount + " uses left");
-                }
-                item.RemainingUses -= request.ConsumeCount;
-                if (item.RemainingUses == 0)
-                {
-                    S.Inventory.Remove(item);
-                }
+                ItemInstance item = S.Consume(S.Inventory.Find(i => i.ItemInstanceId == request.ItemInstanceId), request.ConsumeCount, "instance " + request.ItemInstanceId);
                 return new ConsumeItemResult { ItemInstanceId = item.ItemInstanceId, RemainingUses = item.RemainingUses.Value };
             });
         }

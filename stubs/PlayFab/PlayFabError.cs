@@ -9,7 +9,8 @@ namespace PlayFab
         StoreNotFound,
         WrongPrice,
         NoRemainingUses,
-        CloudScriptNotFound
+        CloudScriptNotFound,
+        AccountNotFound
     }
 
     public class PlayFabError

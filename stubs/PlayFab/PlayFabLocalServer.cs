@@ -100,8 +100,8 @@ namespace PlayFab
             return VirtualCurrency[currency] = balance - amount;
         }
 
-        /// <summary>One more use of the item: on the instance already held, else on a new one.</summary>
-        internal static ItemInstance Grant(string itemId)
+        /// <summary>More uses of the item (one unless told): on the instance already held, else on a new one.</summary>
+        internal static ItemInstance Grant(string itemId, int uses = 1)
         {
             ItemInstance item = Inventory.Find(i => i.ItemId == itemId);
             if (item == null)
@@ -109,7 +109,22 @@ namespace PlayFab
                 item = new ItemInstance { ItemId = itemId, ItemInstanceId = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant(), RemainingUses = 0 };
                 Inventory.Add(item);
             }
-            item.RemainingUses = (item.RemainingUses ?? 0) + 1;
+            item.RemainingUses = (item.RemainingUses ?? 0) + uses;
+            return item;
+        }
+
+        /// <summary>Takes uses from an item (named in the refusal); an item with none left leaves the inventory.</summary>
+        internal static ItemInstance Consume(ItemInstance item, int count, string name)
+        {
+            if (item == null || (item.RemainingUses ?? 0) < count)
+            {
+                throw new Refusal(PlayFabErrorCode.NoRemainingUses, "Item " + name + " has not " + count + " uses left");
+            }
+            item.RemainingUses -= count;
+            if (item.RemainingUses == 0)
+            {
+                Inventory.Remove(item);
+            }
             return item;
         }
 

@@ -32,7 +32,7 @@ public class MetaScreenTests : IDisposable
     }
 
     /// <summary>Boots online as the example does (the server seeded first) and steps until the map.</summary>
-    static Player Boot()
+    internal static Player Boot()
     {
         GlobalGameController controller = new GameObject("GlobalGameController").AddComponent<GlobalGameController>();
         for (int i = 0; i < 600 && !(GlobalGameController.initialized && GlobalGameController.currentScene == "MapCore"); i++)
@@ -46,7 +46,7 @@ public class MetaScreenTests : IDisposable
     /// Makes a component as its prefab would: each of its inspector fields holding an object or a component gets a
     /// child of its own; its lists are empty.
     /// </summary>
-    static T Make<T>() where T : Component
+    internal static T Make<T>() where T : Component
     {
         GameObject go = new GameObject(typeof(T).Name);
         go.SetActive(false);
@@ -73,14 +73,14 @@ public class MetaScreenTests : IDisposable
         return component;
     }
 
-    static void Overlay()
+    internal static void Overlay()
     {
         new GameObject("colors").AddComponent<UI_Global_PriceColorImage>().elementColors = new Color[7];
         new GameObject("panels").AddComponent<UI_PanelController>();
         new GameObject("audio").AddComponent<AudioDictionary>();
     }
 
-    static UILog Log()
+    internal static UILog Log()
     {
         UILog log = Make<UILog>();
         new GameObject("label").AddComponent<TextMeshProUGUI>().transform.SetParent(log.confirm_button.transform);
@@ -89,7 +89,7 @@ public class MetaScreenTests : IDisposable
     }
 
     /// <summary>The map scene's canvas with its ark panel and laboratory, and the model viewer.</summary>
-    static MapCanvas Map()
+    internal static MapCanvas Map()
     {
         MapManager manager = new GameObject("map manager").AddComponent<MapManager>();
         manager.modelHandler = new GameObject("models").AddComponent<ModelHandler>();
@@ -102,21 +102,6 @@ public class MetaScreenTests : IDisposable
         map.TopPanel = new GameObject("top panel");
         map.TooltipController = Make<UI_TooltipController>();
         return map;
-    }
-
-    [Fact]
-    public void LeaderboardRowStaysDisabledUntilTheProfileRequestIsAnswered()
-    {
-        Boot();
-        UI_LeaderboardItem row = new GameObject("row").AddComponent<UI_LeaderboardItem>();
-        Button button = row.gameObject.AddComponent<Button>();
-        row.pID = "FRIEND";
-
-        row.onPressed();
-        Assert.False(button.interactable);
-        EngineHost.Step(2);
-
-        Assert.True(button.interactable);
     }
 
     [Fact]
@@ -175,29 +160,6 @@ public class MetaScreenTests : IDisposable
         Assert.Equal(2, basic.loginDays);
         Assert.False(basic.showLoginRewardPanel);
         Assert.Contains("\"loginDays\":2", PlayFabLocalServer.UserData["basic"].Value);
-    }
-
-    [Fact]
-    public void EventTierClaimedIsTakenBackWhenTheServerRefusesIt()
-    {
-        Boot();
-        Map();
-        Activity_PlayerAction action = new Activity_PlayerAction { activityID = "kills", currentAmount = 30 };
-        action.myRewards.Add(new tieredActivityReward { neededAmount = 10 });
-        action.myRewards.Add(new tieredActivityReward { neededAmount = 20, myRewards = { new Reward(ItemType.gems, 5) } });
-        EventActivity ea = new EventActivity { eventID = "week" };
-        ea.activities.Add(action);
-        Singleton<ActivityPool>.Instance.activities = new List<EventActivity> { ea };
-        UI_EventPanel_TieredRewardPanel tier = Make<UI_EventPanel_TieredRewardPanel>();
-        tier.init(1, action.myRewards[1], action);
-
-        tier.claim();
-        Assert.Equal(new[] { 1 }, action.ClaimedRewards);
-        Assert.False(tier.claimButton.interactable);
-        EngineHost.Step(2);
-
-        Assert.Empty(action.ClaimedRewards);
-        Assert.True(tier.claimButton.interactable);
     }
 
     [Fact]
@@ -273,29 +235,6 @@ public class MetaScreenTests : IDisposable
         Assert.Equal("1", card.levelText.text);
         Assert.Equal(0, PlayFabLocalServer.VirtualCurrency["GC"]);
         Assert.True(PlayFabLocalServer.UserData.ContainsKey("zombie"));
-    }
-
-    [Fact]
-    public void EnergyRefillRefusedByTheServerLeavesVitalityAndGemsAndReopensTheButton()
-    {
-        PlayFabLocalServer.VirtualCurrency["VT"] = 0;
-        PlayFabLocalServer.VirtualCurrency["GM"] = 100;
-        Player player = Boot();
-        Overlay();
-        player.currentSave.tutorialData.hasChooseVT = true;
-        UI_EnergyPanel panel = Make<UI_EnergyPanel>();
-        panel.showPanel();
-        EngineHost.Step();
-        Assert.True(panel.activeRefillButton.activeSelf);
-
-        panel.OnRefillPressed();
-        Assert.False(panel.activeRefillButton.activeSelf);
-        EngineHost.Step(3);
-
-        Assert.True(panel.activeRefillButton.activeSelf);
-        Assert.Equal(0, player.bank[ItemType.vitality]);
-        Assert.Equal(100, player.bank[ItemType.gems]);
-        Assert.Equal(0, player.currentSave.basicData.energyPurchasesAttemptedToday);
     }
 
     [Fact]

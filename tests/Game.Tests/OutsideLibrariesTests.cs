@@ -109,26 +109,4 @@ public class OutsideLibrariesTests
         Assert.Equal("{}", playFab.combinedPlayerInfo.UserData["basic"].Value);
         Assert.Equal("vitality", playFab.miscItemData.energyPanelVitalityItem.ItemId);
     }
-
-    [Fact]
-    public void GachaDrawReachesItsErrorCallback()
-    {
-        var log = new GameObject().AddComponent<UILog>();
-        log.text = new GameObject().AddComponent<Text>();
-        log.close_button = new GameObject().AddComponent<Button>();
-        log.confirm_button = new GameObject().AddComponent<Button>();
-        new GameObject().AddComponent<TMPro.TextMeshProUGUI>().transform.SetParent(log.confirm_button.transform);
-        log.foreground = new GameObject();
-        log.background = new GameObject();
-        Singleton<UIGlobalCanvas>.Instance.uiLog = log;
-        new GameObject().AddComponent<UI_PanelController>();
-        var shop = new GameObject().AddComponent<GatchaShop>();
-
-        shop.OpenGatcha("normal", "normal");
-        Assert.False(log.isShowing);
-        EngineHost.Step();
-
-        Assert.True(log.isShowing);
-        Assert.EndsWith(PlayFabErrorCode.CloudScriptNotFound.ToString(), log.text.text);
-    }
 }

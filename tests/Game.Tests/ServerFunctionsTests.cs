@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using PlayFab;
+using PlayFab.ClientModels;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static MetaScreenTests;
+
+public class ServerFunctionsTests : IDisposable
+{
+    public ServerFunctionsTests()
+    {
+        EngineHost.Reset();
+        GlobalGameController.currentScene = string.Empty;
+        PlayFabLocalServer.Reset();
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        PlayFabLocalServer.Reset();
+    }
+
+    static int SkillLevels(Player player)
+    {
+        int levels = 0;
+        player.currentSave.skillData.ownedSkills.ForEach(s => levels += s.level);
+        return levels;
+    }
+
+    /// <summary>The map's gacha shop with the purchase panel and the reward panels it opens.</summary>
+    static UI_PurchaseDescriptionPanel GachaShop(out GatchaShop shop)
+    {
+        Overlay();
+        MapCanvas map = Map();
+        map.TopPanelToggler = Make<UI_TopPanelToggler>();
+        shop = map.GatchaShop = new GameObject("gacha shop").AddComponent<GatchaShop>();
+        Make<UI_GachaRewardPanel>().gachaAnimation = Make<UI_OpenGachaAnimation>();
+        Make<UI_GachaReward10Panel>();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        overlay.bundlePromotionPanel = Make<UI_BundlePromotionPanel>();
+        UI_PurchaseDescriptionPanel panel = overlay.PurchaseDescriptionPanel = Make<UI_PurchaseDescriptionPanel>();
+        panel.purchaseButton.image = panel.purchaseButton.gameObject.AddComponent<Image>();
+        panel.purchase10Button.image = panel.purchase10Button.gameObject.AddComponent<Image>();
+        return panel;
+    }
+
+    [Fact]
+    public void PreciousDrawPaysItsPriceAndAddsADrawnSkillEachTime()
+    {
+        PlayFabLocalServer.VirtualCurrency["GM"] = 250;
+        Player player = Boot();
+        UI_PurchaseDescriptionPanel panel = GachaShop(out GatchaShop shop);
+        int levels = SkillLevels(player);
+
+        for (int draw = 1; draw <= 2; draw++)
+        {
+            panel.setNonCatalogItem("GM", 100, null, "Precious ball", "", 1, null, 100, 100, true, true, "precious");
+            panel.onClickPurchase();
+            EngineHost.Step(2);
+            Assert.Equal(levels + draw, SkillLevels(player));
+        }
+
+        Assert.Equal(50, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.Equal(50, player.bank[ItemType.gems]);
+    }
+
+    [Fact]
+    public void TenDrawsPayTenPricesAndGiveTenSkills()
+    {
+        PlayFabLocalServer.VirtualCurrency["GM"] = 1000;
+        Player player = Boot();
+        UI_PurchaseDescriptionPanel panel = GachaShop(out GatchaShop shop);
+        panel.setNonCatalogItem("GM", 100, null, "Precious ball", "", 1, null, 100, 100, true, true, "precious");
+
+        panel.onClickPurchase10();
+        EngineHost.Step(2);
+
+        Assert.Equal(10, shop.oldSkillLevel10.Length);
+        Assert.Equal(0, player.bank[ItemType.gems]);
+        Assert.Equal(0, PlayFabLocalServer.VirtualCurrency["GM"]);
+    }
+
+    [Fact]
+    public void DrawWithTooFewGemsIsRefusedAndSaysSo()
+    {
+        PlayFabLocalServer.VirtualCurrency["GM"] = 50;
+        Player player = Boot();
+        GachaShop(out GatchaShop shop);
+        UILog log = Log();
+        int levels = SkillLevels(player);
+
+        shop.OpenGatcha("precious", "normal");
+        EngineHost.Step(2);
+
+        Assert.True(log.isShowing);
+        Assert.EndsWith(PlayFabErrorCode.InsufficientFunds.ToString(), log.text.text);
+        Assert.Equal(50, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.Equal(levels, SkillLevels(player));
+    }
+
+    [Fact]
+    public void EnergyRefillWithGemsAddsTheVitalityItemsAmount()
+    {
+        PlayFabLocalServer.VirtualCurrency["VT"] = 0;
+        PlayFabLocalServer.VirtualCurrency["GM"] = 100;
+        Player player = Boot();
+        Overlay();
+        player.currentSave.tutorialData.hasChooseVT = true;
+        UI_EnergyPanel panel = Make<UI_EnergyPanel>();
+        panel.showPanel();
+        EngineHost.Step();
+
+        panel.OnRefillPressed();
+        EngineHost.Step(3);
+
+        Assert.Equal(12, player.bank[ItemType.vitality]);
+        Assert.Equal(80, player.bank[ItemType.gems]);
+        Assert.Equal(80, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.Equal(1, player.currentSave.basicData.energyPurchasesAttemptedToday);
+    }
+
+    [Fact]
+    public void EventTierClaimedPaysItsReward()
+    {
+        Player player = Boot();
+        Map();
+        Activity_PlayerAction action = new Activity_PlayerAction { activityID = "kills", currentAmount = 30 };
+        action.myRewards.Add(new tieredActivityReward { neededAmount = 10 });
+        action.myRewards.Add(new tieredActivityReward { neededAmount = 20, myRewards = { new Reward(ItemType.gems, 5), new Reward(ItemType.xpPotion, 2, "1", "") } });
+        EventActivity ea = new EventActivity { eventID = "week" };
+        ea.activities.Add(action);
+        Singleton<ActivityPool>.Instance.activities = new List<EventActivity> { ea };
+        UI_EventPanel_TieredRewardPanel tier = Make<UI_EventPanel_TieredRewardPanel>();
+        tier.init(1, action.myRewards[1], action);
+
+        tier.claim();
+        EngineHost.Step(3);
+
+        Assert.Equal(new[] { 1 }, action.ClaimedRewards);
+        Assert.False(tier.claimButton.interactable);
+        Assert.Equal(5, player.bank[ItemType.gems]);
+        Assert.Equal(2, player.GetItemAmountByItemId("xppotion_1"));
+        Assert.True(PlayFabLocalServer.UserData.ContainsKey("questBasic"));
+    }
+
+    [Fact]
+    public void LeaderboardRowOpensThePlayersProfile()
+    {
+        Player player = Boot();
+        player.currentSave.heroData.heroSequenceIDs = new[] { 10001 };
+        Singleton<PlayFabManager>.Instance.uploadCurrentUserTitleData();
+        EngineHost.Step(180);
+        UIFriendPersonalPage page = Make<UIFriendPersonalPage>();
+        page.teamIcons = new[] { new GameObject("icon").AddComponent<Image>() };
+        new GameObject("overlay").AddComponent<UI_CanvasOverlay>().UIFriendPersonalPage = page;
+        UI_LeaderboardItem row = new GameObject("row").AddComponent<UI_LeaderboardItem>();
+        Button button = row.gameObject.AddComponent<Button>();
+        row.pID = Singleton<PlayFabManager>.Instance.PlayFabId;
+
+        row.onPressed();
+        Assert.False(button.interactable);
+        EngineHost.Step(2);
+
+        Assert.True(button.interactable);
+        Assert.True(page.panel.activeSelf);
+        Assert.Equal(row.pID, page.playfabID);
+        Assert.True(page.teamIcons[0].gameObject.activeSelf);
+    }
+}
