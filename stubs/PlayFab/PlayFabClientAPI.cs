@@ -32,7 +32,8 @@ namespace PlayFab
                         UserData = ask.GetUserData ? S.UserData : null,
                         TitleData = ask.GetTitleData ? S.TitleData : null,
                         UserInventory = ask.GetUserInventory ? S.Inventory : null,
-                        UserVirtualCurrency = ask.GetUserVirtualCurrency ? S.VirtualCurrency : null
+                        UserVirtualCurrency = ask.GetUserVirtualCurrency ? S.VirtualCurrency : null,
+                        UserVirtualCurrencyRechargeTimes = ask.GetUserVirtualCurrency ? S.Recharge() : null
                     }
                 };
             });
@@ -109,7 +110,7 @@ namespace PlayFab
 
         public static void GetUserInventory(GetUserInventoryRequest request, Action<GetUserInventoryResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            S.Answer(resultCallback, errorCallback, () => new GetUserInventoryResult { Inventory = S.Inventory, VirtualCurrency = S.VirtualCurrency });
+            S.Answer(resultCallback, errorCallback, () => new GetUserInventoryResult { Inventory = S.Inventory, VirtualCurrency = S.VirtualCurrency, VirtualCurrencyRechargeTimes = S.Recharge() });
         }
 
         public static void AddUserVirtualCurrency(AddUserVirtualCurrencyRequest request, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback)

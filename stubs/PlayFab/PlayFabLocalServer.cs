@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using PlayFab.ClientModels;
 using UnityEngine;
 
@@ -23,6 +24,8 @@ namespace PlayFab
         public static uint DataVersion;
 
         private static Pump pump;
+        /// <summary>When the vitality point being recharged began; none while vitality is full.</summary>
+        private static DateTime? rechargeStart;
 
         static PlayFabLocalServer()
         {
@@ -46,6 +49,7 @@ namespace PlayFab
             Inventory = new List<ItemInstance>();
             VirtualCurrency = new Dictionary<string, int>();
             Statistics = new Dictionary<string, int>();
+            rechargeStart = null;
         }
 
         private static string Shipped(string path)
@@ -91,13 +95,55 @@ namespace PlayFab
         /// <summary>Takes the amount (a negative one adds) from the balance and gives the new balance.</summary>
         internal static int Pay(string currency, int amount)
         {
+            if (currency == "VT")
+            {
+                Recharge();
+            }
             int balance;
             VirtualCurrency.TryGetValue(currency, out balance);
             if (balance < amount)
             {
                 throw new Refusal(PlayFabErrorCode.InsufficientFunds, "Balance of " + currency + " is " + balance + ", below " + amount);
             }
-            return VirtualCurrency[currency] = balance - amount;
+            VirtualCurrency[currency] = balance - amount;
+            if (currency == "VT")
+            {
+                Recharge();
+            }
+            return VirtualCurrency[currency];
+        }
+
+        /// <summary>
+        /// Vitality (VT) gains a point each period up to its max, as the title data "GlobalSetting" sets them
+        /// (VITALITYRECHARGESPERDAY, MAX_VITALITY); a player with no vitality yet starts full. Gives the seconds to the
+        /// next point (a whole period while full), or null without the settings.
+        /// </summary>
+        internal static Dictionary<string, VirtualCurrencyRechargeTime> Recharge()
+        {
+            string json;
+            if (!TitleData.TryGetValue("GlobalSetting", out json))
+            {
+                return null;
+            }
+            JObject settings = JObject.Parse(json);
+            int max = (int)settings["MAX_VITALITY"];
+            double period = 86400.0 / (int)settings["VITALITYRECHARGESPERDAY"];
+            DateTime now = DateTime.UtcNow;
+            int vitality;
+            if (!VirtualCurrency.TryGetValue("VT", out vitality))
+            {
+                vitality = max;
+            }
+            if (vitality < max && rechargeStart.HasValue)
+            {
+                int points = (int)((now - rechargeStart.Value).TotalSeconds / period);
+                vitality = Math.Min(max, vitality + points);
+                rechargeStart = rechargeStart.Value.AddSeconds(points * period);
+            }
+            VirtualCurrency["VT"] = vitality;
+            rechargeStart = vitality >= max ? null : rechargeStart ?? now;
+            double left = rechargeStart.HasValue ? period - (now - rechargeStart.Value).TotalSeconds : period;
+            return new Dictionary<string, VirtualCurrencyRechargeTime> { { "VT", new VirtualCurrencyRechargeTime { SecondsToRecharge = (int)Math.Ceiling(left) } } };
         }
 
         /// <summary>More uses of the item (one unless told): on the instance already held, else on a new one.</summary>

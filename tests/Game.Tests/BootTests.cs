@@ -43,7 +43,7 @@ public class BootTests
             Assert.Equal(new[] { "start MapCore", "finish MapCore" }, loads);
             Player player = controller.CurrentPlayer;
             Assert.NotNull(player.currentSave);
-            Assert.Equal(5, player.bank[ItemType.vitality]);
+            Assert.Equal(offline ? 5 : controller.CurrentGlobalSetting.MAX_VITALITY, player.bank[ItemType.vitality]);
             Assert.True(player.bank.ContainsKey(ItemType.gold));
             Assert.NotNull(player.heroInventory.GetHero(10001));
             Assert.Equal(!offline, Singleton<PlayFabManager>.Instance.isLoggedIn);

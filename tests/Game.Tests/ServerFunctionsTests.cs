@@ -122,6 +122,25 @@ public class ServerFunctionsTests : IDisposable
     }
 
     [Fact]
+    public void VitalityBelowItsMaxCountsDownToTheNextPoint()
+    {
+        PlayFabLocalServer.VirtualCurrency["VT"] = 2;
+        PlayFabLocalServer.VirtualCurrency["GM"] = 100;
+        Player player = Boot();
+        Overlay();
+        player.currentSave.tutorialData.hasChooseVT = true;
+        UI_EnergyPanel panel = Make<UI_EnergyPanel>();
+
+        panel.showPanel();
+        EngineHost.Step();
+
+        Assert.Equal(2, player.bank[ItemType.vitality]);
+        // 24 points a day: the next one in an hour
+        Assert.StartsWith("00:59:", panel.textbox.text);
+        Assert.Equal("20", panel.priceText.text);
+    }
+
+    [Fact]
     public void EventTierClaimedPaysItsReward()
     {
         Player player = Boot();
