@@ -100,17 +100,24 @@ public class ServerFunctionsTests : IDisposable
         Assert.Equal(levels, SkillLevels(player));
     }
 
-    [Fact]
-    public void EnergyRefillWithGemsAddsTheVitalityItemsAmount()
+    /// <summary>Boots with the vitality and gems given on the server and opens the energy panel.</summary>
+    static UI_EnergyPanel EnergyPanel(int vitality, int gems, out Player player)
     {
-        PlayFabLocalServer.VirtualCurrency["VT"] = 0;
-        PlayFabLocalServer.VirtualCurrency["GM"] = 100;
-        Player player = Boot();
+        PlayFabLocalServer.VirtualCurrency["VT"] = vitality;
+        PlayFabLocalServer.VirtualCurrency["GM"] = gems;
+        player = Boot();
         Overlay();
         player.currentSave.tutorialData.hasChooseVT = true;
         UI_EnergyPanel panel = Make<UI_EnergyPanel>();
         panel.showPanel();
         EngineHost.Step();
+        return panel;
+    }
+
+    [Fact]
+    public void EnergyRefillWithGemsAddsTheVitalityItemsAmount()
+    {
+        UI_EnergyPanel panel = EnergyPanel(0, 100, out Player player);
 
         panel.OnRefillPressed();
         EngineHost.Step(3);
@@ -124,15 +131,7 @@ public class ServerFunctionsTests : IDisposable
     [Fact]
     public void VitalityBelowItsMaxCountsDownToTheNextPoint()
     {
-        PlayFabLocalServer.VirtualCurrency["VT"] = 2;
-        PlayFabLocalServer.VirtualCurrency["GM"] = 100;
-        Player player = Boot();
-        Overlay();
-        player.currentSave.tutorialData.hasChooseVT = true;
-        UI_EnergyPanel panel = Make<UI_EnergyPanel>();
-
-        panel.showPanel();
-        EngineHost.Step();
+        UI_EnergyPanel panel = EnergyPanel(2, 100, out Player player);
 
         Assert.Equal(2, player.bank[ItemType.vitality]);
         // 24 points a day: the next one in an hour
@@ -186,5 +185,84 @@ public class ServerFunctionsTests : IDisposable
         Assert.True(page.panel.activeSelf);
         Assert.Equal(row.pID, page.playfabID);
         Assert.True(page.teamIcons[0].gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void LoginRewardDayOfPotionsGrantsThem()
+    {
+        Player player = Boot();
+        Overlay();
+        player.currentSave.basicData.showLoginRewardPanel = true;
+        player.currentSave.basicData.loginDays = 2;
+        player.currentSave.mapData.farthestLevelPointId = 3;
+        UI_LoginRewardPanel panel = Make<UI_LoginRewardPanel>();
+        new GameObject("overlay").AddComponent<UI_CanvasOverlay>().LoginRewardPanel = panel;
+        UI_LoginReward tile = Make<UI_LoginReward>();
+        tile.itemImage.gameObject.AddComponent<UIToggleImageGreyScale>();
+        panel.itemPrefab = tile.gameObject;
+        panel.showPanel();
+        EngineHost.Step(2);
+
+        UI_LoginReward day2 = panel.contentPanel.GetComponentsInChildren<UI_LoginReward>()[1];
+        Assert.True(day2.claimButton.interactable);
+        day2.claim();
+        EngineHost.Step(180);
+
+        Assert.Equal(2, player.GetItemAmountByItemId("xppotion_1"));
+        Assert.Equal(2, PlayFabLocalServer.Inventory.Find(i => i.ItemId == "xppotion_1").RemainingUses);
+    }
+
+    [Fact]
+    public void LevelFinishReportBanksTheBattlesTakeAtTheServersTotals()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 1000;
+        Player player = Boot();
+        Overlay();
+        Log();
+        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
+        typeof(BattleController).GetField("currentLevelMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(battle, LevelMode.survival);
+        player.collectedCoins = 120;
+        player.collectedDiamonds = 3;
+        CommunicationController communication = Singleton<CommunicationController>.Instance;
+
+        communication.InitPos(BattleController.Result.win);
+        communication.LevelFinishComm();
+        EngineHost.Step(2);
+
+        Assert.True(communication.posRequestAllSuccess);
+        Assert.Equal(1120, PlayFabLocalServer.VirtualCurrency["GC"]);
+        Assert.Equal(1120, player.bank[ItemType.gold]);
+        Assert.Equal(3, player.bank[ItemType.gems]);
+        Assert.Equal(0, player.collectedCoins);
+    }
+
+    [Fact]
+    public void EventsLoadOnlineFromTheServersTitleData()
+    {
+        Boot();
+        EngineHost.Step(2);
+
+        Assert.True(Singleton<ActivityPool>.Instance.initialized);
+        Assert.Contains(Singleton<ActivityPool>.Instance.activities, ea => ea.eventID == "daily_quests");
+    }
+
+    [Fact]
+    public void GachaRepeatTestMakesItsDrawsAndWritesItsStatistics()
+    {
+        PlayFabLocalServer.VirtualCurrency["GM"] = 3500;
+        Boot();
+        GachaShop(out GatchaShop _);
+        UILog log = Log();
+        GatchaShop shop = Make<GatchaShop>();
+        shop.precious.text = "2";
+        shop.ultimate.text = "1";
+        shop.tenlian.text = "1";
+
+        shop.StartRepeatingTest();
+        EngineHost.Step(4 * 180 + 10);
+
+        Assert.Equal(0, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.Equal("Finish", log.text.text);
+        Assert.Contains("Total dust", System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "log.txt")));
     }
 }
