@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The stages of the battle: the LevelLogic of each stage scene loaded beside the battle scene, in
-/// load order.
+/// load order, each given its place in that order as its LevelID.
 /// </summary>
 public class ScenesGroup : MonoBehaviour
 {
@@ -18,6 +18,7 @@ public class ScenesGroup : MonoBehaviour
             {
                 if (!stages.Contains(stage))
                 {
+                    stage.LevelID = stages.Count;
                     stages.Add(stage);
                 }
             }

@@ -11,7 +11,7 @@ using Xunit;
 /// A battle played through BattleController: the battle scene's objects made as the scene holds
 /// them, a stage with a group of zombies, and the frame loop stepped.
 /// </summary>
-public class BattleFlowTests : IDisposable
+public partial class BattleFlowTests : IDisposable
 {
     BattleController battle;
     LevelLogic stage;
@@ -93,10 +93,10 @@ public class BattleFlowTests : IDisposable
 
     /// <summary>
     /// The game-wide objects: the player with one hero, the zombie data and the global canvas.
-    /// Then a normal level (point 5, one stage) is entered as the map does; the scenes' objects
-    /// are made as they load.
+    /// Then a level (point 5, normal with one stage unless told) is entered as the map does; the
+    /// scenes' objects are made as they load.
     /// </summary>
-    LevelPointProgressData EnterBattle()
+    LevelPointProgressData EnterBattle(LevelMode mode = LevelMode.normal, int stages = 1)
     {
         GlobalGameController game = NewPlayer();
         hero = new Hero("Knight");
@@ -140,10 +140,13 @@ public class BattleFlowTests : IDisposable
         canvas.uiInterlude.gameObject.SetActive(false);
 
         DynamicLevelGenerationData level = new DynamicLevelGenerationData();
-        level.levelMode = LevelMode.normal;
+        level.levelMode = mode;
         level.fixedDifficulty = LevelDifficulty.normal;
-        level.fixedLevelAmount = 1;
-        level.SpecifiedLevels.Add(new SpecifiedLevelData { name = "Stage_1", id = 1 });
+        level.fixedLevelAmount = stages;
+        for (int i = 1; i <= stages; i++)
+        {
+            level.SpecifiedLevels.Add(new SpecifiedLevelData { name = "Stage_" + i, id = i });
+        }
         // Each star's reward: 100, 200, 300 gold.
         level.starRatingParameters = new StarRatingDynamicParameters();
         for (int i = 0; i < 3; i++)
@@ -164,12 +167,12 @@ public class BattleFlowTests : IDisposable
         {
             BuildBattleScene();
         }
-        else if (scene.name == "Stage_1")
+        else if (scene.name.StartsWith("Stage_"))
         {
             // The stage's objects belong to its own scene.
             Scene battleScene = SceneManager.GetActiveScene();
             SceneManager.SetActiveScene(scene);
-            BuildStage();
+            BuildStage(scene.name);
             SceneManager.SetActiveScene(battleScene);
         }
     }
@@ -181,7 +184,10 @@ public class BattleFlowTests : IDisposable
     {
         new GameObject("InputController").AddComponent<InputController>();
         GameObject utility = new GameObject("PinballUtility");
-        utility.AddComponent<PinballUtility>().slowMotion = utility.AddComponent<SlowMotion>();
+        PinballUtility pinballUtility = utility.AddComponent<PinballUtility>();
+        pinballUtility.slowMotion = utility.AddComponent<SlowMotion>();
+        // The movie bars of the cinematic between two stages.
+        pinballUtility.movieMaskPrefab = pinballUtility.moveMaskLargePrefab = Child(utility, "MovieMask").AddComponent<MovieMaskGroup>().gameObject;
         GameObject controller = new GameObject("BattleController");
         controller.SetActive(false);
         controller.AddComponent<AudioSource>();
@@ -199,6 +205,7 @@ public class BattleFlowTests : IDisposable
 
         GameObject uiObject = new GameObject("BattleUI");
         ui = uiObject.AddComponent<BattleUILogic>();
+        ui.MyCanvas = uiObject.AddComponent<Canvas>();
         GameObject icon = Child(uiObject, "HeroIcon");
         icon.SetActive(false);
         ui.heroSequenceUI.iconPrefab = icon.AddComponent<UIHeroIconInBattle>();
@@ -259,9 +266,9 @@ public class BattleFlowTests : IDisposable
     /// <summary>
     /// The stage scene: the stage, its actors and a group of one zombie waking in phase 1.
     /// </summary>
-    void BuildStage()
+    void BuildStage(string name)
     {
-        GameObject stageObject = new GameObject("Stage_1");
+        GameObject stageObject = new GameObject(name);
         stageObject.SetActive(false);
         GameObject actors = Child(stageObject, "Actor Group");
         GameObject enemies = Child(actors, "Enemy Group");
@@ -299,7 +306,7 @@ public class BattleFlowTests : IDisposable
         villager.SetActive(true);
 
         stage = stageObject.AddComponent<LevelLogic>();
-        stage.stageName = "Stage_1";
+        stage.stageName = name;
         stage.data = new LevelLogicData { phaseLowEnemyThreshold = new int[] { 0 } };
         stage.elite_data = stage.data;
         stageObject.SetActive(true);
