@@ -470,9 +470,13 @@ public class MetaScreenTests : IDisposable
         Map map = new GameObject("map").AddComponent<Map>();
         LevelPoint point = Point(map, 1);
         point.DynamicLevelData.vitalityCost = 2;
+        // A reward list for each star and no hero limit, as a level's data holds.
+        point.DynamicLevelData.starRatingParameters.Init();
+        point.DynamicLevelData.validHeros = new List<int>();
         EngineHost.Step();
 
         canvas.ShowInformationPanel(point);
+        Assert.Equal("2", prebattle.entryNumber.text);
         canvas.StartBattle();
         EngineHost.Step(60);
 
