@@ -4,8 +4,9 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The battle button of the current hero's ultimate skill: shows its icon and energy cost, and
-/// pressing it raises OnSkillButtonClicked. It is in cooldown while the player lacks the energy.
-/// It stays hidden until the skill tutorial is passed, and while forceHidden.
+/// pressing it raises OnSkillButtonClicked. It carries the current hero's skill from the battle's
+/// start and after each switch, and is in cooldown (a press does nothing) while the player lacks
+/// the energy. It stays hidden until the skill tutorial is passed, and while forceHidden.
 /// </summary>
 public class BattleButtonSkill : MonoBehaviour
 {
@@ -38,6 +39,23 @@ public class BattleButtonSkill : MonoBehaviour
         button.onClick.AddListener(Press);
     }
 
+    void OnEnable()
+    {
+        BattleController.OnBattleBegan += BattleController_OnBattleBegan;
+        HeroSequence.OnSwitchedHero += SetSkill;
+    }
+
+    void OnDisable()
+    {
+        BattleController.OnBattleBegan -= BattleController_OnBattleBegan;
+        HeroSequence.OnSwitchedHero -= SetSkill;
+    }
+
+    void BattleController_OnBattleBegan()
+    {
+        SetSkill(Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero);
+    }
+
     void Start()
     {
         // A player past the skill tutorial has the button from the start.
@@ -65,7 +83,7 @@ public class BattleButtonSkill : MonoBehaviour
 
     public void Press()
     {
-        if (!hidden && OnSkillButtonClicked != null)
+        if (!hidden && !InCooldown && OnSkillButtonClicked != null)
         {
             OnSkillButtonClicked();
         }
