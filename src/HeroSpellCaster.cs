@@ -4,8 +4,8 @@ using System.Collections;
 
 /// <summary>
 /// Casts this hero's ultimate skill. The cooldown starts at once, then the cast waits for its turn,
-/// turns on the cinematic and spotlight, and plays the spell animation. FinishCastSpell undoes the
-/// cinematic, spotlight and damage immunity.
+/// turns on the cinematic and spotlight, and plays the spell animation in stopped time.
+/// FinishCastSpell undoes the cinematic, spotlight, stopped time and damage immunity.
 /// </summary>
 public class HeroSpellCaster : AbstracterCharacterSpellCaster, IAttributeContainerReference<Character>, IDeath
 {
@@ -176,6 +176,7 @@ public class HeroSpellCaster : AbstracterCharacterSpellCaster, IAttributeContain
         }
         
         anim.speed = 1;
+        SingleInstance<PinballUtility>.Instance.StopSlowMotion();
         SingleInstance<BattleController>.Instance.Ship.heroSpotLight.enabled = false;
         damagable.isDamagable = true;
         if (OnHeroCastSkillFinished != null)
