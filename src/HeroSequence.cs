@@ -98,16 +98,20 @@ public class HeroSequence
     }
 
     /// <summary>
-    /// Makes the hero at this order the current one; the previous hero leaves the ship.
+    /// Makes the hero at this order the current one; the previous hero leaves the ship and the new
+    /// one takes its place there.
     /// </summary>
     public void ChooseHero(int order)
     {
         if (order < 0 || order >= heros.Count || order == currentOrder)
             return;
         HeroLogic previous = CurrentHeroLogic;
-        if (previous != null && previous.onShip)
+        bool onShip = previous != null && previous.onShip;
+        if (onShip)
             previous.ExitShip();
         currentOrder = order;
+        if (onShip)
+            CurrentHeroLogic.EnterShip();
         if (OnSwitchedHero != null)
             OnSwitchedHero(CurrentHero);
     }
