@@ -3,18 +3,26 @@ using UnityEngine.UI;
 
 /// <summary>
 /// A hero of the battle deck on the battle screen: its icon and its hit points as a number and a
-/// bar.
+/// bar. Pressing it switches to its hero while switching is allowed and its cooldown is over.
 /// </summary>
 public class UIHeroIconInBattle : MonoBehaviour
 {
     public Image icon;
     public Text hpNum;
     public UIBar hpBar;
+    public Button button;
 
+    private Hero hero;
     private IHealth health;
+
+    void Awake()
+    {
+        button.onClick.AddListener(Press);
+    }
 
     public void Init(Hero hero)
     {
+        this.hero = hero;
         icon.sprite = hero.Icon;
         health = hero.MyGameObject != null ? hero.MyGameObject.GetComponent<IHealth>() : null;
     }
@@ -27,5 +35,18 @@ public class UIHeroIconInBattle : MonoBehaviour
             hpBar.MaxValue = health.MaxHP;
             hpBar.SetValue(health.CurrentHP);
         }
+    }
+
+    /// <summary>
+    /// A fallen hero is not switched to; each switch starts the cooldown of the global settings.
+    /// </summary>
+    public void Press()
+    {
+        BattleController battle = SingleInstance<BattleController>.Instance;
+        if (!battle.canSwitchHero || battle.SwitchHeroCooldownProcess > 0 || (health != null && health.IsDead))
+            return;
+        HeroSequence sequence = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence;
+        sequence.ChooseHero(sequence.heros.IndexOf(hero));
+        battle.EnterSwitchHeroCooldown(Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.SwitchHeroCooldown);
     }
 }
