@@ -17,16 +17,11 @@ public class LightingPresetPool
     public List<MomentPreset> presets = new List<MomentPreset>();
 
     /// <summary>
-    /// The moment's preset; a moment without one gets a default preset, kept for later.
+    /// The moment's preset; null for a moment without one.
     /// </summary>
     public LightingPreset GetLightingPreset(DayMoment moment)
     {
         MomentPreset entry = presets.Find(p => p.moment == moment);
-        if (entry == null)
-        {
-            entry = new MomentPreset { moment = moment };
-            presets.Add(entry);
-        }
-        return entry.preset;
+        return entry != null ? entry.preset : null;
     }
 }
