@@ -219,8 +219,8 @@ public class ServerFunctionsTests : IDisposable
         Player player = Boot();
         Overlay();
         Log();
-        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
-        typeof(BattleController).GetField("currentLevelMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(battle, LevelMode.survival);
+        // a map level's battle
+        new GameObject("battle").AddComponent<BattleController>();
         player.collectedCoins = 120;
         player.collectedDiamonds = 3;
         CommunicationController communication = Singleton<CommunicationController>.Instance;
