@@ -95,8 +95,11 @@ namespace PlayFab
         {
             UserDataRecord record;
             JObject skillData = S.UserData.TryGetValue("skill", out record) && !string.IsNullOrEmpty(record.Value) ? JObject.Parse(record.Value) : new JObject();
-            JArray owned = skillData["ownedSkills"] as JArray ?? new JArray();
-            skillData["ownedSkills"] = owned;
+            JArray owned = skillData["ownedSkills"] as JArray;
+            if (owned == null)
+            {
+                skillData["ownedSkills"] = owned = new JArray();
+            }
             JToken skill = owned.FirstOrDefault(s => (string)s["id"] == skillId);
             if (skill == null)
             {

@@ -22,10 +22,10 @@ public class ServerFunctionsTests : IDisposable
         PlayFabLocalServer.Reset();
     }
 
-    static int SkillLevels(Player player)
+    static int SkillLevels(PlayerSave.SkillData skillData)
     {
         int levels = 0;
-        player.currentSave.skillData.ownedSkills.ForEach(s => levels += s.level);
+        skillData.ownedSkills.ForEach(s => levels += s.level);
         return levels;
     }
 
@@ -50,20 +50,23 @@ public class ServerFunctionsTests : IDisposable
     public void PreciousDrawPaysItsPriceAndAddsADrawnSkillEachTime()
     {
         PlayFabLocalServer.VirtualCurrency["GM"] = 250;
+        PlayFabLocalServer.UserData["skill"] = new UserDataRecord { Value = "{\"ownedSkills\":[{\"id\":\"BallModifier_Chill\",\"level\":1}]}" };
         Player player = Boot();
         UI_PurchaseDescriptionPanel panel = GachaShop(out GatchaShop shop);
-        int levels = SkillLevels(player);
+        int levels = SkillLevels(player.currentSave.skillData);
 
         for (int draw = 1; draw <= 2; draw++)
         {
             panel.setNonCatalogItem("GM", 100, null, "Precious ball", "", 1, null, 100, 100, true, true, "precious");
             panel.onClickPurchase();
             EngineHost.Step(2);
-            Assert.Equal(levels + draw, SkillLevels(player));
+            Assert.Equal(levels + draw, SkillLevels(player.currentSave.skillData));
         }
 
         Assert.Equal(50, PlayFabLocalServer.VirtualCurrency["GM"]);
         Assert.Equal(50, player.bank[ItemType.gems]);
+        // the server keeps the drawn levels
+        Assert.Equal(levels + 2, SkillLevels(JsonUtility.FromJson<PlayerSave.SkillData>(PlayFabLocalServer.UserData["skill"].Value)));
     }
 
     [Fact]
@@ -89,7 +92,7 @@ public class ServerFunctionsTests : IDisposable
         Player player = Boot();
         GachaShop(out GatchaShop shop);
         UILog log = Log();
-        int levels = SkillLevels(player);
+        int levels = SkillLevels(player.currentSave.skillData);
 
         shop.OpenGatcha("precious", "normal");
         EngineHost.Step(2);
@@ -97,7 +100,7 @@ public class ServerFunctionsTests : IDisposable
         Assert.True(log.isShowing);
         Assert.EndsWith(PlayFabErrorCode.InsufficientFunds.ToString(), log.text.text);
         Assert.Equal(50, PlayFabLocalServer.VirtualCurrency["GM"]);
-        Assert.Equal(levels, SkillLevels(player));
+        Assert.Equal(levels, SkillLevels(player.currentSave.skillData));
     }
 
     /// <summary>Boots with the vitality and gems given on the server and opens the energy panel.</summary>
@@ -240,7 +243,8 @@ public class ServerFunctionsTests : IDisposable
     public void EventsLoadOnlineFromTheServersTitleData()
     {
         Boot();
-        EngineHost.Step(2);
+        // a second of the server clock
+        EngineHost.Step(60);
 
         Assert.True(Singleton<ActivityPool>.Instance.initialized);
         Assert.Contains(Singleton<ActivityPool>.Instance.activities, ea => ea.eventID == "daily_quests");
