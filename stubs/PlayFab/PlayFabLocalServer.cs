@@ -1,7 +1,9 @@
-// Stand-in for the game's PlayFab server and sign-in service: what one run holds in memory (accounts, title data, catalog, stores, the player's data, inventory, currencies, statistics) and the frame pump that delivers its replies.
+// Stand-in for the game's PlayFab server and sign-in service: what one run holds in memory (accounts, title data, catalog, stores, the player's data, inventory, currencies, statistics; the title's part read from the game's data files) and the frame pump that delivers its replies.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using PlayFab.ClientModels;
 using UnityEngine;
 
@@ -10,18 +12,50 @@ namespace PlayFab
     /// <summary>The host (example program, tests) may seed these before the game calls.</summary>
     public static class PlayFabLocalServer
     {
-        public static Dictionary<string, string> TitleData = new Dictionary<string, string>();
-        public static List<CatalogItem> Catalog = new List<CatalogItem>();
-        public static Dictionary<string, List<StoreItem>> Stores = new Dictionary<string, List<StoreItem>>();
-        public static Dictionary<string, UserDataRecord> UserData = new Dictionary<string, UserDataRecord>();
-        public static List<ItemInstance> Inventory = new List<ItemInstance>();
-        public static Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
-        public static Dictionary<string, int> Statistics = new Dictionary<string, int>();
+        public static Dictionary<string, string> TitleData;
+        public static List<CatalogItem> Catalog;
+        public static Dictionary<string, List<StoreItem>> Stores;
+        public static Dictionary<string, UserDataRecord> UserData;
+        public static List<ItemInstance> Inventory;
+        public static Dictionary<string, int> VirtualCurrency;
+        public static Dictionary<string, int> Statistics;
         /// <summary>PlayFabId by custom id.</summary>
         public static Dictionary<string, string> Accounts = new Dictionary<string, string>();
         public static uint DataVersion;
 
         private static Pump pump;
+        /// <summary>When the vitality point being recharged began; none while vitality is full.</summary>
+        private static DateTime? rechargeStart;
+
+        static PlayFabLocalServer()
+        {
+            Reset();
+        }
+
+        /// <summary>
+        /// The server as a run starts: the title's data, catalog and stores from the game's data files, no player data.
+        /// </summary>
+        public static void Reset()
+        {
+            TitleData = new Dictionary<string, string>
+            {
+                { "GlobalSetting", Shipped("Data/Global/GlobalSettings.json") },
+                { "Activities", Shipped("Data/Activities/ActivityDatabase.json") },
+                { "LoginRewards", Shipped("Data/Global/LoginRewards.json") }
+            };
+            Catalog = JsonConvert.DeserializeObject<List<CatalogItem>>(Shipped("Data/Catalog/Catalog.json"));
+            Stores = JsonConvert.DeserializeObject<Dictionary<string, List<StoreItem>>>(Shipped("Data/Catalog/Stores.json"));
+            UserData = new Dictionary<string, UserDataRecord>();
+            Inventory = new List<ItemInstance>();
+            VirtualCurrency = new Dictionary<string, int>();
+            Statistics = new Dictionary<string, int>();
+            rechargeStart = null;
+        }
+
+        private static string Shipped(string path)
+        {
+            return File.ReadAllText(Path.Combine(Application.dataPath, "Resources", path));
+        }
 
         /// <summary>
         /// Runs the call now and sends a copy of its result (as if it came over the network), or the PlayFabError of a
@@ -61,17 +95,59 @@ namespace PlayFab
         /// <summary>Takes the amount (a negative one adds) from the balance and gives the new balance.</summary>
         internal static int Pay(string currency, int amount)
         {
+            if (currency == "VT")
+            {
+                Recharge();
+            }
             int balance;
             VirtualCurrency.TryGetValue(currency, out balance);
             if (balance < amount)
             {
                 throw new Refusal(PlayFabErrorCode.InsufficientFunds, "Balance of " + currency + " is " + balance + ", below " + amount);
             }
-            return VirtualCurrency[currency] = balance - amount;
+            VirtualCurrency[currency] = balance - amount;
+            if (currency == "VT")
+            {
+                Recharge();
+            }
+            return VirtualCurrency[currency];
         }
 
-        /// <summary>One more use of the item: on the instance already held, else on a new one.</summary>
-        internal static ItemInstance Grant(string itemId)
+        /// <summary>
+        /// Vitality (VT) gains a point each period up to its max, as the title data "GlobalSetting" sets them
+        /// (VITALITYRECHARGESPERDAY, MAX_VITALITY); a player with no vitality yet starts full. Gives the seconds to the
+        /// next point (a whole period while full), or null without the settings.
+        /// </summary>
+        internal static Dictionary<string, VirtualCurrencyRechargeTime> Recharge()
+        {
+            string json;
+            if (!TitleData.TryGetValue("GlobalSetting", out json))
+            {
+                return null;
+            }
+            JObject settings = JObject.Parse(json);
+            int max = (int)settings["MAX_VITALITY"];
+            double period = 86400.0 / (int)settings["VITALITYRECHARGESPERDAY"];
+            DateTime now = DateTime.UtcNow;
+            int vitality;
+            if (!VirtualCurrency.TryGetValue("VT", out vitality))
+            {
+                vitality = max;
+            }
+            if (vitality < max && rechargeStart.HasValue)
+            {
+                int points = (int)((now - rechargeStart.Value).TotalSeconds / period);
+                vitality = Math.Min(max, vitality + points);
+                rechargeStart = rechargeStart.Value.AddSeconds(points * period);
+            }
+            VirtualCurrency["VT"] = vitality;
+            rechargeStart = vitality >= max ? null : rechargeStart ?? now;
+            double left = rechargeStart.HasValue ? period - (now - rechargeStart.Value).TotalSeconds : period;
+            return new Dictionary<string, VirtualCurrencyRechargeTime> { { "VT", new VirtualCurrencyRechargeTime { SecondsToRecharge = (int)Math.Ceiling(left) } } };
+        }
+
+        /// <summary>More uses of the item (one unless told): on the instance already held, else on a new one.</summary>
+        internal static ItemInstance Grant(string itemId, int uses = 1)
         {
             ItemInstance item = Inventory.Find(i => i.ItemId == itemId);
             if (item == null)
@@ -79,7 +155,22 @@ namespace PlayFab
                 item = new ItemInstance { ItemId = itemId, ItemInstanceId = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant(), RemainingUses = 0 };
                 Inventory.Add(item);
             }
-            item.RemainingUses = (item.RemainingUses ?? 0) + 1;
+            item.RemainingUses = (item.RemainingUses ?? 0) + uses;
+            return item;
+        }
+
+        /// <summary>Takes uses from an item (named in the refusal); an item with none left leaves the inventory.</summary>
+        internal static ItemInstance Consume(ItemInstance item, int count, string name)
+        {
+            if (item == null || (item.RemainingUses ?? 0) < count)
+            {
+                throw new Refusal(PlayFabErrorCode.NoRemainingUses, "Item " + name + " has not " + count + " uses left");
+            }
+            item.RemainingUses -= count;
+            if (item.RemainingUses == 0)
+            {
+                Inventory.Remove(item);
+            }
             return item;
         }
 
