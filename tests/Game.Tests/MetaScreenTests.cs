@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class MetaScreenTests : IDisposable
+public partial class MetaScreenTests : IDisposable
 {
     public MetaScreenTests()
     {

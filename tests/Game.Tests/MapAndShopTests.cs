@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using PlayFab;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The map's taps and chats and the shops, on the map scene's objects as MetaScreenTests makes them.
+/// </summary>
+public partial class MetaScreenTests
+{
+    /// <summary>
+    /// The map scene: the map with level points 1 (unlocked) and 2 (locked) and its survival and weekly points, the
+    /// camera looking down on it, the map's canvas and the prebattle panel.
+    /// </summary>
+    static Camera MapScene(out LevelPoint unlocked, out LevelPoint locked, out UI_PrebattlePanelScript prebattle)
+    {
+        Player player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
+        player.currentSave.mapData.GetOrAddLevelProgressData(1, LevelStatus.unFinished).st = LevelStatus.unFinished;
+        Overlay();
+        new GameObject("pinball utility").AddComponent<PinballUtility>();
+        MapCanvas canvas = Map();
+        canvas.ArkPanel = new GameObject("ark panel");
+        canvas.tutorialPanel = new GameObject("tutorial panel");
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        overlay.helpBadgeWindowPanel = Make<UI_HelpBadgeWindowPanel>();
+        prebattle = overlay.PrebattlePanelScript = Make<UI_PrebattlePanelScript>();
+        prebattle.imageTemplate = Make<UI_LootTemplate>().gameObject;
+        prebattle.BattleDeckPanel.AddComponent<HorizontalLayoutGroup>();
+        prebattle.BattleDeckPrefab = Make<UI_Ark_HeroButton>().gameObject;
+        prebattle.background.SetActive(false);
+        prebattle.foreground.SetActive(false);
+        Map map = SingleInstance<MapManager>.Instance.currentMap;
+        unlocked = Point(map, 1);
+        locked = Point(map, 2);
+        locked.transform.position = new Vector3(3, 0, 100);
+        unlocked.transform.position = new Vector3(-3, 0, 100);
+        map.survivalStartLevelPoint = Point(map, 900);
+        map.weeklyLevelPoint = Point(map, 901);
+        foreach (LevelPoint point in new[] { unlocked, locked })
+        {
+            point.LevelPointScene.gameObject.AddComponent<BoxCollider>();
+            point.DynamicLevelData.starRatingParameters.Init();
+            point.DynamicLevelData.validHeros = new List<int>();
+        }
+        GameObject eye = new GameObject("map camera") { tag = "MainCamera" };
+        eye.transform.position = new Vector3(0, 20, 100);
+        eye.transform.rotation = Quaternion.Euler(90, 0, 0);
+        Camera camera = eye.AddComponent<Camera>();
+        eye.AddComponent<Rigidbody>();
+        MapCamera mapCamera = canvas.mapCamera = eye.AddComponent<MapCamera>();
+        mapCamera.pointerPrefab = new GameObject("pointer");
+        EngineHost.Step(2);
+        return camera;
+    }
+
+    static void Tap(Camera camera, LevelPoint point)
+    {
+        Vector3 screen = camera.WorldToScreenPoint(point.transform.position);
+        Input.SetMouse(screen, true);
+        EngineHost.Step();
+        Input.SetMouse(screen, false);
+        EngineHost.Step(60);
+    }
+
+    [Fact]
+    public void TapOnAnUnlockedLevelOpensItsPrebattlePanelAndOnALockedOneNothing()
+    {
+        Boot();
+        Camera camera = MapScene(out LevelPoint unlocked, out LevelPoint locked, out UI_PrebattlePanelScript prebattle);
+
+        Tap(camera, locked);
+        Assert.False(prebattle.foreground.activeSelf);
+        Tap(camera, unlocked);
+
+        Assert.True(prebattle.foreground.activeSelf);
+        Assert.Same(unlocked, prebattle.curLevelPoint);
+        Assert.Equal("Level 1", prebattle.LevelName.text);
+    }
+
+    [Fact]
+    public void FirstChatAfterABootShowsWithItsSpeaker()
+    {
+        Boot().currentSave.mapData.farthestLevelPointId = 1;
+        Camera camera = MapScene(out LevelPoint reached, out LevelPoint locked, out UI_PrebattlePanelScript prebattle);
+        Singleton<UIGlobalCanvas>.Instance.gameObject.AddComponent<RectTransform>();
+        UIMentor mentor = Singleton<UIGlobalCanvas>.Instance.uiMentor = Make<UIMentor>();
+        mentor.gameObject.AddComponent<RectTransform>();
+
+        Tap(camera, reached);
+        EngineHost.Step(120);
+
+        Assert.Equal("Tap a level on the map to start it.", mentor.rightText.text);
+        Assert.Same(mentor.mentorAvatar, mentor.rightAvatar.sprite);
+        Assert.Null(SingleInstance<MapCanvas>.Instance.CurrentLevelPoint);
+    }
+}
