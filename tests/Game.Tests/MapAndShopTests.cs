@@ -94,4 +94,45 @@ public partial class MetaScreenTests
         Assert.Same(mentor.mentorAvatar, mentor.rightAvatar.sprite);
         Assert.Null(SingleInstance<MapCanvas>.Instance.CurrentLevelPoint);
     }
+
+    static TutorialGachaBall Ball(string type, bool free, string skill)
+    {
+        return new TutorialGachaBall { gachaType = type, isFree = free, fakeSkill = new List<GatchaResult.SkillInfo> { new GatchaResult.SkillInfo { id = skill, level = 1 } } };
+    }
+
+    [Fact]
+    public void NewPlayersFirstGachaPressesGiveTheTutorialDrawsInOrder()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 1500;
+        Player player = Boot();
+        Overlay();
+        MapCanvas map = Map();
+        map.TopPanelToggler = Make<UI_TopPanelToggler>();
+        GameObject shop = new GameObject("gacha shop");
+        shop.SetActive(false);
+        UI_Shop_GachaButton normal = Make<UI_Shop_GachaButton>();
+        normal.GachaType = "normal";
+        normal.transform.SetParent(shop.transform);
+        map.GatchaShop = shop.AddComponent<GatchaShop>();
+        List<TutorialGachaBall> balls = map.GatchaShop.tutorialGachaBallList = new List<TutorialGachaBall> { Ball("normal", true, "BallModifier_Ignite"), Ball("normal", true, "UltimateSkill_Meteor"), Ball("normal", true, "BallModifier_Rehit"), Ball("normal", false, "UltimateSkill_Dance"), Ball("precious", true, "UltimateSkill_IceWall") };
+        shop.SetActive(true);
+        Make<UI_GachaRewardPanel>().gachaAnimation = Make<UI_OpenGachaAnimation>();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        UI_PurchaseDescriptionPanel panel = overlay.PurchaseDescriptionPanel = Make<UI_PurchaseDescriptionPanel>();
+        panel.purchaseButton.image = panel.purchaseButton.gameObject.AddComponent<Image>();
+        overlay.bundlePromotionPanel = Make<UI_BundlePromotionPanel>();
+        overlay.QuickbuyPanel = Make<UI_QuickbuyPanel>();
+        EngineHost.Step();
+
+        for (int draw = 0; draw < 4; draw++)
+        {
+            normal.OnPress();
+            panel.onClickPurchase();
+            EngineHost.Step(2);
+            Assert.Equal(1, player.GetSkillLevel(balls[draw].fakeSkill[0].id));
+            Assert.Equal(draw < 3 ? 1500 : 500, player.bank[ItemType.gold]);
+        }
+        Assert.Equal(500, PlayFabLocalServer.VirtualCurrency["GC"]);
+        Assert.True(player.currentSave.tutorialData.fakeGatcha5);
+    }
 }

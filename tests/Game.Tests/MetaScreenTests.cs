@@ -418,30 +418,6 @@ public partial class MetaScreenTests : IDisposable
     }
 
     [Fact]
-    public void TutorialGachaDrawsItsSetSkillWithoutTheServer()
-    {
-        Player player = Boot();
-        Overlay();
-        MapCanvas map = Map();
-        player.currentSave.tutorialData.fakeGatcha1 = true;
-        map.GatchaShop = new GameObject("gacha shop").AddComponent<GatchaShop>();
-        map.TopPanelToggler = Make<UI_TopPanelToggler>();
-        map.GatchaShop.tutorialGachaBallList = new List<TutorialGachaBall> { new TutorialGachaBall { gachaType = "normal", isFree = true, fakeSkill = new List<GatchaResult.SkillInfo> { new GatchaResult.SkillInfo { id = "BallModifier_Chill", level = 2 } } } };
-        Make<UI_GachaRewardPanel>().gachaAnimation = Make<UI_OpenGachaAnimation>();
-        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
-        UI_PurchaseDescriptionPanel panel = overlay.PurchaseDescriptionPanel = Make<UI_PurchaseDescriptionPanel>();
-        panel.purchaseButton.image = panel.purchaseButton.gameObject.AddComponent<Image>();
-        overlay.bundlePromotionPanel = Make<UI_BundlePromotionPanel>();
-        panel.setNonCatalogItem("GM", 0, null, "Normal ball", "", 1, null, 0, 0, true, false, "normal");
-
-        panel.onClickPurchase();
-        EngineHost.Step(2);
-
-        Assert.Equal(2, player.GetSkillLevel("BallModifier_Chill"));
-        Assert.False(player.currentSave.tutorialData.fakeGatcha1);
-    }
-
-    [Fact]
     public void PaidGemPackIsConfirmedAndItsGemsListedOnTheRewardPanel()
     {
         PlayFabLocalServer.Catalog = new List<CatalogItem> { new CatalogItem { ItemId = "gem_pack", Tags = new List<string> { "OnlyOneVC" }, Bundle = new CatalogItemBundleInfo { BundledVirtualCurrencies = new Dictionary<string, uint> { { "GM", 100 } } } } };
