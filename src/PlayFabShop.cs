@@ -46,9 +46,8 @@ public class PlayFabShop : MonoBehaviour
                 PlayFab_UI_ButtonItem button = Instantiate(itemPrefab, content);
                 button.isLimited = isLimited;
                 button.setHiddenVars(storeItem.ItemId, price.Key, (int)price.Value, PlayFabManager.catalogVersion, StoreID);
-                ZombieRollerz.Item item = Singleton<PlayFabManager>.Instance.FindItemFromCatalogItem(catalogItem);
-                button.itemName.text = item != null ? item.GetDisplayName() : catalogItem.DisplayName;
-                button.itemImage.sprite = item != null ? item.GetIconSprite() : null;
+                button.itemName.text = Singleton<PlayFabManager>.Instance.FindItemFromCatalogItem(catalogItem).GetDisplayName();
+                button.itemImage.sprite = Singleton<GlobalGameController>.Instance.GetIcon(catalogItem.ItemImageUrl);
                 button.itemPrice.text = price.Value.ToString();
                 button.itemPriceImage.sprite = SingleInstance<UI_Global_PriceColorImage>.Instance.getImageFromCode(price.Key);
                 // A pack of one currency shows that currency's amount, a bundle its number of items.
