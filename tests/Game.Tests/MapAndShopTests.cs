@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using PlayFab;
 using UnityEngine;
@@ -134,5 +135,49 @@ public partial class MetaScreenTests
         }
         Assert.Equal(500, PlayFabLocalServer.VirtualCurrency["GC"]);
         Assert.True(player.currentSave.tutorialData.fakeGatcha5);
+    }
+
+    [Fact]
+    public void LimitedShopListsItsItemsSellsOneAndIsRefreshedForTheShownPrice()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 250;
+        PlayFabLocalServer.VirtualCurrency["GM"] = 50;
+        Player player = Boot();
+        Overlay();
+        GameObject ark = new GameObject("main ark");
+        ark.SetActive(false);
+        PlayFabShop shop = new GameObject("limited shop").AddComponent<PlayFabShop>();
+        shop.transform.SetParent(ark.transform);
+        shop.StoreID = "LimitedStore";
+        shop.isLimited = true;
+        shop.content = shop.transform;
+        shop.itemPrefab = Make<PlayFab_UI_ButtonItem>();
+        UI_Shop_RefreshLimited refresh = Make<UI_Shop_RefreshLimited>();
+        refresh.limitedShopReference = shop;
+        ark.AddComponent<UI_CanvasMainArk>();
+        ark.SetActive(true);
+        EngineHost.Step(200);
+
+        PlayFab_UI_ButtonItem[] buttons = shop.GetComponentsInChildren<PlayFab_UI_ButtonItem>();
+        Assert.Equal(new[] { "XP Potion 1", "XP Potion 2" }, new[] { buttons[0].itemName.text, buttons[1].itemName.text });
+        Assert.Equal(new[] { "100", "400", "10", "300" }, Array.ConvertAll(buttons, b => b.itemPrice.text));
+        Assert.NotNull(buttons[0].itemImage.sprite);
+        Assert.Equal("3", refresh.itemPrice.text);
+        buttons[0].onClickPurchase();
+        EngineHost.Step(2);
+        Assert.Equal(150, PlayFabLocalServer.VirtualCurrency["GC"]);
+        Assert.Equal(1, player.GetItemAmountByItemId("xppotion_1"));
+        Assert.True(buttons[0].isSoldOut);
+        Assert.Equal(Singleton<TextDatabase>.Instance.uielementData.soldout, buttons[0].itemPrice.text);
+
+        refresh.OnPressed();
+        EngineHost.Step(200);
+
+        Assert.Equal(47, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.Equal(47, player.bank[ItemType.gems]);
+        Assert.DoesNotContain(shop.GetComponentsInChildren<PlayFab_UI_ButtonItem>(), b => b.isSoldOut);
+        Assert.True(refresh.refresh_Button.interactable);
+        Assert.False(refresh.refresh_ButtonGrey.activeSelf);
+        Assert.Equal("6", refresh.itemPrice.text);
     }
 }

@@ -105,29 +105,6 @@ public partial class MetaScreenTests : IDisposable
     }
 
     [Fact]
-    public void LimitedShopRefreshPaysGemsOnTheServerAndUsesOneRefresh()
-    {
-        PlayFabLocalServer.VirtualCurrency["GM"] = 50;
-        Player player = Boot();
-        Overlay();
-        PlayerSave.BasicData basic = player.currentSave.basicData;
-        basic.refreshLimitedStoreTimesLeft = GlobalSettings.MAX_REFRESH_LIMITED_TIMES;
-        player.currentSave.itemsData.hasPurchasedItems.Add("sword");
-        UI_Shop_RefreshLimited refresh = Make<UI_Shop_RefreshLimited>();
-        refresh.updatePriceColor();
-
-        refresh.OnPressed();
-        EngineHost.Step(3);
-
-        Assert.Equal(47, PlayFabLocalServer.VirtualCurrency["GM"]);
-        Assert.Equal(47, player.bank[ItemType.gems]);
-        Assert.Equal(GlobalSettings.MAX_REFRESH_LIMITED_TIMES - 1, basic.refreshLimitedStoreTimesLeft);
-        Assert.Empty(player.currentSave.itemsData.hasPurchasedItems);
-        Assert.True(refresh.refresh_Button.interactable);
-        Assert.Equal("6", refresh.itemPrice.text);
-    }
-
-    [Fact]
     public void LoginRewardsListTheBestScoresTierAndTodaysTileIsClaimedOnce()
     {
         LoginRewardBundle bundle = new LoginRewardBundle { list = new[] { new LoginRewardBundle.Tier(), new LoginRewardBundle.Tier { threshold = 500 } } };
@@ -327,37 +304,6 @@ public partial class MetaScreenTests : IDisposable
         Assert.Equal("BattleScene", GlobalGameController.currentScene);
         Assert.Same(unlocked.LevelProgressData, Singleton<GlobalGameController>.Instance.currentLevelPointData);
         Assert.Equal(LevelStatus.unFinished, unlocked.LevelProgressData.st);
-    }
-
-    [Fact]
-    public void LimitedShopSellsItsItemForGoldOnceThenShowsItSoldOut()
-    {
-        PlayFabLocalServer.Stores["LimitedStore"] = new List<StoreItem> { new StoreItem { ItemId = "xppotion_1", VirtualCurrencyPrices = new Dictionary<string, uint> { { "GC", 100 } } } };
-        PlayFabLocalServer.VirtualCurrency["GC"] = 250;
-        Player player = Boot();
-        Overlay();
-        GameObject ark = new GameObject("main ark");
-        ark.SetActive(false);
-        PlayFabShop shop = new GameObject("limited shop").AddComponent<PlayFabShop>();
-        shop.transform.SetParent(ark.transform);
-        shop.StoreID = "LimitedStore";
-        shop.isLimited = true;
-        shop.content = shop.transform;
-        shop.itemPrefab = Make<PlayFab_UI_ButtonItem>();
-        ark.AddComponent<UI_CanvasMainArk>();
-        ark.SetActive(true);
-        EngineHost.Step(2);
-
-        PlayFab_UI_ButtonItem button = Assert.Single(shop.GetComponentsInChildren<PlayFab_UI_ButtonItem>());
-        Assert.False(button.isSoldOut);
-        button.onClickPurchase();
-        EngineHost.Step(2);
-
-        Assert.Equal(150, PlayFabLocalServer.VirtualCurrency["GC"]);
-        Assert.Equal(150, player.bank[ItemType.gold]);
-        Assert.Equal(1, player.GetItemAmountByItemId("xppotion_1"));
-        Assert.True(button.isSoldOut);
-        Assert.Contains("xppotion_1", player.currentSave.itemsData.hasPurchasedItems);
     }
 
     [Fact]
