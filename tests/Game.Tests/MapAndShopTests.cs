@@ -180,4 +180,30 @@ public partial class MetaScreenTests
         Assert.False(refresh.refresh_ButtonGrey.activeSelf);
         Assert.Equal("6", refresh.itemPrice.text);
     }
+
+    [Fact]
+    public void BundleShopListsTheBundlesOfItsStore()
+    {
+        Boot();
+        Overlay();
+        GameObject ark = new GameObject("main ark");
+        ark.SetActive(false);
+        UI_BundleShop bundles = Make<UI_BundleShop>();
+        bundles.StoreID = "BundleStore";
+        bundles.category = UI_BundleShop.bundleCategory.featured;
+        bundles.loadEverything = true;
+        UI_BundleButton card = Make<UI_BundleButton>();
+        card.bundleImages = new[] { Make<Image>() };
+        card.bundleItemPrefab = Make<UI_LootTemplate>().gameObject;
+        bundles.bundlePrefab = card.gameObject;
+        bundles.transform.SetParent(ark.transform);
+        ark.AddComponent<UI_CanvasMainArk>();
+        ark.SetActive(true);
+        EngineHost.Step(5);
+
+        UI_BundleButton listed = Assert.Single(bundles.contentList.GetComponentsInChildren<UI_BundleButton>());
+        Assert.Equal("Gem Pack", listed.bundleNameText.text);
+        Assert.Equal("100", listed.bundleItemPanel.GetComponentInChildren<UI_LootTemplate>().lootAmount.text);
+        Assert.True(listed.purchaseButton.interactable);
+    }
 }
