@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PlayFab;
+using PlayFab.ClientModels;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -205,5 +206,30 @@ public partial class MetaScreenTests
         Assert.Equal("Gem Pack", listed.bundleNameText.text);
         Assert.Equal("100", listed.bundleItemPanel.GetComponentInChildren<UI_LootTemplate>().lootAmount.text);
         Assert.True(listed.purchaseButton.interactable);
+    }
+
+    [Fact]
+    public void TappingOnePotionButtonUsesOnePotion()
+    {
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "SMALL", RemainingUses = 3 });
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_2", ItemInstanceId = "MEDIUM", RemainingUses = 3 });
+        Player player = Boot();
+        Overlay();
+        Map();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        UI_HeroInformationPanel panel = overlay.HeroInformationPanel = Make<UI_HeroInformationPanel>();
+        panel.skinNoticeDot = Make<UI_NoticeDot>();
+        panel.potionPrefab = Make<UI_PotionButton>().gameObject;
+        panel.setHero(player.heroInventory.GetHero(10001));
+        panel.pressPotionButton();
+        EngineHost.Step();
+
+        UI_PotionButton[] potions = panel.potionGroup.GetComponentsInChildren<UI_PotionButton>();
+        Assert.Equal(3, potions.Length);
+        potions[0].button.onClick.Invoke();
+
+        Assert.Equal(2, player.GetItemAmountByItemId("xppotion_1"));
+        Assert.Equal(3, player.GetItemAmountByItemId("xppotion_2"));
+        Assert.Equal("2", potions[0].amountText.text);
     }
 }
