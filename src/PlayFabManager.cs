@@ -365,25 +365,27 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// Uses up every item the server holds for the player (the local list may already be cleared);
-    /// OnResetInventory tells the outcome on a later frame.
+    /// Uses up every item the server holds for the player (the local list may already be cleared)
+    /// and takes every balance to zero, but for a recharging one (vitality), which refills as for a
+    /// new player; OnResetInventory tells the outcome on a later frame.
     /// </summary>
     public void ResetInventory()
     {
         PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), result =>
         {
             List<ItemInstance> owned = result.Inventory.FindAll(i => i.RemainingUses > 0);
+            List<KeyValuePair<string, int>> balances = new List<KeyValuePair<string, int>>(result.VirtualCurrency).FindAll(c => c.Value > 0 && (result.VirtualCurrencyRechargeTimes == null || !result.VirtualCurrencyRechargeTimes.ContainsKey(c.Key)));
             int answered = 0;
             bool success = true;
             Action<bool> done = ok =>
             {
                 success &= ok;
-                if (++answered >= owned.Count)
+                if (++answered >= owned.Count + balances.Count)
                 {
                     RaiseBool(OnResetInventory, success);
                 }
             };
-            if (owned.Count == 0)
+            if (owned.Count + balances.Count == 0)
             {
                 done(true);
             }
@@ -391,6 +393,10 @@ public class PlayFabManager : Singleton<PlayFabManager>
             {
                 PlayFabClientAPI.ConsumeItem(new ConsumeItemRequest { ItemInstanceId = item.ItemInstanceId, ConsumeCount = item.RemainingUses.Value },
                     r => done(true), error => { ErrorLog(error); done(false); });
+            }
+            foreach (KeyValuePair<string, int> balance in balances)
+            {
+                subtractCurrencyOnly(balance.Key, balance.Value, (code, amount, ok) => done(ok));
             }
         }, error => { ErrorLog(error); RaiseBool(OnResetInventory, false); });
     }
@@ -620,10 +626,17 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// Adds to the server balance; the bank takes the new balance when it is answered.
+    /// Adds to the server balance; the bank takes the new balance when it is answered. Offline the
+    /// bank alone takes it at once.
     /// </summary>
     public void addCurrency(string code, int amount)
     {
+        if (Singleton<GlobalGameController>.Instance.offlineMode)
+        {
+            CurrentPlayer.addToBank(cCodeToCurrency(code), amount);
+            RaiseAction(onAddLocalCurrencyCallback);
+            return;
+        }
         PlayFabClientAPI.AddUserVirtualCurrency(new AddUserVirtualCurrencyRequest { VirtualCurrency = code, Amount = amount }, result =>
         {
             CurrentPlayer.setBank(cCodeToCurrency(code), result.Balance);
@@ -664,10 +677,16 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// The server call alone; the bank is left to the callback.
+    /// The server call alone; the bank is left to the callback. Offline there is no server and the
+    /// callback agrees at once.
     /// </summary>
     public void subtractCurrencyOnly(string code, int amount, Action<string, int, bool> callback)
     {
+        if (Singleton<GlobalGameController>.Instance.offlineMode)
+        {
+            callback(code, amount, true);
+            return;
+        }
         PlayFabClientAPI.SubtractUserVirtualCurrency(new SubtractUserVirtualCurrencyRequest { VirtualCurrency = code, Amount = amount },
             result => callback(code, amount, true),
             error => { ErrorLog(error); callback(code, amount, false); });
@@ -758,7 +777,8 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// Uses the potions and uploads the hero's new xp.
+    /// Uses the potions and uploads the hero's new xp; the answer ends the hero data transfer the
+    /// panel began.
     /// </summary>
     public void HeroUseXpPotions(Hero hero, List<ItemMetaData> usedPotions, int xp, Action<bool> callback)
     {
@@ -769,23 +789,86 @@ public class PlayFabManager : Singleton<PlayFabManager>
                 ConsumeItem(potion.instanceId, potion.amount, null);
             }
         }
-        HeroXpTier xpTier = new HeroXpTier { xp = hero.CurXP, tier = hero.Tier };
-        PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { hero.ID + "_xp", JsonUtility.ToJson(xpTier) } }, Permission = UserDataPermission.Public },
-            result => callback(true), error => { ErrorLog(error); callback(false); });
+        UploadHeroXpTier(hero, success =>
+        {
+            Singleton<CommunicationController>.Instance.FinishHeroDataTransfer();
+            if (callback != null)
+            {
+                callback(success);
+            }
+        });
     }
 
+    /// <summary>
+    /// Pays the coins and the soul stones, then raises the hero's tier and keeps it with its xp;
+    /// too few of either, or a refusal, calls back false.
+    /// </summary>
     public void HeroEvolve(Hero hero, ItemMetaData spentStones, int coins, Action<bool> callback)
     {
+        if (CurrentPlayer.getFromBank(ItemType.gold) < coins || CurrentPlayer.GetItemAmountByItemId(spentStones.id) < spentStones.amount)
+        {
+            callback(false);
+            return;
+        }
         displayLoadingPanel(true);
-        RunCloudScript("heroEvolve", new Dictionary<string, object> { { "HeroId", hero.ID }, { "ItemInstanceId", spentStones.instanceId }, { "Stones", spentStones.amount }, { "Coins", coins } },
-            result => { hideLoadingPanel(); callback(true); }, error => { hideLoadingPanel(); callback(false); });
+        subtractCurrencyOnly("GC", coins, (code, amount, paid) =>
+        {
+            if (!paid)
+            {
+                hideLoadingPanel();
+                callback(false);
+                return;
+            }
+            CurrentPlayer.subFromBank(ItemType.gold, coins);
+            ConsumeItem(spentStones.instanceId, spentStones.amount, consumed =>
+            {
+                if (!consumed)
+                {
+                    hideLoadingPanel();
+                    callback(false);
+                    return;
+                }
+                hero.SetTier(hero.Tier + 1);
+                UploadHeroXpTier(hero, success => { hideLoadingPanel(); callback(success); });
+            });
+        });
     }
 
+    /// <summary>
+    /// The hero's xp and tier, as the next sign-in reads them back.
+    /// </summary>
+    private void UploadHeroXpTier(Hero hero, Action<bool> done)
+    {
+        HeroXpTier xpTier = new HeroXpTier { xp = hero.CurXP, tier = hero.Tier };
+        PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { hero.ID + "_xp", JsonUtility.ToJson(xpTier) } }, Permission = UserDataPermission.Public },
+            result => done(true), error => { ErrorLog(error); done(false); });
+    }
+
+    /// <summary>
+    /// Pays the dust of the skill's next level, raises the owned level and uploads "skill"; too
+    /// little dust, or a refusal, calls back false with the level kept.
+    /// </summary>
     public void UpgradeSkill(string skillId, OnUpgradeSkillDust callback)
     {
         int level = CurrentPlayer.GetSkillLevel(skillId);
-        RunCloudScript("upgradeSkill", new Dictionary<string, object> { { "SkillId", skillId } },
-            result => callback(true, skillId, level + 1), error => callback(false, skillId, level));
+        int price = GetSkillValueOfNextLevel(Singleton<SkillPool>.Instance.GetSkill(skillId));
+        if (CurrentPlayer.getFromBank(ItemType.skillDust) < price)
+        {
+            callback(false, skillId, level);
+            return;
+        }
+        subtractCurrencyOnly("SD", price, (code, amount, paid) =>
+        {
+            if (!paid)
+            {
+                callback(false, skillId, level);
+                return;
+            }
+            CurrentPlayer.subFromBank(ItemType.skillDust, price);
+            CurrentPlayer.AddSkill(skillId, level + 1);
+            CurrentPlayer.UploadSkillData();
+            callback(true, skillId, level + 1);
+        });
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ public class MetaScreenTests : IDisposable
     }
 
     /// <summary>The server as a run starts with it.</summary>
-    static void EmptyServer()
+    internal static void EmptyServer()
     {
         PlayFabLocalServer.TitleData.Clear();
         PlayFabLocalServer.Catalog = new List<CatalogItem>();
@@ -37,10 +37,11 @@ public class MetaScreenTests : IDisposable
         PlayFabLocalServer.Statistics.Clear();
     }
 
-    /// <summary>Boots online as the example does (the server seeded first) and steps until the map.</summary>
-    static Player Boot()
+    /// <summary>Boots as the example does (online, the server seeded first) and steps until the map.</summary>
+    internal static Player Boot(bool offline = false)
     {
         GlobalGameController controller = new GameObject("GlobalGameController").AddComponent<GlobalGameController>();
+        controller.offlineMode = offline;
         for (int i = 0; i < 600 && !(GlobalGameController.initialized && GlobalGameController.currentScene == "MapCore"); i++)
         {
             EngineHost.Step();
@@ -52,7 +53,7 @@ public class MetaScreenTests : IDisposable
     /// Makes a component as its prefab would: each of its inspector fields holding an object or a component gets a
     /// child of its own; its lists are empty.
     /// </summary>
-    static T Make<T>() where T : Component
+    internal static T Make<T>() where T : Component
     {
         GameObject go = new GameObject(typeof(T).Name);
         go.SetActive(false);
@@ -79,14 +80,14 @@ public class MetaScreenTests : IDisposable
         return component;
     }
 
-    static void Overlay()
+    internal static void Overlay()
     {
         new GameObject("colors").AddComponent<UI_Global_PriceColorImage>().elementColors = new Color[7];
         new GameObject("panels").AddComponent<UI_PanelController>();
         new GameObject("audio").AddComponent<AudioDictionary>();
     }
 
-    static UILog Log()
+    internal static UILog Log()
     {
         UILog log = Make<UILog>();
         new GameObject("label").AddComponent<TextMeshProUGUI>().transform.SetParent(log.confirm_button.transform);
@@ -95,7 +96,7 @@ public class MetaScreenTests : IDisposable
     }
 
     /// <summary>The map scene's canvas with its ark panel and laboratory, and the model viewer.</summary>
-    static MapCanvas Map()
+    internal static MapCanvas Map()
     {
         MapManager manager = new GameObject("map manager").AddComponent<MapManager>();
         manager.modelHandler = new GameObject("models").AddComponent<ModelHandler>();
@@ -225,25 +226,32 @@ public class MetaScreenTests : IDisposable
         Assert.Equal(attack, hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue, 3);
     }
 
+    /// <summary>The laboratory with its crate card (8 crates broken) pressed: the crate's research panel.</summary>
+    internal static UI_PropCardPanel OpenCrateResearch(Player player)
+    {
+        Overlay();
+        Map();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        overlay.PropCardPanel = Make<UI_PropCardPanel>();
+        player.currentSave.upData.researchSaveData.Find(r => r.rType == researchType.prop_crate).rAmount = 8;
+        UI_PropCardButton card = Make<UI_PropCardButton>();
+        card.transform.SetParent(new GameObject("prop cards").transform);
+        card.isPropButton = true;
+        card.init(Singleton<ResearchPool>.Instance.getData(researchType.prop_crate));
+        card.onPressed();
+        return overlay.PropCardPanel;
+    }
+
     [Fact]
     public void PropResearchPaysGoldOnTheServerRaisesTheCardAndUploadsIt()
     {
         PlayFabLocalServer.VirtualCurrency["GC"] = 2000;
         Player player = Boot();
-        Overlay();
-        Map();
-        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
-        overlay.PropCardPanel = Make<UI_PropCardPanel>();
         researchMetaData crate = player.currentSave.upData.researchSaveData.Find(r => r.rType == researchType.prop_crate);
-        crate.rAmount = 8;
-        UI_PropCardButton card = Make<UI_PropCardButton>();
-        card.transform.SetParent(new GameObject("prop cards").transform);
-        card.isPropButton = true;
-        card.init(Singleton<ResearchPool>.Instance.getData(researchType.prop_crate));
 
-        card.onPressed();
-        Assert.Equal("1000", overlay.PropCardPanel.researchCostText.text);
-        overlay.PropCardPanel.research();
+        UI_PropCardPanel panel = OpenCrateResearch(player);
+        Assert.Equal("1000", panel.researchCostText.text);
+        panel.research();
         EngineHost.Step(180);
 
         Assert.Equal(1000, PlayFabLocalServer.VirtualCurrency["GC"]);
@@ -304,59 +312,7 @@ public class MetaScreenTests : IDisposable
         Assert.Equal(0, player.currentSave.basicData.energyPurchasesAttemptedToday);
     }
 
-    [Fact]
-    public void ResetDataEmptiesTheSaveAndTheServerInventoryAndStartsAFreshPlayer()
-    {
-        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "POTION", RemainingUses = 3 });
-        Player player = Boot();
-        Overlay();
-        player.currentSave.basicData.deathCount = 7;
-        Singleton<PlayFabManager>.Instance.uploadCurrentUserTitleData();
-        EngineHost.Step(180);
-        Assert.Contains("\"deathCount\":7", PlayFabLocalServer.UserData["basic"].Value);
-
-        player.StartCoroutine(player.ResetData());
-        EngineHost.Step(30);
-
-        Assert.Equal(0, player.currentSave.basicData.deathCount);
-        Assert.Contains("\"deathCount\":0", PlayFabLocalServer.UserData["basic"].Value);
-        Assert.Empty(PlayFabLocalServer.Inventory);
-        Assert.Equal(GlobalSettings.MAX_REFRESH_LIMITED_TIMES, player.currentSave.basicData.refreshLimitedStoreTimesLeft);
-    }
-
-    [Fact]
-    public void SkillUpgradeNeedsTheDustAndKeepsTheLevelWhenTheServerRefuses()
-    {
-        Player player = Boot();
-        Overlay();
-        new GameObject("overlay").AddComponent<UI_CanvasOverlay>().SkillPanel = Make<UI_SkillPanel>();
-        UI_SkillCardPanel card = Make<UI_SkillCardPanel>();
-        card.equippablePrefab.AddComponent<Image>();
-        card.equippablePrefab.AddComponent<UIToggleImageGreyScale>();
-        new GameObject("notice").AddComponent<TextMeshProUGUI>().transform.SetParent(card.equippablePrefab.transform);
-        UI_SkillDescriptionPanel panel = Make<UI_SkillDescriptionPanel>();
-        panel.upgradeButton.gameObject.AddComponent<UIToggleImageGreyScale>();
-        panel.upgradeButtonText.gameObject.AddComponent<UIToggleImageGreyScale>();
-        panel.skillDescriptionItemPrefab = Make<UI_SkillDescriptionItem>().gameObject;
-        SkillMetaData skill = Singleton<SkillPool>.Instance.GetSkill("BallModifier_Chill");
-        skill.Level = 1;
-        int price = Singleton<PlayFabManager>.Instance.GetSkillValueOfNextLevel(skill);
-        player.setBank(ItemType.skillDust, price - 1);
-
-        card.loadSkill(skill, 1, false);
-        card.OnPressSkillDustButton();
-        Assert.False(panel.upgradeButton.interactable);
-        player.setBank(ItemType.skillDust, price);
-        panel.initDustPanel(skill);
-        Assert.True(panel.upgradeButton.interactable);
-
-        panel.onPressUpgrade();
-        EngineHost.Step(2);
-        Assert.Equal(1, skill.Level);
-        Assert.True(panel.foreground.activeSelf);
-    }
-
-    static LevelPoint Point(Map map, int id)
+    internal static LevelPoint Point(Map map, int id)
     {
         GameObject go = new GameObject("level " + id);
         go.SetActive(false);
@@ -426,30 +382,6 @@ public class MetaScreenTests : IDisposable
         Assert.Equal(1, player.GetItemAmountByItemId("xppotion_1"));
         Assert.True(button.isSoldOut);
         Assert.Contains("xppotion_1", player.currentSave.itemsData.hasPurchasedItems);
-    }
-
-    [Fact]
-    public void HeroEvolveRefusedByTheServerKeepsTheTierAndSaysSo()
-    {
-        PlayFabLocalServer.VirtualCurrency["GC"] = 100000;
-        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "soulstone_10001", ItemInstanceId = "STONES", RemainingUses = 100 });
-        Player player = Boot();
-        Overlay();
-        Map();
-        UILog log = Log();
-        UI_HeroInformationPanel panel = Make<UI_HeroInformationPanel>();
-        panel.skinNoticeDot = Make<UI_NoticeDot>();
-        Hero hero = player.heroInventory.GetHero(10001);
-        int tier = hero.Tier;
-
-        panel.setHero(hero);
-        panel.OnEvolveButtonPressed();
-        EngineHost.Step(3);
-
-        Assert.Equal(tier, hero.Tier);
-        Assert.Equal(100000, player.bank[ItemType.gold]);
-        Assert.Equal(100, player.GetItemAmountByItemId("soulstone_10001"));
-        Assert.Equal(Singleton<TextDatabase>.Instance.uielementData.error_evolve_internet, log.text.text);
     }
 
     [Fact]

@@ -1,0 +1,215 @@
+using System;
+using System.IO;
+using PlayFab;
+using PlayFab.ClientModels;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static MetaScreenTests;
+
+public class HeroScreenTests : IDisposable
+{
+    public HeroScreenTests()
+    {
+        EngineHost.Reset();
+        Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+        GlobalGameController.currentScene = string.Empty;
+        PlayerSaveIO.DeleteSave();
+        EmptyServer();
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        PlayerSaveIO.DeleteSave();
+        EmptyServer();
+    }
+
+    /// <summary>The same player signs in again, as at the next start of the game.</summary>
+    static Player Reboot()
+    {
+        EngineHost.Reset();
+        GlobalGameController.currentScene = string.Empty;
+        return Boot();
+    }
+
+    static UI_HeroInformationPanel HeroPanel()
+    {
+        UI_HeroInformationPanel panel = Make<UI_HeroInformationPanel>();
+        panel.skinNoticeDot = Make<UI_NoticeDot>();
+        panel.potionPrefab = Make<UI_PotionButton>().gameObject;
+        return panel;
+    }
+
+    [Fact]
+    public void TwoPotionsRaiseTheHerosXpAndTheMapStillStartsABattle()
+    {
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "SMALL", RemainingUses = 1 });
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_2", ItemInstanceId = "BIG", RemainingUses = 1 });
+        PlayFabLocalServer.VirtualCurrency["VT"] = 5;
+        Player player = Boot();
+        Overlay();
+        MapCanvas canvas = Map();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        UI_HeroInformationPanel panel = overlay.HeroInformationPanel = HeroPanel();
+        overlay.helpBadgeWindowPanel = Make<UI_HelpBadgeWindowPanel>();
+        UI_PrebattlePanelScript prebattle = overlay.PrebattlePanelScript = Make<UI_PrebattlePanelScript>();
+        prebattle.imageTemplate = Make<UI_LootTemplate>().gameObject;
+        prebattle.BattleDeckPanel.AddComponent<HorizontalLayoutGroup>();
+        prebattle.BattleDeckPrefab = Make<UI_Ark_HeroButton>().gameObject;
+        player.currentSave.mapData.GetOrAddLevelProgressData(1, LevelStatus.unFinished).st = LevelStatus.unFinished;
+        LevelPoint point = Point(new GameObject("map").AddComponent<Map>(), 1);
+        Hero hero = player.heroInventory.GetHero(10001);
+        int xp = hero.CurXP;
+
+        panel.setHero(hero);
+        panel.pressPotionButton();
+        UI_PotionButton[] buttons = panel.potionGroup.GetComponentsInChildren<UI_PotionButton>();
+        // as each button's press does, for the two potions held
+        panel.OnXPButtonPressed(buttons[0], (ZombieRollerz.XpPotion)Singleton<ItemPool>.Instance.items.Find(i => i.ItemId == "xppotion_1"));
+        panel.OnXPButtonPressed(buttons[1], (ZombieRollerz.XpPotion)Singleton<ItemPool>.Instance.items.Find(i => i.ItemId == "xppotion_2"));
+        panel.hidePanel();
+        EngineHost.Step(3);
+
+        Assert.Equal(xp + 600, hero.CurXP);
+        Assert.Empty(PlayFabLocalServer.Inventory);
+        Assert.Contains("\"xp\":" + (xp + 600), PlayFabLocalServer.UserData["10001_xp"].Value);
+        canvas.ShowInformationPanel(point);
+        canvas.StartBattle();
+        EngineHost.Step(60);
+        Assert.Equal("BattleScene", GlobalGameController.currentScene);
+    }
+
+    [Fact]
+    public void EvolveTakesTheCoinsAndStonesAndTheTierStaysAtTheNextBootThenTooFewIsShown()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 1000;
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "soulstone_10001", ItemInstanceId = "STONES", RemainingUses = 100 });
+        Player player = Boot();
+        Overlay();
+        Map();
+        Log();
+        UI_HeroInformationPanel panel = HeroPanel();
+        Hero hero = player.heroInventory.GetHero(10001);
+        int tier = hero.Tier, coins = Hero.NextTierCoins(tier + 1), stones = Hero.NextTierSoulStone(tier + 1);
+
+        panel.setHero(hero);
+        panel.setEvolveCost();
+        Assert.True(panel.evolveButton.gameObject.activeSelf);
+        panel.OnEvolveButtonPressed();
+        EngineHost.Step(5);
+
+        Assert.Equal(tier + 1, hero.Tier);
+        Assert.Equal(1000 - coins, PlayFabLocalServer.VirtualCurrency["GC"]);
+        Assert.Equal(1000 - coins, player.bank[ItemType.gold]);
+        Assert.Equal(100 - stones, player.GetItemAmountByItemId("soulstone_10001"));
+        player = Reboot();
+        Overlay();
+        Map();
+        Log();
+        panel = HeroPanel();
+        hero = player.heroInventory.GetHero(10001);
+        Assert.Equal(tier + 1, hero.Tier);
+        panel.setHero(hero);
+        panel.setEvolveCost();
+        Assert.True(panel.evolveButtonUninteractable.gameObject.activeSelf);
+        Assert.Equal(SingleInstance<UI_Global_PriceColorImage>.Instance.tooPoorColor, panel.coinText.color);
+    }
+
+    [Fact]
+    public void SkillUpgradeIsOffWithTooLittleDustAndWithEnoughRaisesTheLevelAndTakesTheDust()
+    {
+        Player player = Boot();
+        Overlay();
+        new GameObject("overlay").AddComponent<UI_CanvasOverlay>().SkillPanel = Make<UI_SkillPanel>();
+        UI_SkillCardPanel card = Make<UI_SkillCardPanel>();
+        card.equippablePrefab.AddComponent<Image>();
+        card.equippablePrefab.AddComponent<UIToggleImageGreyScale>();
+        new GameObject("notice").AddComponent<TextMeshProUGUI>().transform.SetParent(card.equippablePrefab.transform);
+        UI_SkillDescriptionPanel panel = Make<UI_SkillDescriptionPanel>();
+        panel.upgradeButton.gameObject.AddComponent<UIToggleImageGreyScale>();
+        panel.upgradeButtonText.gameObject.AddComponent<UIToggleImageGreyScale>();
+        panel.skillDescriptionItemPrefab = Make<UI_SkillDescriptionItem>().gameObject;
+        SkillMetaData skill = Singleton<SkillPool>.Instance.GetSkill("BallModifier_Chill");
+        skill.Level = 1;
+        player.AddSkill(skill.ID, 1);
+        int price = Singleton<PlayFabManager>.Instance.GetSkillValueOfNextLevel(skill);
+        Singleton<PlayFabManager>.Instance.addCurrency("SD", price - 1);
+        EngineHost.Step(2);
+
+        card.loadSkill(skill, 1, false);
+        card.OnPressSkillDustButton();
+        Assert.False(panel.upgradeButton.interactable);
+        Singleton<PlayFabManager>.Instance.addCurrency("SD", 1);
+        EngineHost.Step(2);
+        panel.initDustPanel(skill);
+        Assert.True(panel.upgradeButton.interactable);
+        panel.onPressUpgrade();
+        EngineHost.Step(180);
+
+        Assert.Equal(2, skill.Level);
+        Assert.Equal(2, player.GetSkillLevel(skill.ID));
+        Assert.Equal(0, player.bank[ItemType.skillDust]);
+        Assert.Equal(0, PlayFabLocalServer.VirtualCurrency["SD"]);
+        Assert.Contains("\"level\":2", PlayFabLocalServer.UserData["skill"].Value);
+    }
+
+    [Fact]
+    public void PowerupCardUpgradeTakesItsStonesAndKeepsItsTier()
+    {
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "pustone_satellite_1", ItemInstanceId = "PUSTONES", RemainingUses = 5 });
+        Player player = Boot();
+        player.currentSave.upData.powerupsSaveData.Add(new PowerupMetaData(PowerUp.Genre.satellite, 1, 1));
+        UI_PowerupPanelNode node = new GameObject("node").AddComponent<UI_PowerupPanelNode>();
+        node.myPMD = player.currentSave.upData.powerupsSaveData[0];
+
+        node.Upgrade();
+        EngineHost.Step(180);
+
+        Assert.Equal(0, player.GetItemAmountByItemId("pustone_satellite_1"));
+        Assert.Empty(PlayFabLocalServer.Inventory);
+        Assert.Equal(2, Reboot().currentSave.upData.powerupsSaveData[0].tier);
+    }
+
+    [Fact]
+    public void ResetOnlineStartsAFreshPlayerWithNoCurrencyAtTheNextBoot()
+    {
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "POTION", RemainingUses = 3 });
+        PlayFabLocalServer.VirtualCurrency["GC"] = 500;
+        PlayFabLocalServer.VirtualCurrency["GM"] = 40;
+        Player player = Boot();
+        Overlay();
+        Log();
+        player.currentSave.basicData.deathCount = 7;
+        Singleton<PlayFabManager>.Instance.uploadCurrentUserTitleData();
+        EngineHost.Step(180);
+
+        player.StartCoroutine(player.ResetData());
+        EngineHost.Step(30);
+        player = Reboot();
+
+        Assert.Equal(0, player.currentSave.basicData.deathCount);
+        Assert.Equal(0, player.GetItemAmountByItemId("xppotion_1"));
+        Assert.Equal(0, player.bank[ItemType.gold]);
+        Assert.Equal(0, player.bank[ItemType.gems]);
+    }
+
+    [Fact]
+    public void OfflineLabResearchTakesTheGoldFromTheBankWithoutTheServer()
+    {
+        Player player = Boot(offline: true);
+        researchMetaData crate = player.currentSave.upData.researchSaveData.Find(r => r.rType == researchType.prop_crate);
+        player.PickRewardPermantently(new Reward(ItemType.gold, 2000));
+
+        UI_PropCardPanel panel = OpenCrateResearch(player);
+        int cost = int.Parse(panel.researchCostText.text);
+        panel.research();
+        EngineHost.Step(3);
+
+        Assert.Equal(2000 - cost, player.bank[ItemType.gold]);
+        Assert.Equal(1, crate.cardLevel);
+        Assert.Empty(PlayFabLocalServer.VirtualCurrency);
+        Assert.Empty(PlayFabLocalServer.UserData);
+    }
+}
