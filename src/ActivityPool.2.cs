@@ -32,8 +32,9 @@ public class ActivityPool : Singleton<ActivityPool> {
 
         transform.position = Vector3.one * 999;
 
-        // The first pass can only add or align events. A second pass runs once server time and the
-        // save are ready.
+        // Loaded activities may reach the save from now on. The first pass can only add or align
+        // events. A second pass runs once server time and the save are ready.
+        canUpdateActivities = true;
         updateActivities();
 
         StartCoroutine(loadActivityCoroutine());
