@@ -80,11 +80,6 @@ public class PlayFabManager : Singleton<PlayFabManager>
     // save sections kept as user data, by key; the zipped ones go through PlayerSaveZipper
     private static readonly string[] zippedKeys = { "zombie", "questBasic", "questProgress" };
 
-    /// <summary>
-    /// Stores asked for by retrieveAllStores (set in the inspector).
-    /// </summary>
-    public List<string> storeIDs = new List<string>();
-
     public string PlayFabId { get; private set; }
     public string CustomId { get; private set; }
     public bool isLoggedIn { get; private set; }
@@ -450,9 +445,18 @@ public class PlayFabManager : Singleton<PlayFabManager>
         return storeId != null && storeCache.TryGetValue(storeId, out result) ? result : null;
     }
 
+    /// <summary>
+    /// Asks for each store the open scene's shops name, hidden shops included.
+    /// </summary>
     public void retrieveAllStores()
     {
-        foreach (string storeId in storeIDs)
+        List<string> storeIDs = new List<string>();
+        foreach (GameObject root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects())
+        {
+            storeIDs.AddRange(Array.ConvertAll(root.GetComponentsInChildren<PlayFabShop>(true), shop => shop.StoreID));
+            storeIDs.AddRange(Array.ConvertAll(root.GetComponentsInChildren<UI_BundleShop>(true), shop => shop.StoreID));
+        }
+        foreach (string storeId in new HashSet<string>(storeIDs))
         {
             retrieveStore(storeId);
         }
@@ -723,7 +727,7 @@ public class PlayFabManager : Singleton<PlayFabManager>
     // ---- items ----
 
     /// <summary>
-    /// Uses (negative amount) an item on the client; adding uses is granted by cloud script.
+    /// Uses (negative amount) an item the player holds, or grants more of it.
     /// </summary>
     public void ModifyItemUses(string itemInstanceId, int amount)
     {
@@ -732,10 +736,7 @@ public class PlayFabManager : Singleton<PlayFabManager>
             ConsumeItem(itemInstanceId, -amount, null);
             return;
         }
-        RunCloudScript("modifyItemUses", new Dictionary<string, object> { { "ItemInstanceId", itemInstanceId }, { "UsesToAdd", amount } }, result =>
-        {
-            getCurrentUserInventory(null);
-        }, null);
+        GrantItem(new[] { CurrentPlayer.items.Find(i => i.instanceId == itemInstanceId).id }, amount);
     }
 
     private void ConsumeItem(string itemInstanceId, int count, Action<bool> done)
@@ -766,14 +767,16 @@ public class PlayFabManager : Singleton<PlayFabManager>
         RunCloudScript("grantItems", new Dictionary<string, object> { { "ItemIds", itemIds }, { "Amount", amount } }, result => getCurrentUserInventory(null), null);
     }
 
+    /// <summary>
+    /// Uses up a leftover random hero item.
+    /// </summary>
     public void CosumeRandomHeroItem(string itemInstanceId, int minStar, int maxStar, bool showLoading)
     {
         if (showLoading)
         {
             displayLoadingPanel(true);
         }
-        RunCloudScript("consumeRandomHeroItem", new Dictionary<string, object> { { "ItemInstanceId", itemInstanceId }, { "MinStar", minStar }, { "MaxStar", maxStar } },
-            result => { hideLoadingPanel(); getCurrentUserInventory(null); }, error => hideLoadingPanel());
+        ConsumeItem(itemInstanceId, CurrentPlayer.items.Find(i => i.instanceId == itemInstanceId).amount, ok => hideLoadingPanel());
     }
 
     /// <summary>

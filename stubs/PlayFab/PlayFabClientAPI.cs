@@ -1,7 +1,9 @@
 // Stand-in for the PlayFab client SDK's calls (namespace PlayFab): each call is answered from PlayFabLocalServer through its result or error callback on a later frame.
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 using PlayFab.ClientModels;
+using PlayFab.Json;
 using S = PlayFab.PlayFabLocalServer;
 
 namespace PlayFab
@@ -30,7 +32,8 @@ namespace PlayFab
                         UserData = ask.GetUserData ? S.UserData : null,
                         TitleData = ask.GetTitleData ? S.TitleData : null,
                         UserInventory = ask.GetUserInventory ? S.Inventory : null,
-                        UserVirtualCurrency = ask.GetUserVirtualCurrency ? S.VirtualCurrency : null
+                        UserVirtualCurrency = ask.GetUserVirtualCurrency ? S.VirtualCurrency : null,
+                        UserVirtualCurrencyRechargeTimes = ask.GetUserVirtualCurrency ? S.Recharge() : null
                     }
                 };
             });
@@ -107,7 +110,7 @@ namespace PlayFab
 
         public static void GetUserInventory(GetUserInventoryRequest request, Action<GetUserInventoryResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            S.Answer(resultCallback, errorCallback, () => new GetUserInventoryResult { Inventory = S.Inventory, VirtualCurrency = S.VirtualCurrency });
+            S.Answer(resultCallback, errorCallback, () => new GetUserInventoryResult { Inventory = S.Inventory, VirtualCurrency = S.VirtualCurrency, VirtualCurrencyRechargeTimes = S.Recharge() });
         }
 
         public static void AddUserVirtualCurrency(AddUserVirtualCurrencyRequest request, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback)
@@ -125,16 +128,7 @@ namespace PlayFab
         {
             S.Answer(resultCallback, errorCallback, () =>
             {
-                ItemInstance item = S.Inventory.Find(i => i.ItemInstanceId == request.ItemInstanceId);
-                if (item == null || (item.RemainingUses ?? 0) < request.ConsumeCount)
-                {
-                    throw new S.Refusal(PlayFabErrorCode.NoRemainingUses, "Item instance " + request.ItemInstanceId + " has not " + request.ConsumeCount + " uses left");
-                }
-                item.RemainingUses -= request.ConsumeCount;
-                if (item.RemainingUses == 0)
-                {
-                    S.Inventory.Remove(item);
-                }
+                ItemInstance item = S.Consume(S.Inventory.Find(i => i.ItemInstanceId == request.ItemInstanceId), request.ConsumeCount, "instance " + request.ItemInstanceId);
                 return new ConsumeItemResult { ItemInstanceId = item.ItemInstanceId, RemainingUses = item.RemainingUses.Value };
             });
         }
@@ -163,12 +157,24 @@ namespace PlayFab
             });
         }
 
-        /// <summary>No cloud script runs here: the game's server logic is not in this project.</summary>
+        /// <summary>Runs the game's server function of that name; an unknown name is refused.</summary>
         public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         {
-            S.Answer<ExecuteCloudScriptResult>(resultCallback, errorCallback, () =>
+            S.Answer<ExecuteCloudScriptResult>(result =>
             {
-                throw new S.Refusal(PlayFabErrorCode.CloudScriptNotFound, "Cloud script " + request.FunctionName + " does not run here: the game's server logic is not in this project");
+                // the SDK hands the result over as its plain JSON objects and lists
+                result.FunctionResult = PlayFabSimpleJson.Plain(result.FunctionResult as JToken);
+                resultCallback(result);
+            }, errorCallback, () =>
+            {
+                Func<JToken, object> function;
+                if (!CloudScript.Functions.TryGetValue(request.FunctionName, out function))
+                {
+                    throw new S.Refusal(PlayFabErrorCode.CloudScriptNotFound, "No cloud script " + request.FunctionName);
+                }
+                string text = request.FunctionParameter as string;
+                JToken parameter = text != null ? JToken.Parse(text) : JToken.FromObject(request.FunctionParameter ?? new object());
+                return new ExecuteCloudScriptResult { FunctionResult = function(parameter) };
             });
         }
     }

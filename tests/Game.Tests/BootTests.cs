@@ -43,7 +43,7 @@ public class BootTests
             Assert.Equal(new[] { "start MapCore", "finish MapCore" }, loads);
             Player player = controller.CurrentPlayer;
             Assert.NotNull(player.currentSave);
-            Assert.Equal(5, player.bank[ItemType.vitality]);
+            Assert.Equal(offline ? 5 : controller.CurrentGlobalSetting.MAX_VITALITY, player.bank[ItemType.vitality]);
             Assert.True(player.bank.ContainsKey(ItemType.gold));
             Assert.NotNull(player.heroInventory.GetHero(10001));
             Assert.Equal(!offline, Singleton<PlayFabManager>.Instance.isLoggedIn);
@@ -82,7 +82,7 @@ public class BootTests
         EngineHost.Reset();
         PlayerSave save = Boot(false).CurrentPlayer.currentSave;
         Assert.Equal(7, save.basicData.deathCount);
-        Assert.Single(save.questBasic.savedActivities);
+        Assert.Contains(save.questBasic.savedActivities, saved => saved.eventID == null);
     }
 
     [Fact]

@@ -53,13 +53,7 @@ public class HeroScreenTests : IDisposable
         MapCanvas canvas = Map();
         UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
         UI_HeroInformationPanel panel = overlay.HeroInformationPanel = HeroPanel();
-        overlay.helpBadgeWindowPanel = Make<UI_HelpBadgeWindowPanel>();
-        UI_PrebattlePanelScript prebattle = overlay.PrebattlePanelScript = Make<UI_PrebattlePanelScript>();
-        prebattle.imageTemplate = Make<UI_LootTemplate>().gameObject;
-        prebattle.BattleDeckPanel.AddComponent<HorizontalLayoutGroup>();
-        prebattle.BattleDeckPrefab = Make<UI_Ark_HeroButton>().gameObject;
-        player.currentSave.mapData.GetOrAddLevelProgressData(1, LevelStatus.unFinished).st = LevelStatus.unFinished;
-        LevelPoint point = Point(new GameObject("map").AddComponent<Map>(), 1);
+        LevelPoint point = PrebattleLevel(player, overlay);
         Hero hero = player.heroInventory.GetHero(10001);
         int xp = hero.CurXP;
 

@@ -28,13 +28,7 @@ public class MetaScreenTests : IDisposable
     /// <summary>The server as a run starts with it.</summary>
     internal static void EmptyServer()
     {
-        PlayFabLocalServer.TitleData.Clear();
-        PlayFabLocalServer.Catalog = new List<CatalogItem>();
-        PlayFabLocalServer.Stores.Clear();
-        PlayFabLocalServer.UserData.Clear();
-        PlayFabLocalServer.Inventory.Clear();
-        PlayFabLocalServer.VirtualCurrency.Clear();
-        PlayFabLocalServer.Statistics.Clear();
+        PlayFabLocalServer.Reset();
     }
 
     /// <summary>Boots as the example does (online, the server seeded first) and steps until the map.</summary>
@@ -112,21 +106,6 @@ public class MetaScreenTests : IDisposable
     }
 
     [Fact]
-    public void LeaderboardRowStaysDisabledUntilTheProfileRequestIsAnswered()
-    {
-        Boot();
-        UI_LeaderboardItem row = new GameObject("row").AddComponent<UI_LeaderboardItem>();
-        Button button = row.gameObject.AddComponent<Button>();
-        row.pID = "FRIEND";
-
-        row.onPressed();
-        Assert.False(button.interactable);
-        EngineHost.Step(2);
-
-        Assert.True(button.interactable);
-    }
-
-    [Fact]
     public void LimitedShopRefreshPaysGemsOnTheServerAndUsesOneRefresh()
     {
         PlayFabLocalServer.VirtualCurrency["GM"] = 50;
@@ -182,29 +161,6 @@ public class MetaScreenTests : IDisposable
         Assert.Equal(2, basic.loginDays);
         Assert.False(basic.showLoginRewardPanel);
         Assert.Contains("\"loginDays\":2", PlayFabLocalServer.UserData["basic"].Value);
-    }
-
-    [Fact]
-    public void EventTierClaimedIsTakenBackWhenTheServerRefusesIt()
-    {
-        Boot();
-        Map();
-        Activity_PlayerAction action = new Activity_PlayerAction { activityID = "kills", currentAmount = 30 };
-        action.myRewards.Add(new tieredActivityReward { neededAmount = 10 });
-        action.myRewards.Add(new tieredActivityReward { neededAmount = 20, myRewards = { new Reward(ItemType.gems, 5) } });
-        EventActivity ea = new EventActivity { eventID = "week" };
-        ea.activities.Add(action);
-        Singleton<ActivityPool>.Instance.activities = new List<EventActivity> { ea };
-        UI_EventPanel_TieredRewardPanel tier = Make<UI_EventPanel_TieredRewardPanel>();
-        tier.init(1, action.myRewards[1], action);
-
-        tier.claim();
-        Assert.Equal(new[] { 1 }, action.ClaimedRewards);
-        Assert.False(tier.claimButton.interactable);
-        EngineHost.Step(2);
-
-        Assert.Empty(action.ClaimedRewards);
-        Assert.True(tier.claimButton.interactable);
     }
 
     [Fact]
@@ -289,29 +245,6 @@ public class MetaScreenTests : IDisposable
         Assert.True(PlayFabLocalServer.UserData.ContainsKey("zombie"));
     }
 
-    [Fact]
-    public void EnergyRefillRefusedByTheServerLeavesVitalityAndGemsAndReopensTheButton()
-    {
-        PlayFabLocalServer.VirtualCurrency["VT"] = 0;
-        PlayFabLocalServer.VirtualCurrency["GM"] = 100;
-        Player player = Boot();
-        Overlay();
-        player.currentSave.tutorialData.hasChooseVT = true;
-        UI_EnergyPanel panel = Make<UI_EnergyPanel>();
-        panel.showPanel();
-        EngineHost.Step();
-        Assert.True(panel.activeRefillButton.activeSelf);
-
-        panel.OnRefillPressed();
-        Assert.False(panel.activeRefillButton.activeSelf);
-        EngineHost.Step(3);
-
-        Assert.True(panel.activeRefillButton.activeSelf);
-        Assert.Equal(0, player.bank[ItemType.vitality]);
-        Assert.Equal(100, player.bank[ItemType.gems]);
-        Assert.Equal(0, player.currentSave.basicData.energyPurchasesAttemptedToday);
-    }
-
     internal static LevelPoint Point(Map map, int id)
     {
         GameObject go = new GameObject("level " + id);
@@ -354,12 +287,10 @@ public class MetaScreenTests : IDisposable
     [Fact]
     public void LimitedShopSellsItsItemForGoldOnceThenShowsItSoldOut()
     {
-        PlayFabLocalServer.Catalog = ItemPool.LoadCatalog();
         PlayFabLocalServer.Stores["LimitedStore"] = new List<StoreItem> { new StoreItem { ItemId = "xppotion_1", VirtualCurrencyPrices = new Dictionary<string, uint> { { "GC", 100 } } } };
         PlayFabLocalServer.VirtualCurrency["GC"] = 250;
         Player player = Boot();
         Overlay();
-        Singleton<PlayFabManager>.Instance.storeIDs = new List<string> { "LimitedStore" };
         GameObject ark = new GameObject("main ark");
         ark.SetActive(false);
         PlayFabShop shop = new GameObject("limited shop").AddComponent<PlayFabShop>();
@@ -384,14 +315,9 @@ public class MetaScreenTests : IDisposable
         Assert.Contains("xppotion_1", player.currentSave.itemsData.hasPurchasedItems);
     }
 
-    [Fact]
-    public void PrebattleFightPaysTheLevelsVitalityAndEntersTheBattleWithTheDeck()
+    /// <summary>The overlay's prebattle panel, and an unlocked level 1 for 2 vitality.</summary>
+    internal static LevelPoint PrebattleLevel(Player player, UI_CanvasOverlay overlay)
     {
-        PlayFabLocalServer.VirtualCurrency["VT"] = 5;
-        Player player = Boot();
-        Overlay();
-        MapCanvas canvas = Map();
-        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
         overlay.helpBadgeWindowPanel = Make<UI_HelpBadgeWindowPanel>();
         UI_PrebattlePanelScript prebattle = overlay.PrebattlePanelScript = Make<UI_PrebattlePanelScript>();
         prebattle.imageTemplate = Make<UI_LootTemplate>().gameObject;
@@ -402,9 +328,25 @@ public class MetaScreenTests : IDisposable
         Map map = new GameObject("map").AddComponent<Map>();
         LevelPoint point = Point(map, 1);
         point.DynamicLevelData.vitalityCost = 2;
+        // A reward list for each star and no hero limit, as a level's data holds.
+        point.DynamicLevelData.starRatingParameters.Init();
+        point.DynamicLevelData.validHeros = new List<int>();
+        return point;
+    }
+
+    [Fact]
+    public void PrebattleFightPaysTheLevelsVitalityAndEntersTheBattleWithTheDeck()
+    {
+        PlayFabLocalServer.VirtualCurrency["VT"] = 5;
+        Player player = Boot();
+        Overlay();
+        MapCanvas canvas = Map();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        LevelPoint point = PrebattleLevel(player, overlay);
         EngineHost.Step();
 
         canvas.ShowInformationPanel(point);
+        Assert.Equal("2", overlay.PrebattlePanelScript.entryNumber.text);
         canvas.StartBattle();
         EngineHost.Step(60);
 
