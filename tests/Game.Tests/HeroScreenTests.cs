@@ -167,6 +167,42 @@ public class HeroScreenTests : IDisposable
     }
 
     [Fact]
+    public void EventPanelOpensAndAFinishedQuestsTierIsPaid()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 100;
+        Player player = Boot();
+        Overlay();
+        Map();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        UI_EventPanel panel = overlay.EventPanel = Make<UI_EventPanel>();
+        // the panel's prefabs, not in the scene
+        Transform prefabs = new GameObject("prefabs").transform;
+        prefabs.gameObject.SetActive(false);
+        UI_EventPanel_Button eventButton = Make<UI_EventPanel_Button>();
+        eventButton.myDot = Make<UI_NoticeDot>();
+        eventButton.myDot.transform.SetParent(eventButton.transform);
+        eventButton.selectedImage.SetActive(false);
+        eventButton.transform.SetParent(prefabs);
+        panel.upperEventButtonPrefab = eventButton.gameObject;
+        panel.lowerTieredRewardPrefab = Make<UI_EventPanel_TieredRewardPanel>().gameObject;
+        panel.lowerTieredRewardPrefab.transform.SetParent(prefabs);
+        int gems = player.bank[ItemType.gems];
+        Singleton<PlayFabManager>.Instance.subtractCurrency("GC", 100, true);
+        EngineHost.Step(2);
+
+        panel.showPanel();
+        EngineHost.Step();
+        UI_EventPanel_TieredRewardPanel bankrupt = Array.Find(panel.lowerVerticalContent.GetComponentsInChildren<UI_EventPanel_TieredRewardPanel>(), t => t.myAPA.activityID == "quest_bankrupt");
+        Assert.True(bankrupt.claimButton.interactable);
+        bankrupt.claim();
+        EngineHost.Step(5);
+
+        Assert.Equal(gems + 5, player.bank[ItemType.gems]);
+        Assert.Equal(gems + 5, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.True(bankrupt.claimedMark.activeSelf);
+    }
+
+    [Fact]
     public void ResetOnlineStartsAFreshPlayerWithNoCurrencyAtTheNextBoot()
     {
         PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "POTION", RemainingUses = 3 });
