@@ -344,7 +344,8 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// Replaces every section on the server with an empty save.
+    /// Replaces every section on the server with an empty save, and each hero's xp and tier with
+    /// none.
     /// </summary>
     public void ResetData()
     {
@@ -353,6 +354,10 @@ public class PlayFabManager : Singleton<PlayFabManager>
         {
             string json = JsonUtility.ToJson(section.Value);
             data.Add(section.Key, Array.IndexOf(zippedKeys, section.Key) >= 0 ? PlayerSaveZipper.Zip(json) : json);
+        }
+        foreach (Hero hero in Singleton<HeroPool>.Instance.heros)
+        {
+            data[hero.ID + "_xp"] = JsonUtility.ToJson(new HeroXpTier());
         }
         PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = data, Permission = UserDataPermission.Public },
             result => RaiseBool(OnResetData, true),

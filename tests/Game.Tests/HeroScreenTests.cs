@@ -208,6 +208,7 @@ public class HeroScreenTests : IDisposable
         PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "POTION", RemainingUses = 3 });
         PlayFabLocalServer.VirtualCurrency["GC"] = 500;
         PlayFabLocalServer.VirtualCurrency["GM"] = 40;
+        PlayFabLocalServer.UserData["10001_xp"] = new UserDataRecord { Value = "{\"xp\":700,\"tier\":2}" };
         Player player = Boot();
         Overlay();
         Log();
@@ -223,6 +224,7 @@ public class HeroScreenTests : IDisposable
         Assert.Equal(0, player.GetItemAmountByItemId("xppotion_1"));
         Assert.Equal(0, player.bank[ItemType.gold]);
         Assert.Equal(0, player.bank[ItemType.gems]);
+        Assert.Equal(0, player.heroInventory.GetHero(10001).Tier);
     }
 
     [Fact]
