@@ -1,4 +1,5 @@
 // Stand-in for the engine's selectable UI controls (UnityEngine.UI): Selectable, Button (pressed through OnPointerClick) and InputField.
+using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -26,6 +27,7 @@ namespace UnityEngine.UI
 
     public class Button : Selectable, IPointerClickHandler
     {
+        [Serializable]
         public class ButtonClickedEvent : UnityEvent
         {
         }
