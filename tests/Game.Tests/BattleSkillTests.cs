@@ -1,0 +1,393 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The skill button, the ultimates, hero switching and passive skills in a battle entered from
+/// the map by a booted player past level 7 (Bear, PolarBear and Clown in the deck, with the
+/// skills the story grants), the battle scene's objects made as the scene holds them.
+/// </summary>
+public class BattleSkillTests : IDisposable
+{
+    GlobalGameController game;
+    Player player;
+    BattleController battle;
+    BattleUILogic ui;
+    BattleButtonSkill skillButton;
+
+    public BattleSkillTests()
+    {
+        EngineHost.Reset();
+        Input.SetTouches();
+        PlayerSaveIO.DeleteSave();
+    }
+
+    public void Dispose()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+        Input.SetTouches();
+        EngineHost.Reset();
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    /// <summary>
+    /// The prefab of a skill: its skill component, set up by setup.
+    /// </summary>
+    static T SkillPrefab<T>(Action<T> setup = null) where T : Component
+    {
+        T skill = Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + typeof(T).Name).AddComponent<T>();
+        if (setup != null)
+            setup(skill);
+        return skill;
+    }
+
+    static void HeroPrefab<TCaster>(string name, string ball) where TCaster : HeroSpellCaster
+    {
+        GameObject prefab = Resources.Load<GameObject>("Prefabs/Heroes/" + name);
+        prefab.AddComponent<EffectableObject>().immunedElementType = new List<ElementType>();
+        prefab.AddComponent<DamagableHeroLogic>();
+        GameObject model = Child(prefab, "Model");
+        model.AddComponent<Animator>();
+        model.AddComponent<HeroAnimCallback>();
+        prefab.AddComponent<HeroAnimLogic>();
+        prefab.AddComponent<MoveToAnimation>();
+        prefab.AddComponent<TCaster>();
+        prefab.AddComponent<HeroLogic>();
+        GameObject ballPrefab = Resources.Load<GameObject>("Prefabs/Pinballs/" + ball);
+        ballPrefab.layer = LayerMask.NameToLayer("Pinball");
+        ballPrefab.tag = GlobalSettings.tag_player;
+        ballPrefab.AddComponent<Rigidbody>().useGravity = false;
+        ballPrefab.AddComponent<SphereCollider>().radius = 0.5f;
+        ballPrefab.AddComponent<PinballPhysicalLogic>();
+        ballPrefab.AddComponent<PinballGameLogic>().damageParam = new DamageCalculator.Param(1f, 1f, 1f, 1f);
+    }
+
+    /// <summary>
+    /// Boots offline to the map with a save past level 7 and Bear, PolarBear and Clown in the
+    /// deck; before, is run on the booted player (the hero screen). Then a normal level of one
+    /// stage is entered as the map does.
+    /// </summary>
+    void EnterBattle(Action before = null)
+    {
+        PlayerSave save = PlayerSaveIO.Load();
+        save.mapData.farthestLevelPointId = 7;
+        save.tutorialData.skill = save.tutorialData.switchHero = true;
+        // The heroes and skills the story granted and equipped on earlier runs.
+        save.heroData.heros.Add(new HeroMetaData(10001, 1) { skills = new[] { "BallModifier_Ignite@1", "UltimateSkill_Meteor@1", "", "" } });
+        save.heroData.heros.Add(new HeroMetaData(10002, 1) { skills = new[] { "BallModifier_Chill@1", "UltimateSkill_IceWall@1", "", "" } });
+        save.heroData.heros.Add(new HeroMetaData(10003, 1) { skills = new[] { "BallModifier_Rehit@1", "UltimateSkill_Dance@1", "", "" } });
+        save.heroData.heroSequenceIDs = new[] { 10001, 10002, 10003, 0 };
+        PlayerSaveIO.Save(save);
+        game = new GameObject("GlobalGameController").AddComponent<GlobalGameController>();
+        game.offlineMode = true;
+        for (int i = 0; i < 600 && !(GlobalGameController.initialized && GlobalGameController.currentScene == "MapCore"); i++)
+            EngineHost.Step();
+        player = game.CurrentPlayer;
+        UIGlobalCanvas canvas = Singleton<UIGlobalCanvas>.Instance;
+        canvas.loadingPage = Child(canvas.gameObject, "LoadingPage").AddComponent<LoadingPage>();
+        GameObject mentor = Child(canvas.gameObject, "Mentor");
+        mentor.SetActive(false);
+        canvas.uiMentor = mentor.AddComponent<UIMentor>();
+        canvas.uiInterlude = Child(canvas.gameObject, "Interlude").AddComponent<UIInterlude>();
+        canvas.uiInterlude.gameObject.SetActive(false);
+        if (before != null)
+            before();
+
+        HeroPrefab<HeroSpellCaster>("Bear", "fire");
+        HeroPrefab<HeroPolarBearSpellCaster>("PolarBear", "ice");
+        HeroPrefab<HeroClownSpellCaster>("Clown", "electric");
+        SkillPrefab<BallModifier_Ignite>();
+        SkillPrefab<BallModifier_Chill>(chill => chill.fx_frozen_Instance = Child(chill.gameObject, "fx_frozen"));
+        SkillPrefab<BallModifier_Rehit>();
+        SkillPrefab<UltimateSkill_Meteor>(meteor =>
+        {
+            meteor.spellAnimId = 1;
+            meteor.fx_groundMark_prefab = Resources.Load<GameObject>("Prefabs/Particles/Meteor_Mark");
+            meteor.fx_meteor_prefab = Resources.Load<GameObject>("Prefabs/Skills/Meteor");
+            meteor.fx_meteor_prefab.AddComponent<MoveToAnimation>();
+            meteor.fx_meteor_prefab.AddComponent<Meteor>().explosionData = new ExplosionParameter();
+        });
+        SkillPrefab<UltimateSkill_IceWall>();
+        SkillPrefab<UltimateSkill_Dance>();
+
+        DynamicLevelGenerationData level = new DynamicLevelGenerationData();
+        level.levelMode = LevelMode.normal;
+        level.fixedDifficulty = LevelDifficulty.normal;
+        level.fixedLevelAmount = 1;
+        level.SpecifiedLevels.Add(new SpecifiedLevelData { name = "Stage_1", id = 1 });
+        level.starRatingParameters = new StarRatingDynamicParameters();
+        SceneManager.sceneLoaded += OnSceneLoaded;
+        game.EnterBattle(level, new LevelPointProgressData(8, LevelStatus.unFinished), new List<int>());
+        EngineHost.Step(300);
+    }
+
+    void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name == "BattleScene")
+        {
+            BuildBattleScene();
+        }
+        else if (scene.name == "Stage_1")
+        {
+            Scene battleScene = SceneManager.GetActiveScene();
+            SceneManager.SetActiveScene(scene);
+            GameObject stageObject = new GameObject("Stage_1");
+            stageObject.SetActive(false);
+            GameObject ground = Child(stageObject, "Ground");
+            ground.layer = LayerMask.NameToLayer("Ground");
+            ground.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
+            ground.transform.position = Vector3.down * 2.5f;
+            LevelLogic stage = stageObject.AddComponent<LevelLogic>();
+            stage.stageName = "Stage_1";
+            stage.data = new LevelLogicData { phaseLowEnemyThreshold = new int[] { 0 } };
+            stage.elite_data = stage.data;
+            stageObject.SetActive(true);
+            SceneManager.SetActiveScene(battleScene);
+        }
+    }
+
+    /// <summary>
+    /// The battle scene: controller, ship, cannon, camera, and the battle screen with its hero
+    /// icons and skill button.
+    /// </summary>
+    void BuildBattleScene()
+    {
+        new GameObject("InputController").AddComponent<InputController>();
+        GameObject utility = new GameObject("PinballUtility");
+        PinballUtility pinballUtility = utility.AddComponent<PinballUtility>();
+        pinballUtility.slowMotion = utility.AddComponent<SlowMotion>();
+        pinballUtility.movieMaskPrefab = Resources.Load<GameObject>("Prefabs/UI/MovieMask");
+        pinballUtility.movieMaskPrefab.AddComponent<MovieMaskGroup>();
+        GameObject controller = new GameObject("BattleController");
+        controller.SetActive(false);
+        controller.AddComponent<AudioSource>();
+        controller.AddComponent<LevelStarRatingLogic>();
+        battle = controller.AddComponent<BattleController>();
+        battle.comboManager = controller.AddComponent<ComboManager>();
+        battle.gameObjectPool = controller.AddComponent<GameObjectPool>();
+        battle.feverManager = controller.AddComponent<HeroFeverManager>();
+        controller.SetActive(true);
+        new GameObject("Scenes").AddComponent<ScenesGroup>();
+        GameObject cameraGroup = new GameObject("Main Camera Group");
+        cameraGroup.AddComponent<CameraLogic>();
+        GameObject mainCamera = Child(cameraGroup, "Main Camera");
+        mainCamera.tag = "MainCamera";
+        mainCamera.AddComponent<Camera>();
+        mainCamera.AddComponent<CameraShakeLanvirel>();
+        // Looking ahead down onto the stage.
+        cameraGroup.transform.rotation = Quaternion.Euler(60f, 180f, 0f);
+
+        GameObject uiObject = new GameObject("BattleUI");
+        ui = uiObject.AddComponent<BattleUILogic>();
+        ui.MyCanvas = uiObject.AddComponent<Canvas>();
+        GameObject icon = Resources.Load<GameObject>("Prefabs/UI/HeroIconInBattle");
+        ui.heroSequenceUI.iconPrefab = icon.AddComponent<UIHeroIconInBattle>();
+        ui.heroSequenceUI.iconPrefab.icon = icon.AddComponent<Image>();
+        ui.heroSequenceUI.iconPrefab.button = icon.AddComponent<Button>();
+        ui.heroSequenceUI.iconParent = uiObject.transform;
+        ui.enterStagePanel = Child(uiObject, "EnterStage");
+        ui.stageClearPanel = Child(uiObject, "StageClear");
+        GameObject reload = Child(uiObject, "Reload");
+        reload.SetActive(false);
+        ui.battleButtonReload = reload.AddComponent<BattleButtonReload>();
+        ui.battleButtonReload.button = reload.AddComponent<Button>();
+        reload.SetActive(true);
+        GamePausePanel pause = Child(uiObject, "Pause").AddComponent<GamePausePanel>();
+        pause.pauseButton = Child(pause.gameObject, "Button").AddComponent<Button>();
+        pause.pauseScreen = Child(pause.gameObject, "Screen");
+        GameObject skill = Child(uiObject, "Skill");
+        skill.SetActive(false);
+        skillButton = ui.battleButtonSkill = skill.AddComponent<BattleButtonSkill>();
+        skillButton.button = Child(skill, "Button").AddComponent<Button>();
+        skillButton.icon = skillButton.button.gameObject.AddComponent<Image>();
+        skillButton.energyText = Child(skillButton.button.gameObject, "Energy").AddComponent<Text>();
+        skill.SetActive(true);
+
+        GameObject ship = new GameObject("Ship");
+        ShipLogic shipLogic = ship.AddComponent<ShipLogic>();
+        shipLogic.heroSpotLight = Child(ship, "Spotlight").AddComponent<Light>();
+        shipLogic.heroStandPoint = Child(ship, "hero_standpoint").transform;
+        shipLogic.heroPreparePoint = Child(ship, "hero_preparepoint").transform;
+        shipLogic.shipStimPoint = Child(ship, "StimPoint");
+
+        GameObject cannonGroup = new GameObject("Cannon Group");
+        Child(cannonGroup, "OriginalPosition");
+        Child(cannonGroup, "BackwardPosition").transform.localPosition = new Vector3(0f, 0f, 2f);
+        GameObject cannonObject = Child(cannonGroup, "Cannon");
+        Child(cannonObject, "Model").AddComponent<Animator>();
+        GameObject body = Child(cannonObject, "Body");
+        Child(body, "Barrel");
+        Child(body, "LeftWheel");
+        Child(body, "RightWheel");
+        CannonLogic cannon = cannonObject.AddComponent<CannonLogic>();
+        cannon.shootPoint = Child(cannonObject, "ShootPoint").transform;
+        cannon.launchParticleTransform = cannon.shootPoint;
+        cannon.launchParticle = Resources.Load<GameObject>("Prefabs/Particles/Particle_Cannon_Launch");
+        cannon.shoot_guide = Child(cannonObject, "Guide");
+    }
+
+    static void Press(Component button)
+    {
+        ExecuteEvents.Execute<IPointerClickHandler>(button.gameObject, new PointerEventData(null), (x, y) => x.OnPointerClick((PointerEventData)y));
+    }
+
+    /// <summary>
+    /// A drag down from the screen's middle and a release fire the ball; aiming brings the current
+    /// hero onto the ship.
+    /// </summary>
+    static void Shoot()
+    {
+        Vector3 press = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        Input.SetMouse(press, true);
+        EngineHost.Step(1);
+        Input.SetMouse(press + Vector3.down * Screen.height * 0.4f, true);
+        EngineHost.Step(2);
+        Input.SetMouse(press + Vector3.down * Screen.height * 0.4f, false);
+        EngineHost.Step(30);
+    }
+
+    /// <summary>
+    /// Bear's Meteor cast from the skill button, its spell animation played to its end.
+    /// </summary>
+    UltimateSkill CastMeteor()
+    {
+        GameObject bear = player.CurrentHero.MyGameObject;
+        Press(skillButton.button);
+        EngineHost.Step(100);
+        HeroAnimCallback animation = bear.GetComponentInChildren<HeroAnimCallback>();
+        animation.OnSpellAnimHit();
+        animation.OnSpellAnimFinish();
+        return bear.GetComponent<HeroSpellCaster>().CurrentSkill;
+    }
+
+    [Fact]
+    public void SkillButtonRefusesAPressWithoutTheEnergyAndCastsWithIt()
+    {
+        EnterBattle();
+        Shoot();
+        int cost = player.CurrentHero.MyGameObject.GetComponent<HeroSpellCaster>().CurrentSkill.EnergyCost;
+        Assert.Equal(cost.ToString(), skillButton.energyText.text);
+        player.AddEnergy(cost - 1 - player.CurrentEnergy);
+        Press(skillButton.button);
+        EngineHost.Step(2);
+        Assert.False(battle.InCinematic);
+        Assert.Equal(1f, Time.timeScale);
+
+        int spent = 0;
+        Action<Player, int> onLoseEnergy = (p, amount) => spent += amount;
+        Player.OnPlayerLoseEnergy += onLoseEnergy;
+        try
+        {
+            player.AddEnergy(1);
+            UltimateSkill meteor = CastMeteor();
+            Assert.True(meteor.IsActivated);
+        }
+        finally
+        {
+            Player.OnPlayerLoseEnergy -= onLoseEnergy;
+        }
+        Assert.Equal(cost, spent);
+    }
+
+    [Fact]
+    public void AfterMeteorTheGameRunsAgainAndTheMeteorsFallOnTheTappedSpots()
+    {
+        EnterBattle();
+        Shoot();
+        player.AddEnergy(10);
+        UltimateSkill meteor = CastMeteor();
+        Assert.Equal(1f, Time.timeScale);
+
+        int exploded = 0;
+        Action<Meteor> onExploded = m => exploded++;
+        Meteor.OnMeteorExploded += onExploded;
+        try
+        {
+            // Level 1: four spots on the ground.
+            for (int i = 0; i < 4; i++)
+            {
+                Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(Screen.width * (0.2f + 0.2f * i), Screen.height * 0.3f), phase = TouchPhase.Began });
+                EngineHost.Step(1);
+                Input.SetTouches();
+                EngineHost.Step(1);
+            }
+            EngineHost.Step(200);
+        }
+        finally
+        {
+            Meteor.OnMeteorExploded -= onExploded;
+        }
+        Assert.Equal(4, exploded);
+        Assert.False(meteor.IsActivated);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void PressingAHeroIconSwitchesToItsHeroOnTheShipAndASecondPressInTheCooldownIsRefused()
+    {
+        EnterBattle();
+        Shoot();
+        List<HeroIconPair> icons = ui.heroSequenceUI.getHeroIconPairList();
+        Hero polarBear = icons[1].hero;
+        HeroLogic bear = player.CurrentHero.MyGameObject.GetComponent<HeroLogic>();
+
+        Press(icons[1].icon.button);
+        Press(icons[2].icon.button);
+        Assert.Same(polarBear, player.CurrentHero);
+        EngineHost.Step(30);
+        Assert.False(bear.onShip);
+        Assert.True(polarBear.MyGameObject.GetComponent<HeroLogic>().onShip);
+        Assert.Equal(polarBear.MyGameObject.GetComponent<HeroSpellCaster>().CurrentSkill.EnergyCost.ToString(), skillButton.energyText.text);
+        int energy = player.CurrentEnergy;
+        EngineHost.Step(600);
+        Assert.True(player.CurrentEnergy > energy);
+    }
+
+    [Fact]
+    public void PassiveEquippedInTheHeroScreenIsMadeAtBattleStartAndBoostsTheWaterHeroes()
+    {
+        Hero polarBear = null;
+        float damage = 0f;
+        EnterBattle(() =>
+        {
+            polarBear = player.heroInventory.GetHero(10002);
+            damage = polarBear.GetAttribute(102).CurrentValue;
+            player.AddSkill("PassiveSkill_Charging", 1);
+            polarBear.EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_Charging"), 2, 1);
+            SkillPrefab<PassiveSkill_Charging>(charging => charging.fx_buff = Resources.Load<GameObject>("Prefabs/Particles/Charging_Buff"));
+        });
+
+        Assert.NotNull(polarBear.MyGameObject.GetComponentInChildren<PassiveSkill_Charging>());
+        // Level 1: damage x1.1.
+        Assert.Equal(damage * 1.1f, polarBear.GetAttribute(102).CurrentValue, 3);
+    }
+
+    [Fact]
+    public void AtNightAStageWithNoLightingOfItsOwnShowsTheGlobalNight()
+    {
+        LightingPreset night = new LightingPreset();
+        night.fogData.enabled = true;
+        night.directionalLightData.intenstity = 0.2f;
+        EnterBattle(() => Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.night, preset = night }));
+        battle.CurrentStage.Data.lightingPresetPool = new LightingPresetPool();
+        GameObject lightObject = new GameObject("Directional Light");
+        lightObject.SetActive(false);
+        MainLightLogic mainLight = lightObject.AddComponent<MainLightLogic>();
+        mainLight.mainDirectionalLight = lightObject.AddComponent<Light>();
+        lightObject.SetActive(true);
+
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.night, true);
+        Assert.True(RenderSettings.fog);
+        Assert.Equal(0.2f, mainLight.mainDirectionalLight.intensity, 3);
+    }
+}
