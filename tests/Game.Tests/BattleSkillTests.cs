@@ -107,6 +107,7 @@ public class BattleSkillTests : IDisposable
         HeroPrefab<HeroPolarBearSpellCaster>("PolarBear", "ice");
         HeroPrefab<HeroClownSpellCaster>("Clown", "electric");
         SkillPrefab<BallModifier_Ignite>();
+        Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + "BallModifier_Chill").AddComponent<SphereCollider>().enabled = false;
         SkillPrefab<BallModifier_Chill>(chill => chill.fx_frozen_Instance = Child(chill.gameObject, "fx_frozen"));
         SkillPrefab<BallModifier_Rehit>();
         SkillPrefab<UltimateSkill_Meteor>(meteor =>
