@@ -1,5 +1,4 @@
 // Stand-in for the engine's selectable UI controls (UnityEngine.UI): Selectable, Button (pressed through OnPointerClick) and InputField.
-using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -27,7 +26,7 @@ namespace UnityEngine.UI
 
     public class Button : Selectable, IPointerClickHandler
     {
-        [Serializable]
+        [System.Serializable]
         public class ButtonClickedEvent : UnityEvent
         {
         }
