@@ -7,38 +7,13 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The skill button, the ultimates, hero switching and passive skills in a battle entered from
-/// the map by a booted player past level 7 (Bear, PolarBear and Clown in the deck, with the
-/// skills the story grants), the battle scene's objects made as the scene holds them.
+/// The skill button, the ultimates, hero switching and passive skills, on the battle scene of
+/// BattleFlowTests entered from the map by a booted player past level 7 (Bear, PolarBear and
+/// Clown in the deck, with the skills the story grants).
 /// </summary>
-public class BattleSkillTests : IDisposable
+public partial class BattleFlowTests
 {
-    GlobalGameController game;
-    Player player;
-    BattleController battle;
-    BattleUILogic ui;
     BattleButtonSkill skillButton;
-
-    public BattleSkillTests()
-    {
-        EngineHost.Reset();
-        Input.SetTouches();
-        PlayerSaveIO.DeleteSave();
-    }
-
-    public void Dispose()
-    {
-        SceneManager.sceneLoaded -= OnSceneLoaded;
-        Input.SetTouches();
-        EngineHost.Reset();
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
 
     /// <summary>
     /// The prefab of a skill: its skill component, set up by setup.
@@ -77,8 +52,9 @@ public class BattleSkillTests : IDisposable
     /// deck; before, is run on the booted player (the hero screen). Then a normal level of one
     /// stage is entered as the map does.
     /// </summary>
-    void EnterBattle(Action before = null)
+    void EnterBattleWithDeck(Action before = null)
     {
+        PlayerSaveIO.DeleteSave();
         PlayerSave save = PlayerSaveIO.Load();
         save.mapData.farthestLevelPointId = 7;
         save.tutorialData.skill = save.tutorialData.switchHero = true;
@@ -88,7 +64,7 @@ public class BattleSkillTests : IDisposable
         save.heroData.heros.Add(new HeroMetaData(10003, 1) { skills = new[] { "BallModifier_Rehit@1", "UltimateSkill_Dance@1", "", "" } });
         save.heroData.heroSequenceIDs = new[] { 10001, 10002, 10003, 0 };
         PlayerSaveIO.Save(save);
-        game = new GameObject("GlobalGameController").AddComponent<GlobalGameController>();
+        GlobalGameController game = new GameObject("GlobalGameController").AddComponent<GlobalGameController>();
         game.offlineMode = true;
         for (int i = 0; i < 600 && !(GlobalGameController.initialized && GlobalGameController.currentScene == "MapCore"); i++)
             EngineHost.Step();
@@ -128,113 +104,49 @@ public class BattleSkillTests : IDisposable
         level.SpecifiedLevels.Add(new SpecifiedLevelData { name = "Stage_1", id = 1 });
         level.starRatingParameters = new StarRatingDynamicParameters();
         SceneManager.sceneLoaded += OnSceneLoaded;
+        SceneManager.sceneLoaded += AddSkillParts;
         game.EnterBattle(level, new LevelPointProgressData(8, LevelStatus.unFinished), new List<int>());
         EngineHost.Step(300);
-    }
-
-    void OnSceneLoaded(Scene scene, LoadSceneMode mode)
-    {
-        if (scene.name == "BattleScene")
-        {
-            BuildBattleScene();
-        }
-        else if (scene.name == "Stage_1")
-        {
-            Scene battleScene = SceneManager.GetActiveScene();
-            SceneManager.SetActiveScene(scene);
-            GameObject stageObject = new GameObject("Stage_1");
-            stageObject.SetActive(false);
-            GameObject ground = Child(stageObject, "Ground");
-            ground.layer = LayerMask.NameToLayer("Ground");
-            ground.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
-            ground.transform.position = Vector3.down * 2.5f;
-            LevelLogic stage = stageObject.AddComponent<LevelLogic>();
-            stage.stageName = "Stage_1";
-            stage.data = new LevelLogicData { phaseLowEnemyThreshold = new int[] { 0 } };
-            stage.elite_data = stage.data;
-            stageObject.SetActive(true);
-            SceneManager.SetActiveScene(battleScene);
-        }
+        SceneManager.sceneLoaded -= AddSkillParts;
     }
 
     /// <summary>
-    /// The battle scene: controller, ship, cannon, camera, and the battle screen with its hero
-    /// icons and skill button.
+    /// What the battle scene holds besides BattleFlowTests' build: the fever manager, the main
+    /// camera looking down, the ship's prepare point, hero icons that can be pressed and the skill
+    /// button; and the stage's ground.
     /// </summary>
-    void BuildBattleScene()
+    void AddSkillParts(Scene scene, LoadSceneMode mode)
     {
-        new GameObject("InputController").AddComponent<InputController>();
-        GameObject utility = new GameObject("PinballUtility");
-        PinballUtility pinballUtility = utility.AddComponent<PinballUtility>();
-        pinballUtility.slowMotion = utility.AddComponent<SlowMotion>();
-        pinballUtility.movieMaskPrefab = Resources.Load<GameObject>("Prefabs/UI/MovieMask");
-        pinballUtility.movieMaskPrefab.AddComponent<MovieMaskGroup>();
-        GameObject controller = new GameObject("BattleController");
-        controller.SetActive(false);
-        controller.AddComponent<AudioSource>();
-        controller.AddComponent<LevelStarRatingLogic>();
-        battle = controller.AddComponent<BattleController>();
-        battle.comboManager = controller.AddComponent<ComboManager>();
-        battle.gameObjectPool = controller.AddComponent<GameObjectPool>();
-        battle.feverManager = controller.AddComponent<HeroFeverManager>();
-        controller.SetActive(true);
-        new GameObject("Scenes").AddComponent<ScenesGroup>();
-        GameObject cameraGroup = new GameObject("Main Camera Group");
-        cameraGroup.AddComponent<CameraLogic>();
-        GameObject mainCamera = Child(cameraGroup, "Main Camera");
-        mainCamera.tag = "MainCamera";
-        mainCamera.AddComponent<Camera>();
-        mainCamera.AddComponent<CameraShakeLanvirel>();
-        // Looking ahead down onto the stage.
-        cameraGroup.transform.rotation = Quaternion.Euler(60f, 180f, 0f);
-
-        GameObject uiObject = new GameObject("BattleUI");
-        ui = uiObject.AddComponent<BattleUILogic>();
-        ui.MyCanvas = uiObject.AddComponent<Canvas>();
-        GameObject icon = Resources.Load<GameObject>("Prefabs/UI/HeroIconInBattle");
-        ui.heroSequenceUI.iconPrefab = icon.AddComponent<UIHeroIconInBattle>();
-        ui.heroSequenceUI.iconPrefab.icon = icon.AddComponent<Image>();
-        ui.heroSequenceUI.iconPrefab.button = icon.AddComponent<Button>();
-        ui.heroSequenceUI.iconParent = uiObject.transform;
-        ui.enterStagePanel = Child(uiObject, "EnterStage");
-        ui.stageClearPanel = Child(uiObject, "StageClear");
-        GameObject reload = Child(uiObject, "Reload");
-        reload.SetActive(false);
-        ui.battleButtonReload = reload.AddComponent<BattleButtonReload>();
-        ui.battleButtonReload.button = reload.AddComponent<Button>();
-        reload.SetActive(true);
-        GamePausePanel pause = Child(uiObject, "Pause").AddComponent<GamePausePanel>();
-        pause.pauseButton = Child(pause.gameObject, "Button").AddComponent<Button>();
-        pause.pauseScreen = Child(pause.gameObject, "Screen");
-        GameObject skill = Child(uiObject, "Skill");
-        skill.SetActive(false);
-        skillButton = ui.battleButtonSkill = skill.AddComponent<BattleButtonSkill>();
-        skillButton.button = Child(skill, "Button").AddComponent<Button>();
-        skillButton.icon = skillButton.button.gameObject.AddComponent<Image>();
-        skillButton.energyText = Child(skillButton.button.gameObject, "Energy").AddComponent<Text>();
-        skill.SetActive(true);
-
-        GameObject ship = new GameObject("Ship");
-        ShipLogic shipLogic = ship.AddComponent<ShipLogic>();
-        shipLogic.heroSpotLight = Child(ship, "Spotlight").AddComponent<Light>();
-        shipLogic.heroStandPoint = Child(ship, "hero_standpoint").transform;
-        shipLogic.heroPreparePoint = Child(ship, "hero_preparepoint").transform;
-        shipLogic.shipStimPoint = Child(ship, "StimPoint");
-
-        GameObject cannonGroup = new GameObject("Cannon Group");
-        Child(cannonGroup, "OriginalPosition");
-        Child(cannonGroup, "BackwardPosition").transform.localPosition = new Vector3(0f, 0f, 2f);
-        GameObject cannonObject = Child(cannonGroup, "Cannon");
-        Child(cannonObject, "Model").AddComponent<Animator>();
-        GameObject body = Child(cannonObject, "Body");
-        Child(body, "Barrel");
-        Child(body, "LeftWheel");
-        Child(body, "RightWheel");
-        CannonLogic cannon = cannonObject.AddComponent<CannonLogic>();
-        cannon.shootPoint = Child(cannonObject, "ShootPoint").transform;
-        cannon.launchParticleTransform = cannon.shootPoint;
-        cannon.launchParticle = Resources.Load<GameObject>("Prefabs/Particles/Particle_Cannon_Launch");
-        cannon.shoot_guide = Child(cannonObject, "Guide");
+        if (scene.name == "BattleScene")
+        {
+            battle.feverManager = battle.gameObject.AddComponent<HeroFeverManager>();
+            GameObject mainCamera = UnityEngine.Object.FindObjectOfType<Camera>().gameObject;
+            mainCamera.tag = "MainCamera";
+            mainCamera.transform.parent.rotation = Quaternion.Euler(60f, 180f, 0f);
+            ShipLogic ship = UnityEngine.Object.FindObjectOfType<ShipLogic>();
+            ship.heroPreparePoint = Child(ship.gameObject, "hero_preparepoint").transform;
+            GameObject icon = Resources.Load<GameObject>("Prefabs/UI/HeroIconInBattle");
+            UIHeroIconInBattle iconPrefab = ui.heroSequenceUI.iconPrefab = icon.AddComponent<UIHeroIconInBattle>();
+            iconPrefab.icon = icon.AddComponent<Image>();
+            iconPrefab.button = icon.AddComponent<Button>();
+            iconPrefab.hpNum = Child(icon, "HP").AddComponent<Text>();
+            iconPrefab.hpBar = Child(icon, "HPBar").AddComponent<UIBar>();
+            GameObject skill = Child(ui.gameObject, "Skill");
+            skill.SetActive(false);
+            skillButton = ui.battleButtonSkill = skill.AddComponent<BattleButtonSkill>();
+            skillButton.button = Child(skill, "Button").AddComponent<Button>();
+            skillButton.icon = skillButton.button.gameObject.AddComponent<Image>();
+            skillButton.energyText = Child(skillButton.button.gameObject, "Energy").AddComponent<Text>();
+            skill.SetActive(true);
+        }
+        else
+        {
+            // Under the camera: what Meteor's taps land on.
+            GameObject ground = new GameObject("Ground");
+            ground.layer = LayerMask.NameToLayer("Ground");
+            ground.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
+            ground.transform.position = Vector3.down * 2.5f;
+        }
     }
 
     static void Press(Component button)
@@ -274,7 +186,7 @@ public class BattleSkillTests : IDisposable
     [Fact]
     public void SkillButtonRefusesAPressWithoutTheEnergyAndCastsWithIt()
     {
-        EnterBattle();
+        EnterBattleWithDeck();
         Shoot();
         int cost = player.CurrentHero.MyGameObject.GetComponent<HeroSpellCaster>().CurrentSkill.EnergyCost;
         Assert.Equal(cost.ToString(), skillButton.energyText.text);
@@ -303,7 +215,7 @@ public class BattleSkillTests : IDisposable
     [Fact]
     public void AfterMeteorTheGameRunsAgainAndTheMeteorsFallOnTheTappedSpots()
     {
-        EnterBattle();
+        EnterBattleWithDeck();
         Shoot();
         player.AddEnergy(10);
         UltimateSkill meteor = CastMeteor();
@@ -336,7 +248,7 @@ public class BattleSkillTests : IDisposable
     [Fact]
     public void PressingAHeroIconSwitchesToItsHeroOnTheShipAndASecondPressInTheCooldownIsRefused()
     {
-        EnterBattle();
+        EnterBattleWithDeck();
         Shoot();
         List<HeroIconPair> icons = ui.heroSequenceUI.getHeroIconPairList();
         Hero polarBear = icons[1].hero;
@@ -359,7 +271,7 @@ public class BattleSkillTests : IDisposable
     {
         Hero polarBear = null;
         float damage = 0f;
-        EnterBattle(() =>
+        EnterBattleWithDeck(() =>
         {
             polarBear = player.heroInventory.GetHero(10002);
             damage = polarBear.GetAttribute(102).CurrentValue;
@@ -379,7 +291,7 @@ public class BattleSkillTests : IDisposable
         LightingPreset night = new LightingPreset();
         night.fogData.enabled = true;
         night.directionalLightData.intenstity = 0.2f;
-        EnterBattle(() => Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.night, preset = night }));
+        EnterBattleWithDeck(() => Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.night, preset = night }));
         battle.CurrentStage.Data.lightingPresetPool = new LightingPresetPool();
         GameObject lightObject = new GameObject("Directional Light");
         lightObject.SetActive(false);
