@@ -59,10 +59,13 @@ public class HeroScreenTests : IDisposable
 
         panel.setHero(hero);
         panel.pressPotionButton();
-        UI_PotionButton[] buttons = panel.potionGroup.GetComponentsInChildren<UI_PotionButton>();
-        // as each button's press does, for the two potions held
-        panel.OnXPButtonPressed(buttons[0], (ZombieRollerz.XpPotion)Singleton<ItemPool>.Instance.items.Find(i => i.ItemId == "xppotion_1"));
-        panel.OnXPButtonPressed(buttons[1], (ZombieRollerz.XpPotion)Singleton<ItemPool>.Instance.items.Find(i => i.ItemId == "xppotion_2"));
+        foreach (UI_PotionButton potion in panel.potionGroup.GetComponentsInChildren<UI_PotionButton>())
+        {
+            if (potion.button.interactable)
+            {
+                potion.button.onClick.Invoke();
+            }
+        }
         panel.hidePanel();
         EngineHost.Step(3);
 
