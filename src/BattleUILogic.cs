@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -54,7 +55,8 @@ public class BattleUILogic : SingleInstance<BattleUILogic>
 
     /// <summary>
     /// The result page of a finished battle: collected gold and gems, survival scores and the
-    /// extra rewards of weekly and elite levels.
+    /// extra rewards of weekly and elite levels. A won battle offers collect and, online, the
+    /// double-loot video; a lost one give up and, while the battle allows it, revive.
     /// </summary>
     [Serializable]
     public class PostBattlePanel
@@ -67,6 +69,10 @@ public class BattleUILogic : SingleInstance<BattleUILogic>
         public Text scoreText;
         public Text previousScoreText;
         public Text extraRewardsText;
+        public Button collectButton;
+        public Button videoButton;
+        public Button reviveButton;
+        public Button giveUpButton;
 
         public Reward collectedCoins = new Reward(ItemType.gold, 0);
         public Reward collectedGems = new Reward(ItemType.gems, 0);
@@ -95,7 +101,18 @@ public class BattleUILogic : SingleInstance<BattleUILogic>
             previousScoreText.text = survivalPreviousScore.ToString();
             List<string> lines = extraRewards.ConvertAll(r => r.myRewardType + " x" + r.amount);
             extraRewardsText.text = string.Join("\n", lines);
+            Offer(collectButton, win, UIBattleResultPage.Collect);
+            Offer(videoButton, win && !Singleton<GlobalGameController>.Instance.offlineMode, UIBattleResultPage.DoubleLoot);
+            Offer(reviveButton, !win && UIBattleResultPage.CanRevive, UIBattleResultPage.Revive);
+            Offer(giveUpButton, !win, UIBattleResultPage.GiveUp);
             panel.SetActive(true);
+        }
+
+        static void Offer(Button button, bool shown, UnityAction action)
+        {
+            button.onClick.RemoveListener(action);
+            button.onClick.AddListener(action);
+            button.gameObject.SetActive(shown);
         }
     }
 
@@ -287,7 +304,7 @@ public class BattleUILogic : SingleInstance<BattleUILogic>
     /// <summary>
     /// Shows the stage-clear page; when the stage is not the last, callback then goes on. When the
     /// battle is over, a won battle shows the heroes' XP first, and the result page follows once
-    /// nothing delays it.
+    /// nothing delays it; a won battle's level-finish report then waits for collect.
     /// </summary>
     public IEnumerator ShowFinishStageUI(bool isBattleOver, BattleController.Result result, Action callback)
     {
@@ -306,6 +323,10 @@ public class BattleUILogic : SingleInstance<BattleUILogic>
         }
         yield return new WaitWhile(() => delayResultPage);
         postBattlePanel.Show(result);
+        if (result == BattleController.Result.win)
+        {
+            Singleton<CommunicationController>.Instance.InitPos(result);
+        }
         if (OnBattleResultPageShown != null)
         {
             LevelPointProgressData level = Singleton<GlobalGameController>.Instance.currentLevelPointData;

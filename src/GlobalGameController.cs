@@ -280,6 +280,14 @@ public class GlobalGameController : Singleton<GlobalGameController>
     }
 
     /// <summary>
+    /// Leaves the battle for the map.
+    /// </summary>
+    public void BackToMap()
+    {
+        StartCoroutine(LoadScene("MapCore"));
+    }
+
+    /// <summary>
     /// A sprite of the shared list, then of the map list, then from Resources "Sprites/".
     /// </summary>
     public Sprite GetIcon(string iconName)

@@ -2211,6 +2211,7 @@ public class Player : MonoBehaviour {
 	}
 
 	private void BattleController_OnBattleQuit () {
+		Singleton<GlobalGameController>.Instance.BackToMap();
     }
 
 	/// <summary>

@@ -30,4 +30,85 @@ public partial class BattleFlowTests
         Assert.Equal(BattleController.Result.win, battle.CurrentBattleResult);
         Assert.True(ui.postBattlePanel.winTitle.activeInHierarchy);
     }
+
+    [Fact]
+    public void CollectingAWonBattlesTakeOfflineBanksItOnceAndGoesBackToTheMap()
+    {
+        Singleton<GlobalGameController>.Instance.offlineMode = true;
+        EnterBattle();
+        player.PickRewardInBattle(new Reward(ItemType.gold, 40));
+        int gold = player.bank[ItemType.gold];
+        Kill(stage.alivedZombies[0]);
+        EngineHost.Step(600);
+        BattleUILogic.PostBattlePanel page = ui.postBattlePanel;
+        Assert.True(page.collectButton.gameObject.activeInHierarchy);
+        Assert.False(page.videoButton.gameObject.activeSelf);
+
+        page.collectButton.onClick.Invoke();
+        EngineHost.Step(20);
+        Assert.Equal(gold + 40, player.bank[ItemType.gold]);
+        Assert.Equal("MapCore", GlobalGameController.currentScene);
+    }
+
+    [Fact]
+    public void AKilledPlayerRevivesOnceFromTheResultPageInPlaceWithTheBallBackInTheCannon()
+    {
+        EnterBattle();
+        PinballGameLogic ball = hero.MyGameObject.GetComponent<HeroLogic>().MyBall;
+        cannon.AutoShoot();
+        EngineHost.Step(60);
+        Assert.False(cannon.HasBall);
+
+        player.Die();
+        EngineHost.Step(200);
+        Assert.Equal(BattleController.State.battleOver, battle.CurrentBattleState);
+        Assert.Equal(BattleController.Result.lose, battle.CurrentBattleResult);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(SingleInstance<InputController>.Instance.canInput);
+        BattleUILogic.PostBattlePanel page = ui.postBattlePanel;
+        Assert.True(page.giveUpButton.gameObject.activeInHierarchy);
+
+        page.reviveButton.onClick.Invoke();
+        EngineHost.Step(60);
+        Assert.False(page.panel.activeSelf);
+        Assert.Equal(BattleController.State.inStage, battle.CurrentBattleState);
+        Assert.Equal(BattleController.Result.none, battle.CurrentBattleResult);
+        Assert.Equal(1, battle.numberOfDeathsAndRevives);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(SingleInstance<InputController>.Instance.canInput);
+        Assert.True(hero.MyGameObject.GetComponent<DamagableHeroLogic>().Invulnerable);
+        Assert.Same(cannon.shootPoint, ball.transform.parent);
+        Assert.True(cannon.IsActivated);
+        Assert.False(battle.InStrategyMode);
+
+        // The level's one revive is used: killed again, the player can only give up.
+        player.Die();
+        EngineHost.Step(200);
+        Assert.True(page.giveUpButton.gameObject.activeInHierarchy);
+        Assert.False(page.reviveButton.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void GivingUpASurvivalRunRecordsTheLossItsScoreAndTheSurvivalStatisticsAndGoesBackToTheMap()
+    {
+        Singleton<GlobalGameController>.Instance.offlineMode = true;
+        EnterBattle(LevelMode.survival);
+        Assert.Equal(1, stage.CurrentPhase);
+
+        // Survival has no revive: the page offers give up alone.
+        player.Die();
+        EngineHost.Step(200);
+        BattleUILogic.PostBattlePanel page = ui.postBattlePanel;
+        Assert.False(page.reviveButton.gameObject.activeSelf);
+        page.giveUpButton.onClick.Invoke();
+        EngineHost.Step(20);
+
+        Assert.Equal(BattleController.Result.lose, player.currentSave.basicData.lastBattleResult);
+        Assert.Equal(1, player.metaInfo.promotion_playerLoseAmount);
+        Assert.True(page.survivalCalculatedScore > 0);
+        Assert.Equal(page.survivalCalculatedScore, Singleton<Statistics>.Instance.getValue(Statistics.trackedStatistic.S_Highest_Survival_Score));
+        // Tier 1 with no phase finished, then the time bonus: 100 x 10000 + under 10000.
+        Assert.Equal(100, Singleton<Statistics>.Instance.getValue(Statistics.trackedStatistic.S_Highest_Survival_Phase) / 10000);
+        Assert.Equal("MapCore", GlobalGameController.currentScene);
+    }
 }

@@ -195,6 +195,7 @@ public partial class BattleFlowTests : IDisposable
         battle = controller.AddComponent<BattleController>();
         battle.comboManager = controller.AddComponent<ComboManager>();
         battle.gameObjectPool = controller.AddComponent<GameObjectPool>();
+        battle.feverManager = controller.AddComponent<HeroFeverManager>();
         controller.SetActive(true);
         new GameObject("Scenes").AddComponent<ScenesGroup>();
         GameObject cameraGroup = new GameObject("Main Camera Group");
@@ -212,6 +213,10 @@ public partial class BattleFlowTests : IDisposable
         ui.heroSequenceUI.iconPrefab.icon = icon.AddComponent<Image>();
         ui.heroSequenceUI.iconParent = uiObject.transform;
         ui.enterStagePanel = Child(uiObject, "EnterStage");
+        ui.timeCounter.text = Child(uiObject, "Time").AddComponent<Text>();
+        ui.banner.phaseBanner = Child(uiObject, "PhaseBanner");
+        ui.banner.phaseText = Child(ui.banner.phaseBanner, "Phase").AddComponent<Text>();
+        ui.banner.bossBanner = Child(uiObject, "BossBanner");
         ui.stageClearPanel = Child(uiObject, "StageClear");
         ui.uiHeroAddXPPanel = Child(uiObject, "AddXP").AddComponent<UIHeroAddXPPanel>();
         ui.uiHeroAddXPPanel.panel = Child(ui.uiHeroAddXPPanel.gameObject, "Panel");
@@ -226,6 +231,10 @@ public partial class BattleFlowTests : IDisposable
         post.scoreText = Child(post.panel, "Score").AddComponent<Text>();
         post.previousScoreText = Child(post.panel, "Previous").AddComponent<Text>();
         post.extraRewardsText = Child(post.panel, "Extra").AddComponent<Text>();
+        post.collectButton = Child(post.panel, "Collect").AddComponent<Button>();
+        post.videoButton = Child(post.panel, "Video").AddComponent<Button>();
+        post.reviveButton = Child(post.panel, "Revive").AddComponent<Button>();
+        post.giveUpButton = Child(post.panel, "GiveUp").AddComponent<Button>();
         GameObject reload = Child(uiObject, "Reload");
         reload.SetActive(false);
         ui.battleButtonReload = reload.AddComponent<BattleButtonReload>();
@@ -305,7 +314,7 @@ public partial class BattleFlowTests : IDisposable
         human.humanSkin = body.AddComponent<SkinnedMeshRenderer>();
         villager.SetActive(true);
 
-        stage = stageObject.AddComponent<LevelLogic>();
+        stage = battle.CurrentLevelMode == LevelMode.survival ? SurvivalStage.Add(stageObject) : stageObject.AddComponent<LevelLogic>();
         stage.stageName = name;
         stage.data = new LevelLogicData { phaseLowEnemyThreshold = new int[] { 0 } };
         stage.elite_data = stage.data;
@@ -404,36 +413,6 @@ public partial class BattleFlowTests : IDisposable
         Assert.False(battle.GamePaused);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(pauseScreen.activeSelf);
-    }
-
-    [Fact]
-    public void AKilledPlayerLosesTheBattleUntilRevivedInPlaceWithTheBallBackInTheCannon()
-    {
-        EnterBattle();
-        PinballGameLogic ball = hero.MyGameObject.GetComponent<HeroLogic>().MyBall;
-        cannon.AutoShoot();
-        EngineHost.Step(60);
-        Assert.False(cannon.HasBall);
-
-        player.Die();
-        EngineHost.Step(2);
-        Assert.Equal(BattleController.State.battleOver, battle.CurrentBattleState);
-        Assert.Equal(BattleController.Result.lose, battle.CurrentBattleResult);
-        Assert.Equal(0f, Time.timeScale);
-        Assert.False(SingleInstance<InputController>.Instance.canInput);
-
-        // The result page's revive.
-        battle.StartCoroutine(battle.ReviveHeroInSitu());
-        EngineHost.Step(60);
-        Assert.Equal(BattleController.State.inStage, battle.CurrentBattleState);
-        Assert.Equal(BattleController.Result.none, battle.CurrentBattleResult);
-        Assert.Equal(1, battle.numberOfDeathsAndRevives);
-        Assert.Equal(1f, Time.timeScale);
-        Assert.True(SingleInstance<InputController>.Instance.canInput);
-        Assert.True(hero.MyGameObject.GetComponent<DamagableHeroLogic>().Invulnerable);
-        Assert.Same(cannon.shootPoint, ball.transform.parent);
-        Assert.True(cannon.IsActivated);
-        Assert.False(battle.InStrategyMode);
     }
 
     [Fact]

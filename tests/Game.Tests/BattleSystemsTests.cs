@@ -325,18 +325,8 @@ public class BattleSystemsTests : IDisposable
         utility.canvas = new GameObject("canvas").AddComponent<Canvas>();
         GameObject go = new GameObject("survival stage");
         go.SetActive(false);
-        new GameObject("area").AddComponent<StageArea>().transform.SetParent(go.transform);
-        new GameObject("zombie spawners").AddComponent<SurvivalModeZombieSpawnerManager>().transform.SetParent(go.transform);
-        new GameObject("prop spawner").AddComponent<SurvivalModePropSpawner>().transform.SetParent(go.transform);
-        SurvivalModeStageController survival = go.AddComponent<SurvivalModeStageController>();
-        survival.specialModeList = new List<SurvivalModeSpecialModeController>();
-        survival.spawnSpecialModeAttribute = new SurvivalModeSpawnerAttribute();
-        survival.spawnChestAttribute = new SurvivalModeSpawnerAttribute();
-        survival.rainyAttribute = new SurvivalModeSpawnerAttribute { minPhase = 99 };
-        survival.specifiedRewardAtPhaseList = new List<SpecifiedRewardAtPhase>();
-        survival.specifiedDaymomentAtPhaseList = new List<SpecifiedDaymomentAtPhase> { new SpecifiedDaymomentAtPhase { phase = 1, moment = DayMoment.dusk } };
-        // Relative difficulty rising straight from 1 at the start of a period to 3 at its end.
-        survival.difficultyCurve = new AnimationCurve(new Keyframe(1f, 1f) { inTangent = 0.25f, outTangent = 0.25f }, new Keyframe(9f, 3f) { inTangent = 0.25f, outTangent = 0.25f });
+        SurvivalModeStageController survival = SurvivalStage.Add(go);
+        survival.specifiedDaymomentAtPhaseList.Add(new SpecifiedDaymomentAtPhase { phase = 1, moment = DayMoment.dusk });
         go.SetActive(true);
         controller.Stages[0] = survival;
 
