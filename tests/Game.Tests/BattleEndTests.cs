@@ -1,3 +1,4 @@
+using PlayFab;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -32,21 +33,27 @@ public partial class BattleFlowTests
     }
 
     [Fact]
-    public void CollectingAWonBattlesTakeOfflineBanksItOnceAndGoesBackToTheMap()
+    public void TheDoubleLootVideoThenCollectBanksTheWonBattlesTakeDoubledOnceAtTheServersTotalsAndGoesBackToTheMap()
     {
-        Singleton<GlobalGameController>.Instance.offlineMode = true;
         EnterBattle();
+        PlayFabLocalServer.VirtualCurrency["GC"] = PlayFabLocalServer.VirtualCurrency["GM"] = 0;
         player.PickRewardInBattle(new Reward(ItemType.gold, 40));
-        int gold = player.bank[ItemType.gold];
+        player.PickRewardInBattle(new Reward(ItemType.gems, 3));
         Kill(stage.alivedZombies[0]);
         EngineHost.Step(600);
+        int gold = PlayFabLocalServer.VirtualCurrency["GC"], gems = PlayFabLocalServer.VirtualCurrency["GM"];
         BattleUILogic.PostBattlePanel page = ui.postBattlePanel;
-        Assert.True(page.collectButton.gameObject.activeInHierarchy);
-        Assert.False(page.videoButton.gameObject.activeSelf);
+        Assert.True(page.videoButton.gameObject.activeInHierarchy);
 
+        page.videoButton.onClick.Invoke();
+        EngineHost.Step(5);
         page.collectButton.onClick.Invoke();
         EngineHost.Step(20);
-        Assert.Equal(gold + 40, player.bank[ItemType.gold]);
+        Assert.Equal(gold + 80, PlayFabLocalServer.VirtualCurrency["GC"]);
+        Assert.Equal(gems + 6, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.Equal(gold + 80, player.bank[ItemType.gold]);
+        Assert.Equal(gems + 6, player.bank[ItemType.gems]);
+        Assert.Equal(0, player.collectedCoins);
         Assert.Equal("MapCore", GlobalGameController.currentScene);
     }
 

@@ -138,6 +138,11 @@ public partial class BattleFlowTests : IDisposable
         canvas.uiMentor = mentor.AddComponent<UIMentor>();
         canvas.uiInterlude = Child(canvas.gameObject, "Interlude").AddComponent<UIInterlude>();
         canvas.uiInterlude.gameObject.SetActive(false);
+        canvas.gameObject.AddComponent<UI_PanelController>();
+        canvas.uiLog = Child(canvas.gameObject, "Log").AddComponent<UILog>();
+        canvas.uiLog.foreground = Child(canvas.uiLog.gameObject, "Foreground");
+        canvas.uiLog.background = Child(canvas.uiLog.gameObject, "Background");
+        canvas.uiLog.close_button = Child(canvas.uiLog.gameObject, "Close").AddComponent<Button>();
 
         DynamicLevelGenerationData level = new DynamicLevelGenerationData();
         level.levelMode = mode;
