@@ -668,6 +668,7 @@ public class BattleController : SingleInstance<BattleController>
         HeroSequence.OnSwitchedHero += HeroSequence_OnSwitchedHero;
 
         DamagableHeroLogic.OnHeroDead += HandleOnHeroKilled;
+        WallLogic.OnCastleWallHitByShip += HandleOnCastleWallHitByShip;
     }
 
     void OnDisable()
@@ -683,6 +684,7 @@ public class BattleController : SingleInstance<BattleController>
         HeroSequence.OnSwitchedHero -= HeroSequence_OnSwitchedHero;
 
         DamagableHeroLogic.OnHeroDead -= HandleOnHeroKilled;
+        WallLogic.OnCastleWallHitByShip -= HandleOnCastleWallHitByShip;
 
         // Leaving strategy mode here stops slow motion when the object is disabled.
         ExitSlowMotionAndStrategyMode();

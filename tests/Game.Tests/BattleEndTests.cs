@@ -22,9 +22,13 @@ public partial class BattleFlowTests
         Assert.Empty(second.alivedZombies);
 
         Kill(Assert.Single(first.alivedZombies));
-        EngineHost.Step(900);
+        EngineHost.Step(450);
         Assert.Equal(1, battle.CurrentStageId);
+        // On its way the ship runs into the second stage's wall.
+        second.GetComponentInChildren<WallLogic>().gameObject.SendMessage("OnTriggerEnter", battle.Ship.shipStimPoint.GetComponent<Collider>());
+        EngineHost.Step(450);
         Assert.Equal(BattleController.State.inStage, battle.CurrentBattleState);
+        Assert.Equal(BattleController.Result.none, battle.CurrentBattleResult);
 
         Kill(Assert.Single(second.alivedZombies));
         EngineHost.Step(600);

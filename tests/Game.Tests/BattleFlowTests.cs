@@ -250,7 +250,12 @@ public partial class BattleFlowTests : IDisposable
         pause.pauseScreen = Child(pause.gameObject, "Screen");
 
         GameObject ship = new GameObject("Ship");
+        Child(ship, "CannonPosition");
+        Child(ship, "CameraPosition");
+        Child(ship, "ArkRushParticlePosition");
         ShipLogic shipLogic = ship.AddComponent<ShipLogic>();
+        shipLogic.particleArkRushPrefab = Child(ship, "ArkRush");
+        shipLogic.particleArkRushPrefab.AddComponent<ParticleSystem>();
         shipLogic.heroSpotLight = Child(ship, "Spotlight").AddComponent<Light>();
         shipLogic.heroStandPoint = Child(ship, "hero_standpoint").transform;
         // What zombies attack: the ship's front, passing hits on to the hero.
@@ -285,6 +290,8 @@ public partial class BattleFlowTests : IDisposable
         GameObject stageObject = new GameObject(name);
         stageObject.SetActive(false);
         GameObject actors = Child(stageObject, "Actor Group");
+        // The wall the ship runs into on its way to the stage.
+        Child(stageObject, "Wall").AddComponent<WallLogic>().gameObject.AddComponent<BoxCollider>().isTrigger = true;
         GameObject enemies = Child(actors, "Enemy Group");
         GameObject group = Child(enemies, "Group");
         group.SetActive(false);
