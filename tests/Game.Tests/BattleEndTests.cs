@@ -102,7 +102,6 @@ public partial class BattleFlowTests
     [Fact]
     public void GivingUpASurvivalRunRecordsTheLossItsScoreAndTheSurvivalStatisticsAndGoesBackToTheMap()
     {
-        Singleton<GlobalGameController>.Instance.offlineMode = true;
         EnterBattle(LevelMode.survival);
         Assert.Equal(1, stage.CurrentPhase);
 
@@ -117,9 +116,9 @@ public partial class BattleFlowTests
         Assert.Equal(BattleController.Result.lose, player.currentSave.basicData.lastBattleResult);
         Assert.Equal(1, player.metaInfo.promotion_playerLoseAmount);
         Assert.True(page.survivalCalculatedScore > 0);
-        Assert.Equal(page.survivalCalculatedScore, Singleton<Statistics>.Instance.getValue(Statistics.trackedStatistic.S_Highest_Survival_Score));
+        Assert.Equal(page.survivalCalculatedScore, PlayFabLocalServer.Statistics["Highest_Survival_Score"]);
         // Tier 1 with no phase finished, then the time bonus: 100 x 10000 + under 10000.
-        Assert.Equal(100, Singleton<Statistics>.Instance.getValue(Statistics.trackedStatistic.S_Highest_Survival_Phase) / 10000);
+        Assert.Equal(100, PlayFabLocalServer.Statistics["Highest_Survival_Phase"] / 10000);
         Assert.Equal("MapCore", GlobalGameController.currentScene);
     }
 }
