@@ -1,3 +1,4 @@
+using PlayFab;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -21,13 +22,103 @@ public partial class BattleFlowTests
         Assert.Empty(second.alivedZombies);
 
         Kill(Assert.Single(first.alivedZombies));
-        EngineHost.Step(900);
+        EngineHost.Step(450);
         Assert.Equal(1, battle.CurrentStageId);
+        // On its way the ship runs into the second stage's wall.
+        second.GetComponentInChildren<WallLogic>().gameObject.SendMessage("OnTriggerEnter", battle.Ship.shipStimPoint.GetComponent<Collider>());
+        EngineHost.Step(450);
         Assert.Equal(BattleController.State.inStage, battle.CurrentBattleState);
+        Assert.Equal(BattleController.Result.none, battle.CurrentBattleResult);
 
         Kill(Assert.Single(second.alivedZombies));
         EngineHost.Step(600);
         Assert.Equal(BattleController.Result.win, battle.CurrentBattleResult);
         Assert.True(ui.postBattlePanel.winTitle.activeInHierarchy);
+    }
+
+    [Fact]
+    public void TheDoubleLootVideoThenCollectBanksTheWonBattlesTakeDoubledOnceAtTheServersTotalsAndGoesBackToTheMap()
+    {
+        EnterBattle();
+        PlayFabLocalServer.VirtualCurrency["GC"] = PlayFabLocalServer.VirtualCurrency["GM"] = 0;
+        player.PickRewardInBattle(new Reward(ItemType.gold, 40));
+        player.PickRewardInBattle(new Reward(ItemType.gems, 3));
+        Kill(stage.alivedZombies[0]);
+        EngineHost.Step(600);
+        int gold = PlayFabLocalServer.VirtualCurrency["GC"], gems = PlayFabLocalServer.VirtualCurrency["GM"];
+        BattleUILogic.PostBattlePanel page = ui.postBattlePanel;
+        Assert.True(page.videoButton.gameObject.activeInHierarchy);
+
+        page.videoButton.onClick.Invoke();
+        EngineHost.Step(5);
+        page.collectButton.onClick.Invoke();
+        EngineHost.Step(20);
+        Assert.Equal(gold + 80, PlayFabLocalServer.VirtualCurrency["GC"]);
+        Assert.Equal(gems + 6, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.Equal(gold + 80, player.bank[ItemType.gold]);
+        Assert.Equal(gems + 6, player.bank[ItemType.gems]);
+        Assert.Equal(0, player.collectedCoins);
+        Assert.Equal("MapCore", GlobalGameController.currentScene);
+    }
+
+    [Fact]
+    public void AKilledPlayerRevivesOnceFromTheResultPageInPlaceWithTheBallBackInTheCannon()
+    {
+        EnterBattle();
+        PinballGameLogic ball = hero.MyGameObject.GetComponent<HeroLogic>().MyBall;
+        cannon.AutoShoot();
+        EngineHost.Step(60);
+        Assert.False(cannon.HasBall);
+
+        player.Die();
+        EngineHost.Step(200);
+        Assert.Equal(BattleController.State.battleOver, battle.CurrentBattleState);
+        Assert.Equal(BattleController.Result.lose, battle.CurrentBattleResult);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(SingleInstance<InputController>.Instance.canInput);
+        BattleUILogic.PostBattlePanel page = ui.postBattlePanel;
+        Assert.True(page.giveUpButton.gameObject.activeInHierarchy);
+
+        page.reviveButton.onClick.Invoke();
+        EngineHost.Step(60);
+        Assert.False(page.panel.activeSelf);
+        Assert.Equal(BattleController.State.inStage, battle.CurrentBattleState);
+        Assert.Equal(BattleController.Result.none, battle.CurrentBattleResult);
+        Assert.Equal(1, battle.numberOfDeathsAndRevives);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(SingleInstance<InputController>.Instance.canInput);
+        Assert.True(hero.MyGameObject.GetComponent<DamagableHeroLogic>().Invulnerable);
+        Assert.Same(cannon.shootPoint, ball.transform.parent);
+        Assert.True(cannon.IsActivated);
+        Assert.False(battle.InStrategyMode);
+
+        // The level's one revive is used: killed again, the player can only give up.
+        player.Die();
+        EngineHost.Step(200);
+        Assert.True(page.giveUpButton.gameObject.activeInHierarchy);
+        Assert.False(page.reviveButton.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void GivingUpASurvivalRunRecordsTheLossItsScoreAndTheSurvivalStatisticsAndGoesBackToTheMap()
+    {
+        EnterBattle(LevelMode.survival);
+        Assert.Equal(1, stage.CurrentPhase);
+
+        // Survival has no revive: the page offers give up alone.
+        player.Die();
+        EngineHost.Step(200);
+        BattleUILogic.PostBattlePanel page = ui.postBattlePanel;
+        Assert.False(page.reviveButton.gameObject.activeSelf);
+        page.giveUpButton.onClick.Invoke();
+        EngineHost.Step(20);
+
+        Assert.Equal(BattleController.Result.lose, player.currentSave.basicData.lastBattleResult);
+        Assert.Equal(1, player.metaInfo.promotion_playerLoseAmount);
+        Assert.True(page.survivalCalculatedScore > 0);
+        Assert.Equal(page.survivalCalculatedScore, PlayFabLocalServer.Statistics["Highest_Survival_Score"]);
+        // Tier 1 with no phase finished, then the time bonus: 100 x 10000 + under 10000.
+        Assert.Equal(100, PlayFabLocalServer.Statistics["Highest_Survival_Phase"] / 10000);
+        Assert.Equal("MapCore", GlobalGameController.currentScene);
     }
 }

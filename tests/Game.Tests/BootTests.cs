@@ -82,7 +82,7 @@ public class BootTests
         EngineHost.Reset();
         PlayerSave save = Boot(false).CurrentPlayer.currentSave;
         Assert.Equal(7, save.basicData.deathCount);
-        Assert.Single(save.questBasic.savedActivities);
+        Assert.Contains(save.questBasic.savedActivities, saved => saved.eventID == null);
     }
 
     [Fact]

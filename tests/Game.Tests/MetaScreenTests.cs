@@ -26,15 +26,16 @@ public partial class MetaScreenTests : IDisposable
     }
 
     /// <summary>The server as a run starts with it.</summary>
-    static void EmptyServer()
+    internal static void EmptyServer()
     {
         PlayFabLocalServer.Reset();
     }
 
-    /// <summary>Boots online as the example does (the server seeded first) and steps until the map.</summary>
-    internal static Player Boot()
+    /// <summary>Boots as the example does (online, the server seeded first) and steps until the map.</summary>
+    internal static Player Boot(bool offline = false)
     {
         GlobalGameController controller = new GameObject("GlobalGameController").AddComponent<GlobalGameController>();
+        controller.offlineMode = offline;
         for (int i = 0; i < 600 && !(GlobalGameController.initialized && GlobalGameController.currentScene == "MapCore"); i++)
         {
             EngineHost.Step();
@@ -159,25 +160,32 @@ public partial class MetaScreenTests : IDisposable
         Assert.Equal(attack, hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue, 3);
     }
 
+    /// <summary>The laboratory with its crate card (8 crates broken) pressed: the crate's research panel.</summary>
+    internal static UI_PropCardPanel OpenCrateResearch(Player player)
+    {
+        Overlay();
+        Map();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        overlay.PropCardPanel = Make<UI_PropCardPanel>();
+        player.currentSave.upData.researchSaveData.Find(r => r.rType == researchType.prop_crate).rAmount = 8;
+        UI_PropCardButton card = Make<UI_PropCardButton>();
+        card.transform.SetParent(new GameObject("prop cards").transform);
+        card.isPropButton = true;
+        card.init(Singleton<ResearchPool>.Instance.getData(researchType.prop_crate));
+        card.onPressed();
+        return overlay.PropCardPanel;
+    }
+
     [Fact]
     public void PropResearchPaysGoldOnTheServerRaisesTheCardAndUploadsIt()
     {
         PlayFabLocalServer.VirtualCurrency["GC"] = 2000;
         Player player = Boot();
-        Overlay();
-        Map();
-        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
-        overlay.PropCardPanel = Make<UI_PropCardPanel>();
         researchMetaData crate = player.currentSave.upData.researchSaveData.Find(r => r.rType == researchType.prop_crate);
-        crate.rAmount = 8;
-        UI_PropCardButton card = Make<UI_PropCardButton>();
-        card.transform.SetParent(new GameObject("prop cards").transform);
-        card.isPropButton = true;
-        card.init(Singleton<ResearchPool>.Instance.getData(researchType.prop_crate));
 
-        card.onPressed();
-        Assert.Equal("1000", overlay.PropCardPanel.researchCostText.text);
-        overlay.PropCardPanel.research();
+        UI_PropCardPanel panel = OpenCrateResearch(player);
+        Assert.Equal("1000", panel.researchCostText.text);
+        panel.research();
         EngineHost.Step(180);
 
         Assert.Equal(1000, PlayFabLocalServer.VirtualCurrency["GC"]);
@@ -215,59 +223,7 @@ public partial class MetaScreenTests : IDisposable
         Assert.True(PlayFabLocalServer.UserData.ContainsKey("zombie"));
     }
 
-    [Fact]
-    public void ResetDataEmptiesTheSaveAndTheServerInventoryAndStartsAFreshPlayer()
-    {
-        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "POTION", RemainingUses = 3 });
-        Player player = Boot();
-        Overlay();
-        player.currentSave.basicData.deathCount = 7;
-        Singleton<PlayFabManager>.Instance.uploadCurrentUserTitleData();
-        EngineHost.Step(180);
-        Assert.Contains("\"deathCount\":7", PlayFabLocalServer.UserData["basic"].Value);
-
-        player.StartCoroutine(player.ResetData());
-        EngineHost.Step(30);
-
-        Assert.Equal(0, player.currentSave.basicData.deathCount);
-        Assert.Contains("\"deathCount\":0", PlayFabLocalServer.UserData["basic"].Value);
-        Assert.Empty(PlayFabLocalServer.Inventory);
-        Assert.Equal(GlobalSettings.MAX_REFRESH_LIMITED_TIMES, player.currentSave.basicData.refreshLimitedStoreTimesLeft);
-    }
-
-    [Fact]
-    public void SkillUpgradeNeedsTheDustAndKeepsTheLevelWhenTheServerRefuses()
-    {
-        Player player = Boot();
-        Overlay();
-        new GameObject("overlay").AddComponent<UI_CanvasOverlay>().SkillPanel = Make<UI_SkillPanel>();
-        UI_SkillCardPanel card = Make<UI_SkillCardPanel>();
-        card.equippablePrefab.AddComponent<Image>();
-        card.equippablePrefab.AddComponent<UIToggleImageGreyScale>();
-        new GameObject("notice").AddComponent<TextMeshProUGUI>().transform.SetParent(card.equippablePrefab.transform);
-        UI_SkillDescriptionPanel panel = Make<UI_SkillDescriptionPanel>();
-        panel.upgradeButton.gameObject.AddComponent<UIToggleImageGreyScale>();
-        panel.upgradeButtonText.gameObject.AddComponent<UIToggleImageGreyScale>();
-        panel.skillDescriptionItemPrefab = Make<UI_SkillDescriptionItem>().gameObject;
-        SkillMetaData skill = Singleton<SkillPool>.Instance.GetSkill("BallModifier_Chill");
-        skill.Level = 1;
-        int price = Singleton<PlayFabManager>.Instance.GetSkillValueOfNextLevel(skill);
-        player.setBank(ItemType.skillDust, price - 1);
-
-        card.loadSkill(skill, 1, false);
-        card.OnPressSkillDustButton();
-        Assert.False(panel.upgradeButton.interactable);
-        player.setBank(ItemType.skillDust, price);
-        panel.initDustPanel(skill);
-        Assert.True(panel.upgradeButton.interactable);
-
-        panel.onPressUpgrade();
-        EngineHost.Step(2);
-        Assert.Equal(1, skill.Level);
-        Assert.True(panel.foreground.activeSelf);
-    }
-
-    static LevelPoint Point(Map map, int id)
+    internal static LevelPoint Point(Map map, int id)
     {
         GameObject go = new GameObject("level " + id);
         go.SetActive(false);
@@ -307,30 +263,6 @@ public partial class MetaScreenTests : IDisposable
     }
 
     [Fact]
-    public void HeroEvolveRefusedByTheServerKeepsTheTierAndSaysSo()
-    {
-        PlayFabLocalServer.VirtualCurrency["GC"] = 100000;
-        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "soulstone_10001", ItemInstanceId = "STONES", RemainingUses = 100 });
-        Player player = Boot();
-        Overlay();
-        Map();
-        UILog log = Log();
-        UI_HeroInformationPanel panel = Make<UI_HeroInformationPanel>();
-        panel.skinNoticeDot = Make<UI_NoticeDot>();
-        Hero hero = player.heroInventory.GetHero(10001);
-        int tier = hero.Tier;
-
-        panel.setHero(hero);
-        panel.OnEvolveButtonPressed();
-        EngineHost.Step(3);
-
-        Assert.Equal(tier, hero.Tier);
-        Assert.Equal(100000, player.bank[ItemType.gold]);
-        Assert.Equal(100, player.GetItemAmountByItemId("soulstone_10001"));
-        Assert.Equal(Singleton<TextDatabase>.Instance.uielementData.error_evolve_internet, log.text.text);
-    }
-
-    [Fact]
     public void PrebattleFightPaysTheLevelsVitalityAndEntersTheBattleWithTheDeck()
     {
         PlayFabLocalServer.VirtualCurrency["VT"] = 5;
@@ -338,23 +270,11 @@ public partial class MetaScreenTests : IDisposable
         Overlay();
         MapCanvas canvas = Map();
         UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
-        overlay.helpBadgeWindowPanel = Make<UI_HelpBadgeWindowPanel>();
-        UI_PrebattlePanelScript prebattle = overlay.PrebattlePanelScript = Make<UI_PrebattlePanelScript>();
-        prebattle.imageTemplate = Make<UI_LootTemplate>().gameObject;
-        prebattle.BattleDeckPanel.AddComponent<HorizontalLayoutGroup>();
-        prebattle.BattleDeckPrefab = Make<UI_Ark_HeroButton>().gameObject;
-        prebattle.adventureModeBattleDeckSize = 3;
-        player.currentSave.mapData.GetOrAddLevelProgressData(1, LevelStatus.unFinished).st = LevelStatus.unFinished;
-        Map map = new GameObject("map").AddComponent<Map>();
-        LevelPoint point = Point(map, 1);
-        point.DynamicLevelData.vitalityCost = 2;
-        // A reward list for each star and no hero limit, as a level's data holds.
-        point.DynamicLevelData.starRatingParameters.Init();
-        point.DynamicLevelData.validHeros = new List<int>();
+        LevelPoint point = PrebattleLevel(player, overlay);
         EngineHost.Step();
 
         canvas.ShowInformationPanel(point);
-        Assert.Equal("2", prebattle.entryNumber.text);
+        Assert.Equal("2", overlay.PrebattlePanelScript.entryNumber.text);
         canvas.StartBattle();
         EngineHost.Step(60);
 
