@@ -557,8 +557,8 @@ public class PlayFabManager : Singleton<PlayFabManager>
         if (!free)
         {
             int cost = GlobalSettings.REFRESH_LIMITED_BASE_COST + GlobalSettings.REFRESH_LIMITED_INCREMENT * (GlobalSettings.MAX_REFRESH_LIMITED_TIMES - basic.refreshLimitedStoreTimesLeft);
-            subtractCurrency("GM", cost, true);
             basic.refreshLimitedStoreTimesLeft--;
+            subtractCurrency("GM", cost, true);
         }
         basic.lastRefreshLimitedShopTimeSeconds = (int)currentServerTime.TotalSeconds;
         limitedStoreTimer = LimitedStoreTimeLeft();

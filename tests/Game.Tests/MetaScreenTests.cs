@@ -262,6 +262,25 @@ public partial class MetaScreenTests : IDisposable
         Assert.Equal(LevelStatus.unFinished, unlocked.LevelProgressData.st);
     }
 
+    /// <summary>The overlay's prebattle panel, and an unlocked level 1 for 2 vitality.</summary>
+    internal static LevelPoint PrebattleLevel(Player player, UI_CanvasOverlay overlay)
+    {
+        overlay.helpBadgeWindowPanel = Make<UI_HelpBadgeWindowPanel>();
+        UI_PrebattlePanelScript prebattle = overlay.PrebattlePanelScript = Make<UI_PrebattlePanelScript>();
+        prebattle.imageTemplate = Make<UI_LootTemplate>().gameObject;
+        prebattle.BattleDeckPanel.AddComponent<HorizontalLayoutGroup>();
+        prebattle.BattleDeckPrefab = Make<UI_Ark_HeroButton>().gameObject;
+        prebattle.adventureModeBattleDeckSize = 3;
+        player.currentSave.mapData.GetOrAddLevelProgressData(1, LevelStatus.unFinished).st = LevelStatus.unFinished;
+        Map map = new GameObject("map").AddComponent<Map>();
+        LevelPoint point = Point(map, 1);
+        point.DynamicLevelData.vitalityCost = 2;
+        // A reward list for each star and no hero limit, as a level's data holds.
+        point.DynamicLevelData.starRatingParameters.Init();
+        point.DynamicLevelData.validHeros = new List<int>();
+        return point;
+    }
+
     [Fact]
     public void PrebattleFightPaysTheLevelsVitalityAndEntersTheBattleWithTheDeck()
     {
