@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -11,8 +12,14 @@ public class UI_PowerupCard : MonoBehaviour
     public Text nameText;
     public Text slotsText;
     public GameObject upgradeMark;
+    public Button button;
 
     public PowerUpCard myCard;
+
+    void Awake()
+    {
+        button.onClick.AddListener(Press);
+    }
 
     public void initPanel(PowerUpCard card, bool showUpgrade)
     {
@@ -31,5 +38,18 @@ public class UI_PowerupCard : MonoBehaviour
         nameText.text = string.Empty;
         slotsText.text = string.Empty;
         upgradeMark.SetActive(false);
+    }
+
+    /// <summary>
+    /// Opens the power-up card panel on the first saved power-up of the card's genre; an empty card opens nothing.
+    /// </summary>
+    public void Press()
+    {
+        if (myCard == null)
+            return;
+        List<PowerupMetaData> saved = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.upData.powerupsSaveData;
+        int index = saved.FindIndex(pmd => pmd.genre == myCard.genre);
+        SingleInstance<UI_CanvasOverlay>.Instance.PowerupCardPanel.showPanel();
+        SingleInstance<UI_CanvasOverlay>.Instance.PowerupCardPanel.initPanel(saved[index], index);
     }
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The panel of one of the player's power-ups: its genre, name, tier and level.
+/// The panel of one of the player's power-ups: its genre, name, tier and level, and the node that upgrades it.
 /// </summary>
 public class UI_PowerupCardPanel : UI_Panel
 {
@@ -10,6 +10,7 @@ public class UI_PowerupCardPanel : UI_Panel
     public Text nameText;
     public Text tierText;
     public Text levelText;
+    public UI_PowerupPanelNode powerupPanelNode;
 
     public PowerupMetaData myPMD;
     public int myIndex;
@@ -21,6 +22,7 @@ public class UI_PowerupCardPanel : UI_Panel
     {
         myPMD = pmd;
         myIndex = index;
+        powerupPanelNode.myPMD = pmd;
         genreImage.sprite = SingleInstance<UI_Global_PriceColorImage>.Instance.puGenreToButtonImage(pmd.genre);
         nameText.text = Singleton<PowerupPool>.Instance.getPowerup(pmd.genre).name;
         tierText.text = pmd.tier.ToString();

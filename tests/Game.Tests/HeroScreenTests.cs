@@ -158,10 +158,17 @@ public class HeroScreenTests : IDisposable
         PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "pustone_satellite_1", ItemInstanceId = "PUSTONES", RemainingUses = 5 });
         Player player = Boot();
         player.currentSave.upData.powerupsSaveData.Add(new PowerupMetaData(PowerUp.Genre.satellite, 1, 1));
-        UI_PowerupPanelNode node = new GameObject("node").AddComponent<UI_PowerupPanelNode>();
-        node.myPMD = player.currentSave.upData.powerupsSaveData[0];
+        Overlay();
+        UI_Global_PriceColorImage.Instance.puGenreImages = new Sprite[5];
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        overlay.PowerupCardPanel = Make<UI_PowerupCardPanel>();
+        UI_LaboratoryPanel lab = Map().LaboratoryPanel;
+        lab.powerupCardPrefab = Make<UI_PowerupCard>().gameObject;
+        lab.StartCoroutine(lab.loadPowerupPanel());
+        EngineHost.Step(30);
 
-        node.Upgrade();
+        lab.powerupPanel.GetComponentInChildren<UI_PowerupCard>().button.onClick.Invoke();
+        overlay.PowerupCardPanel.powerupPanelNode.Upgrade();
         EngineHost.Step(180);
 
         Assert.Equal(0, player.GetItemAmountByItemId("pustone_satellite_1"));
