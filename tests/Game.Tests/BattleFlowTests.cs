@@ -40,6 +40,30 @@ public partial class BattleFlowTests : IDisposable
         return go;
     }
 
+    /// <summary>
+    /// A hero's prefab with its caster, and its ball's.
+    /// </summary>
+    static void HeroPrefab<TCaster>(string name, string ball) where TCaster : HeroSpellCaster
+    {
+        GameObject prefab = Resources.Load<GameObject>("Prefabs/Heroes/" + name);
+        prefab.AddComponent<EffectableObject>().immunedElementType = new List<ElementType>();
+        prefab.AddComponent<DamagableHeroLogic>();
+        GameObject model = Child(prefab, "Model");
+        model.AddComponent<Animator>();
+        model.AddComponent<HeroAnimCallback>();
+        prefab.AddComponent<HeroAnimLogic>();
+        prefab.AddComponent<MoveToAnimation>();
+        prefab.AddComponent<TCaster>();
+        prefab.AddComponent<HeroLogic>();
+        GameObject ballPrefab = Resources.Load<GameObject>("Prefabs/Pinballs/" + ball);
+        ballPrefab.layer = LayerMask.NameToLayer("Pinball");
+        ballPrefab.tag = GlobalSettings.tag_player;
+        ballPrefab.AddComponent<Rigidbody>().useGravity = false;
+        ballPrefab.AddComponent<SphereCollider>().radius = 0.5f;
+        ballPrefab.AddComponent<PinballPhysicalLogic>();
+        ballPrefab.AddComponent<PinballGameLogic>().damageParam = new DamageCalculator.Param(1f, 1f, 1f, 1f);
+    }
+
     static Zombie ZombieData(string name)
     {
         Zombie zombie = new Zombie(name);
@@ -103,23 +127,8 @@ public partial class BattleFlowTests : IDisposable
         hero.LoadData(new HeroData { id = 1, name = "Knight", prefab = "Prefabs/Heroes/Knight", defaultBall = "fire", Element = ElementType.Fire, BaseHighLvlHealth = 100, BaseHighLvlAttack = 50, BaseHighLvlMagic = 20 });
         player.heroSequence.AddHero(hero);
         // The hero's prefab and its ball's.
-        GameObject heroPrefab = Resources.Load<GameObject>("Prefabs/Heroes/Knight");
-        heroPrefab.AddComponent<EffectableObject>().immunedElementType = new List<ElementType>();
-        heroPrefab.AddComponent<DamagableHeroLogic>();
-        Child(heroPrefab, "Model").AddComponent<Animator>();
-        heroPrefab.AddComponent<HeroAnimLogic>();
-        heroPrefab.AddComponent<MoveToAnimation>();
-        heroPrefab.AddComponent<HeroSpellCaster>();
-        heroPrefab.AddComponent<HeroLogic>();
-        GameObject ballPrefab = Resources.Load<GameObject>("Prefabs/Pinballs/fire");
-        ballPrefab.layer = LayerMask.NameToLayer("Pinball");
-        ballPrefab.tag = GlobalSettings.tag_player;
-        ballPrefab.AddComponent<Rigidbody>().useGravity = false;
-        ballPrefab.AddComponent<SphereCollider>().radius = 0.5f;
-        ballPrefab.AddComponent<PinballPhysicalLogic>();
-        PinballGameLogic ballLogic = ballPrefab.AddComponent<PinballGameLogic>();
-        ballLogic.damageParam = new DamageCalculator.Param(1f, 1f, 1f, 1f);
-        ballLogic.particle_ball_disappear = Resources.Load<GameObject>("Prefabs/Particles/Particle_Ball_Disappear");
+        HeroPrefab<HeroSpellCaster>("Knight", "fire");
+        Resources.Load<GameObject>("Prefabs/Pinballs/fire").GetComponent<PinballGameLogic>().particle_ball_disappear = Resources.Load<GameObject>("Prefabs/Particles/Particle_Ball_Disappear");
         Singleton<ZombiePool>.Instance.zombies.Add(ZombieData("Farmer"));
         Singleton<ZombiePool>.Instance.zombies.Add(ZombieData("Villager"));
         // The zombie a dead villager turns into.

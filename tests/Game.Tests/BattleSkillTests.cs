@@ -26,27 +26,6 @@ public partial class BattleFlowTests
         return skill;
     }
 
-    static void HeroPrefab<TCaster>(string name, string ball) where TCaster : HeroSpellCaster
-    {
-        GameObject prefab = Resources.Load<GameObject>("Prefabs/Heroes/" + name);
-        prefab.AddComponent<EffectableObject>().immunedElementType = new List<ElementType>();
-        prefab.AddComponent<DamagableHeroLogic>();
-        GameObject model = Child(prefab, "Model");
-        model.AddComponent<Animator>();
-        model.AddComponent<HeroAnimCallback>();
-        prefab.AddComponent<HeroAnimLogic>();
-        prefab.AddComponent<MoveToAnimation>();
-        prefab.AddComponent<TCaster>();
-        prefab.AddComponent<HeroLogic>();
-        GameObject ballPrefab = Resources.Load<GameObject>("Prefabs/Pinballs/" + ball);
-        ballPrefab.layer = LayerMask.NameToLayer("Pinball");
-        ballPrefab.tag = GlobalSettings.tag_player;
-        ballPrefab.AddComponent<Rigidbody>().useGravity = false;
-        ballPrefab.AddComponent<SphereCollider>().radius = 0.5f;
-        ballPrefab.AddComponent<PinballPhysicalLogic>();
-        ballPrefab.AddComponent<PinballGameLogic>().damageParam = new DamageCalculator.Param(1f, 1f, 1f, 1f);
-    }
-
     /// <summary>
     /// Boots offline to the map with a save past level 7 and Bear, PolarBear and Clown in the
     /// deck; before, is run on the booted player (the hero screen). Then a normal level of one
