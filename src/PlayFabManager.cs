@@ -606,10 +606,16 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// Fetches balances and items again; the loading panel shows while waiting if asked.
+    /// Fetches balances and items again; the loading panel shows while waiting if asked. Offline the
+    /// bank is its own answer.
     /// </summary>
     public void getVirtualCurrency(bool showLoading)
     {
+        if (Singleton<GlobalGameController>.Instance.offlineMode)
+        {
+            RaiseAction(onVirtualCurrencyReceived);
+            return;
+        }
         if (showLoading)
         {
             displayLoadingPanel(true);
@@ -624,6 +630,14 @@ public class PlayFabManager : Singleton<PlayFabManager>
 
     public void getCurrentUserInventory(Action callback)
     {
+        if (Singleton<GlobalGameController>.Instance.offlineMode)
+        {
+            if (callback != null)
+            {
+                callback();
+            }
+            return;
+        }
         PlayFabClientAPI.GetUserInventory(new GetUserInventoryRequest(), result =>
         {
             ApplyInventory(result.Inventory, null, null);
@@ -686,8 +700,9 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// The server call alone; the bank is left to the callback. Offline there is no server and the
-    /// callback agrees at once.
+    /// The server call; on success, after the callback, the bank holds the server's new balance
+    /// (whatever the callback paid from it). Offline there is no server and the callback agrees at
+    /// once, the bank left to it.
     /// </summary>
     public void subtractCurrencyOnly(string code, int amount, Action<string, int, bool> callback)
     {
@@ -697,7 +712,7 @@ public class PlayFabManager : Singleton<PlayFabManager>
             return;
         }
         PlayFabClientAPI.SubtractUserVirtualCurrency(new SubtractUserVirtualCurrencyRequest { VirtualCurrency = code, Amount = amount },
-            result => callback(code, amount, true),
+            result => { callback(code, amount, true); CurrentPlayer.setBank(cCodeToCurrency(code), result.Balance); },
             error => { ErrorLog(error); callback(code, amount, false); });
     }
 
@@ -773,7 +788,9 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// Uses up a leftover random hero item.
+    /// Uses up a leftover random hero item for a hero of a star from minStar to maxStar the player
+    /// lacks: the server grants its hero item (and the inventory is read again), the player gets
+    /// the hero.
     /// </summary>
     public void CosumeRandomHeroItem(string itemInstanceId, int minStar, int maxStar, bool showLoading)
     {
@@ -781,7 +798,17 @@ public class PlayFabManager : Singleton<PlayFabManager>
         {
             displayLoadingPanel(true);
         }
-        ConsumeItem(itemInstanceId, CurrentPlayer.items.Find(i => i.instanceId == itemInstanceId).amount, ok => hideLoadingPanel());
+        ConsumeItem(itemInstanceId, CurrentPlayer.items.Find(i => i.instanceId == itemInstanceId).amount, ok =>
+        {
+            hideLoadingPanel();
+            int heroId = CurrentPlayer.GetOneUnrecruitedHeroId(minStar, maxStar);
+            ZombieRollerz.Item heroItem = Singleton<ItemPool>.Instance.items.Find(i => i is ZombieRollerz.HeroItem && ((ZombieRollerz.HeroItem)i).heroID == heroId);
+            if (ok && heroItem != null)
+            {
+                GrantItem(new[] { heroItem.ItemId }, 1);
+                CurrentPlayer.AddHero(new HeroMetaData { id = heroId, ownerId = CurrentPlayer.metaInfo.savedID });
+            }
+        });
     }
 
     /// <summary>

@@ -118,12 +118,16 @@ namespace PlayFab
             return balance;
         }
 
-        /// <summary>Takes the price in gems and adds the vitality the catalog's vitality item gives (its custom data "Amount").</summary>
+        /// <summary>
+        /// Takes the price in gems and adds the vitality the catalog's vitality item gives (its custom data "Amount"), up to
+        /// MAX_VITALITY of the title data "GlobalSetting".
+        /// </summary>
         private static object PurchaseVitality(JToken parameter)
         {
             S.Pay("GM", (int)parameter["price"]);
             CatalogItem vitality = S.Catalog.Find(c => c.ItemId == "vitality");
-            S.Pay("VT", -(int)JObject.Parse(vitality.CustomData)["Amount"]);
+            int max = (int)JObject.Parse(S.TitleData["GlobalSetting"])["MAX_VITALITY"];
+            S.Pay("VT", -Math.Min((int)JObject.Parse(vitality.CustomData)["Amount"], max - S.Pay("VT", 0)));
             return new { code = 0 };
         }
 
@@ -145,7 +149,7 @@ namespace PlayFab
             return new { code = 0 };
         }
 
-        /// <summary>A player's profile: their title info, then their "hero", "basic" and "signature" data records.</summary>
+        /// <summary>A player's profile: their title info, then their own "hero", "basic" and "signature" data records.</summary>
         private static object GetTitleInfo(JToken parameter)
         {
             string playFabId = (string)parameter["PlayFabId"];
@@ -153,13 +157,14 @@ namespace PlayFab
             {
                 throw new S.Refusal(PlayFabErrorCode.AccountNotFound, "No player " + playFabId);
             }
-            return new object[] { new { PlayFabId = playFabId }, Record("hero"), Record("basic"), Record("signature") };
+            Dictionary<string, UserDataRecord> data = S.UserDataOf(playFabId);
+            return new object[] { new { PlayFabId = playFabId }, Record(data, "hero"), Record(data, "basic"), Record(data, "signature") };
         }
 
-        private static UserDataRecord Record(string key)
+        private static UserDataRecord Record(Dictionary<string, UserDataRecord> data, string key)
         {
             UserDataRecord record;
-            return S.UserData.TryGetValue(key, out record) ? record : new UserDataRecord();
+            return data.TryGetValue(key, out record) ? record : new UserDataRecord();
         }
 
         /// <summary>Grants each item (ItemIds) the number of uses asked (Amount).</summary>

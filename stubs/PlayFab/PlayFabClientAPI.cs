@@ -10,7 +10,7 @@ namespace PlayFab
 {
     public static class PlayFabClientAPI
     {
-        /// <summary>Any id signs in; an id not seen before gets a new account.</summary>
+        /// <summary>Any id signs in, to its account's own data; an id not seen before gets a new account.</summary>
         public static void LoginWithCustomID(LoginWithCustomIDRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             S.Answer(resultCallback, errorCallback, () =>
@@ -22,6 +22,7 @@ namespace PlayFab
                     playFabId = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant();
                     S.Accounts.Add(request.CustomId, playFabId);
                 }
+                S.SignIn(playFabId);
                 GetPlayerCombinedInfoRequestParams ask = request.InfoRequestParameters ?? new GetPlayerCombinedInfoRequestParams();
                 return new LoginResult
                 {

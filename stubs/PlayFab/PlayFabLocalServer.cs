@@ -1,4 +1,4 @@
-// Stand-in for the game's PlayFab server and sign-in service: what one run holds in memory (accounts, title data, catalog, stores, the player's data, inventory, currencies, statistics; the title's part read from the game's data files) and the frame pump that delivers its replies.
+// Stand-in for the game's PlayFab server and sign-in service: what one run holds in memory (accounts, title data, catalog, stores, each account's data, inventory, currencies, statistics; the title's part read from the game's data files) and the frame pump that delivers its replies.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +9,10 @@ using UnityEngine;
 
 namespace PlayFab
 {
-    /// <summary>The host (example program, tests) may seed these before the game calls.</summary>
+    /// <summary>
+    /// The host (example program, tests) may seed these before the game calls. UserData, Inventory, VirtualCurrency and
+    /// Statistics are the signed-in account's (before the first sign-in of a run, the next signed-in account's).
+    /// </summary>
     public static class PlayFabLocalServer
     {
         public static Dictionary<string, string> TitleData;
@@ -22,6 +25,10 @@ namespace PlayFab
         /// <summary>PlayFabId by custom id.</summary>
         public static Dictionary<string, string> Accounts = new Dictionary<string, string>();
         public static uint DataVersion;
+
+        /// <summary>The player-held data of each account signed in before, by PlayFabId.</summary>
+        private static readonly Dictionary<string, Held> held = new Dictionary<string, Held>();
+        private static string signedIn;
 
         private static Pump pump;
         /// <summary>When the vitality point being recharged began; none while vitality is full.</summary>
@@ -50,6 +57,35 @@ namespace PlayFab
             VirtualCurrency = new Dictionary<string, int>();
             Statistics = new Dictionary<string, int>();
             rechargeStart = null;
+            held.Clear();
+            signedIn = null;
+        }
+
+        /// <summary>The account's own data becomes the signed-in one: kept from its last sign-in, none for an account new to the run.</summary>
+        internal static void SignIn(string playFabId)
+        {
+            if (signedIn != null && signedIn != playFabId)
+            {
+                held[signedIn] = new Held { UserData = UserData, Inventory = Inventory, VirtualCurrency = VirtualCurrency, Statistics = Statistics, RechargeStart = rechargeStart };
+                Held data;
+                if (!held.TryGetValue(playFabId, out data))
+                {
+                    data = new Held();
+                }
+                UserData = data.UserData;
+                Inventory = data.Inventory;
+                VirtualCurrency = data.VirtualCurrency;
+                Statistics = data.Statistics;
+                rechargeStart = data.RechargeStart;
+            }
+            signedIn = playFabId;
+        }
+
+        /// <summary>An account's own user data (none for an account not signed in this run).</summary>
+        internal static Dictionary<string, UserDataRecord> UserDataOf(string playFabId)
+        {
+            Held data;
+            return playFabId == signedIn ? UserData : held.TryGetValue(playFabId, out data) ? data.UserData : new Dictionary<string, UserDataRecord>();
         }
 
         private static string Shipped(string path)
@@ -172,6 +208,15 @@ namespace PlayFab
                 Inventory.Remove(item);
             }
             return item;
+        }
+
+        private class Held
+        {
+            public Dictionary<string, UserDataRecord> UserData = new Dictionary<string, UserDataRecord>();
+            public List<ItemInstance> Inventory = new List<ItemInstance>();
+            public Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
+            public Dictionary<string, int> Statistics = new Dictionary<string, int>();
+            public DateTime? RechargeStart;
         }
 
         internal class Refusal : Exception

@@ -1,6 +1,8 @@
 // Stand-in for the engine's in-app purchase service (UnityEngine.Purchasing): a billing that lists the configured products and always answers unpaid.
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine.Purchasing
 {
@@ -101,8 +103,25 @@ namespace UnityEngine.Purchasing
         /// </summary>
         public static bool PaymentsAccepted;
 
-        /// <summary>The store's price (in dollars) of each product it sells; a product not listed is unavailable.</summary>
-        public static Dictionary<string, decimal> Prices = new Dictionary<string, decimal>();
+        /// <summary>
+        /// The store's price (in dollars) of each product it sells; a product not listed is unavailable. From the start, the
+        /// game's real-money products: the items of its catalog (Data/Catalog/Catalog.json) priced in RM, in cents.
+        /// </summary>
+        public static Dictionary<string, decimal> Prices = CatalogPrices();
+
+        private static Dictionary<string, decimal> CatalogPrices()
+        {
+            var prices = new Dictionary<string, decimal>();
+            foreach (JToken item in JArray.Parse(File.ReadAllText(Path.Combine(Application.dataPath, "Resources", "Data", "Catalog", "Catalog.json"))))
+            {
+                JToken cents = item["VirtualCurrencyPrices"]?["RM"];
+                if (cents != null)
+                {
+                    prices[(string)item["ItemId"]] = (decimal)cents / 100;
+                }
+            }
+            return prices;
+        }
 
         /// <summary>Purchases processed as pending and not yet confirmed; they are delivered again at the next initialisation.</summary>
         private static readonly List<string> unconfirmed = new List<string>();

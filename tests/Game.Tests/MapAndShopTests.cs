@@ -182,10 +182,9 @@ public partial class MetaScreenTests
         Assert.Equal("6", refresh.itemPrice.text);
     }
 
-    [Fact]
-    public void BundleShopListsTheBundlesOfItsStore()
+    /// <summary>The main ark's featured bundle shop of the store "BundleStore", once it has listed its one card.</summary>
+    internal static UI_BundleButton ListedBundle()
     {
-        Boot();
         Overlay();
         GameObject ark = new GameObject("main ark");
         ark.SetActive(false);
@@ -201,8 +200,14 @@ public partial class MetaScreenTests
         ark.AddComponent<UI_CanvasMainArk>();
         ark.SetActive(true);
         EngineHost.Step(5);
+        return Assert.Single(bundles.contentList.GetComponentsInChildren<UI_BundleButton>());
+    }
 
-        UI_BundleButton listed = Assert.Single(bundles.contentList.GetComponentsInChildren<UI_BundleButton>());
+    [Fact]
+    public void BundleShopListsTheBundlesOfItsStore()
+    {
+        Boot();
+        UI_BundleButton listed = ListedBundle();
         Assert.Equal("Gem Pack", listed.bundleNameText.text);
         Assert.Equal("100", listed.bundleItemPanel.GetComponentInChildren<UI_LootTemplate>().lootAmount.text);
         Assert.True(listed.purchaseButton.interactable);

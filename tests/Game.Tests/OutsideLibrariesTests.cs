@@ -94,6 +94,7 @@ public class OutsideLibrariesTests
     [Fact]
     public void SignInAnswersWithWhatTheServerHolds()
     {
+        PlayFabLocalServer.Reset();
         PlayFabLocalServer.TitleData[PlayFabManager.titleKey_activity] = "events";
         PlayFabLocalServer.UserData["basic"] = new UserDataRecord { Value = "{}" };
         PlayFabLocalServer.Catalog = new List<CatalogItem> { new CatalogItem { ItemId = "vitality", CustomData = "{\"type\":\"vitality\"}" } };

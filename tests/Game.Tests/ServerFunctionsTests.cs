@@ -134,6 +134,67 @@ public class ServerFunctionsTests : IDisposable
     }
 
     [Fact]
+    public void GemRefillStopsAtTheMaximumVitality()
+    {
+        UI_EnergyPanel panel = EnergyPanel(2, 100, out Player player);
+
+        panel.OnRefillPressed();
+        EngineHost.Step(3);
+
+        Assert.Equal(12, PlayFabLocalServer.VirtualCurrency["VT"]);
+        Assert.Equal(12, player.bank[ItemType.vitality]);
+    }
+
+    [Fact]
+    public void OfflineEnergyPanelShowsTheDevicesOwnVitality()
+    {
+        Player player = Boot(offline: true);
+        player.setBank(ItemType.vitality, 1);
+        Overlay();
+        player.currentSave.tutorialData.hasChooseVT = true;
+        UI_EnergyPanel panel = Make<UI_EnergyPanel>();
+
+        panel.showPanel();
+        EngineHost.Step(60);
+
+        Assert.Equal(1, player.bank[ItemType.vitality]);
+    }
+
+    /// <summary>The map's canvas and overlay with its energy panel, and an unlocked level 1 of the vitality cost given.</summary>
+    static LevelPoint MapLevel(Player player, int vitalityCost, out MapCanvas canvas, out UI_EnergyPanel energy)
+    {
+        Overlay();
+        canvas = Map();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        energy = overlay.EnergyPanel = Make<UI_EnergyPanel>();
+        LevelPoint point = PrebattleLevel(player, overlay);
+        point.DynamicLevelData.vitalityCost = vitalityCost;
+        EngineHost.Step();
+        canvas.ShowInformationPanel(point);
+        return point;
+    }
+
+    [Fact]
+    public void FightTakesTheEntryFromTheDevicesVitalityAsFromTheServers()
+    {
+        PlayFabLocalServer.VirtualCurrency["VT"] = 7;
+        Player player = Boot();
+        player.currentSave.tutorialData.hasChooseVT = true;
+        MapLevel(player, 3, out MapCanvas canvas, out UI_EnergyPanel energy);
+
+        canvas.StartBattle();
+        EngineHost.Step(60);
+
+        Assert.Equal(4, PlayFabLocalServer.VirtualCurrency["VT"]);
+        Assert.Equal(4, player.bank[ItemType.vitality]);
+        Singleton<GlobalGameController>.Instance.BackToMap();
+        EngineHost.Step(3);
+        MapLevel(player, 5, out canvas, out energy);
+        canvas.StartBattle();
+        Assert.True(energy.foreground.activeSelf);
+    }
+
+    [Fact]
     public void VitalityBelowItsMaxCountsDownToTheNextPoint()
     {
         UI_EnergyPanel panel = EnergyPanel(2, 100, out Player player);
@@ -190,6 +251,68 @@ public class ServerFunctionsTests : IDisposable
         Assert.True(page.panel.activeSelf);
         Assert.Equal(row.pID, page.playfabID);
         Assert.True(page.teamIcons[0].gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void LeaderboardRowOfAnotherPlayerShowsThatPlayersTeamAndSignature()
+    {
+        PlayFabLocalServer.UserData["signature"] = new UserDataRecord { Value = "first player" };
+        Boot().currentSave.heroData.heroSequenceIDs = new[] { 10001, 10002 };
+        Singleton<PlayFabManager>.Instance.uploadCurrentUserTitleData();
+        EngineHost.Step(180);
+        string first = Singleton<PlayFabManager>.Instance.PlayFabId;
+        // a new player on the device signs in and keeps a team of their own
+        EngineHost.Reset();
+        PlayerSaveIO.DeleteMetaInfo();
+        Boot().currentSave.heroData.heroSequenceIDs = new[] { 10001 };
+        Singleton<PlayFabManager>.Instance.uploadCurrentUserTitleData();
+        EngineHost.Step(180);
+        UIFriendPersonalPage page = Make<UIFriendPersonalPage>();
+        page.teamIcons = new[] { new GameObject("icon").AddComponent<Image>(), new GameObject("icon").AddComponent<Image>() };
+        new GameObject("overlay").AddComponent<UI_CanvasOverlay>().UIFriendPersonalPage = page;
+        UI_LeaderboardItem row = new GameObject("row").AddComponent<UI_LeaderboardItem>();
+        row.gameObject.AddComponent<Button>();
+        row.pID = first;
+
+        row.onPressed();
+        EngineHost.Step(2);
+
+        Assert.NotEqual(first, Singleton<PlayFabManager>.Instance.PlayFabId);
+        Assert.True(page.teamIcons[1].gameObject.activeSelf);
+        Assert.Equal("first player", page.signatureText.text);
+    }
+
+    [Fact]
+    public void RandomHeroItemLeftOverBecomesATwoStarHeroThePlayerLacked()
+    {
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "randomHeroCharacter", ItemInstanceId = "RANDOM", RemainingUses = 1 });
+        Player player = Boot();
+        EngineHost.Step(5);
+
+        Hero hero = Assert.Single(player.heroInventory.Heros, h => h.Star == 2);
+        Assert.Contains(player.items, i => i.id == "hero_" + hero.ID);
+        Assert.DoesNotContain(PlayFabLocalServer.Inventory, i => i.ItemId == "randomHeroCharacter");
+    }
+
+    [Fact]
+    public void BundleCardShowsItsCatalogPriceAndABuyIsRefusedAsUnpaid()
+    {
+        Boot();
+        UI_BundleButton card = ListedBundle();
+        string failure = null;
+        Action<string> onFail = reason => failure = reason;
+        Purchaser.onPurchaserFailCallback += onFail;
+        try
+        {
+            card.purchaseBundle();
+        }
+        finally
+        {
+            Purchaser.onPurchaserFailCallback -= onFail;
+        }
+
+        Assert.Equal("$0.99", card.bundlePriceText.text);
+        Assert.Equal(UnityEngine.Purchasing.PurchaseFailureReason.PaymentDeclined.ToString(), failure);
     }
 
     [Fact]

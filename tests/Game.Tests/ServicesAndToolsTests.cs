@@ -112,6 +112,7 @@ public class ServicesAndToolsTests : IDisposable
     [Fact]
     public void WatchedVideoGivesOneVitalityAndClosesTheEnergyPanel()
     {
+        PlayFabLocalServer.Reset();
         PlayFabLocalServer.VirtualCurrency["VT"] = 3;
         Player player = Boot();
         Assert.Equal(3, player.bank[ItemType.vitality]);
