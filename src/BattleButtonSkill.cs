@@ -6,7 +6,8 @@ using UnityEngine.UI;
 /// The battle button of the current hero's ultimate skill: shows its icon and energy cost, and
 /// pressing it raises OnSkillButtonClicked. It carries the current hero's skill from the battle's
 /// start and after each switch, and is in cooldown (a press does nothing) while the player lacks
-/// the energy. It stays hidden until the skill tutorial is passed, and while forceHidden.
+/// the energy; a press does nothing either while the battle forbids casting. It stays hidden until
+/// the skill tutorial is passed, and while forceHidden.
 /// </summary>
 public class BattleButtonSkill : MonoBehaviour
 {
@@ -83,7 +84,7 @@ public class BattleButtonSkill : MonoBehaviour
 
     public void Press()
     {
-        if (!hidden && !InCooldown && OnSkillButtonClicked != null)
+        if (!hidden && !InCooldown && SingleInstance<BattleController>.Instance.canCastSkill && OnSkillButtonClicked != null)
         {
             OnSkillButtonClicked();
         }

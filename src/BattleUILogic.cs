@@ -237,7 +237,21 @@ public class BattleUILogic : SingleInstance<BattleUILogic>
 
     public GameObject BossHpBarUIInstance { get; private set; }
 
-    void Start()
+    void OnEnable()
+    {
+        BattleController.OnBattleBegan += BuildHeroIcons;
+    }
+
+    void OnDisable()
+    {
+        BattleController.OnBattleBegan -= BuildHeroIcons;
+    }
+
+    /// <summary>
+    /// At the battle's start the deck is final and its heroes' objects exist, so each icon shows
+    /// its hero's hit points.
+    /// </summary>
+    void BuildHeroIcons()
     {
         heroSequenceUI.Build(Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros);
     }

@@ -255,14 +255,15 @@ public class GlobalGameController : Singleton<GlobalGameController>
     }
 
     /// <summary>
-    /// Keeps the level being entered and what its victory unlocks, loads the battle scene and
-    /// starts the battle there.
+    /// Keeps the level being entered and what its victory unlocks, sets the level's time of day,
+    /// loads the battle scene and starts the battle there.
     /// </summary>
     public void EnterBattle(DynamicLevelGenerationData levelData, LevelPointProgressData progress, List<int> pendingUnlock)
     {
         m_DynamicLevelGenerationData = levelData;
         currentLevelPointData = progress;
         pendingUnlockList = pendingUnlock;
+        Singleton<GlobalDayTimeController>.Instance.currentDayMoment = levelData.dayMoment;
         StartCoroutine(EnterBattleCoroutine(levelData));
     }
 

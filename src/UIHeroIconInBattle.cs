@@ -38,14 +38,15 @@ public class UIHeroIconInBattle : MonoBehaviour
     }
 
     /// <summary>
-    /// A fallen hero is not switched to; each switch starts the cooldown of the global settings.
+    /// A fallen hero and the hero in play are not switched to; each switch starts the cooldown of
+    /// the global settings.
     /// </summary>
     public void Press()
     {
         BattleController battle = SingleInstance<BattleController>.Instance;
-        if (!battle.canSwitchHero || battle.SwitchHeroCooldownProcess > 0 || (health != null && health.IsDead))
-            return;
         HeroSequence sequence = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence;
+        if (!battle.canSwitchHero || battle.SwitchHeroCooldownProcess > 0 || (health != null && health.IsDead) || hero == sequence.CurrentHero)
+            return;
         sequence.ChooseHero(sequence.heros.IndexOf(hero));
         battle.EnterSwitchHeroCooldown(Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.SwitchHeroCooldown);
     }

@@ -29,9 +29,9 @@ public partial class BattleFlowTests
     /// <summary>
     /// Boots offline to the map with a save past level 7 and Bear, PolarBear and Clown in the
     /// deck; before, is run on the booted player (the hero screen). Then a normal level of one
-    /// stage is entered as the map does.
+    /// stage, at the moment of the day given, is entered as the map does.
     /// </summary>
-    void EnterBattleWithDeck(Action before = null)
+    void EnterBattleWithDeck(Action before = null, DayMoment moment = DayMoment.noon)
     {
         PlayerSaveIO.DeleteSave();
         PlayerSave save = PlayerSaveIO.Load();
@@ -80,6 +80,7 @@ public partial class BattleFlowTests
         level.levelMode = LevelMode.normal;
         level.fixedDifficulty = LevelDifficulty.normal;
         level.fixedLevelAmount = 1;
+        level.dayMoment = moment;
         level.SpecifiedLevels.Add(new SpecifiedLevelData { name = "Stage_1", id = 1 });
         level.starRatingParameters = new StarRatingDynamicParameters();
         SceneManager.sceneLoaded += OnSceneLoaded;
@@ -91,8 +92,8 @@ public partial class BattleFlowTests
 
     /// <summary>
     /// What the battle scene holds besides BattleFlowTests' build: the fever manager, the main
-    /// camera looking down, the ship's prepare point, hero icons that can be pressed and the skill
-    /// button; and the stage's ground.
+    /// camera looking down, the ship's prepare point, hero icons that can be pressed and greyed, the
+    /// heroes' speech bubble and the skill button; and the stage's ground.
     /// </summary>
     void AddSkillParts(Scene scene, LoadSceneMode mode)
     {
@@ -110,6 +111,12 @@ public partial class BattleFlowTests
             iconPrefab.button = icon.AddComponent<Button>();
             iconPrefab.hpNum = Child(icon, "HP").AddComponent<Text>();
             iconPrefab.hpBar = Child(icon, "HPBar").AddComponent<UIBar>();
+            icon.AddComponent<UIToggleImageGreyScale>();
+            // What the heroes say over their icons.
+            GameObject bubble = Resources.Load<GameObject>("Prefabs/UI/DialogBubble");
+            UIDialogBubble bubblePrefab = Singleton<DialogManager>.Instance.uiDialogBubble_upperLeft_mid = bubble.AddComponent<UIDialogBubble>();
+            bubblePrefab.bubble = bubble.AddComponent<Image>();
+            bubblePrefab.text = Child(bubble, "Text").AddComponent<Text>();
             GameObject skill = Child(ui.gameObject, "Skill");
             skill.SetActive(false);
             skillButton = ui.battleButtonSkill = skill.AddComponent<BattleButtonSkill>();
@@ -281,5 +288,55 @@ public partial class BattleFlowTests
         Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.night, true);
         Assert.True(RenderSettings.fog);
         Assert.Equal(0.2f, mainLight.mainDirectionalLight.intensity, 3);
+    }
+
+    [Fact]
+    public void ANightLevelStartsAtNight()
+    {
+        EnterBattleWithDeck(null, DayMoment.night);
+
+        Assert.Equal(BattleController.State.inStage, battle.CurrentBattleState);
+        Assert.Equal(DayMoment.night, Singleton<GlobalDayTimeController>.Instance.currentDayMoment);
+    }
+
+    [Fact]
+    public void IconsOfADeckTheGameFillsShowHitPointsAndSwitchNeitherToAFallenHeroNorToTheHeroInPlay()
+    {
+        // An empty deck: the game fills it at the battle's start.
+        EnterBattleWithDeck(() => player.heroSequence.heros.Clear());
+        List<HeroIconPair> icons = ui.heroSequenceUI.getHeroIconPairList();
+        Assert.Equal(3, icons.Count);
+        Hero first = player.CurrentHero;
+        Assert.Same(first, icons[0].hero);
+        Assert.Equal(first.MyHealth.CurrentHP.ToString(), icons[0].icon.hpNum.text);
+
+        ExecuteEvents.Execute<IOnAppyDamage>(icons[1].hero.MyGameObject, null, (x, y) => x.OnApplyDamage(CalculatedDamageData.Max, true));
+        EngineHost.Step(2);
+        Assert.Equal("0", icons[1].icon.hpNum.text);
+        Press(icons[1].icon.button);
+        Press(icons[0].icon.button);
+        Assert.Same(first, player.CurrentHero);
+        Assert.Equal(0f, battle.SwitchHeroCooldownProcess);
+    }
+
+    [Fact]
+    public void DuringDesperateStruggleTheSkillButtonDoesNothing()
+    {
+        EnterBattleWithDeck(() =>
+        {
+            player.AddSkill("PassiveSkill_DesperateStruggle", 1);
+            player.heroInventory.GetHero(10001).EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_DesperateStruggle"), 2, 1);
+            SkillPrefab<PassiveSkill_DesperateStruggle>(struggle => struggle.baseDuration = 5f);
+        });
+        Shoot();
+        player.AddEnergy(10);
+        GameObject bear = player.CurrentHero.MyGameObject;
+
+        // Bear's fatal hit starts the count-down.
+        ExecuteEvents.Execute<IOnAppyDamage>(bear, null, (x, y) => x.OnApplyDamage(CalculatedDamageData.Max, true));
+        Assert.False(battle.canCastSkill);
+        Press(skillButton.button);
+
+        Assert.False(battle.IsHeroCastingSpell);
     }
 }
