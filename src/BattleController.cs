@@ -1411,6 +1411,16 @@ public class BattleController : SingleInstance<BattleController>
                     PickedLevelCompleteReward = true;
                 }
 
+                // The level's XP for each own hero of the deck, which the XP panel shows and the report's success adds.
+                Singleton<PlayFabManager>.Instance.levelXPs = new Dictionary<string, int>();
+                foreach (Hero hero in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros)
+                {
+                    if (!hero.IsBorrowed)
+                    {
+                        Singleton<PlayFabManager>.Instance.levelXPs[hero.ID.ToString()] = CurrentDifficulty == LevelDifficulty.elite ? dynamicParam.eliteXp : dynamicParam.normalXp;
+                    }
+                }
+
                 SingleInstance<BattleUILogic>.Instance.postBattlePanel.collectedCoins = UIBattleResultPage.DecorateReward(new Reward(ItemType.gold, Singleton<GlobalGameController>.Instance.CurrentPlayer.collectedCoins));
                 SingleInstance<BattleUILogic>.Instance.postBattlePanel.collectedGems = UIBattleResultPage.DecorateReward(new Reward(ItemType.gems, Singleton<GlobalGameController>.Instance.CurrentPlayer.collectedDiamonds));
 

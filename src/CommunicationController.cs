@@ -348,7 +348,8 @@ public class CommunicationController : Singleton<CommunicationController> {
 	/// other code leaves the status trying and only clears the panel and log.
 	/// </summary>
 	void OnLevelFinishCommunicationSuccessVictory (ExecuteCloudScriptResult result) {
-		LevelFinishResponse response =  JsonUtility.FromJson<LevelFinishResponse>(result.FunctionResult.ToString());
+		// Read with the SDK's JSON: the engine's JsonUtility skips the items' nullable RemainingUses.
+		LevelFinishResponse response =  PlayFab.Json.JsonWrapper.DeserializeObject<LevelFinishResponse>(result.FunctionResult.ToString());
 		
 		Singleton<PlayFabManager>.Instance.hideLoadingPanel();
 		Singleton<UIGlobalCanvas>.Instance.uiLog.HideLog();
@@ -364,6 +365,7 @@ public class CommunicationController : Singleton<CommunicationController> {
 					if (heroList[i].IsBorrowed) continue;
 					// XP is looked up by hero ID as a string; borrowed heroes get none.
 					heroList[i].CurXP += Singleton<PlayFabManager>.Instance.levelXPs[heroList[i].ID.ToString()];
+					Singleton<PlayFabManager>.Instance.UploadHeroXpTier(heroList[i], uploaded => { });
 				}
 			}
 				

@@ -845,7 +845,7 @@ public class PlayFabManager : Singleton<PlayFabManager>
     /// <summary>
     /// The hero's xp and tier, as the next sign-in reads them back.
     /// </summary>
-    private void UploadHeroXpTier(Hero hero, Action<bool> done)
+    public void UploadHeroXpTier(Hero hero, Action<bool> done)
     {
         HeroXpTier xpTier = new HeroXpTier { xp = hero.CurXP, tier = hero.Tier };
         PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { hero.ID + "_xp", JsonUtility.ToJson(xpTier) } }, Permission = UserDataPermission.Public },
@@ -913,7 +913,7 @@ public class PlayFabManager : Singleton<PlayFabManager>
         var request = new ExecuteCloudScriptRequest
         {
             FunctionName = "levelFinish",
-            FunctionParameter = new Dictionary<string, object> { { "Result", result.ToString() }, { "GC", player.collectedCoins }, { "GM", player.collectedDiamonds } },
+            FunctionParameter = new Dictionary<string, object> { { "Result", result.ToString() }, { "GC", player.collectedCoins }, { "GM", player.collectedDiamonds }, { "Items", player.tempRewardInBattle } },
             GeneratePlayStreamEvent = true
         };
         PlayFabClientAPI.ExecuteCloudScript(request, onSuccess, onFail);

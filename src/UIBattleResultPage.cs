@@ -47,7 +47,17 @@ public static class UIBattleResultPage
         SingleInstance<BattleUILogic>.Instance.postBattlePanel.panel.SetActive(false);
         if (Singleton<GlobalGameController>.Instance.offlineMode)
         {
-            Singleton<GlobalGameController>.Instance.CurrentPlayer.playerFinishLevel();
+            Player player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
+            // LoseBattle has counted a loss's take for the quests and statistics: it is only banked.
+            if (SingleInstance<BattleController>.Instance.CurrentBattleResult == BattleController.Result.lose)
+            {
+                player.addToBank(ItemType.gold, player.collectedCoins);
+                player.addToBank(ItemType.gems, player.collectedDiamonds);
+            }
+            else
+            {
+                player.playerFinishLevel();
+            }
             Singleton<CommunicationController>.Instance.FinishPos();
         }
         else

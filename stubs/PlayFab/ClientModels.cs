@@ -30,6 +30,7 @@ namespace PlayFab.ClientModels
         public Dictionary<string, uint> VirtualCurrencyPrices;
     }
 
+    [Serializable]
     public class ItemInstance
     {
         public string ItemId;

@@ -28,9 +28,19 @@ namespace PlayFab
             { "grantItems", GrantItems }
         };
 
-        /// <summary>The coins and gems the battle reports join the balances; answers the new totals and the inventory.</summary>
+        /// <summary>
+        /// The coins and gems the battle reports join the balances, and on a win the items picked up (Items: item id to count)
+        /// the inventory; answers the new totals and the inventory.
+        /// </summary>
         private static object LevelFinish(JToken parameter)
         {
+            if ((string)parameter["Result"] == "win")
+            {
+                foreach (JProperty item in ((JObject)parameter["Items"]).Properties())
+                {
+                    S.Grant(item.Name, (int)item.Value);
+                }
+            }
             return new { code = 0, GC = S.Pay("GC", -(int)parameter["GC"]), GM = S.Pay("GM", -(int)parameter["GM"]), inventory = S.Inventory };
         }
 

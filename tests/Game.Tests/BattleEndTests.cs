@@ -1,6 +1,7 @@
 using PlayFab;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -120,5 +121,63 @@ public partial class BattleFlowTests
         // Tier 1 with no phase finished, then the time bonus: 100 x 10000 + under 10000.
         Assert.Equal(100, PlayFabLocalServer.Statistics["Highest_Survival_Phase"] / 10000);
         Assert.Equal("MapCore", GlobalGameController.currentScene);
+    }
+
+    [Fact]
+    public void AWonLevelShowsAndGivesEachOwnHeroOfTheDeckTheLevelsXpAndKeepsItOnTheServer()
+    {
+        partner = new Hero("Knight");
+        partner.LoadData(new HeroData { id = 2, name = "Knight", prefab = "Prefabs/Heroes/Knight", defaultBall = "fire", Element = ElementType.Fire, BaseHighLvlHealth = 100, BaseHighLvlAttack = 50, BaseHighLvlMagic = 20 });
+        EnterBattle();
+        battle.starRatingLogic.parameters.normalXp = 40;
+        Text[] shown = ui.uiHeroAddXPPanel.xpTexts = new[] { Child(ui.gameObject, "XP1").AddComponent<Text>(), Child(ui.gameObject, "XP2").AddComponent<Text>() };
+        int xp = hero.CurXP, partnerXp = partner.CurXP;
+
+        Kill(stage.alivedZombies[0]);
+        EngineHost.Step(600);
+        Assert.Equal("+40", shown[0].text);
+        Assert.Equal("+40", shown[1].text);
+        ui.postBattlePanel.collectButton.onClick.Invoke();
+        EngineHost.Step(20);
+
+        Assert.Equal(xp + 40, hero.CurXP);
+        Assert.Equal(partnerXp + 40, partner.CurXP);
+        Assert.Contains("\"xp\":" + (xp + 40), PlayFabLocalServer.UserData["1_xp"].Value);
+        Assert.Contains("\"xp\":" + (partnerXp + 40), PlayFabLocalServer.UserData["2_xp"].Value);
+    }
+
+    [Fact]
+    public void PotionsAndAStonePickedUpInAWonBattleReachTheInventoryThePotionsDoubledByTheVideo()
+    {
+        EnterBattle();
+        player.PickRewardInBattle(new Reward(ItemType.xpPotion, 2, "1", ""));
+        player.PickRewardInBattle(new Reward(ItemType.soulStone, 1, "10002", ""));
+        Kill(stage.alivedZombies[0]);
+        EngineHost.Step(600);
+
+        ui.postBattlePanel.videoButton.onClick.Invoke();
+        EngineHost.Step(5);
+        ui.postBattlePanel.collectButton.onClick.Invoke();
+        EngineHost.Step(20);
+        Assert.Equal(4, player.GetItemAmountByItemId("xp_potion_S_1"));
+        Assert.Equal(1, player.GetItemAmountByItemId("soulstone_10002"));
+        Assert.Equal(4, PlayFabLocalServer.Inventory.Find(i => i.ItemId == "xp_potion_S_1").RemainingUses);
+    }
+
+    [Fact]
+    public void GivingUpOfflineBanksAndCountsTheTakeOnce()
+    {
+        Singleton<GlobalGameController>.Instance.offlineMode = true;
+        EnterBattle();
+        player.PickRewardInBattle(new Reward(ItemType.gold, 20));
+        int gold = player.bank[ItemType.gold];
+        int counted = Singleton<Statistics>.Instance.getValue(Statistics.trackedStatistic.S_Gold_Collected);
+
+        player.Die();
+        EngineHost.Step(200);
+        ui.postBattlePanel.giveUpButton.onClick.Invoke();
+        EngineHost.Step(20);
+        Assert.Equal(gold + 20, player.bank[ItemType.gold]);
+        Assert.Equal(counted + 20, Singleton<Statistics>.Instance.getValue(Statistics.trackedStatistic.S_Gold_Collected));
     }
 }

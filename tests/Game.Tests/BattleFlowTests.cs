@@ -20,6 +20,8 @@ public partial class BattleFlowTests : IDisposable
     Hero hero;
     BattleUILogic ui;
     bool alertOnStart;
+    // A second hero of the deck, when set.
+    Hero partner;
 
     public BattleFlowTests()
     {
@@ -104,7 +106,7 @@ public partial class BattleFlowTests : IDisposable
     }
 
     /// <summary>
-    /// The game controller with its player; the boot (sign-in, saves) is left out.
+    /// The game controller with its player and settings; the boot (sign-in, saves) is left out.
     /// </summary>
     GlobalGameController NewPlayer()
     {
@@ -112,6 +114,7 @@ public partial class BattleFlowTests : IDisposable
         game.enabled = false;
         player = game.gameObject.AddComponent<Player>();
         typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        typeof(GlobalGameController).GetProperty("CurrentGlobalSetting").SetValue(game, new GlobalSettings());
         return game;
     }
 
@@ -126,6 +129,7 @@ public partial class BattleFlowTests : IDisposable
         hero = new Hero("Knight");
         hero.LoadData(new HeroData { id = 1, name = "Knight", prefab = "Prefabs/Heroes/Knight", defaultBall = "fire", Element = ElementType.Fire, BaseHighLvlHealth = 100, BaseHighLvlAttack = 50, BaseHighLvlMagic = 20 });
         player.heroSequence.AddHero(hero);
+        player.heroSequence.AddHero(partner);
         // The hero's prefab and its ball's.
         HeroPrefab<HeroSpellCaster>("Knight", "fire");
         Resources.Load<GameObject>("Prefabs/Pinballs/fire").GetComponent<PinballGameLogic>().particle_ball_disappear = Resources.Load<GameObject>("Prefabs/Particles/Particle_Ball_Disappear");
@@ -134,8 +138,9 @@ public partial class BattleFlowTests : IDisposable
         // The zombie a dead villager turns into.
         Singleton<ZombiePool>.Instance.zombies.Add(ZombieData("Boy"));
         Zombie(Resources.Load<GameObject>("Prefabs/Zombies/Boy"), "Boy");
-        // The boot's data: configuration files, skills, research and statistics.
+        // The boot's data: configuration files, the catalog's items, skills, research and statistics.
         typeof(GlobalGameController).GetMethod("LoadConfiguration", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null);
+        Singleton<ItemPool>.Instance.Init(ItemPool.LoadCatalog());
         Singleton<SkillPool>.Instance.Init();
         Singleton<ResearchPool>.Instance.Init();
         Singleton<Statistics>.Instance.Init();

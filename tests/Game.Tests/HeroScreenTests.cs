@@ -45,8 +45,8 @@ public class HeroScreenTests : IDisposable
     [Fact]
     public void TwoPotionsRaiseTheHerosXpAndTheMapStillStartsABattle()
     {
-        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "SMALL", RemainingUses = 1 });
-        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_2", ItemInstanceId = "BIG", RemainingUses = 1 });
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xp_potion_S_1", ItemInstanceId = "SMALL", RemainingUses = 1 });
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xp_potion_M_1", ItemInstanceId = "BIG", RemainingUses = 1 });
         PlayFabLocalServer.VirtualCurrency["VT"] = 5;
         Player player = Boot();
         Overlay();
@@ -215,7 +215,7 @@ public class HeroScreenTests : IDisposable
     [Fact]
     public void ResetOnlineStartsAFreshPlayerWithNoCurrencyAtTheNextBoot()
     {
-        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "POTION", RemainingUses = 3 });
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xp_potion_S_1", ItemInstanceId = "POTION", RemainingUses = 3 });
         PlayFabLocalServer.VirtualCurrency["GC"] = 500;
         PlayFabLocalServer.VirtualCurrency["GM"] = 40;
         PlayFabLocalServer.UserData["10001_xp"] = new UserDataRecord { Value = "{\"xp\":700,\"tier\":2}" };
@@ -231,7 +231,7 @@ public class HeroScreenTests : IDisposable
         player = Reboot();
 
         Assert.Equal(0, player.currentSave.basicData.deathCount);
-        Assert.Equal(0, player.GetItemAmountByItemId("xppotion_1"));
+        Assert.Equal(0, player.GetItemAmountByItemId("xp_potion_S_1"));
         Assert.Equal(0, player.bank[ItemType.gold]);
         Assert.Equal(0, player.bank[ItemType.gems]);
         Assert.Equal(0, player.heroInventory.GetHero(10001).Tier);

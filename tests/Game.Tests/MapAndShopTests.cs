@@ -167,7 +167,7 @@ public partial class MetaScreenTests
         buttons[0].onClickPurchase();
         EngineHost.Step(2);
         Assert.Equal(150, PlayFabLocalServer.VirtualCurrency["GC"]);
-        Assert.Equal(1, player.GetItemAmountByItemId("xppotion_1"));
+        Assert.Equal(1, player.GetItemAmountByItemId("xp_potion_S_1"));
         Assert.True(buttons[0].isSoldOut);
         Assert.Equal(Singleton<TextDatabase>.Instance.uielementData.soldout, buttons[0].itemPrice.text);
 
@@ -211,8 +211,8 @@ public partial class MetaScreenTests
     [Fact]
     public void TappingOnePotionButtonUsesOnePotion()
     {
-        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_1", ItemInstanceId = "SMALL", RemainingUses = 3 });
-        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xppotion_2", ItemInstanceId = "MEDIUM", RemainingUses = 3 });
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xp_potion_S_1", ItemInstanceId = "SMALL", RemainingUses = 3 });
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xp_potion_M_1", ItemInstanceId = "MEDIUM", RemainingUses = 3 });
         Player player = Boot();
         Overlay();
         Map();
@@ -228,8 +228,8 @@ public partial class MetaScreenTests
         Assert.Equal(3, potions.Length);
         potions[0].button.onClick.Invoke();
 
-        Assert.Equal(2, player.GetItemAmountByItemId("xppotion_1"));
-        Assert.Equal(3, player.GetItemAmountByItemId("xppotion_2"));
+        Assert.Equal(2, player.GetItemAmountByItemId("xp_potion_S_1"));
+        Assert.Equal(3, player.GetItemAmountByItemId("xp_potion_M_1"));
         Assert.Equal("2", potions[0].amountText.text);
     }
 }

@@ -164,7 +164,7 @@ public class ServerFunctionsTests : IDisposable
         Assert.Equal(new[] { 1 }, action.ClaimedRewards);
         Assert.False(tier.claimButton.interactable);
         Assert.Equal(5, player.bank[ItemType.gems]);
-        Assert.Equal(2, player.GetItemAmountByItemId("xppotion_1"));
+        Assert.Equal(2, player.GetItemAmountByItemId("xp_potion_S_1"));
         Assert.True(PlayFabLocalServer.UserData.ContainsKey("questBasic"));
     }
 
@@ -213,8 +213,8 @@ public class ServerFunctionsTests : IDisposable
         day2.claim();
         EngineHost.Step(180);
 
-        Assert.Equal(2, player.GetItemAmountByItemId("xppotion_1"));
-        Assert.Equal(2, PlayFabLocalServer.Inventory.Find(i => i.ItemId == "xppotion_1").RemainingUses);
+        Assert.Equal(2, player.GetItemAmountByItemId("xp_potion_S_1"));
+        Assert.Equal(2, PlayFabLocalServer.Inventory.Find(i => i.ItemId == "xp_potion_S_1").RemainingUses);
     }
 
     [Fact]
