@@ -853,14 +853,14 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// Pays the dust of the skill's next level, raises the owned level and uploads "skill"; too
-    /// little dust, or a refusal, calls back false with the level kept.
+    /// Pays the dust of the skill's next level, raises the owned level and uploads "skill"; a skill
+    /// at its top level, too little dust, or a refusal, calls back false with the level kept.
     /// </summary>
     public void UpgradeSkill(string skillId, OnUpgradeSkillDust callback)
     {
         int level = CurrentPlayer.GetSkillLevel(skillId);
         int price = GetSkillValueOfNextLevel(Singleton<SkillPool>.Instance.GetSkill(skillId));
-        if (CurrentPlayer.getFromBank(ItemType.skillDust) < price)
+        if (price < 0 || CurrentPlayer.getFromBank(ItemType.skillDust) < price)
         {
             callback(false, skillId, level);
             return;
@@ -888,11 +888,17 @@ public class PlayFabManager : Singleton<PlayFabManager>
     }
 
     /// <summary>
-    /// Dust to raise a skill one level: its rarity's worth times the next level.
+    /// Dust to raise a skill one level: its rarity's worth times the next level; -1 at the skill's
+    /// top level.
     /// </summary>
     public int GetSkillValueOfNextLevel(SkillMetaData skill)
     {
-        return RarityDust(skill.SkillRarity) * (Mathf.Max(0, CurrentPlayer.GetSkillLevel(skill.ID)) + 1);
+        int level = CurrentPlayer.GetSkillLevel(skill.ID);
+        if (level >= skill.MaxLevel)
+        {
+            return -1;
+        }
+        return RarityDust(skill.SkillRarity) * (Mathf.Max(0, level) + 1);
     }
 
     private static int RarityDust(SkillMetaData.Rarity rarity)

@@ -339,28 +339,28 @@ public class UI_PurchaseDescriptionPanel : UI_Panel {
 	public bool interceptGachaForTutorial(string gachaCode) {
 		if (GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.fakeGatcha1 && SingleInstance<MapCanvas>.Instance.GatchaShop.tutorialGachaBallList[0].gachaType == gachaCode) {
 			gachaPurchaseMethod = "tutorial";
-			SingleInstance<MapCanvas>.Instance.GatchaShop.OpenFakeGatcha(0);
 			GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.fakeGatcha1 = false;
+			SingleInstance<MapCanvas>.Instance.GatchaShop.OpenFakeGatcha(0);
 			return true;
 		} else if (GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.fakeGatcha2 && SingleInstance<MapCanvas>.Instance.GatchaShop.tutorialGachaBallList[1].gachaType == gachaCode) {
 			gachaPurchaseMethod = "tutorial";
-			SingleInstance<MapCanvas>.Instance.GatchaShop.OpenFakeGatcha(1);
 			GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.fakeGatcha2 = false;
+			SingleInstance<MapCanvas>.Instance.GatchaShop.OpenFakeGatcha(1);
 			return true;
 		} else if (GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.fakeGatcha3 && SingleInstance<MapCanvas>.Instance.GatchaShop.tutorialGachaBallList[2].gachaType == gachaCode) {
 			gachaPurchaseMethod = "tutorial";
-			SingleInstance<MapCanvas>.Instance.GatchaShop.OpenFakeGatcha(2);
 			GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.fakeGatcha3 = false;
+			SingleInstance<MapCanvas>.Instance.GatchaShop.OpenFakeGatcha(2);
 			return true;
 		} else if (GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.fakeGatcha4 && SingleInstance<MapCanvas>.Instance.GatchaShop.tutorialGachaBallList[3].gachaType == gachaCode) {
 			gachaPurchaseMethod = "currency";
-			SingleInstance<MapCanvas>.Instance.GatchaShop.OpenFakeGatcha(3);
 			GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.fakeGatcha4 = false;
+			SingleInstance<MapCanvas>.Instance.GatchaShop.OpenFakeGatcha(3);
 			return true;
 		} else if (GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.fakeGatcha5 && SingleInstance<MapCanvas>.Instance.GatchaShop.tutorialGachaBallList[4].gachaType == gachaCode) {
 			gachaPurchaseMethod = "tutorial";
-			SingleInstance<MapCanvas>.Instance.GatchaShop.OpenFakeGatcha(4);
 			GlobalGameController.Instance.CurrentPlayer.currentSave.tutorialData.fakeGatcha5 = false;
+			SingleInstance<MapCanvas>.Instance.GatchaShop.OpenFakeGatcha(4);
 			return true;
 		}
 		return false;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -7,6 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static MetaScreenTests;
+using static ServerFunctionsTests;
 
 public class HeroScreenTests : IDisposable
 {
@@ -114,20 +116,28 @@ public class HeroScreenTests : IDisposable
         Assert.Equal(SingleInstance<UI_Global_PriceColorImage>.Instance.tooPoorColor, panel.coinText.color);
     }
 
+    /// <summary>The skill panel's skill card and the description panel its dust button opens, on the scene's overlay.</summary>
+    static UI_SkillCardPanel SkillCard(out UI_SkillDescriptionPanel panel)
+    {
+        UI_SkillPanel skills = (SingleInstance<UI_CanvasOverlay>.Instance ?? new GameObject("overlay").AddComponent<UI_CanvasOverlay>()).SkillPanel = Make<UI_SkillPanel>();
+        skills.skillButtonPrefab.gameObject.SetActive(false); // a prefab, not in the scene
+        UI_SkillCardPanel card = Make<UI_SkillCardPanel>();
+        card.equippablePrefab.AddComponent<Image>();
+        card.equippablePrefab.AddComponent<UIToggleImageGreyScale>();
+        new GameObject("notice").AddComponent<TextMeshProUGUI>().transform.SetParent(card.equippablePrefab.transform);
+        panel = Make<UI_SkillDescriptionPanel>();
+        panel.upgradeButton.gameObject.AddComponent<UIToggleImageGreyScale>();
+        panel.upgradeButtonText.gameObject.AddComponent<UIToggleImageGreyScale>();
+        panel.skillDescriptionItemPrefab = Make<UI_SkillDescriptionItem>().gameObject;
+        return card;
+    }
+
     [Fact]
     public void SkillUpgradeIsOffWithTooLittleDustAndWithEnoughRaisesTheLevelAndTakesTheDust()
     {
         Player player = Boot();
         Overlay();
-        new GameObject("overlay").AddComponent<UI_CanvasOverlay>().SkillPanel = Make<UI_SkillPanel>();
-        UI_SkillCardPanel card = Make<UI_SkillCardPanel>();
-        card.equippablePrefab.AddComponent<Image>();
-        card.equippablePrefab.AddComponent<UIToggleImageGreyScale>();
-        new GameObject("notice").AddComponent<TextMeshProUGUI>().transform.SetParent(card.equippablePrefab.transform);
-        UI_SkillDescriptionPanel panel = Make<UI_SkillDescriptionPanel>();
-        panel.upgradeButton.gameObject.AddComponent<UIToggleImageGreyScale>();
-        panel.upgradeButtonText.gameObject.AddComponent<UIToggleImageGreyScale>();
-        panel.skillDescriptionItemPrefab = Make<UI_SkillDescriptionItem>().gameObject;
+        UI_SkillCardPanel card = SkillCard(out UI_SkillDescriptionPanel panel);
         SkillMetaData skill = Singleton<SkillPool>.Instance.GetSkill("BallModifier_Chill");
         skill.Level = 1;
         player.AddSkill(skill.ID, 1);
@@ -150,6 +160,62 @@ public class HeroScreenTests : IDisposable
         Assert.Equal(0, player.bank[ItemType.skillDust]);
         Assert.Equal(0, PlayFabLocalServer.VirtualCurrency["SD"]);
         Assert.Contains("\"level\":2", PlayFabLocalServer.UserData["skill"].Value);
+    }
+
+    [Fact]
+    public void SkillAtItsTopLevelShowsNoUpgradeAndAForcedOneTakesNoDust()
+    {
+        PlayFabLocalServer.VirtualCurrency["SD"] = 1000;
+        Player player = Boot();
+        Overlay();
+        UI_SkillCardPanel card = SkillCard(out UI_SkillDescriptionPanel panel);
+        SkillMetaData skill = Singleton<SkillPool>.Instance.GetSkill("BallModifier_Chill");
+        player.AddSkill(skill.ID, skill.MaxLevel);
+
+        card.loadSkill(skill, skill.MaxLevel, false);
+        card.OnPressSkillDustButton();
+        Assert.False(panel.lowerUpgradeSection.activeSelf);
+        panel.onPressUpgrade();
+        EngineHost.Step(180);
+
+        Assert.Equal(skill.MaxLevel, player.GetSkillLevel(skill.ID));
+        Assert.Equal(1000, player.bank[ItemType.skillDust]);
+        Assert.Equal(1000, PlayFabLocalServer.VirtualCurrency["SD"]);
+    }
+
+    [Fact]
+    public void DrawnSkillOfAnOwnedLaterHeroIsEquippedOnIt()
+    {
+        PlayFabLocalServer.VirtualCurrency["GM"] = 100;
+        PlayFabLocalServer.UserData["hero"] = new UserDataRecord { Value = JsonUtility.ToJson(new PlayerSave.HerosData { heros = { new HeroMetaData(10001, 1), new HeroMetaData(10004, 1) } }) };
+        PlayFabLocalServer.Catalog.Find(i => i.ItemId == "gacha_precious").CustomData = "{\"type\":\"gacha\",\"draws\":\"UltimateSkill_BlackSmith\"}";
+        Player player = Boot();
+        UI_PurchaseDescriptionPanel purchase = GachaShop(out _);
+        purchase.setNonCatalogItem("GM", 100, null, "Precious ball", "", 1, null, 100, 100, true, true, "precious");
+        purchase.onClickPurchase();
+        EngineHost.Step(2);
+        UI_SkillCardPanel card = SkillCard(out _);
+        // the reward panel's skill button is built without its parts: out of the card's events
+        SingleInstance<UI_GachaRewardPanel>.Instance.skillItem.gameObject.SetActive(false);
+
+        card.loadSkill(Singleton<SkillPool>.Instance.GetSkill("UltimateSkill_BlackSmith"), player.GetSkillLevel("UltimateSkill_BlackSmith"), true);
+        card.OnPressEquip();
+
+        Assert.Equal(1, player.heroInventory.GetHero(10004).GetrEquippedSkillLevel("UltimateSkill_BlackSmith"));
+    }
+
+    [Fact]
+    public void SoulStoneOfALaterHeroWonAsARewardReachesTheInventory()
+    {
+        Player player = Boot();
+        Overlay();
+        UI_RewardPanel rewards = Make<UI_RewardPanel>();
+
+        UIBattleResultPage.giveRewards(new List<Reward> { new Reward(ItemType.soulStone, 3, "10005", string.Empty) });
+        EngineHost.Step(3);
+
+        Assert.Equal(3, player.GetItemAmountByItemId("soulstone_10005"));
+        Assert.Equal("Bomber Stone", Assert.Single(rewards.rewardList).name);
     }
 
     [Fact]

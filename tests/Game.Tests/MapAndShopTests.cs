@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using PlayFab;
 using PlayFab.ClientModels;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -102,29 +103,43 @@ public partial class MetaScreenTests
         return new TutorialGachaBall { gachaType = type, isFree = free, fakeSkill = new List<GatchaResult.SkillInfo> { new GatchaResult.SkillInfo { id = skill, level = 1 } } };
     }
 
-    [Fact]
-    public void NewPlayersFirstGachaPressesGiveTheTutorialDrawsInOrder()
+    /// <summary>
+    /// The map's gacha shop with a normal and a precious ball button, the tutorial draws of a new player (four normal
+    /// ones, the fourth paid, then a precious one) and the purchase panel the buttons open.
+    /// </summary>
+    static UI_PurchaseDescriptionPanel TutorialGachaShop(out List<TutorialGachaBall> balls, out UI_Shop_GachaButton normal, out UI_Shop_GachaButton precious)
     {
-        PlayFabLocalServer.VirtualCurrency["GC"] = 1500;
-        Player player = Boot();
         Overlay();
         MapCanvas map = Map();
         map.TopPanelToggler = Make<UI_TopPanelToggler>();
         GameObject shop = new GameObject("gacha shop");
         shop.SetActive(false);
-        UI_Shop_GachaButton normal = Make<UI_Shop_GachaButton>();
+        normal = Make<UI_Shop_GachaButton>();
         normal.GachaType = "normal";
         normal.transform.SetParent(shop.transform);
+        precious = Make<UI_Shop_GachaButton>();
+        precious.GachaType = "precious";
+        precious.transform.SetParent(shop.transform);
         map.GatchaShop = shop.AddComponent<GatchaShop>();
-        List<TutorialGachaBall> balls = map.GatchaShop.tutorialGachaBallList = new List<TutorialGachaBall> { Ball("normal", true, "BallModifier_Ignite"), Ball("normal", true, "UltimateSkill_Meteor"), Ball("normal", true, "BallModifier_Rehit"), Ball("normal", false, "UltimateSkill_Dance"), Ball("precious", true, "UltimateSkill_IceWall") };
+        balls = map.GatchaShop.tutorialGachaBallList = new List<TutorialGachaBall> { Ball("normal", true, "BallModifier_Ignite"), Ball("normal", true, "UltimateSkill_Meteor"), Ball("normal", true, "BallModifier_Rehit"), Ball("normal", false, "UltimateSkill_Dance"), Ball("precious", true, "UltimateSkill_IceWall") };
         shop.SetActive(true);
         Make<UI_GachaRewardPanel>().gachaAnimation = Make<UI_OpenGachaAnimation>();
         UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
         UI_PurchaseDescriptionPanel panel = overlay.PurchaseDescriptionPanel = Make<UI_PurchaseDescriptionPanel>();
         panel.purchaseButton.image = panel.purchaseButton.gameObject.AddComponent<Image>();
+        panel.purchase10Button.image = panel.purchase10Button.gameObject.AddComponent<Image>();
         overlay.bundlePromotionPanel = Make<UI_BundlePromotionPanel>();
         overlay.QuickbuyPanel = Make<UI_QuickbuyPanel>();
         EngineHost.Step();
+        return panel;
+    }
+
+    [Fact]
+    public void NewPlayersFirstGachaPressesGiveTheTutorialDrawsInOrder()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 1500;
+        Player player = Boot();
+        UI_PurchaseDescriptionPanel panel = TutorialGachaShop(out List<TutorialGachaBall> balls, out UI_Shop_GachaButton normal, out _);
 
         for (int draw = 0; draw < 4; draw++)
         {
@@ -136,6 +151,29 @@ public partial class MetaScreenTests
         }
         Assert.Equal(500, PlayFabLocalServer.VirtualCurrency["GC"]);
         Assert.True(player.currentSave.tutorialData.fakeGatcha5);
+    }
+
+    [Fact]
+    public void AfterTheFiveTutorialDrawsEachBallShowsItsPriceAndThePressPaysIt()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 1000;
+        PlayFabLocalServer.VirtualCurrency["GM"] = 100;
+        Player player = Boot();
+        UI_PurchaseDescriptionPanel panel = TutorialGachaShop(out _, out UI_Shop_GachaButton normal, out UI_Shop_GachaButton precious);
+        foreach (UI_Shop_GachaButton ball in new[] { normal, normal, normal, normal, precious })
+        {
+            ball.OnPress();
+            panel.onClickPurchase();
+            EngineHost.Step(2);
+        }
+
+        Assert.Equal(new[] { "1000", "100" }, new[] { normal.itemPrice.text, precious.itemPrice.text });
+        precious.OnPress();
+        panel.onClickPurchase();
+        EngineHost.Step(2);
+
+        Assert.Equal(0, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.Equal(0, player.bank[ItemType.gems]);
     }
 
     [Fact]
@@ -206,6 +244,34 @@ public partial class MetaScreenTests
         Assert.Equal("Gem Pack", listed.bundleNameText.text);
         Assert.Equal("100", listed.bundleItemPanel.GetComponentInChildren<UI_LootTemplate>().lootAmount.text);
         Assert.True(listed.purchaseButton.interactable);
+    }
+
+    /// <summary>One hero's part of a triple-hero card: its name, five stars and the four element marks.</summary>
+    static UI_BundleItem_TripleHero.heroBar HeroBar()
+    {
+        UI_BundleItem_TripleHero.heroBar bar = new UI_BundleItem_TripleHero.heroBar { heroName = new GameObject("name").AddComponent<TextMeshProUGUI>(), starGroup = new GameObject("stars").transform, elementGroup = new GameObject("elements").transform };
+        for (int star = 0; star < 5; star++)
+        {
+            new GameObject("star").transform.SetParent(bar.starGroup);
+        }
+        GameObject[] marks = { bar.fireElement = new GameObject("fire"), bar.waterElement = new GameObject("water"), bar.electricElement = new GameObject("electric"), bar.natureElement = new GameObject("nature") };
+        Array.ForEach(marks, mark => mark.transform.SetParent(bar.elementGroup));
+        return bar;
+    }
+
+    [Fact]
+    public void TripleHeroBundleCardShowsItsHeroesNamesAndStars()
+    {
+        Boot();
+        Overlay();
+        UI_BundleItem_TripleHero card = Make<UI_BundleItem_TripleHero>();
+        card.bundleItemPrefab = Make<UI_LootTemplate>().gameObject;
+        UI_BundleItem_TripleHero.heroBar[] bars = { card.section1 = HeroBar(), card.section2 = HeroBar(), card.section3 = HeroBar() };
+
+        card.init(PlayFabLocalServer.Stores["BundleStore"][0], Make<UI_BundlePanel>());
+
+        Assert.Equal(new[] { "Blacksmith", "Alien", "Twins" }, Array.ConvertAll(bars, b => b.heroName.text));
+        Assert.Equal(new[] { 3, 3, 3 }, Array.ConvertAll(bars, b => b.starGroup.GetComponentsInChildren<Transform>().Length - 1));
     }
 
     [Fact]

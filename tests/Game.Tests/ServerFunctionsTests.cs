@@ -30,7 +30,7 @@ public class ServerFunctionsTests : IDisposable
     }
 
     /// <summary>The map's gacha shop with the purchase panel and the reward panels it opens, for a player past the tutorial draws.</summary>
-    static UI_PurchaseDescriptionPanel GachaShop(out GatchaShop shop)
+    internal static UI_PurchaseDescriptionPanel GachaShop(out GatchaShop shop)
     {
         PlayerSave.TutorialData tutorial = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData;
         tutorial.fakeGatcha1 = tutorial.fakeGatcha2 = tutorial.fakeGatcha3 = tutorial.fakeGatcha4 = tutorial.fakeGatcha5 = false;
