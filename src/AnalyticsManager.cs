@@ -69,7 +69,7 @@ public static class AnalyticsManager
 
     public static void levelStartEvent(UI_PrebattlePanelScript prebattlePanel)
     {
-        LevelPointProgressData level = Singleton<GlobalGameController>.Instance.currentLevelPointData;
+        LevelPointProgressData level = prebattlePanel.curLevelPoint == null ? null : prebattlePanel.curLevelPoint.LevelProgressData;
         Log("levelStart", level == null ? "no level" : "level " + level.id);
     }
 

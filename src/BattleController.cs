@@ -808,6 +808,8 @@ public class BattleController : SingleInstance<BattleController>
     public IEnumerator Initalize(DynamicLevelGenerationData dynamicLevelData, int _startStageId = 0)
     {
         dynamicLevelGenerationData = dynamicLevelData;
+        // Only this battle's win gives the level's XP.
+        Singleton<PlayFabManager>.Instance.levelXPs = null;
 
         LevelPointProgressData lpd = Singleton<GlobalGameController>.Instance.currentLevelPointData;
         StarRatingDynamicParameters starRaingParam = CurrentDynamicLevelGenerationData.starRatingParameters;

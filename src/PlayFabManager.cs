@@ -790,7 +790,7 @@ public class PlayFabManager : Singleton<PlayFabManager>
     /// <summary>
     /// Uses up a leftover random hero item for a hero of a star from minStar to maxStar the player
     /// lacks: the server grants its hero item (and the inventory is read again), the player gets
-    /// the hero.
+    /// the hero; with none to get, maxStar times GEMREWARDFORMAXHEROPERSTAR gems.
     /// </summary>
     public void CosumeRandomHeroItem(string itemInstanceId, int minStar, int maxStar, bool showLoading)
     {
@@ -807,6 +807,11 @@ public class PlayFabManager : Singleton<PlayFabManager>
             {
                 GrantItem(new[] { heroItem.ItemId }, 1);
                 CurrentPlayer.AddHero(new HeroMetaData { id = heroId, ownerId = CurrentPlayer.metaInfo.savedID });
+            }
+            else if (ok)
+            {
+                // No hero left to recruit: gems instead, as the random hero reward gives.
+                CurrentPlayer.PickRewardPermantently(new Reward(ItemType.gems, maxStar * Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.GEMREWARDFORMAXHEROPERSTAR));
             }
         });
     }

@@ -103,7 +103,10 @@ public partial class BattleFlowTests
     [Fact]
     public void GivingUpASurvivalRunRecordsTheLossItsScoreAndTheSurvivalStatisticsAndGoesBackToTheMap()
     {
+        // An earlier won level's XP.
+        Singleton<PlayFabManager>.Instance.levelXPs = new System.Collections.Generic.Dictionary<string, int> { { "1", 70 } };
         EnterBattle(LevelMode.survival);
+        int xp = hero.CurXP;
         Assert.Equal(1, stage.CurrentPhase);
 
         // Survival has no revive: the page offers give up alone.
@@ -121,6 +124,7 @@ public partial class BattleFlowTests
         // Tier 1 with no phase finished, then the time bonus: 100 x 10000 + under 10000.
         Assert.Equal(100, PlayFabLocalServer.Statistics["Highest_Survival_Phase"] / 10000);
         Assert.Equal("MapCore", GlobalGameController.currentScene);
+        Assert.Equal(xp, hero.CurXP);
     }
 
     [Fact]

@@ -294,9 +294,16 @@ public partial class MetaScreenTests : IDisposable
 
         canvas.ShowInformationPanel(point);
         Assert.Equal("2", overlay.PrebattlePanelScript.entryNumber.text);
+        // The level played before.
+        Singleton<GlobalGameController>.Instance.currentLevelPointData = new LevelPointProgressData(3, LevelStatus.hasFinished);
+        TextWriter output = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
         canvas.StartBattle();
         EngineHost.Step(60);
+        Console.SetOut(output);
 
+        Assert.Contains("levelStart: level 1", log.ToString());
         Assert.Equal("BattleScene", GlobalGameController.currentScene);
         Assert.Equal(3, PlayFabLocalServer.VirtualCurrency["VT"]);
         Assert.Equal(10001, player.heroSequence.heros[0].ID);

@@ -295,6 +295,22 @@ public class ServerFunctionsTests : IDisposable
     }
 
     [Fact]
+    public void RandomHeroItemLeftOverWithEveryTwoStarHeroOwnedGivesTwiceItsGemsPerStar()
+    {
+        PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "randomHeroCharacter", ItemInstanceId = "RANDOM", RemainingUses = 1 });
+        foreach (int id in new[] { 10002, 10003, 10005, 10007 })
+        {
+            PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "hero_" + id, ItemInstanceId = "H" + id, RemainingUses = 1 });
+        }
+        PlayFabLocalServer.VirtualCurrency["GM"] = 0;
+        Boot();
+        EngineHost.Step(5);
+
+        Assert.Equal(2 * 100, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.DoesNotContain(PlayFabLocalServer.Inventory, i => i.ItemId == "randomHeroCharacter");
+    }
+
+    [Fact]
     public void BundleCardShowsItsCatalogPriceAndABuyIsRefusedAsUnpaid()
     {
         Boot();
