@@ -117,7 +117,7 @@ public class HeroScreenTests : IDisposable
     }
 
     /// <summary>The skill panel's skill card and the description panel its dust button opens, on the scene's overlay.</summary>
-    static UI_SkillCardPanel SkillCard(out UI_SkillDescriptionPanel panel)
+    internal static UI_SkillCardPanel SkillCard(out UI_SkillDescriptionPanel panel)
     {
         UI_SkillPanel skills = (SingleInstance<UI_CanvasOverlay>.Instance ?? new GameObject("overlay").AddComponent<UI_CanvasOverlay>()).SkillPanel = Make<UI_SkillPanel>();
         skills.skillButtonPrefab.gameObject.SetActive(false); // a prefab, not in the scene
