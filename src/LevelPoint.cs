@@ -102,6 +102,10 @@ public class LevelPoint : MonoBehaviour
         // If the save has no entry for this id, a locked one is added, so levelProgressData is
         // never null after this line.
         levelProgressData = player.currentSave.mapData.GetOrAddLevelProgressData(id, LevelStatus.locked);
+        // Elite opens on a finished level once the player has reached UNLOCK_ELITEMODE_LEVEL, solo on a level whose
+        // elite is won once solo mode is unlocked; levels finished earlier open here when the player gets there.
+        levelProgressData.isUnlockElite |= levelProgressData.st == LevelStatus.hasFinished && player.currentSave.mapData.farthestLevelPointId >= GlobalSettings.UNLOCK_ELITEMODE_LEVEL;
+        levelProgressData.isUnlockSolo |= levelProgressData.e > 0 && Singleton<GlobalGameController>.Instance.soloModeIsUnlocked;
         visited = false;
 
         // A name label is only created for levels that are not locked.

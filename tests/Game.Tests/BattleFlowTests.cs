@@ -120,10 +120,10 @@ public partial class BattleFlowTests : IDisposable
 
     /// <summary>
     /// The game-wide objects: the player with one hero, the zombie data and the global canvas.
-    /// Then a level (point 5, normal with one stage unless told) is entered as the map does; the
+    /// Then a level (point 5, normal with one stage at normal difficulty unless told) is entered as the map does; the
     /// scenes' objects are made as they load.
     /// </summary>
-    LevelPointProgressData EnterBattle(LevelMode mode = LevelMode.normal, int stages = 1)
+    LevelPointProgressData EnterBattle(LevelMode mode = LevelMode.normal, int stages = 1, LevelDifficulty difficulty = LevelDifficulty.normal)
     {
         GlobalGameController game = NewPlayer();
         hero = new Hero("Knight");
@@ -160,8 +160,9 @@ public partial class BattleFlowTests : IDisposable
 
         DynamicLevelGenerationData level = new DynamicLevelGenerationData();
         level.levelMode = mode;
-        level.fixedDifficulty = LevelDifficulty.normal;
+        level.fixedDifficulty = difficulty;
         level.fixedLevelAmount = stages;
+        level.challengeDataList = new List<LevelChallengeData>();
         for (int i = 1; i <= stages; i++)
         {
             level.SpecifiedLevels.Add(new SpecifiedLevelData { name = "Stage_" + i, id = i });
@@ -172,6 +173,8 @@ public partial class BattleFlowTests : IDisposable
         {
             level.starRatingParameters.rewards.Add(new RewardListData { rewardList = new List<Reward> { new Reward(ItemType.gold, 100 * (i + 1)) } });
         }
+        // The elite and challenge stars' lists, empty.
+        level.starRatingParameters.Init();
         LevelPointProgressData progress = new LevelPointProgressData(5, LevelStatus.unFinished);
         SceneManager.sceneLoaded += OnSceneLoaded;
         game.EnterBattle(level, progress, new List<int>());
