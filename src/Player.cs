@@ -2161,6 +2161,10 @@ public class Player : MonoBehaviour {
 					}
 				}
 				finalLevelPointData.st = LevelStatus.hasFinished;
+				// The farthest level point is the highest one won on the map's levels.
+				if (SingleInstance<BattleController>.Instance.CurrentLevelMode == LevelMode.normal && finalLevelPointData.id > currentSave.mapData.farthestLevelPointId) {
+					currentSave.mapData.farthestLevelPointId = finalLevelPointData.id;
+				}
                 // Pending points are created as locked if absent, then set to justUnlocked.
                 // Existing entries are overwritten to justUnlocked.
                 foreach(int i in Singleton<GlobalGameController>.Instance.pendingUnlockList) {

@@ -35,6 +35,7 @@ public partial class BattleFlowTests
         EngineHost.Step(600);
         Assert.Equal(BattleController.Result.win, battle.CurrentBattleResult);
         Assert.True(ui.postBattlePanel.winTitle.activeInHierarchy);
+        Assert.Equal(5, player.currentSave.mapData.farthestLevelPointId);
     }
 
     [Fact]
