@@ -47,13 +47,19 @@ public class ActivityMaker : MonoBehaviour
         // Reads only the first line. SaveActivityDatabase writes compressed JSON on one line, so
         // the file must stay single-line.
         StreamReader reader = new StreamReader(path);
-        var data = fsJsonParser.Parse(reader.ReadLine());
-        object deserialized = null;
-        var serializer = new fsSerializer();
-        // Throws on a failed parse and also on any serializer warning.
-        serializer.TryDeserialize(data, typeof(ActivityDatabase), ref deserialized).AssertSuccessWithoutWarnings();
-        this.activityDatabase = deserialized as ActivityDatabase;
-        reader.Close();
+        try
+        {
+            var data = fsJsonParser.Parse(reader.ReadLine());
+            object deserialized = null;
+            var serializer = new fsSerializer();
+            // Throws on a failed parse and also on any serializer warning.
+            serializer.TryDeserialize(data, typeof(ActivityDatabase), ref deserialized).AssertSuccessWithoutWarnings();
+            this.activityDatabase = deserialized as ActivityDatabase;
+        }
+        finally
+        {
+            reader.Close();
+        }
 
         if (this.activityDatabase == null)
         {
