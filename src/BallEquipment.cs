@@ -47,9 +47,9 @@ public class BallEquipment : MonoBehaviour {
             case EquipmentType.none:
                 break;
             case EquipmentType.Sword:
-                // Integer division, e.g. 3 swords gives 120 and 7 gives 51; a count of 0 throws
-                // DivideByZeroException.
-                float tilt = 360 / equipmentCount;               
+                // Float division, e.g. 3 swords gives 120 and 7 gives about 51.43; a count of 0
+                // places no swords.
+                float tilt = 360f / equipmentCount;               
                 for (int i = 0; i < equipmentCount; i++)
                 {
                     // Placed in local space under this object, so every sword starts at the same
