@@ -68,7 +68,10 @@ public class BallModifier : SkillLogic, IFeverable {
 		
     protected virtual void OnEnable()
     {
-
+        if(pinballPhysicLogic != null) {
+            pinballPhysicLogic.onLandOnGround -= OnPinballLandOnGround;
+            pinballPhysicLogic.onLandOnGround += OnPinballLandOnGround;
+        }
     }
 
     protected virtual void OnDisable()
@@ -195,7 +198,7 @@ public class BallModifier : SkillLogic, IFeverable {
                     // The trigger is built once from Resources under this object and is reused on
                     // later fevers. SetOwner runs only on creation; reactivation relies on the
                     // trigger's OnEnable.
-                    BallModifierFeverModeTrigger feverTrigger = pinballGameLogic.GetComponentInChildren<BallModifierFeverModeTrigger>();
+                    BallModifierFeverModeTrigger feverTrigger = pinballGameLogic.GetComponentInChildren<BallModifierFeverModeTrigger>(true);
                     if(feverTrigger == null) {
                         GameObject triggerPrefab = Resources.Load<GameObject>("Prefabs/Items/FeverModBallTrigger");
                         // If the prefab is missing, fever still changes the ball but nothing deals
