@@ -65,6 +65,13 @@ public class BallModifierFeverModeTrigger : MonoBehaviour, IHasOwner<BallModifie
         }
     }
 
+    void OnDestroy()
+    {
+        if(fx_feverMode_wind_instance != null) {
+            Destroy(fx_feverMode_wind_instance);
+        }
+    }
+
     #region public interface
     /// BallModifierFeverModeTrigger 在 ballMod 裡創後，調用初始化
     public void SetOwner(BallModifier _owner)
