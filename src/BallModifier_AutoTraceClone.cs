@@ -178,6 +178,7 @@ public class BallModifier_AutoTraceClone : BallModifier_Clone
     private void FindAutoTraceTarget() {
         // The target is cleared even when the throttle below skips the search. FixedUpdate then
         // retries once findTargetInterval has passed.
+        Transform previousTarget = currentTarget;
         currentTarget = null;
 
         if (canAutoTrace && Time.time - lastAutoTraceTime > findTargetInterval) {
@@ -190,7 +191,7 @@ public class BallModifier_AutoTraceClone : BallModifier_Clone
             int count = Physics.OverlapSphereNonAlloc(transform.position, findTargetRadius, autoTraceTargetsHeap, GlobalSettings.enemyLayer);
 
             for (int i = 0; i < count; i++) {
-                if (autoTraceTargetsHeap[i].transform == currentTarget)
+                if (autoTraceTargetsHeap[i].transform == previousTarget)
                     continue;
 
                 float sqrDistance = CustomMethods.GetSquaredHorizontalDistance(transform.position, autoTraceTargetsHeap[i].transform.position);
