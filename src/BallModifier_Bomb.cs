@@ -263,8 +263,8 @@ public class BallModifier_Bomb : BallModifier
             // Only install on the hat of the first hit target
             if (body != null && body.hat != null && body.hat.childCount <= 0 && health != null && !health.IsDead)
             {
-                // A null anywhere along the hat chain is logged. If no bomb was spawned, the
-                // ground fallback below places one instead.
+                // A null anywhere along the hat chain is logged and any bomb already spawned is
+                // returned to the pool, so the ground fallback below places one instead.
                 try
                 {
                     GameObject hat = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(hat_prefab, body.hat.position, body.hat);
@@ -276,6 +276,11 @@ public class BallModifier_Bomb : BallModifier
                 catch (System.NullReferenceException)
                 {
                     Debug.LogErrorFormat("Failed to spawn the bomb hat on target [{0}]'s head.", target.name);
+                    if (bomb != null)
+                    {
+                        SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(bomb);
+                        bomb = null;
+                    }
                 }
             }
         }
