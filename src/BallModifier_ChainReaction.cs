@@ -357,6 +357,9 @@ public class BallModifier_ChainReaction : BallModifier {
         RigidbodyNegative = null;
         setIndicator (true, false);
         setIndicator (false, false);
+        if (chainInstance != null) {
+            chainInstance.SetActive (false);
+        }
     }
 
     /// <summary>
