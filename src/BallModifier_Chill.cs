@@ -71,7 +71,7 @@ public class BallModifier_Chill : BallModifier {
 
         // The frost effect is 1.5 times the shell radius, so at level 5 it is 3.75 times its
         // original scale.
-        fx_frozen_Instance.transform.localScale = fx_frozen_initScale * ShellRadius * 1.5f;
+        if (fx_frozen_Instance != null) { fx_frozen_Instance.transform.localScale = fx_frozen_initScale * ShellRadius * 1.5f; }
         shellCollider.radius = ShellRadius;
         if (hasShell) { shellCollider.enabled = true; }
 
