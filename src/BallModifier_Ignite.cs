@@ -65,9 +65,8 @@ public class BallModifier_Ignite : BallModifier
         set
         {
             base.Level = value;
-            // This adds to the current duration instead of recomputing it, so every assignment
-            // stacks on what Awake or an earlier assignment left.
-            burnEffect_param.duration += (Level - 1) * burnEffect_durationAdderPerLevel;
+            // Recomputed from the base duration on every assignment.
+            burnEffect_param.duration = burnEffect_baseDuration + (Level - 1) * burnEffect_durationAdderPerLevel;
 
             // Not lowered again if the level drops.
             if (level >= 3)
