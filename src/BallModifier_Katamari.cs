@@ -246,7 +246,7 @@ public class BallModifier_Katamari : BallModifier {
                 // Dropped objects land no closer than 3 units before ShipStim on z.
                 releasePosition.z = Mathf.Min(releasePosition.z, SingleInstance<BattleController>.Instance.ShipStim.transform.position.z - 3);
                 obj_gameObject.transform.position = releasePosition;
-                transform.transform.localScale = Vector3.one;
+                obj.localScale = Vector3.one;
 
                 // Only enemies had faint, effects and animator speed changed on attach, so only
                 // they are restored here.
@@ -306,7 +306,7 @@ public class BallModifier_Katamari : BallModifier {
             explodePosition.y = 0.01f;
             SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(fx_rolling_prefab, explodePosition);
         }
-        UpdatePhysicAttributes(damagedCount);
+        UpdatePhysicAttributes(AttachedObjectAmount);
         // The ball collider is 0.5 for up to 4 damaged objects and 0.7 above that.
         pinballPhysicLogic.GetComponent<SphereCollider>().radius = damagedCount <= 4 ? 0.5f : 0.7f;
     }
