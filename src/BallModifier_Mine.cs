@@ -155,7 +155,8 @@ public class BallModifier_Mine : BallModifier
                 }
                 // Both flippers count as pressed together when their frame ages sum to 2 or less,
                 // e.g. left this frame and right two frames ago.
-                if (Time.frameCount - install_lastLeftFlipperFrame + Time.frameCount - install_lastRightFlipperFrame <= 2)
+                if (Time.frameCount - install_lastLeftFlipperFrame + Time.frameCount - install_lastRightFlipperFrame <= 2
+                    && (install_lastLeftFlipperFrame == Time.frameCount || install_lastRightFlipperFrame == Time.frameCount))
                 {
                     // 如果按下两个flipper，但钢珠还没进入两个flipper中线区域，就结夹，然后在钢珠中心附近生成一个炸弹
                     SpawnBomb();
