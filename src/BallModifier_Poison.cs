@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 /// <summary>
-/// Poison shoot ball. Attach an poison particle to the ball. Add an blind effect to each enemy that is hit.
+/// Poison shoot ball. Attach an poison particle to the ball. Add an poisoned effect to each enemy that is hit.
 /// </summary>
 public class BallModifier_Poison : BallModifier {
     /// <summary>
@@ -55,11 +55,11 @@ public class BallModifier_Poison : BallModifier {
         base.HitTarget(target);
         if (CustomMethods.HasLayer(target, GlobalSettings.enemyLayer) && ExecuteEvents.CanHandleEvent<IEffectable>(target)) {
             IEffectable targetEnemy = target.GetComponent<IEffectable>();
-            // A blind effect already on the enemy gets one more stack instead of a second blind
+            // A poisoned effect already on the enemy gets one more stack instead of a second poisoned
             // effect.
-            BattleEffect existEffect = targetEnemy.GetEffect(BattleEffectName.blind);
+            BattleEffect existEffect = targetEnemy.GetEffect(BattleEffectName.poisoned);
             if (existEffect == null) {
-                BattleEffect applyEffect = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.blind, owner);
+                BattleEffect applyEffect = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.poisoned, owner);
                 // The pool can return null, in which case the hit applies nothing.
                 if(applyEffect != null) {
                     ExecuteEvents.Execute<IEffectable>(target, null, (x, y) => {
