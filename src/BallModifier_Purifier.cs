@@ -203,6 +203,11 @@ public class BallModifier_Purifier : BallModifier
             this.purify_lastHeroIndex++;
         }
 
+        if (target == null)
+        {
+            return;
+        }
+
         // Used when the hero's element has no entry in elementDataArray.
         Color fxPurifyColor = Color.yellow;
 
