@@ -42,7 +42,8 @@ public class BallModifier_Rolling : BallModifier_KnockDown
 	protected override void Awake()
 	{
 		base.Awake();
-		particle_shiled_scaleParticles=fx_shield.GetComponent<ScaleParticles>();
+		if(fx_shield!=null)
+			particle_shiled_scaleParticles=fx_shield.GetComponent<ScaleParticles>();
 	}
 
 
@@ -220,8 +221,6 @@ public class BallModifier_Rolling : BallModifier_KnockDown
 
 						if(ExecuteEvents.CanHandleEvent<IHealth>(target))
 						{
-							pinballGameLogic.ApplyDamageToTarget(target);
-
 							var zombie=target.GetComponent<IAttributeContainerReference<Character>>().GetClassInstance();
 							var damageData=DamageCalculator.Calculate(Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero, zombie, 1, pinballGameLogic.gameObject, DamageCalculator.Param.None);
 							
@@ -229,6 +228,8 @@ public class BallModifier_Rolling : BallModifier_KnockDown
 							ExecuteEvents.Execute<IHealth>(zombie.MyGameObject, null, delegate(IHealth x, BaseEventData y) {
 								healthLeft=x.CurrentHP;
 							});
+
+							pinballGameLogic.ApplyDamageToTarget(target);
 
 							// A hit whose calculated damage reaches the HP read here counts as a
 							// kill and raises the cap by extraRollingEnergyPerKill.
