@@ -165,6 +165,7 @@ public class BallModifier_SpaceSwirl : BallModifier
 
 	void OnTriggerEnter(Collider other)
 	{
+		affecttedZombies.Remove(other);
 		if(CustomMethods.HasLayer(other.gameObject, hitLayer.value))
 		{
 			ZombieLogic logic=other.GetComponent<ZombieLogic>();
@@ -243,6 +244,7 @@ public class BallModifier_SpaceSwirl : BallModifier
 				}
 			}
 		}
+		affecttedZombies.Remove(other);
 	}
 
 	private void OnDrawGizmos()
