@@ -245,7 +245,7 @@ public class BallModifier_SplittingIce : BallModifier
 						var spawnPosition=target.transform.position+Vector3.up;
 						// Even ring spread. With 5 projectiles they sit 72° apart, from 72° up to
 						// 360°.
-						var spawnAngle=360/amount;
+						var spawnAngle=360f/amount;
 						for(int i=0;i<amount;i++)
 						{
 							var rotation=Quaternion.Euler(0, spawnAngle*(i+1), 0);
