@@ -196,8 +196,7 @@ public class BallifyLogic : MonoBehaviour, IElemental
         {
             debugOnDeathCalls++;
             // Zero health makes ballHitObject's RemoveAll drop this entry, and stops
-            // lifetimeCoroutine from ending it a second time unless ballsOnlyDisappearOnTimer is
-            // set.
+            // lifetimeCoroutine from ending it a second time.
             hitPoint = 0;
             OnDisappear();
         }
@@ -523,6 +522,11 @@ public class BallifyLogic : MonoBehaviour, IElemental
             // The sword is held until the ball is fully set up, and then pooled.
             SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(fx_sword);
         }
+        else
+        {
+            SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(fx_sword);
+            Destroy(tempBallGo);
+        }
     }
 
     private void OnDisable()
@@ -691,8 +695,8 @@ public class BallifyLogic : MonoBehaviour, IElemental
         if(bh != null)
         {
             // A ball that hit zero health on a hit was already ended there. Timer-only balls are
-            // ended here regardless of health.
-            if (bh.CurrentHP > 0 || ballsOnlyDisappearOnTimer == true)
+            // ended here regardless of health, unless their ball is already gone.
+            if (bh.CurrentHP > 0 || (ballsOnlyDisappearOnTimer == true && bh.myBall != null))
             {
                 ballObjOutOfTime(bh);
             }
@@ -704,10 +708,11 @@ public class BallifyLogic : MonoBehaviour, IElemental
     {
         Instantiate(explosionFX, position, Quaternion.identity);
         // At most 50 colliders are handled; any beyond that are ignored.
-        int radiusSize = Physics.OverlapSphereNonAlloc(position, radius, colliderInRange, damagableLayer);
+        Collider[] localColliders = new Collider[colliderInRange.Length];
+        int radiusSize = Physics.OverlapSphereNonAlloc(position, radius, localColliders, damagableLayer);
         for (int i = 0; i < radiusSize; i++)
         {
-            Collider col = colliderInRange[i];
+            Collider col = localColliders[i];
             Rigidbody tempRigidBody = null;
             if (col != null)
             {
