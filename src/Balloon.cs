@@ -96,6 +96,7 @@ public class Balloon : MonoBehaviour, IHasOwner<Character>, IMovable, IAttackabl
 		// every enable, not only once.
 		canDropBombNum = maxBombNum;
 		curMovementSPeed = 0f;
+		isMaxSpeed = false;
 		IsAttackable = true;
 
 		// Each of these events kills the balloon through IDeath. They are removed in OnDisable so
@@ -321,6 +322,7 @@ public class Balloon : MonoBehaviour, IHasOwner<Character>, IMovable, IAttackabl
 		}
 
 		flame.Stop();
+		AudioManager.Stop (s_Audio);
 	}
 
 	//IActivatable
@@ -328,9 +330,9 @@ public class Balloon : MonoBehaviour, IHasOwner<Character>, IMovable, IAttackabl
 	{
 		isActive = active;
 
-		// Every call at level 4 or above starts a flame loop, including calls with false. The loop
+		// Only calls with true at level 4 or above start a flame loop. The loop
 		// body runs only while isActive.
-		if (level >= 4)
+		if (level >= 4 && active)
 		{
 			StartCoroutine (FlameModeCoroutine ());
 		}
@@ -415,7 +417,7 @@ public class Balloon : MonoBehaviour, IHasOwner<Character>, IMovable, IAttackabl
 			{
 				curMovementSPeed += accelerate;
 			}
-			else if (curMovementSPeed > maxSpeed)
+			else if (curMovementSPeed >= maxSpeed)
 			{
 				curMovementSPeed = maxSpeed;
 				isMaxSpeed = true;
@@ -598,7 +600,7 @@ public class Balloon : MonoBehaviour, IHasOwner<Character>, IMovable, IAttackabl
 				return false;
 			}
 
-			return CustomMethods.GetSquaredHorizontalDistance (transform.position, attackTarget.transform.position) <= AttackRange;
+			return CustomMethods.GetSquaredHorizontalDistance (transform.position, attackTarget.transform.position) <= AttackRange * AttackRange;
 		}
 	}
 
