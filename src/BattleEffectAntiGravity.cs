@@ -104,6 +104,7 @@ public class BattleEffectAntigravity : BattleEffect
 			else
 			{
 				SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(antigravityParticleInstance);
+				antigravityParticleInstance = null;
 			}
 		}
 
@@ -255,6 +256,7 @@ public class BattleEffectAntigravity : BattleEffect
 		{
 			AudioManager.PlayAudio(Singleton<AudioManager>.Instance.audioSource_FX, antigravityParticleInstance.GetComponent<SimpleAudioSourceLogic>().clips, false);
 			SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(antigravityParticleInstance);
+			antigravityParticleInstance = null;
 		}
 	}
 
@@ -263,6 +265,7 @@ public class BattleEffectAntigravity : BattleEffect
 		if (antigravityParticleInstance != null)
 		{
 			SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(antigravityParticleInstance);
+			antigravityParticleInstance = null;
 		}
 		base.Die();
 	}
