@@ -58,6 +58,7 @@ public class BattleEffectBlind : BattleEffect
     public override void Start(GameObject _target)
     {
         base.Start(_target);
+        targetCharacter = null;
         // Objects tagged as props are never blinded; the effect ends right after the base start.
         if (_target.CompareTag(GlobalSettings.tag_prop))
         {
