@@ -348,6 +348,7 @@ public class BattleEffectBurn : BattleEffect
         maxStackLevel = baseMaxStackLevel;
 
         fireDamageMultiplierMod = 0f;
+        fireDamageIntervalMod = 0f;
 
         dotDamageParam.damageRange = Vector2.zero;
         baseDotDamage = defaultDotDamage;
