@@ -132,12 +132,12 @@ public class BattleEffectCharm : BattleEffect {
             return;
         }
 
-        // Validity is read first, but KillAll below runs before the branch. Other effects are
-        // therefore stripped from an invalid target too.
+        // Validity is read first, and KillAll below runs only for a valid target. Other effects
+        // are left on an invalid target.
         bool isValidTarget = CanCharmTarget(target);
 
         targetEffectable = target.GetComponent<IEffectable>();
-        if(targetEffectable != null) {
+        if(targetEffectable != null && isValidTarget) {
             // Keeps only this effect. Every other effect on the target is killed.
             targetEffectable.KillAll((BattleEffect be) => {
                 return be != this;
@@ -145,10 +145,9 @@ public class BattleEffectCharm : BattleEffect {
         }
 
         if(!isValidTarget) {
-            // Nothing has been changed yet. Clearing target makes Die return at once without
-            // restoring anything.
-            target = null;
-            Die();
+            // Nothing has been changed yet, so only the base cleanup runs and nothing is
+            // restored.
+            base.Die();
             return;
         } else {
             targetAttackable = target.GetComponent<IAttackable>();
