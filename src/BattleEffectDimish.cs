@@ -47,6 +47,14 @@ public class BattleEffectDimish : BattleEffect
 
         timer = Duration;
         ballRadiusMod.value = param.initDegree;
+        for (int i = 0; i < affectedBalls.Count; ++i)
+        {
+            if (affectedBalls[i] != null)
+            {
+                affectedBalls[i].RadiusAttribute.AddModifier(ballRadiusMod);
+                affectedBalls[i].ApplyBallPhysicalAttributes(true);
+            }
+        }
     }
 
     public override void Update()
