@@ -166,6 +166,7 @@ public class BattleEffectEnergySucker : BattleEffect {
 
         if(energyInstance != null) {
             BattleController.Instance.gameObjectPool.AddObjectToPool(energyInstance);
+            energyInstance = null;
         }
     }
 }
