@@ -140,8 +140,8 @@ public class BattleEffectFury : BattleEffect {
     }
 
     public override void Die() {
-        // Die takes off the hero modifiers. For zombies it takes off speed and attack speed and
-        // removes the listed immunity genres.
+        // Die takes off the hero modifiers. For zombies it takes off speed, attack speed, defence
+        // and range, removes the listed immunity genres and restores flipper hits and effects.
         if (targetCharacter != null) {
             if (targetCharacter is Hero) {
                 targetCharacter.GetAttribute((int)HeroAttributeType.AttackPower).RemoveModifier(atkMod);
@@ -150,7 +150,11 @@ public class BattleEffectFury : BattleEffect {
             else if (targetCharacter is Zombie) {
                 targetCharacter.GetAttribute((int)ZombieAttributeType.Speed).RemoveModifier(speedMod);
                 targetCharacter.GetAttribute((int)ZombieAttributeType.AttackSpeed).RemoveModifier(attackSpeedMod);
+                targetCharacter.GetAttribute((int)ZombieAttributeType.Defense).RemoveModifier(defenseMod);
+                targetCharacter.GetAttribute((int)ZombieAttributeType.AttackRange).RemoveModifier(attackRangeMod);
                 ExecuteEvents.Execute<IEffectImmune>(target, null, (x, y) => x.RemoveImmunedEffectGenere(BattleEffectGenre.faint | BattleEffectGenre.speedMod | BattleEffectGenre.debuff | BattleEffectGenre.blind));
+                ExecuteEvents.Execute<IEffectImmune>(target, null, (x, y) => x.ImmuneToAllEffects = false);
+                ExecuteEvents.Execute<IFlipperHittable>(target, null, (x, y) => x.ToggleIgnoreFlipperHit(false));
             }
         }
        
