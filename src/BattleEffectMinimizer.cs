@@ -90,6 +90,10 @@ public class BattleEffectMinimizer : BattleEffect
         {
             initScale = target.GetComponent<ZombieLogic>().getInitScale();
         }
+        else
+        {
+            initScale = originalScale;
+        }
 
         // change hp
         IHealth health = target.GetComponent<IHealth>();
