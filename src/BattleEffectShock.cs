@@ -189,13 +189,13 @@ public class BattleEffectShock : BattleEffect
                 {
                     Renderer renderer = effectableObject.tintRenderers[i];
                     // Only renderers still carrying more than one material are trimmed, down to
-                    // their first. This path uses renderer.materials, which in Unity are
-                    // per-renderer instances, while Start used the shared array.
-                    if (renderer.materials.Length > 1)
+                    // their first. This path uses renderer.sharedMaterials, the same shared
+                    // array Start used.
+                    if (renderer.sharedMaterials.Length > 1)
                     {
-                        renderer.materials = new Material[]
+                        renderer.sharedMaterials = new Material[]
                         {
-                        renderer.materials[0]
+                        renderer.sharedMaterials[0]
                         }; // restore materials...
                     }
                 }
