@@ -85,7 +85,7 @@ public class BattleEffectVoided : BattleEffect
             targetRigidbody.angularDrag = 0;
             targetRigidbody.constraints = RigidbodyConstraints.FreezePositionY;
             targetRigidbody.AddTorque(
-                new Vector3(Random.Range(-1, 1), Random.Range(-1, 1), Random.Range(-1, 1)) * 9000);
+                new Vector3(Random.Range(-1f, 1f), Random.Range(-1f, 1f), Random.Range(-1f, 1f)) * 9000);
         }
 
         voidedInstance = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(particle_voided_prefab,
