@@ -36,9 +36,10 @@ public class Bomb : MonoBehaviour
 			{
 				autoExplodeTimer -= Time.deltaTime;
 			}
-			else if (autoExplodeTimer < 0f)
+			else
 			{
 				autoExplodeTimer = 0f;
+				autoExplode = false;
 				Explode ();
 			}
 		}
