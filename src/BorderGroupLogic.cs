@@ -232,7 +232,10 @@ public class BorderGroupLogic : MonoBehaviour
     {
         for (int i = 0; i < points.Count; ++i)
         {
-            points[i].border.GetComponent<AutoDisableMeshRenderer>().Show();
+            if (points[i].border != null)
+            {
+                points[i].border.GetComponent<AutoDisableMeshRenderer>().Show();
+            }
         }
     }
 
@@ -240,7 +243,10 @@ public class BorderGroupLogic : MonoBehaviour
     {
         for (int i = 0; i < points.Count; ++i)
         {
-            points[i].border.GetComponent<AutoDisableMeshRenderer>().Hide();
+            if (points[i].border != null)
+            {
+                points[i].border.GetComponent<AutoDisableMeshRenderer>().Hide();
+            }
         }
     }
 
