@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using PlayFab.Json;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -10,11 +11,13 @@ public class Buff_CoinMaker : Buff
     float gold_chance = 10;
 
     int gold_dropAmount_max = 50;
+    int gold_dropAmount_max_base = 50;
 
     int gem_dropAmount_max = 1;
     float gem_chance_base = 0.1f;
 
     float gem_chance_max = 10;
+    float gem_chance_max_base = 10;
     float gem_chance_growthPerKill = 0.02f;
 
 
@@ -54,7 +57,7 @@ public class Buff_CoinMaker : Buff
                     gold_amount_perDrop = 20;
                     Debug.LogError("There is some error while initializaing the buff coin maker.");
                 }
-                if (item.Key == "gold_chance" && !float.TryParse(item.Value, out gold_chance))
+                if (item.Key == "gold_chance" && !float.TryParse(item.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out gold_chance))
                 {
                     gold_chance = 10f;
                     Debug.LogError("There is some error while initializaing the buff coin maker.");
@@ -64,17 +67,17 @@ public class Buff_CoinMaker : Buff
                     gold_dropAmount_max = 30;
                     Debug.LogError("There is some error while initializaing the buff coin maker.");
                 }
-                if (item.Key == "gem_chance" && !float.TryParse(item.Value, out gem_chance_base))
+                if (item.Key == "gem_chance" && !float.TryParse(item.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out gem_chance_base))
                 {
                     gem_chance_base = 0.1f;
                     Debug.LogError("There is some error while initializaing the buff coin maker.");
                 }
-                if (item.Key == "gem_chance_max" && !float.TryParse(item.Value, out gem_chance_max))
+                if (item.Key == "gem_chance_max" && !float.TryParse(item.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out gem_chance_max))
                 {
                     gem_chance_max = 10f;
                     Debug.LogError("There is some error while initializaing the buff coin maker.");
                 }
-                if (item.Key == "gem_chance_growth" && !float.TryParse(item.Value, out gem_chance_growthPerKill))
+                if (item.Key == "gem_chance_growth" && !float.TryParse(item.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out gem_chance_growthPerKill))
                 {
                     gem_chance_growthPerKill = 0.02f;
                     Debug.LogError("There is some error while initializaing the buff coin maker.");
@@ -97,6 +100,8 @@ public class Buff_CoinMaker : Buff
             return false;
         }
 
+        gold_dropAmount_max_base = gold_dropAmount_max;
+        gem_chance_max_base = gem_chance_max;
         gold_fx_prefab = Resources.Load<GameObject>(gold_fx_prefabPath);
         gem_fx_prefab = Resources.Load<GameObject>(gem_fx_prefabPath);
         firework_fx_prefab = Resources.Load<GameObject>(firework_fx_prefabPath);
@@ -110,6 +115,8 @@ public class Buff_CoinMaker : Buff
         gold_collected = 0;
         gem_collected = 0;
         enemy_killedAmount = 0;
+        gold_dropAmount_max = gold_dropAmount_max_base;
+        gem_chance_max = gem_chance_max_base;
 
         DynamicLevelGenerationData dynamicLevelGenerationData = SingleInstance<BattleController>.Instance.CurrentDynamicLevelGenerationData;
 
