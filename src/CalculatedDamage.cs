@@ -144,7 +144,7 @@ public static class DamageCalculator
                     if (ret.elementEffect == Relation.strong)
                     {
                         Singleton<QuestPool>.Instance.advanceSimpleCounterQuests(1, SimpleCounterQuest.countType.ElementalSuperiority);
-                        elementalRelationBonus = attacker.GetAttribute((int)Attribute.Type.ELEMENTAL_ATTACK).CurrentValue;
+                        elementalRelationBonus = attacker != null ? attacker.GetAttribute((int)Attribute.Type.ELEMENTAL_ATTACK).CurrentValue : 0;
                         elementalRelationBonus *= damageMultiplier * (1 + BattleController.Instance.extraElementalRelationEffect);
 
                         if (param.elementMultiplier > 0)
@@ -170,7 +170,7 @@ public static class DamageCalculator
                 {
                     if (ret.elementEffect == Relation.strong)
                     {
-                        elementalRelationBonus = attacker.GetAttribute((int)Attribute.Type.ELEMENTAL_ATTACK).CurrentValue;
+                        elementalRelationBonus = attacker != null ? attacker.GetAttribute((int)Attribute.Type.ELEMENTAL_ATTACK).CurrentValue : 0;
                         elementalRelationBonus *= damageMultiplier * (1 + BattleController.Instance.extraElementalRelationEffect);
                         if (param.elementMultiplier > 0)
                         {
@@ -188,6 +188,7 @@ public static class DamageCalculator
 
         // Apply reductions or buffs.
         damage *= damageReductionByDefense;
+        physicalDamage *= damageReductionByDefense;
         // The elemental bonus is added after the defense reduction, so a strong bonus is not cut
         // by defense. If a positive hit would drop to 0 or below from the weak penalty, it becomes
         // 1 point, all physical.
