@@ -82,12 +82,13 @@ public class CameraShake : MonoBehaviour
             // A request made while a shake runs stays pending and starts a new shake on the first
             // Update after the reset.
             doShake = false;
-            isShake = true;
 
             shakeDecay = setshakeDecay;
             shakeIntensity = setshakeIntensity;
 
+            randomFlag = true;
             SphereShakeGetRandomValue();
+            isShake = true;
         }
     }
 
@@ -135,8 +136,8 @@ public class CameraShake : MonoBehaviour
     {
         if (shakeIntensity > 0)
         {
-            // A leg ends once shakeTimer times shakeSpeed passes 1, and the timer grows by twice
-            // dt squared. At 60 fps that is about 0.00056 per frame, so with shakeSpeed 100 a leg
+            // A leg ends once shakeTimer times shakeSpeed passes 1, and the timer grows by dt
+            // times 2/60. At 60 fps that is about 0.00056 per frame, so with shakeSpeed 100 a leg
             // lasts about 18 frames.
             if (shakeTimer * shakeSpeed > 1)
             {
@@ -164,7 +165,7 @@ public class CameraShake : MonoBehaviour
                     transform.rotation = Quaternion.Lerp(originRotation, randomRotation, shakeTimer * shakeSpeed);
                 }
 
-                shakeTimer += Time.unscaledDeltaTime * Time.unscaledDeltaTime * 2;
+                shakeTimer += Time.unscaledDeltaTime * timeInterval * 2;
             }
 
             shakeIntensity -= shakeDecay * Time.unscaledDeltaTime;
@@ -180,15 +181,16 @@ public class CameraShake : MonoBehaviour
         transform.rotation = originRotation;
         transform.position = originPosition;
         isShake = false;
+        shakeTimer = 0f;
         shakeDecay = setshakeDecay;
         shakeIntensity = setshakeIntensity;
     }
 
     /// <summary>
-    /// Calls alternate. On one call the current pose becomes the origin and a random target is
-    /// picked within a sphere of radius intensity/60. On the next, the target is mirrored through
-    /// the origin (2*origin - target) and the rotation inverted, so the following leg swings to the
-    /// opposite side.
+    /// Calls alternate. On one call a random target is picked within a sphere of radius
+    /// intensity/60; when a shake starts, the current pose first becomes the origin. On the next,
+    /// the target is mirrored through the origin (2*origin - target) and the rotation inverted, so
+    /// the following leg swings to the opposite side.
     /// </summary>
     void SphereShakeGetRandomValue()
     {
@@ -196,8 +198,11 @@ public class CameraShake : MonoBehaviour
 
         if (randomFlag == true)
         {
-            originRotation = transform.rotation;
-            originPosition = transform.position;
+            if (!isShake)
+            {
+                originRotation = transform.rotation;
+                originPosition = transform.position;
+            }
 
             Vector3 randomOffset = Random.insideUnitSphere * shakeIntensity * timeInterval;
             randomPosition = originPosition + randomOffset;
