@@ -585,6 +585,7 @@ public class CannonLogic : MonoBehaviour, IActive
         // The hold ends whatever happens next, so Update stops routing hold input until a new
         // press.
         isHoldingDown = false;
+        playDrag = true;
 
         if (isActivated == false)
         {
@@ -923,7 +924,7 @@ public class CannonLogic : MonoBehaviour, IActive
         moveAnim.MoveTo(backwardTransform.position, cannonGoBackwardTime, EaseType.none);
 
         // revert rotation
-        rotateAnim.RotateTo(Quaternion.Euler(originalRotation.eulerAngles), cannonGoForwardTime, EaseType.none, false);
+        rotateAnim.RotateTo(Quaternion.Euler(originalRotation.eulerAngles), cannonGoBackwardTime, EaseType.none, false);
     }
 
     void HandleOnLevelStart(int curLevel)
