@@ -115,6 +115,7 @@ public class ChainReactionChain : MonoBehaviour
     void AdjustEmissionRateDueToSpeed(Emission emission, float speed)
     {
         emission.mainStartSpeed.constant = speed;
+        emission.mainModule.startSpeed = emission.mainStartSpeed;
         // The rate grows linearly with speed; speed 10 with the default 0.6 gives a maximum rate
         // of 6 per second.
         emission.emissionRate.constantMax = emissionRateToSpeed * speed;
@@ -123,13 +124,15 @@ public class ChainReactionChain : MonoBehaviour
 
     public struct Emission
     {
+        public ParticleSystem.MainModule mainModule;
         public ParticleSystem.MinMaxCurve mainStartSpeed;
         public ParticleSystem.EmissionModule emissionModule;
         public ParticleSystem.MinMaxCurve emissionRate;
 
         public Emission(ParticleSystem particle)
         {
-            mainStartSpeed = particle.main.startSpeed;
+            mainModule = particle.main;
+            mainStartSpeed = mainModule.startSpeed;
             emissionModule = particle.emission;
             emissionRate = emissionModule.rateOverTime;
         }
