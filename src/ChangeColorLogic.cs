@@ -54,6 +54,20 @@ public class ChangeColorLogic : MonoBehaviour, IChangeColorMod
         }
     }
 
+    void OnDestroy()
+    {
+        if (tintMats == null)
+            return;
+
+        for (int i = 0; i < tintMats.Length; ++i)
+        {
+            if (tintMats[i] != null)
+            {
+                Destroy(tintMats[i]);
+            }
+        }
+    }
+
     void InstantiateBackupMaterial(int id)
     {
         if (id < tintRenderers.Length)
@@ -258,7 +272,7 @@ public class ChangeColorLogic : MonoBehaviour, IChangeColorMod
 
         for (int i = 0; i < tintMats.Length; ++i)
         {
-            if (i < originalMats.Length)
+            if (i < originalMats.Length && tintMats[i] != null)
             {
 
                 if (tintMats[i].HasProperty(colorID))
