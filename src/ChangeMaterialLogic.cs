@@ -1,6 +1,6 @@
 /*
  * Adds or removes extra materials on one renderer. It keeps its own list, seeded in Awake from
- * renderer.materials, and writes the whole list back as an array; duplicates are ignored and
+ * renderer.sharedMaterials, and writes the whole list back as an array; duplicates are ignored and
  * absent materials are skipped.
  */
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ public class ChangeMaterialLogic : MonoBehaviour
 
     private void Awake()
     {
-        materialList = new List<Material>(renderer.materials);
+        materialList = new List<Material>(renderer.sharedMaterials);
     }
 
     public void addMaterial(Material mat)
