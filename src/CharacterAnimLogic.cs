@@ -227,6 +227,8 @@ public class CharacterAnimLogic : MonoBehaviour, CharacterAnim, IActive
       anim.ResetTrigger(anim_hash_trigAlert);
       anim.ResetTrigger(anim_hash_trigDance);
       anim.ResetTrigger(anim_hash_trigOffDance);
+      anim.ResetTrigger(anim_hash_trigStandUp);
+      anim.ResetTrigger(anim_hash_trigFalldown);
       anim.ResetTrigger(anim_hash_raiseHand);
       anim.ResetTrigger(anim_hash_trigPrepareAttack);
     }
@@ -277,7 +279,7 @@ public class CharacterAnimLogic : MonoBehaviour, CharacterAnim, IActive
     else
     {
       // A dead character keeps its death pose.
-      if (health.IsDead)
+      if (health != null && health.IsDead)
         return;
 
       // exit the dance animation. 
@@ -318,7 +320,7 @@ public class CharacterAnimLogic : MonoBehaviour, CharacterAnim, IActive
   {
     if (playAnimationDirectly)
     {
-      anim.Play(anim_hash_hit, -1, 0);
+      anim.Play(anim_hash_alerted, -1, 0);
     }
     else
     {
@@ -388,7 +390,7 @@ public class CharacterAnimLogic : MonoBehaviour, CharacterAnim, IActive
     }
     else
     {
-      if (health.IsDead)
+      if (health != null && health.IsDead)
         return;
 
       // While already dancing, the dance type is left unchanged.
@@ -402,7 +404,7 @@ public class CharacterAnimLogic : MonoBehaviour, CharacterAnim, IActive
 
   public virtual void OnAnimDanceOver()
   {
-    if (health.IsDead)
+    if (health != null && health.IsDead)
       return;
 
     // Only a running dance is exited, so the exit trigger never waits for a later dance.
@@ -433,7 +435,7 @@ public class CharacterAnimLogic : MonoBehaviour, CharacterAnim, IActive
     if (health != null && !health.IsDead)
     {
       anim.ResetTrigger(anim_hash_trigFalldown);
-      anim.Play(anim_hash_trigFalldown);
+      anim.Play(anim_hash_fallDown);
     }
   }
 
