@@ -15,7 +15,7 @@ public class ClickablelChestLogic : TreasureLogic
 
 	protected bool isOpening;
 
-	private void onDisable()
+	private void OnDisable()
 	{
 		isOpened = isOpening = false;
 	}
