@@ -28,6 +28,7 @@ public class CollectiveSelectiveHP : CollectiveItem
         // Skips the drop animation, so the heal happens right away.
         if (disappearInstantly)
         {
+            FindHealTarget();
             OnDestinationReached(gameObject);
             return;
         }
@@ -42,6 +43,7 @@ public class CollectiveSelectiveHP : CollectiveItem
 
         if(disappearInstantly)
         {
+            FindHealTarget();
             OnDestinationReached(gameObject);
             return;
         } 
@@ -107,12 +109,13 @@ public class CollectiveSelectiveHP : CollectiveItem
     {
         base.OnAnimationCompleted();
 
+        FindHealTarget();
         if(disappearAfterAnimation)
         {
             OnDestinationReached(gameObject);
+            return;
         }
 
-        FindHealTarget();
         moveAnim.MoveTo(pos, flyDuration, EaseType.easeOutQuad, null, OnDestinationReached);
         // Shrinks to a fifth of full size over the same flight time as the move.
         scaleAnim.ScaleTo(Vector3.one * 0.2f, flyDuration, EaseType.easeOutQuad);
