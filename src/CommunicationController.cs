@@ -69,14 +69,16 @@ public class CommunicationController : Singleton<CommunicationController> {
 	
 	/// <summary>
 	/// A request still none or trying makes this false, so the dialog appears only after every
-	/// issued request has settled as failed. Example: "GM" fail and "GC" trying gives false.
+	/// issued request has settled and one has failed. Example: "GM" fail and "GC" trying gives false.
 	/// </summary>
 	public bool preRequestAllFail {
 		get {
-			return ((preSubAdmission == RequestStatus.fail || preSubAdmission == RequestStatus.noRequest)
-			        && (preSubGems == RequestStatus.fail || preSubGems == RequestStatus.noRequest)
-			        && (preSubGold == RequestStatus.fail || preSubGold == RequestStatus.noRequest)
-			        && (preUploadSave == RequestStatus.fail || preUploadSave == RequestStatus.noRequest));
+			return ((preSubAdmission == RequestStatus.fail || preSubAdmission == RequestStatus.noRequest || preSubAdmission == RequestStatus.success)
+			        && (preSubGems == RequestStatus.fail || preSubGems == RequestStatus.noRequest || preSubGems == RequestStatus.success)
+			        && (preSubGold == RequestStatus.fail || preSubGold == RequestStatus.noRequest || preSubGold == RequestStatus.success)
+			        && (preUploadSave == RequestStatus.fail || preUploadSave == RequestStatus.noRequest || preUploadSave == RequestStatus.success)
+			        && (preSubAdmission == RequestStatus.fail || preSubGems == RequestStatus.fail || preSubGold == RequestStatus.fail || preUploadSave == RequestStatus.fail
+			            || !(preSubAdmission == RequestStatus.success || preSubGems == RequestStatus.success || preSubGold == RequestStatus.success || preUploadSave == RequestStatus.success)));
 		}
 	}
 	
@@ -168,11 +170,13 @@ public class CommunicationController : Singleton<CommunicationController> {
 		
 		// The handler is removed only on success, so an upload resent by PreManualRetry still
 		// reports back here.
+		PlayFabManager.OnUploadedTitleData -= PlayFabManager_OnUploadedTitleData;
 		PlayFabManager.OnUploadedTitleData += PlayFabManager_OnUploadedTitleData;
 		Singleton<GlobalGameController>.Instance.CurrentPlayer.SaveData(true);
 	}
 	
 	void PlayFabManager_OnUploadedTitleData(bool success) {
+		if (preUploadSave != RequestStatus.trying) return;
 		if (success) {
 			uploadSaveRetry = 0;
 			preUploadSave = RequestStatus.success;
