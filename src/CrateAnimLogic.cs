@@ -30,9 +30,9 @@ public class CrateAnimLogic : MonoBehaviour, IOnAppyDamage, IBallHit {
     }
 
     void Bounce() {
-        // Bounce is played only when the base layer's current tag hash differs from the hash of
+        // Bounce is played only when the base layer's current full path hash differs from the hash of
         // "Base Layer.Bounce".
-        if (anim.GetCurrentAnimatorStateInfo(0).tagHash != animBounceID) {
+        if (anim.GetCurrentAnimatorStateInfo(0).fullPathHash != animBounceID) {
             anim.Play(animBounceID);
         }
     }
