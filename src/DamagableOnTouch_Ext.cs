@@ -155,7 +155,7 @@ public class DamagableOnTouch_Ext: DamagableOnTouch
         if (this.additionalEffect != BattleEffectName.none && ExecuteEvents.CanHandleEvent<IEffectable>(target) == true)
         {
             BattleEffect effect = Singleton<BattleEffectPool>.Instance.Get(this.additionalEffect, owner);
-            if (this.freezeIfChilled)
+            if (this.freezeIfChilled && effect is BattleEffectChill)
             {
                 (effect as BattleEffectChill).currentFrozenEffectDurationMultiplier = 1;
                 (effect as BattleEffectChill).canUpgradeToFreeze = true;
