@@ -159,7 +159,7 @@ public class DamagableOnTrigger: MonoBehaviour, IHasOwner<Character>, IEventSyst
         if (this.additionalEffect != BattleEffectName.none && ExecuteEvents.CanHandleEvent<IEffectable>(target) == true)
         {
             BattleEffect effect = Singleton<BattleEffectPool>.Instance.Get(this.additionalEffect, owner);
-            if (this.freezeIfChilled)
+            if (this.freezeIfChilled && effect is BattleEffectChill)
             {
                 (effect as BattleEffectChill).currentFrozenEffectDurationMultiplier = 1;
                 (effect as BattleEffectChill).canUpgradeToFreeze = true;
