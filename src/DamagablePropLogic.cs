@@ -108,6 +108,14 @@ public class DamagablePropLogic : DamagableLogic, IInvulnerable
 		}
 	}
 
+	protected void OnDestroy()
+	{
+		for (int i = 0; i < damagedMat.Length; i++)
+		{
+			Destroy(damagedMat[i]);
+		}
+	}
+
 	protected void Update()
 	{
 		if (showHPBar)
@@ -204,21 +212,15 @@ public class DamagablePropLogic : DamagableLogic, IInvulnerable
 			return;
 		}
 
-		// Health lock: a hit may not take HP past maxHitPoint * lockHealthThreshold. With
-		// maxHitPoint 100, threshold 0.3 and hitPoint 50, a raw 40 becomes 50 - 30 = 20; once HP
-		// is at or below 30, every hit is ignored.
+		// Health lock: a hit may not take HP past maxHitPoint * lockHealthThreshold. The final
+		// damage is cut below, after the divider and multipliers: with maxHitPoint 100, threshold
+		// 0.3 and hitPoint 50, a final 40 becomes 50 - 30 = 20; once HP is at or below 30, every
+		// hit is ignored.
 		if (lockHealthThreshold > 0)
 		{
-            if (hitPoint - damageData.damage <= maxHitPoint * lockHealthThreshold)
+            if (hitPoint <= maxHitPoint * lockHealthThreshold)
             {
-                if (hitPoint > maxHitPoint * lockHealthThreshold)
-                {
-					damageData.damage = (int)(hitPoint - lockHealthThreshold * maxHitPoint);
-                }
-                else
-                {
-					return;
-                }
+				return;
             }
         }
 
@@ -234,7 +236,7 @@ public class DamagablePropLogic : DamagableLogic, IInvulnerable
                     }
 
                     if (ignoreGlobalPropDamageMultiplier == false)
-					    damageData.damage = Mathf.RoundToInt(damageData.damage / 15);
+					    damageData.damage = Mathf.RoundToInt(damageData.damage / 15f);
 				    
                     damageData.damage = Mathf.Max(1, damageData.damage);
 				    
@@ -248,6 +250,11 @@ public class DamagablePropLogic : DamagableLogic, IInvulnerable
 					    // 20 becomes 30.
 					    damageData.damage = Mathf.RoundToInt(damageData.damage * 1.5f);
 				    }
+
+                    if (lockHealthThreshold > 0 && hitPoint - damageData.damage <= maxHitPoint * lockHealthThreshold)
+                    {
+                        damageData.damage = (int)(hitPoint - lockHealthThreshold * maxHitPoint);
+                    }
 
                     hitPoint -= damageData.damage;
                     delegateOnDamaged?.Invoke(this, damageData);
