@@ -20,6 +20,10 @@ public class DamagableStaticPropLogic : MonoBehaviour, IOnAppyDamage, IHealth, I
 
 	int curHP;
 
+	void Awake () {
+		OnAwake();
+	}
+
 	protected virtual void OnAwake () {
 		curHP = maxHP;
 	}
