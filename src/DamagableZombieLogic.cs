@@ -94,6 +94,7 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
     private IShield m_shield;
 
     private int flipperHitAmount = 0;
+    private Coroutine regenerateCoroutine;
 
     #region parent override start
 
@@ -536,7 +537,7 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
             // A BeforeZombieDamaged handler may have made the zombie invulnerable.
             if (isInvulnerable) return;
 
-            damageData.damage = damage;
+            damage = damageData.damage;
 
             hitPoint -= damageData.damage;
             SingleInstance<BattleController>.Instance.damageDealt += damageData.damage;
@@ -986,7 +987,11 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
 
             if (!cache)
             {
-                StartCoroutine(RegenerateLife());
+                if (regenerateCoroutine != null)
+                {
+                    StopCoroutine(regenerateCoroutine);
+                }
+                regenerateCoroutine = StartCoroutine(RegenerateLife());
             }
 
             if (showHPBar)
