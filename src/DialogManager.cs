@@ -63,6 +63,7 @@ public class DialogManager : Singleton<DialogManager> {
         // Passing false keeps the prefab's local position, rotation and scale, so the bubble is
         // laid out relative to the anchor rather than where it was spawned.
         b.transform.SetParent(anchor, false);
+        b.transform.localPosition += (Vector3)offset;
 
         b.StartDialog(txt, _minWait, _maxWait, false, bubbleColor, fontColor);
 
