@@ -173,9 +173,7 @@ public class BattleEffectAntigravity : BattleEffect
 
 				if (param.initDegree == 0f)
 				{
-					// Random.Range with two ints excludes the upper bound, so each torque axis is
-					// -1 or 0, never +1.
-					targetRigidbody.AddTorque(new Vector3(UnityEngine.Random.Range(-1, 1), UnityEngine.Random.Range(-1, 1), UnityEngine.Random.Range(-1, 1)) * 9000f);
+					targetRigidbody.AddTorque(new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)) * 9000f);
 					// With initDegree 0, drag is 5 and the push is 1,250,000 upward; otherwise
 					// drag is 0 and the push is 500,000.
 					targetRigidbody.AddForce(Vector3.up * 200000f * 6.25f); // 让僵尸飞起来
@@ -183,7 +181,7 @@ public class BattleEffectAntigravity : BattleEffect
 				else
 				{
 					targetRigidbody.AddForce(Vector3.up * 200000f * 2.5f);
-					targetRigidbody.AddTorque(new Vector3(UnityEngine.Random.Range(-1, 1), UnityEngine.Random.Range(-1, 1), UnityEngine.Random.Range(-1, 1)) * 40000f * 5f);
+					targetRigidbody.AddTorque(new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)) * 40000f * 5f);
 				}
 			}
 

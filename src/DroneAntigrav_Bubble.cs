@@ -82,11 +82,11 @@ public class DroneAntigrav_Bubble : MonoBehaviour
         {
             attachedObject.GetComponent<Rigidbody>().drag = 0;
             attachedObject.GetComponent<Rigidbody>().AddForce(Vector3.up * 100000);
-            attachedObject.GetComponent<Rigidbody>().AddTorque(new Vector3(Random.Range(-1, 1), Random.Range(-1, 1), Random.Range(-1, 1)) * 200000);
+            attachedObject.GetComponent<Rigidbody>().AddTorque(new Vector3(Random.Range(-1f, 1f), Random.Range(-1f, 1f), Random.Range(-1f, 1f)) * 200000);
         }
         else
         {
-            attachedObject.GetComponent<Rigidbody>().AddTorque(new Vector3(Random.Range(-1, 1), Random.Range(-1, 1), Random.Range(-1, 1)) * 9000);
+            attachedObject.GetComponent<Rigidbody>().AddTorque(new Vector3(Random.Range(-1f, 1f), Random.Range(-1f, 1f), Random.Range(-1f, 1f)) * 9000);
             attachedObject.GetComponent<Rigidbody>().drag = 5;
             // Drag 5 slows the large upward push, and Update's downward pull brings the zombie
             // back.
