@@ -285,7 +285,8 @@ public class DroneHarassAttack : Drone {
 
         // Parameter 4 must be exactly the string True to turn on the defence reduction.
         defenseReduction = (powerup.GetCurrentTierAttribute.param4 == "True");
-        defModifier = new AttributeModifier(-1, AttributeModifierAlgorithmType.Addition);
+        if (defModifier.hashCode == 0)
+            defModifier = new AttributeModifier(-1, AttributeModifierAlgorithmType.Addition);
 
     }
 }
