@@ -39,7 +39,8 @@ public class DroneLightningAttack : Drone {
             // The indicator grows with the elapsed cooldown: stateTimer 4 and thunderTimer 1 give
             // (3/4)*0.75 = 0.5625.
             indicator.startSize = (((stateTimer - thunderTimer) / stateTimer)) * particleNormalSize;
-            particlePopTimer = 0.15f;
+            if (thunderTimer <= 0)
+                particlePopTimer = 0.15f;
         }
         else
         {
@@ -74,6 +75,7 @@ public class DroneLightningAttack : Drone {
             else
                 thunderTimer = 1f;
             stateTimer = thunderTimer;
+            CancelInvoke("endThunder");
             Invoke("endThunder", 3f);
             // The colliders deal damage only during the first half second, though the visual lasts
             // three seconds.
