@@ -110,14 +110,14 @@ public class DroneVampire : Drone {
         if (hasTarget && target!=null && target.activeSelf)
         {
             // the timer used to change healing points in a volatile way, hitTargetTimeMax -> hitTargetTimeMin
-            float damagePercentage = drainnedHealthPoint / drainHealthSpeed;
+            float damagePercentage = drainnedHealthPoint / healThreshold;
 
             // Hover centre above the target, scaled by verticalOffsetMultiplier.
             Vector3 top = target.transform.position + targetTopPosition * verticalOffsetMultiplier;
             if (attackTimer < 0)
             {
-                // damagePercentage is drained points over drainHealthSpeed, and Mathf.Lerp clamps
-                // it to 0..1; e.g. 0.25 drained at speed 0.5 gives 0.5, so with the defaults the
+                // damagePercentage is drained points over healThreshold, and Mathf.Lerp clamps
+                // it to 0..1; e.g. 5 drained of the 10-point threshold gives 0.5, so with the defaults the
                 // next hop comes after 0.2s instead of 0.3s.
                 attackTimer = Mathf.Lerp(attackTimeMax, attackTimeMin, damagePercentage);
                 ErraticMovement(top, target.transform.localScale.y);
