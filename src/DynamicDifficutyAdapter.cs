@@ -22,7 +22,7 @@ public class DynamicDifficutyAdapter : MonoBehaviour {
 			return enemies;
 		}
 	}
-	public int Count{get{ return difficulties.Length;}}
+	public int Count{get{ return Difficulties.Length;}}
 
 	public void Init(){
 		difficulties = new LevelDifficulty[2]{
