@@ -57,7 +57,7 @@ public class EffectableObject : MonoBehaviour, IEffectable,IEffectImmune,IChange
 					// shared one is kept so it can be put back.
 					InstantiateBackupMaterial(i);
 				}
-				ElementRenderer elementRenderer = tintRenderers[i].GetComponent<ElementRenderer>();
+				ElementRenderer elementRenderer = tintRenderers[i] != null ? tintRenderers[i].GetComponent<ElementRenderer>() : null;
 				if(elementRenderer != null){
 					// After an element swap the backups are rebuilt from the new shared material.
 					elementRenderer.delegateOnRendererElementChanged = OnElementRendererChanged;
@@ -82,6 +82,15 @@ public class EffectableObject : MonoBehaviour, IEffectable,IEffectImmune,IChange
 		effectDurationMultiplier = 1;
 	}
 
+	void OnDestroy(){
+		if (tintMats == null)
+			return;
+		for (int i = 0; i < tintMats.Length; i++) {
+			if (tintMats [i] != null)
+				Destroy (tintMats [i]);
+		}
+	}
+
 	void OnElementRendererChanged (ElementRenderer elementRenderer,ElementType element) {
 		InitBackupMaterial ();
 		ResetTempColorMod ();
@@ -92,6 +101,8 @@ public class EffectableObject : MonoBehaviour, IEffectable,IEffectImmune,IChange
 			Material sharedMaterial = tintRenderers [id].sharedMaterial;
 			originalMats [id] = sharedMaterial;
 			Material newMaterial = new Material (sharedMaterial);
+			if (tintMats [id] != null && tintMats [id] != sharedMaterial)
+				Destroy (tintMats [id]);
 			tintMats [id] = newMaterial;
 		}
 	}
@@ -292,7 +303,7 @@ public class EffectableObject : MonoBehaviour, IEffectable,IEffectImmune,IChange
 		tempColorMod.additive = Color.black;
 		tempColorMod.grayScale = false;
 		for (int i = 0; i < tintMats.Length; i++) {
-			if (i < originalMats.Length) {
+			if (i < originalMats.Length && tintMats [i] != null) {
 				if (tintMats [i].HasProperty (colorID) && originalMats[i].HasProperty(colorID)) {
 					tintMats [i].color = originalMats [i].color;
 				}
@@ -445,6 +456,8 @@ public class EffectableObject : MonoBehaviour, IEffectable,IEffectImmune,IChange
 					break;
 				} else if (relation == Relation.weak) {
 					aiqie.Die ();
+					if (i >= list.Count || list [i] != aiqie)
+						i--;
 				} else if (relation == Relation.none) {
 				}
 
@@ -524,8 +537,11 @@ public class EffectableObject : MonoBehaviour, IEffectable,IEffectImmune,IChange
 	/// </summary>
 	void Update(){
 		for(int i = 0;i < list.Count;i++){
-			if (list [i].IsActivated) {
-				list [i].Update ();
+			BattleEffect be = list [i];
+			if (be.IsActivated) {
+				be.Update ();
+				if (i >= list.Count || list [i] != be)
+					i--;
 			}
 		}
 	}
