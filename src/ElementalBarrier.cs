@@ -29,6 +29,7 @@ public class ElementalBarrier: MonoBehaviour {
     public bool followsPattern;
     public ElementType[] patternList;
     private int patternIndex = 0;
+    private bool resumeChangesOnEnable;
 
     [Header("Dynamic Generation")]
     public GameObject wallHolder;
@@ -64,6 +65,11 @@ public class ElementalBarrier: MonoBehaviour {
         BattleController.OnStageStart += onStageStart;
         HeroSequence.OnSwitchedHero += onHeroChange;
 
+        if (resumeChangesOnEnable) {
+            resumeChangesOnEnable = false;
+            InvokeRepeating("changeElement", timeBetweenChanges, timeBetweenChanges);
+        }
+
         if(elementList == null || elementList.Count == 0){
             //cache
             foreach (ElementType elementType in Enum.GetValues(typeof(ElementType))) {
@@ -75,6 +81,8 @@ public class ElementalBarrier: MonoBehaviour {
     void OnDisable() {
         BattleController.OnStageStart -= onStageStart;
         HeroSequence.OnSwitchedHero -= onHeroChange;
+        resumeChangesOnEnable = IsInvoking("changeElement");
+        CancelInvoke("changeElement");
     }
 
     public void setElement() {
@@ -101,6 +109,7 @@ public class ElementalBarrier: MonoBehaviour {
         else {
             // The first change runs at once, then every timeBetweenChanges seconds, calling the
             // method by its name.
+            CancelInvoke("changeElement");
             InvokeRepeating("changeElement", 0f, timeBetweenChanges);
         }
 
