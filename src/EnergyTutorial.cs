@@ -25,7 +25,7 @@ public class EnergyTutorial : TutorialComponent
     void BattleController_OnBattleBegan()
     {
         Init();
-        if (initialized)
+        if (CanEnterTutorial())
         {
             // Input stays blocked from battle start until CompleteTutorial turns it back on.
             InputController.Instance.canInput = false;
