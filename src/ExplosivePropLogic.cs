@@ -107,7 +107,7 @@ public class ExplosivePropLogic : MonoBehaviour, IElemental, IDeath {
     //-----------End of Trigger Method
     IEnumerator explode(ExplosivePropLogic epl, Vector3 position){
 
-        int numColliders = Physics.OverlapSphereNonAlloc(transform.position, radius, colliderInRange, damagableLayer);
+        int numColliders = Physics.OverlapSphereNonAlloc(position, radius, colliderInRange, damagableLayer);
 
         for (int i = 0; i < numColliders; i++)
         {
@@ -123,7 +123,7 @@ public class ExplosivePropLogic : MonoBehaviour, IElemental, IDeath {
                 // never both apply.
                 if (epl.appliesForce && (!epl.appliesExplosionForce))
                 {
-                    Vector3 forceDirection = col.transform.position - transform.position;
+                    Vector3 forceDirection = col.transform.position - position;
                     forceDirection.Normalize();
 
                     // Zombies are excluded from both kinds of push.
