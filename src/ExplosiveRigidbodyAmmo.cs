@@ -115,14 +115,15 @@ public class ExplosiveRigidbodyAmmo : RigidbodyAmmo, IElemental
 
             if (createObjectsOnExplosion && objectPrefab != null)
             {
-                // The first candidate point is drawn once, on the ground plane within ±radius on x
-                // and z of the blast. It carries over to the next object and is re-rolled only
+                // Each object draws its own candidate point on the ground plane within ±radius on x
+                // and z of the blast. It is re-rolled only
                 // while the ray toward it is blocked.
-                Vector3 location = new Vector3(transform.position.x + Random.Range(-radius, radius), 0, transform.position.z + Random.Range(-radius, radius));
+                Vector3 location;
                 int blockIndex = 0, checkCount = 5;
                 for (int i = 0; i < amount; i++)
                 {
                     blockIndex = 0;
+                    location = new Vector3(transform.position.x + Random.Range(-radius, radius), 0, transform.position.z + Random.Range(-radius, radius));
                     // Each object allows up to five re-rolls. The ray starts at the blast, points
                     // at the candidate and reaches radius units, so a blocker farther away than
                     // that does not count.
