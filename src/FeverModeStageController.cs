@@ -17,8 +17,8 @@ public class FeverModeStageController : MonoBehaviour {
     public float spawnZombieInterval = 3;
 
     /// <summary>
-    /// Every zombie this component has spawned. Entries are never removed, and the kill pass skips
-    /// those that are null or inactive.
+    /// Every zombie this component has spawned. Entries that become null or inactive are dropped each
+    /// frame, and the list is emptied after the kill pass.
     /// </summary>
     List<GameObject> zombies;
     bool inFever;
@@ -30,6 +30,12 @@ public class FeverModeStageController : MonoBehaviour {
     
     void OnDisable() {
         HeroFeverManager.OnEnterFever -= HeroPowerUpManager_OnEnterFever;
+    }
+
+    void Update()
+    {
+        if (zombies.Count > 0)
+            zombies.RemoveAll(z => z == null || !z.activeSelf);
     }
 
     void Awake()
@@ -118,6 +124,7 @@ public class FeverModeStageController : MonoBehaviour {
                     ExecuteEvents.Execute<IDeath>(zombies[i], null, (x, y) => x.OnDeath(0, true));
                 }
             }
+            zombies.Clear();
         }
     }
 }
