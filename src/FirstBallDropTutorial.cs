@@ -146,6 +146,7 @@ public class FirstBallDropTutorial : TutorialComponent
         base.CompleteTutorial();
 
         float timeScale = Time.timeScale;
+        PinballUtility.Instance.StopSlowMotion();
         BattleUILogic.Instance.battleButtonSkill.forceHidden = false;
         InputController.Instance.canInput = true;
         BattleUILogic.Instance.ScreenFocusMask(false, new Vector2(), 512f);
