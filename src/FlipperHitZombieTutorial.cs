@@ -352,6 +352,7 @@ public class FlipperHitZombieTutorial : TutorialComponent
         SingleInstance<BattleController>.Instance.isCannonAutomatic = true;
         SingleInstance<InputController>.Instance.canInput = true;
         SingleInstance<BattleController>.Instance.isImmortal = false;
+        health = null;
         SingleInstance<UITutorialScreenMask>.Instance.Hide();
 
         if (dialog != null)
