@@ -95,6 +95,7 @@ public class FlipperTutorial : TutorialComponent
         FlipperPhysicalLogic.OnFlipperPressed -= HandleOnFlipperPressed;
         LevelLogic.OnEnterPhase -= LevelLogic_OnEnterPhase;
         BattleController.OnEnterNextStage -= BattleController_OnEnterNextStage;
+        focus3Zombies.OnCameraFocused.RemoveListener(OnCameraFocus);
     }
 
     public override void Init()
@@ -200,17 +201,17 @@ public class FlipperTutorial : TutorialComponent
         if (passedDoubleFx && inTutorial)
         {
             // Any press on either side ends the automatic demo on both hint buttons.
-            leftTouchFX.ExitAutoMode();
-            rightTouchFX.ExitAutoMode();
+            if (leftTouchFX != null) leftTouchFX.ExitAutoMode();
+            if (rightTouchFX != null) rightTouchFX.ExitAutoMode();
             if (slot == ShipItemSlot.left)
             {
                 leftTouchCount++;
-                leftTouchFX.Press();
+                if (leftTouchFX != null) leftTouchFX.Press();
             }
             else if (slot == ShipItemSlot.right)
             {
                 rightTouchCount++;
-                rightTouchFX.Press();
+                if (rightTouchFX != null) rightTouchFX.Press();
             }
 
             if (leftTouchCount >= targetTouchNum + 1 && rightTouchCount >= targetTouchNum + 1)
