@@ -61,7 +61,7 @@ public class FrostWymnSoul : MonoBehaviour
             if (timer > 0)
             {
                 timer -= Time.deltaTime;
-                transform.Translate(dir * speed * Time.deltaTime);
+                transform.Translate(dir * speed * Time.deltaTime, Space.World);
                 return false;
             }
             return true;
