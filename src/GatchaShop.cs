@@ -106,13 +106,14 @@ public class GatchaShop : MonoBehaviour
 	private int testU;
 	private int testT;
 	/// <summary>
-	/// Total number of draw requests the test run expects, one per count entered.
+	/// Total number of draw requests the test run expects, one per precious, ultimate and ten-pull
+	/// count entered. RepeatTest sends no normal draws, so testN is not counted.
 	/// </summary>
 	private int expectedCall
 	{
 		get
 		{
-			return testN + testP + testU + testT;
+			return testP + testU + testT;
 		}
 	}
 
