@@ -71,6 +71,7 @@ public class GenericBomb : MonoBehaviour, IBomb, IElemental, IActive, IHasOwner<
     protected Coroutine mainCoroutine;
     protected Renderer m_Renderer;
     protected Material sharedMaterialCopy;
+    protected Material blinkMaterial;
     protected WaitForSeconds waitForExplosion;
     protected Rigidbody m_Rigidbody;
 
@@ -104,6 +105,7 @@ public class GenericBomb : MonoBehaviour, IBomb, IElemental, IActive, IHasOwner<
         // A per-instance copy of the renderer's shared material, which SetActive puts back on the
         // renderer.
         this.sharedMaterialCopy = new Material(this.m_Renderer.sharedMaterial);
+        this.blinkMaterial = new Material(this.sharedMaterialCopy);
         this.heap = new Collider[50];
         this.damageData = new CalculatedDamageData(1, Relation.none, false, this.gameObject);
         this.waitForExplosion = new WaitForSeconds(.1f);
@@ -270,7 +272,8 @@ public class GenericBomb : MonoBehaviour, IBomb, IElemental, IActive, IHasOwner<
 
         for (int i = 0; i < flashAmount; i++)
         {
-            base.GetComponentInChildren<Renderer>().materials[0].color = blinkColor;
+            this.m_Renderer.sharedMaterial = this.blinkMaterial;
+            this.blinkMaterial.color = blinkColor;
             // Abs(1 - x) swaps 0.8 and 0.2 on each flash, alternating the tint.
             blinkColor.g = Mathf.Abs(1 - blinkColor.g);
             blinkColor.b = Mathf.Abs(1 - blinkColor.b);
