@@ -17,6 +17,8 @@ public class GenericSubTrigger : MonoBehaviour {
     {
         if(transform.parent != null)
             subTriggerOwner = GetComponentInParent<ISubTriggerOwner>();
+        else
+            subTriggerOwner = GetComponent<ISubTriggerOwner>();
 
         this.layerMask = this.triggerLayer;
     }
