@@ -89,10 +89,15 @@ public class GroundSurfaceObject : MonoBehaviour, IGroundSurface, IEventSystemHa
         lifeTimer = 0f;
 
         // Unity sends no trigger exit when the patch itself is disabled. The touching ball is
-        // released here instead, so it loses the group tint and any per-surface effect.
+        // released here instead, so it loses any per-surface effect, and the group tint once no
+        // patch of the group is left under it.
         if (ballInTouch != null)
         {
-            OnBallExitGroundSurfaceGroup(ballInTouch.gameObject);
+            PinballGameLogic pinball = ballInTouch.GetComponent<PinballGameLogic>();
+            if (pinball == null || surfaceID == null || pinball.RemoveGroundSurfaceObject(this) == 0)
+            {
+                OnBallExitGroundSurfaceGroup(ballInTouch.gameObject);
+            }
             StopAffectBall(ballInTouch.gameObject);
         }
 
