@@ -55,6 +55,19 @@ public class GroundSurfaceWater : GroundSurfaceObject
     protected override void OnEnable()
     {
         base.OnEnable();
+        if (additiveElem != ElementType.None)
+        {
+            AudioManager.Stop(m_Audio);
+            if (additiveElem == ElementType.Water)
+            {
+                waterFx.Play();
+            }
+            iceFogFx.Stop();
+            iceFogFx.Clear();
+            elecFx.Stop();
+            surfaceRenderer.materials = new[] { defaultMat };
+            additiveElem = ElementType.None;
+        }
         SetActive(true);
     }
 
@@ -107,6 +120,10 @@ public class GroundSurfaceWater : GroundSurfaceObject
         {
             // Only the electric effect is hidden here; the other effects are left as they are.
             elecFx.gameObject.SetActive(false);
+        }
+        else
+        {
+            isDying = false;
         }
 
         base.SetActive(active);
