@@ -1099,7 +1099,7 @@ public class Hero : Character, ILevelable
 		{
 			int xpDifference = value - this.curXP;
 			int oldLevel = this.Level;
-			if (this.Level > this.MaxLevel)
+			if (oldLevel >= this.MaxLevel && value > this.curXP)
 			{
 				this.curXP = Hero.NextLevelXP(this.MaxLevel);
 			}

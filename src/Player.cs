@@ -451,8 +451,8 @@ public class Player : MonoBehaviour {
 					
 				}
 			}
-			hero.CurXP = xp;
 			hero.SetTier(tier);
+			hero.CurXP = xp;
 		}
 		if (GlobalGameController.initialized) {
 			// The collect quest receives the count of non-borrowed heroes. It is skipped until
@@ -572,8 +572,8 @@ public class Player : MonoBehaviour {
 						HeroXpTier hxt = JsonUtility.FromJson<HeroXpTier>(xpData.Value);
 						xp = hxt.xp;
 						tier = hxt.tier;
-						hero.CurXP = xp;
 						hero.SetTier(tier);
+						hero.CurXP = xp;
 					} catch (Exception) {
 						
 					}
