@@ -188,7 +188,10 @@ public class HeroClownSpellCaster : HeroSpellCaster
 
         SingleInstance<PinballUtility>.Instance.StopSlowMotion();
         // Restores normal speed after the half-speed spell animation.
-        anim.speed = 1;
+        if (anim != null)
+        {
+            anim.speed = 1;
+        }
 
         // wrap up anim flow
         FinishCastSpell();

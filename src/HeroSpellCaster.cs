@@ -175,7 +175,10 @@ public class HeroSpellCaster : AbstracterCharacterSpellCaster, IAttributeContain
             SingleInstance<BattleController>.Instance.ExitCinematic();
         }
         
-        anim.speed = 1;
+        if (anim != null)
+        {
+            anim.speed = 1;
+        }
         SingleInstance<PinballUtility>.Instance.StopSlowMotion();
         SingleInstance<BattleController>.Instance.Ship.heroSpotLight.enabled = false;
         damagable.isDamagable = true;
