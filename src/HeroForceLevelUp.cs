@@ -65,6 +65,7 @@ public class HeroForceLevelUp : MonoBehaviour, ILevelID
             // NextLevelXP(3) + 10.
             _xpValues[i] = Hero.NextLevelXP(heros[i].Level + 1) + 10;
 
+            UIHeroAddXPPanel.OnAddXPPanelClose -= UIHeroAddXPPanel_OnAddXPPanelClose;
             UIHeroAddXPPanel.OnAddXPPanelClose += UIHeroAddXPPanel_OnAddXPPanelClose;
 
             // This holds the result page until GiftOpenedCoroutine releases it.
