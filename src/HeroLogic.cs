@@ -493,7 +493,7 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
 
     void BattleController_OnBattleOver(int phase, bool result)
     {
-        for (int i = 0; i < passiveSkills.Count; i++)
+        for (int i = 0; passiveSkills != null && i < passiveSkills.Count; i++)
         {
             passiveSkills[i].gameObject.SetActive(false);
         }
