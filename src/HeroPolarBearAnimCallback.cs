@@ -26,6 +26,7 @@ public class HeroPolarBearAnimCallback : HeroAnimCallback
 
     public void OnJumpStart()
     {
-        polarBear.OnJumpStart();
+        if (polarBear != null)
+            polarBear.OnJumpStart();
     }
 }
