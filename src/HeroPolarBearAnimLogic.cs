@@ -59,7 +59,7 @@ public class HeroPolarBearAnimLogic : HeroAnimLogic
             {
                 fx_evolve_halo.transform.localScale = Vector3.Lerp(Vector3.zero, originalScale, timer / 2.2f);
             }
-            else if (!fx_evolve.isPlaying)
+            else if (fx_evolve != null && !fx_evolve.isPlaying)
             {
                 fx_evolve.Play();
             }
@@ -82,10 +82,10 @@ public class HeroPolarBearAnimLogic : HeroAnimLogic
         if (idle_prop != null)
             idle_prop.SetActive(false);
 
-        if (fx_evolve != null)
+        if (fx_evolve_halo != null)
         {
-            fx_evolve.Stop();
-            fx_evolve.transform.localScale = Vector3.zero;
+            fx_evolve_halo.Stop();
+            fx_evolve_halo.transform.localScale = Vector3.zero;
         }
 
         if (fx_evolve != null)
