@@ -124,7 +124,10 @@ public class HeroTwinSpellCaster : HeroSpellCaster
         }
 
         SingleInstance<PinballUtility>.Instance.StopSlowMotion();
-        anim.speed = 1;
+        if (anim != null)
+        {
+            anim.speed = 1;
+        }
 
         yield return null;
         FinishCastSpell();
