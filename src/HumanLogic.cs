@@ -406,6 +406,7 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 	protected virtual void OnDisable()
 	{
 		base.StopAllCoroutines();
+		this.isCalling = false;
 		this.IsFallDown = false;
 		this.InFaint = false;
 		this.isInTheAir = false;
@@ -430,6 +431,8 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 		this.characterAttackable = base.GetComponent<BasicCharacterRangeAttack>();
 		// Saved before SetActive or FreeRigidboy change the constraints.
 		this.m_RigidboyContraints = this.m_Rigidbody.constraints;
+		this.initDrag = this.m_Rigidbody.drag;
+		this.initAngularDrag = this.m_Rigidbody.angularDrag;
 		this.m_Audio = base.GetComponent<AudioSource>();
 		this.characterHealth = base.GetComponent<IHealth>();
 		this.invulnerable = base.GetComponent<IInvulnerable>();
@@ -492,7 +495,9 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 				}
 				if (this.OnFallOnGround != null)
 				{
-					this.OnFallOnGround(base.gameObject, this);
+					Action<GameObject, CharacterPhysics> onFall = this.OnFallOnGround;
+					this.OnFallOnGround = null;
+					onFall(base.gameObject, this);
 				}
 			}
 		}
