@@ -83,7 +83,7 @@ public class LevelChallengeAttackOfTitan : LevelChallengeSpecialMode
 	{
 		var health = zombie.GetComponent<IHealth>();
 		// A zombie that is still alive, reached through the timer, is killed before it splits.
-		if(health != null && !health.IsDead){
+		if(health != null && !health.IsDead && zombie.transform.localScale.x > 1f && zombie.transform.position.y < 0.1f){
 			ExecuteEvents.Execute<IDeath>(zombie, null, delegate (IDeath x, BaseEventData y)
 			{
 				x.OnDeath(0, true);
