@@ -95,7 +95,9 @@ public class LevelChallengeBattleEffectNum : LevelChallenge
         {
             // The display name is looked up under "be_" plus the enum name.
             string battleEffectName = "be_" + targetBattleEffectName.ToString();
-            Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(battleEffectName, out battleEffectName);
+            string localizedName;
+            if (Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(battleEffectName, out localizedName))
+                battleEffectName = localizedName;
             return string.Format(m_textData.description, battleEffectName, minBattleEffectNum);
         }
         catch (System.FormatException)

@@ -23,7 +23,10 @@ public class LevelChallengeKillZombieInBattleEffect : LevelChallenge {
             // The effect's display text is looked up by the enum name prefixed with "be_". The
             // result fills the second slot of the description.
             string s = "be_" + this.battleEffectName.ToString();
-            Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(s, out s);
+            string text;
+            if (Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(s, out text)) {
+                s = text;
+            }
             return string.Format(this.m_textData.description, this.threshold, s);
         } catch (FormatException) {
             return this.m_textData.description;
