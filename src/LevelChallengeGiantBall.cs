@@ -35,7 +35,7 @@ public class LevelChallengeGiantBall : LevelChallengeMod
         base.StartTracking();
 
         // No handle is stored. The loop ends itself once state is no longer running, checked once
-        // per wave.
+        // per wave and again after the survival mode wait.
         SingleInstance<BattleController>.Instance.StartCoroutine(MainCoroutine());
     }
 
@@ -56,6 +56,10 @@ public class LevelChallengeGiantBall : LevelChallengeMod
                 // In survival mode, each wave waits until the phase passes period, the battle is
                 // in stage, and it is not a bonus level.
                 yield return new WaitUntil(() => { return stageController.CurrentPhase > stageController.period && batleController.CurrentBattleState == BattleController.State.inStage && !batleController.InBonusLevel; });
+                if (state != State.running)
+                {
+                    yield break;
+                }
             }
             // spawn balls
             SpawnPinballParam param = new SpawnPinballParam()
