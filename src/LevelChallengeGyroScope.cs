@@ -111,10 +111,16 @@ public class LevelChallengeGyroScope : LevelChallengeSpecialMode
 
             // The first 20 samples are always taken. Later ones count only if their Euler angles
             // lie within 30 degrees of the running mean, so sudden jerks are dropped.
-            if (count < 20 || Vector3.Angle(Input.gyro.attitude.eulerAngles, tempVec / count) <=30) 
+            var sample = Input.gyro.attitude.eulerAngles;
+            if (count > 0)
+            {
+                var mean = tempVec / count;
+                sample = new Vector3(mean.x + Mathf.DeltaAngle(mean.x, sample.x), mean.y + Mathf.DeltaAngle(mean.y, sample.y), mean.z + Mathf.DeltaAngle(mean.z, sample.z));
+            }
+            if (count < 20 || Vector3.Angle(sample, tempVec / count) <=30) 
             {
                 count++;
-                tempVec += Input.gyro.attitude.eulerAngles;
+                tempVec += sample;
             }
 
             timer += Time.unscaledDeltaTime;

@@ -41,6 +41,13 @@ namespace UnityEngine
         public static float MoveTowards(float current, float target, float maxDelta) =>
             Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
 
+        // The signed shortest turn from current to target, in degrees between -180 and 180.
+        public static float DeltaAngle(float current, float target)
+        {
+            float d = (target - current) % 360f;
+            return d > 180f ? d - 360f : d < -180f ? d + 360f : d;
+        }
+
         // Critically damped spring towards target over one frame, solved exactly; it stops at target rather than pass it.
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         {
