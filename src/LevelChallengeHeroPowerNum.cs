@@ -68,9 +68,9 @@ public class LevelChallengeHeroPowerNum : LevelChallenge
         if (m_textData == null)
             return string.Empty;
 
-        // Reading the progress text switches the state to success from any state once skill uses
+        // Reading the progress text switches a running state to success once skill uses
         // reach the goal.
-        if (CheckResult())
+        if (state == State.running && CheckResult())
             state = State.success;
         
         if(state == State.completedOnce)
