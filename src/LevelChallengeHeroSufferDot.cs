@@ -58,6 +58,10 @@ public class LevelChallengeHeroSufferDot : LevelChallengeMod
     public override void StopTracking()
     {
         HeroSequence.OnHeroAddedInBattle -= HeroSequence_OnHeroAddedInBattle;
+        foreach (var h in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros)
+        {
+            h.GetAttribute(AttributeType.heroAttack).RemoveModifier(atkMod);
+        }
         base.StopTracking();
 
         if (mainCoroutine != null)
