@@ -10,8 +10,12 @@ public class LevelChallengeMod : LevelChallenge {
         if (this.m_textData == null) {
             return string.Empty;
         }
-        // No arguments are supplied, so the description must contain no format placeholders.
-        return string.Format(this.m_textData.description, new object[0]);
+        // No arguments are supplied; a description with format placeholders is shown as written.
+        try {
+            return string.Format(this.m_textData.description, new object[0]);
+        } catch (System.FormatException) {
+            return this.m_textData.description;
+        }
     }
 
     public override void StartTracking() {
