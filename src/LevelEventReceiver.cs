@@ -57,7 +57,7 @@ public class LevelEventReceiver : MonoBehaviour, ILevelID
     }
 
     /// <summary>
-    /// Only phases 2, 3 and 4 fire an event; any other phase number is ignored.
+    /// Only phases 2, 3, 4, 5 and 6 fire an event; any other phase number is ignored.
     /// </summary>
     void HandleOnEnterPhase(LevelLogic curLevel, int phase)
     {
@@ -72,6 +72,12 @@ public class LevelEventReceiver : MonoBehaviour, ILevelID
 
         if (phase == 4)
             OnEnterPhaseFour.Invoke();
+
+        if (phase == 5)
+            OnEnterPhaseFive.Invoke();
+
+        if (phase == 6)
+            OnEnterPhaseSix.Invoke();
     }
 
     public bool ContainsEvent(UnityEvent e)
