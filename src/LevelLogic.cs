@@ -849,7 +849,7 @@ public class LevelLogic : MonoBehaviour
                     // Null entries are pruned here as well as the object that disappeared.
                     if (zombie == sender.gameObject || zombie == null)
                     {
-                        alivedZombies.Remove(zombie);
+                        alivedZombies.RemoveAt(i--);
 
                         if (CurrentLevelMode == LevelMode.normal || CurrentLevelMode == LevelMode.weekly)
                         {
@@ -876,7 +876,7 @@ public class LevelLogic : MonoBehaviour
 				var finalRushRemainderZombies = 0;
 
                 // Final rush thresholds are per phase, indexed by currentPhase - 1.
-                if (null != currentData.finalRushEnemyAmountThreshold && currentData.finalRushEnemyAmountThreshold.Length >= currentPhase && currentData.finalRushEnemyAmountThreshold.Length > 0)
+                if (null != currentData.finalRushEnemyAmountThreshold && currentPhase > 0 && currentData.finalRushEnemyAmountThreshold.Length >= currentPhase && currentData.finalRushEnemyAmountThreshold.Length > 0)
                 {
                     finalRushEnemyAmount = currentData.finalRushEnemyAmountThreshold[currentPhase - 1];
                 }

@@ -627,7 +627,7 @@ public class SurvivalModeStageController : LevelLogic {
             int threshold = 0;
             // Thresholds are per phase, indexed by phase - 1. A missing or short array means no
             // final rush.
-            if ( currentData.finalRushEnemyAmountThreshold != null && currentData.finalRushEnemyAmountThreshold.Length >= this.currentPhase && currentData.finalRushEnemyAmountThreshold.Length > 0) {
+            if ( currentData.finalRushEnemyAmountThreshold != null && this.currentPhase > 0 && currentData.finalRushEnemyAmountThreshold.Length >= this.currentPhase && currentData.finalRushEnemyAmountThreshold.Length > 0) {
                 threshold = currentData.finalRushEnemyAmountThreshold[currentPhase - 1];
             }
             if ( threshold > 0 && zombieSpawnerManager.allSpawningCompleted && alivedZombies.Count <= threshold && alivedZombies.Count > 0 ) {
