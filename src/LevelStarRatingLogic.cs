@@ -210,6 +210,13 @@ public class LevelStarRatingLogic : MonoBehaviour {
 
         scores = new StarRatingCollectiveData();
         comboList = new List<int>(30);
+        deadTimes = 0;
+        damageTaken = 0;
+        ballDrop = 0;
+        directHitAmount = 0;
+        score_fastKillingTomb = 0;
+        score_killingLeader = 0;
+        score_killingBoss = 0;
 
         curNormalStar = 0;
         curEliteStar = 0;
