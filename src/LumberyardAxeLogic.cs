@@ -121,7 +121,7 @@ public class LumberyardAxeLogic : MonoBehaviour {
                 hitList.Add (new hitvalue (other.gameObject));
             }
 
-            damageData.damage = defaultDamage + additionalDamageHit;
+            damageData.damage = Mathf.RoundToInt(Mathf.FloorToInt(Time.time - enableTime) * damageBuffPerSec + defaultDamage) + additionalDamageHit;
             ExecuteEvents.Execute<IOnAppyDamage>(other.gameObject, null, (x, y) => x.OnApplyDamage(damageData, showDamageFx:true));
             ExecuteEvents.Execute<IFaintable>(other.gameObject, null, (x, y) => x.EnterHitRecovery(1, HitDegree.mid, HitAnimWay.normal, true));
 
