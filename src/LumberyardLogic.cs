@@ -33,6 +33,9 @@ public class LumberyardLogic : MonoBehaviour, IBallHit {
     private PropChangeColorLogic axe_changeColor;
 
     void OnDisable () {
+        if (isTriggered) {
+            Reset ();
+        }
         if (axe != null) {
             isTriggered = false;
             axe.SetActive (false);
