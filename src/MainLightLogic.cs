@@ -34,6 +34,8 @@ public class MainLightLogic : MonoBehaviour, ISwitchToMoment {
 
     float lightIntensityBeforeThunder;
 
+    Coroutine transferLightingCoroutine;
+
     private void OnEnable () {
         GlobalDayTimeController.OnDaymomentSwitched += SwitchToMoment;
     }
@@ -75,7 +77,10 @@ public class MainLightLogic : MonoBehaviour, ISwitchToMoment {
         if (instantly) {
             TransferLightInstantly (currentLightingPreset);
         } else {
-            StartCoroutine (TransferLighting ());
+            if (transferLightingCoroutine != null) {
+                StopCoroutine (transferLightingCoroutine);
+            }
+            transferLightingCoroutine = StartCoroutine (TransferLighting ());
         }
     }
     
@@ -163,12 +168,13 @@ public class MainLightLogic : MonoBehaviour, ISwitchToMoment {
             mainDirectionalLight.enabled = true;
             mainDirectionalLight.renderMode = lightPreset.directionalLightData.renderMode;
             mainDirectionalLight.color = lightPreset.directionalLightData.lightColor;
-            mainDirectionalLight.intensity = currentLightingPreset.directionalLightData.intenstity;
+            mainDirectionalLight.intensity = lightPreset.directionalLightData.intenstity;
         }
+        lightIntensityBeforeThunder = mainDirectionalLight.intensity;
 
-        RenderSettings.ambientSkyColor = currentLightingPreset.ambientLightData.skyColor * RenderSettings.ambientIntensity;
-        RenderSettings.ambientEquatorColor = currentLightingPreset.ambientLightData.equatorColor * RenderSettings.ambientIntensity;
-        RenderSettings.ambientGroundColor = currentLightingPreset.ambientLightData.groundColor * RenderSettings.ambientIntensity;
+        RenderSettings.ambientSkyColor = lightPreset.ambientLightData.skyColor * RenderSettings.ambientIntensity;
+        RenderSettings.ambientEquatorColor = lightPreset.ambientLightData.equatorColor * RenderSettings.ambientIntensity;
+        RenderSettings.ambientGroundColor = lightPreset.ambientLightData.groundColor * RenderSettings.ambientIntensity;
     }
 
     public void PreviewLightingPreset(LightingPreset lightPreset) {
@@ -187,7 +193,7 @@ public class MainLightLogic : MonoBehaviour, ISwitchToMoment {
             mainDirectionalLight.intensity = 3;
         }
 
-        yield return new WaitForSeconds (0.05f * Time.deltaTime);
+        yield return new WaitForSeconds (0.05f);
 
         if (!isTransferingLighting && mainDirectionalLight != null) {
             mainDirectionalLight.intensity = lightIntensityBeforeThunder;
