@@ -310,7 +310,7 @@ public class MapCamera : MonoBehaviour
         float stepPosition = (Vector3.Distance(m_Camera.transform.position, vector) / duration) * Time.deltaTime;
         float stepRotation = (Quaternion.Angle(m_Camera.transform.rotation, rotation) / duration) * Time.deltaTime;
         yield return null;
-        while (Vector3.Distance(m_Camera.transform.position, vector) > 0.01 &&
+        while (Vector3.Distance(m_Camera.transform.position, vector) > 0.01 ||
                Quaternion.Angle(m_Camera.transform.rotation, rotation) > 0.01)
         {
             m_Camera.transform.position = Vector3.MoveTowards(m_Camera.transform.position, vector, stepPosition);
