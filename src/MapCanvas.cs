@@ -260,13 +260,13 @@ public class MapCanvas : SingleInstance<MapCanvas>
 	}
 	public void HideInformationPanel()
 	{
-		// Cleared before the event is raised, so listeners of OnUIPrepareBattlePanelClosed always
-		// receive null.
-		levelPoint = null;
+		// Cleared after the event is raised, so listeners of OnUIPrepareBattlePanelClosed
+		// receive the level that was shown.
 		if (OnUIPrepareBattlePanelClosed != null)
 		{
 			OnUIPrepareBattlePanelClosed(levelPoint);
 		}
+		levelPoint = null;
 	}
 	public void PrepareBattle()
 	{
@@ -291,16 +291,16 @@ public class MapCanvas : SingleInstance<MapCanvas>
 		// backup.
 		bool isUsingFreeTicket = Singleton<GlobalGameController>.Instance.offlineMode;
 
-		// update heroes use
-		foreach (Hero h in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros)
-		{
-			// Counted on the heroes in the sequence as it stands now, before it is refilled from
-			// the panel below.
-			h.uses++;
-		}
-
 		if (isUsingFreeTicket)
 		{
+			// update heroes use
+			foreach (Hero h in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros)
+			{
+				// Counted on the heroes in the sequence as it stands now, before it is refilled from
+				// the panel below.
+				h.uses++;
+			}
+
 			// Copy the hero sequence
 			Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.FillFromTempSequence(SingleInstance<UI_CanvasOverlay>.Instance.PrebattlePanelScript.createHeroArray(), CurrentLevelPoint.DynamicLevelData.useHeroMode);
 			EnterBattle();
@@ -374,6 +374,14 @@ public class MapCanvas : SingleInstance<MapCanvas>
 				{
 					Singleton<CommunicationController>.Instance.SubtractVCPrebattle("WT", 1);
 				}
+			}
+
+			// update heroes use
+			foreach (Hero h in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.heros)
+			{
+				// Counted on the heroes in the sequence as it stands now, before it is refilled from
+				// the panel below.
+				h.uses++;
 			}
 
 			// Copy the hero sequence
