@@ -140,11 +140,11 @@ public class MoveBetweenPoints : MonoBehaviour
 			if (timer <= subDuration)
 			{
 				timer += Time.deltaTime;
-				transform.position = Vector3.Lerp(fromAToB ? point_b.position : point_a.position, fromAToB ? point_a.position : point_b.position, timer / subDuration);
+				transform.position = Vector3.Lerp(fromAToB ? point_a.position : point_b.position, fromAToB ? point_b.position : point_a.position, timer / subDuration);
 
 				if (rotates)
 				{
-					transform.rotation = Quaternion.Lerp(fromAToB ? point_b.rotation : point_a.rotation, fromAToB ? point_a.rotation : point_b.rotation, timer / subDuration);
+					transform.rotation = Quaternion.Lerp(fromAToB ? point_a.rotation : point_b.rotation, fromAToB ? point_b.rotation : point_a.rotation, timer / subDuration);
 				}
 				return false;
 			}
