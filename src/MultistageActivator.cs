@@ -39,9 +39,10 @@ public class MultistageActivator : MonoBehaviour {
 
 	void MultiStageObjectWasHit (MultistageObject mO, bool isActive) {
 		if (objectList.Contains(mO)){
-			// Completion is checked before order, so once all pieces are active the switch fires
-			// even if the required sequence was not followed.
-			if(checkForCompletion()){
+			if(objectsMustBeHitInSequence) sequenceCheck(mO);
+			// Order is checked before completion, so in sequence mode the switch fires only
+			// once the required sequence was followed.
+			if(checkForCompletion() && (!objectsMustBeHitInSequence || sequenceIndex >= sequence.Count)){
 				if(lockStateOfObjectsWhenCompleted) setAllObjectsLockedStateTo(true);
 
 				for(int i=0; i<targetsToActivate.Length; ++i)
@@ -52,7 +53,7 @@ public class MultistageActivator : MonoBehaviour {
 					resetAllObjectsState();
 				}
 				if(allObjectsAreActivated != null) allObjectsAreActivated(this);
-			} else if(objectsMustBeHitInSequence) sequenceCheck(mO);
+			}
 		}
 	}
 
