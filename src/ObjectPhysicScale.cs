@@ -65,6 +65,8 @@ public class ObjectPhysicScale
             return Vector3.up;
 
         collider = target.GetComponent<Collider>();
+        if (collider == null)
+            return Vector3.zero;
         return Vector3.up * collider.bounds.extents.y;
     }
 
