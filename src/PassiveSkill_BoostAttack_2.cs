@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Builds up magic stacks while no hero takes damage. From level 3 a hit costs one stack; below
+/// Builds up attack stacks while no hero takes damage. From level 3 a hit costs one stack; below
 /// that a hit clears them all.
 /// </summary>
 public class PassiveSkill_BoostAttack_2 : PassiveSkill
@@ -159,7 +159,7 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
                 // The value holds the total for all stacks, not one stack, e.g. 5 per stack * 3
                 // stacks = 15.
                 magicMod.value = MagicModValuePerStack * StackLevel;
-                h.GetAttribute(101).AddModifier(magicMod);
+                h.GetAttribute(102).AddModifier(magicMod);
             }
         }
     }
