@@ -72,9 +72,11 @@ public class PassiveSkill_BurningHeart : PassiveSkill
     }
     private void OnEnable()
     {
-        // The ship damage handler is hooked here only when the battle begins, through
-        // onBattleBegan.
+        // The ship damage handler is hooked through onBattleBegan, when the battle begins or here
+        // if it has already begun.
         BattleController.OnBattleBegan += onBattleBegan;
+        if (BattleController.Instance != null && BattleController.Instance.IsBattleBegan)
+            onBattleBegan();
         ComboManager.OnComboAdded += ComboManager_OnComboAdded;
         StartCoroutine(DelayStart());
     }
@@ -83,6 +85,12 @@ public class PassiveSkill_BurningHeart : PassiveSkill
         BattleController.OnBattleBegan -= onBattleBegan;
         DamagableShip.beforeSufferDamage -= beforeShipSufferDamage;
         ComboManager.OnComboAdded -= ComboManager_OnComboAdded;
+        registered = false;
+        if (auraInstance != null)
+        {
+            Destroy(auraInstance);
+            auraInstance = null;
+        }
     }
 
     bool registered;
