@@ -169,9 +169,9 @@ public class PassiveSkill_DesperateStruggle : PassiveSkill {
         dieingHero = hero;
         DamagableHeroLogic dieingHeroDamagable = hero.MyGameObject.GetComponent<DamagableHeroLogic>();
         hero.MyHealth.CurrentHP = 0;
-        // Invulnerability lasts twice the countdown length. ExitInvulnerable is still called
-        // explicitly when the countdown ends.
-        dieingHeroDamagable.EnterInvulnerable(calculatedDuration * 2);
+        // Invulnerability covers the slow-motion phase plus twice the countdown length.
+        // ExitInvulnerable is still called explicitly when the countdown ends.
+        dieingHeroDamagable.EnterInvulnerable(3f + calculatedDuration * 2);
 
         StartCoroutine(counterCoroutine());
 
@@ -237,6 +237,7 @@ public class PassiveSkill_DesperateStruggle : PassiveSkill {
         if (Level >= 5) {
             GameObject target = null;
             for (int i = 0; i < additionalExplosionCount; ++i) {
+                target = null;
                 if (level.alivedZombies.Count > 0) {
                     target = level.alivedZombies[Random.Range(0, level.alivedZombies.Count)];
                 }
@@ -264,6 +265,7 @@ public class PassiveSkill_DesperateStruggle : PassiveSkill {
 
         deathMarkTimerInstance.SetActive(false);
         Singleton<AudioManager>.Instance.TransiteToSnapShots("Normal", new float[] { 1f }, 0f);
+        dieingHero = null;
     }
 
     public void exitDesperateStruggle() {
@@ -280,6 +282,7 @@ public class PassiveSkill_DesperateStruggle : PassiveSkill {
             if (deathMarkTimerInstance != null) {
                 deathMarkTimerInstance.SetActive(false);
             }
+            dieingHero = null;
         }
         // Audio returns to the normal snapshot even when no hero was in the countdown.
         Singleton<AudioManager>.Instance.TransiteToSnapShots("Normal", new float[] { 1f }, 0f);
