@@ -30,7 +30,10 @@ public class PassiveSkill_EnergyPump : PassiveSkill
         {
             hero.Attribute_EnergyRefill.RemoveModifier(energyRefillModifier);
         }
-        ep.StopVfx();
+        if (ep != null)
+        {
+            ep.StopVfx();
+        }
     }
 
     IEnumerator delayStart()
