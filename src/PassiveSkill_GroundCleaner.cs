@@ -44,8 +44,7 @@ public class PassiveSkill_GroundCleaner : PassiveSkill
 
     void OnDisable()
     {
-        if (SingleInstance<BattleController>.Instance != null)
-            GroundSurfaceObject.OnGroundSurfaceSetTimer -= OnGroundSurfaceEnable;
+        GroundSurfaceObject.OnGroundSurfaceSetTimer -= OnGroundSurfaceEnable;
     }
 
     IEnumerator delayStart()
