@@ -75,6 +75,8 @@ public class PassiveSkill_IncendiaryFlippers : PassiveSkill
         Destroy(fxInstanceRight);
         cml_left.removeMaterial(flipperFireMaterial);
         cml_right.removeMaterial(flipperFireMaterial);
+        initialized = false;
+        fpl_left = null;
     }
 
     private void onBattleBegan()
