@@ -153,7 +153,7 @@ public class PassiveSkill_LightningBallista : PassiveSkill
             for (int i = 0; i < SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies.Count; i++)
             {
                 GameObject z = SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies[i];
-                if (CustomMethods.GetSquaredHorizontalDistance(z.transform.position, pinball.transform.position) <= explosionRadius)
+                if (CustomMethods.GetSquaredHorizontalDistance(z.transform.position, pinball.transform.position) <= explosionRadius * explosionRadius)
                 {
                     ExecuteEvents.Execute<IOnAppyDamage>(z, null, (x, y) => x.OnApplyDamage(explosionDamageData));
                     var effectableObject = z.GetComponent<IEffectable>();
