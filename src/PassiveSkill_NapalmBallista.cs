@@ -83,6 +83,8 @@ public class PassiveSkill_NapalmBallista : PassiveSkill
         PinballPhysicalLogic.onPinballHitZombieFromBallistaShoot -= onBallistaImpact;
         CannonLogic.OnCannonActivated -= onCannonActivated;
         PinballPhysicalLogic.OnLandOnground -= onLandOnGround;
+        coroutineRunning = false;
+        ballistaImpact = false;
     }
 
     /// <summary>
@@ -231,9 +233,12 @@ public class PassiveSkill_NapalmBallista : PassiveSkill
 
     void onBallistaImpact(PinballPhysicalLogic ppl, GameObject impactedObject, ref bool keepDefaultLogic)
     {
-        ballistaImpact = true;
+        ballistaImpact = coroutineRunning;
 
-        ballistaFXInstance.SetActive(false);
+        if (ballistaFXInstance != null)
+        {
+            ballistaFXInstance.SetActive(false);
+        }
         // Only the first impact of a shot creates a trail.
         if (!createdFireTrail)
         {
