@@ -62,6 +62,7 @@ public class PassiveSkill_NoBallAllow : PassiveSkill
     }
     private void OnEnable()
     {
+        isActivated = true;
         StartCoroutine(DelayStart());
 	}
 
