@@ -82,7 +82,10 @@ public class PassiveSkill_SolidProjectile : PassiveSkill
         CannonLogic.OnCannonActivated += onCannonActivated;
         // A single impact affects at most 50 colliders.
         colliderInRange = new Collider[50];
-        createSolidProjectileInstance();
+        if (solidProjectileInstance == null)
+            createSolidProjectileInstance();
+        if (canCreateImpact)
+            StartCoroutine(attachFXToBall());
     }
 
     private void OnDisable()
@@ -90,6 +93,9 @@ public class PassiveSkill_SolidProjectile : PassiveSkill
         PinballPhysicalLogic.onPinballHitZombieFromBallistaShoot -= onBallistaImpact;
         CannonLogic.OnCannonActivated -= onCannonActivated;
         PinballPhysicalLogic.OnLandOnground -= onLandOnGround;
+        StopAllCoroutines();
+        coroutineRunning = false;
+        ballistaImpact = false;
     }
 
     private void onCannonActivated(CannonLogic cl)
