@@ -113,7 +113,7 @@ public class PassiveSkill_StrongFlipper_2 : PassiveSkill_StrongFlipper {
 
     private void FlipperPhysicalLogic_OnFlipperHitBall(FlipperPhysicalLogic sender, PinballPhysicalLogic ball, ShipItemSlot slot) {
         // A threshold of zero or less switches homing off for this level.
-        if (homing_lastFrame >= Time.frameCount + 2 || homing_angleThreshold.finalValue(level) <= 0) {
+        if (homing_lastFrame + 2 >= Time.frameCount || homing_angleThreshold.finalValue(level) <= 0) {
             return;
         }
 
