@@ -90,7 +90,7 @@ public class PassiveSkill_ThornyGround : PassiveSkill {
 
 			// Both points are recomputed from the ship every frame, so the thorns follow the ship
 			// as they rise. A zero duration skips the loop and snaps them to the surface.
-			thornInstance.transform.position = Vector3.Slerp(SingleInstance<BattleController>.Instance.Ship.transform.position + thornCreationOffset + thornUndergroundLocation, SingleInstance<BattleController>.Instance.Ship.transform.position + thornCreationOffset, appearTimer/thornAppearDuration);
+			thornInstance.transform.position = Vector3.Lerp(SingleInstance<BattleController>.Instance.Ship.transform.position + thornCreationOffset + thornUndergroundLocation, SingleInstance<BattleController>.Instance.Ship.transform.position + thornCreationOffset, appearTimer/thornAppearDuration);
 
 			yield return null;
 		}
@@ -125,12 +125,13 @@ public class PassiveSkill_ThornyGround : PassiveSkill {
 
 		if (Level >= 5) {
 			thornInstance_dote.dealsDamageOnTick = true;
-			// A zero interval is replaced in the field itself, so 1/interval stays finite and the
+			// A zero interval is replaced in a local copy, so 1/interval stays finite and the
 			// tick rate becomes almost zero.
-			if (triggerOverTimeInterval == 0) {
-				triggerOverTimeInterval = 9999999f;
+			float tickInterval = triggerOverTimeInterval;
+			if (tickInterval == 0) {
+				tickInterval = 9999999f;
 			}
-			thornInstance_dote.ticksPerSecond = 1f/triggerOverTimeInterval;
+			thornInstance_dote.ticksPerSecond = 1f/tickInterval;
 		}
 	}
 
