@@ -60,6 +60,7 @@ public class PassiveSkill_WaterOfLife : PassiveSkill {
 		BattleController.OnBattleBegan -= onBattleBegan;
 		// The ship handler is added in onBattleBegan, so it is removed here as well.
 		DamagableShip.beforeSufferDamage -= beforeShipSufferDamage;
+		registered = false;
 	}
 
 
