@@ -26,6 +26,7 @@ public class PathStone : MonoBehaviour
 			transform.localScale = Vector3.Lerp(transform.localScale, finalScale, step);
 			yield return null;
 		}
+		transform.localScale = finalScale;
 
 	}
 }
