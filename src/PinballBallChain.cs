@@ -62,11 +62,13 @@ public class PinballBallChain : MonoBehaviour, IHasOwner<Character>
     public struct Emission
     { 
         public ParticleSystem.MinMaxCurve mainStartSpeed;
+        public ParticleSystem.MainModule mainModule;
         public ParticleSystem.EmissionModule emissionModule;
         public ParticleSystem.MinMaxCurve emissionRate;
         public Emission(ParticleSystem particle)
         {
             mainStartSpeed = particle.main.startSpeed;
+            mainModule = particle.main;
             emissionModule = particle.emission;
             emissionRate = emissionModule.rateOverTime;
         }
@@ -263,6 +265,7 @@ public class PinballBallChain : MonoBehaviour, IHasOwner<Character>
     private void AdjustEmissionRateDueToSpeed(Emission emission ,float speed)
     {
         emission.mainStartSpeed.constant = speed;
+        emission.mainModule.startSpeed = emission.mainStartSpeed;
         emission.emissionRate.constantMax = emissionRateToSpeed * speed;
         // Assigning to the module handle is what updates the particle system's emission rate.
         emission.emissionModule.rateOverTime = emission.emissionRate;
