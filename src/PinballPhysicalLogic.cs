@@ -891,7 +891,7 @@ public class PinballPhysicalLogic : MonoBehaviour, IPinballOnRetrieved, IElement
         isClone = clone;
         if (isClone && fx_beamLight_instance != null)
         {
-            Destroy(fx_beamLight_instance);
+            Destroy(fx_beamLight_instance.gameObject);
         }
     }
 
