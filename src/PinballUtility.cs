@@ -191,7 +191,7 @@ public class PinballUtility : SingleInstance<PinballUtility>
         {
             mainCameraShake.ifShake = true;
             mainCameraShake.damperMode = damperMode;
-            mainCameraShake.frequency = 30f;
+            mainCameraShake.frequency = frequency;
             mainCameraShake.duration = duration;
             mainCameraShake.offsetScale = offsetScale;
             mainCameraShake.unscaleTime = unscaleTime;
@@ -204,7 +204,7 @@ public class PinballUtility : SingleInstance<PinballUtility>
 
         mainCameraShake.ifShake = true;
         mainCameraShake.damperMode = damperMode;
-        mainCameraShake.frequency = 30f;
+        mainCameraShake.frequency = frequency;
         mainCameraShake.duration = duration;
         mainCameraShake.offsetScale = offsetScale;
     }
