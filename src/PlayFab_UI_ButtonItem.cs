@@ -199,6 +199,10 @@ public class PlayFab_UI_ButtonItem : MonoBehaviour
                     itemName = ci.DisplayName;
                 }
             }
+            else
+            {
+                itemName = ci.DisplayName;
+            }
         }
 
         if (!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(itemID + "_d", out itemDescription))
@@ -212,6 +216,10 @@ public class PlayFab_UI_ButtonItem : MonoBehaviour
                 {
                     itemDescription = ci.Description;
                 }
+            }
+            else
+            {
+                itemDescription = ci.Description;
             }
         }
 
