@@ -399,11 +399,10 @@ public class Player : MonoBehaviour {
 					needToGrindSkills = true;
 				}
 			}
-			// This upload sits inside the point-6 branch, so it runs only when
-			// farthestLevelPointId is at least 6.
-			if (needToGrindSkills) {
-				UploadSkillData();
-			}
+		}
+		// Runs after every story skill check above.
+		if (needToGrindSkills) {
+			UploadSkillData();
 		}
 		return true;
 	}
@@ -1016,6 +1015,8 @@ public class Player : MonoBehaviour {
 
                 Singleton<PlayFabManager>.Instance.GrantItem(targetItem, 1);
                 Singleton<GlobalGameController>.Instance.CurrentPlayer.AddHero(hmd);
+            } else {
+                return null;
             }
             string heroName = "";
             // The name is looked up by the hero name lowered and stripped to letters. If there is
@@ -1322,7 +1323,7 @@ public class Player : MonoBehaviour {
 					}
 				} else {
 					Singleton<UIGlobalCanvas>.Instance.uiLog.ShowLog(Singleton<TextDatabase>.Instance.uielementData.error_resetCurrency);
-					return false;
+					return true;
 				}
 			});
 
@@ -1340,7 +1341,7 @@ public class Player : MonoBehaviour {
 					}
 				} else {
 					Singleton<UIGlobalCanvas>.Instance.uiLog.ShowLog(Singleton<TextDatabase>.Instance.uielementData.error_resetInventory);
-					return false;
+					return true;
 				}
 			});
 		}
@@ -1505,7 +1506,7 @@ public class Player : MonoBehaviour {
                     if (zomb.Name.Equals(zombieName) && (currentSave.getZombieCardMetaData(zomb.Name, zcs.associatedTier) != null)) { // if it's within list, if null then we don't know this zombie yet so defaults to zero.
                         var tmpLvl = currentSave.getZombieCardMetaData(zomb.Name, zcs.associatedTier).cardLevel;
                         int finalLvl = tmpLvl - 1;
-                        if (finalLvl < 0) { break; }
+                        if (finalLvl < 0) { continue; }
                         if (finalLvl < zcs.valuePerUpgrade.Count) {
                             dmgMultiplier += zcs.valuePerUpgrade[finalLvl]; }
                             else {
@@ -2062,7 +2063,9 @@ public class Player : MonoBehaviour {
 					var found = currentSave.zombieData.knownZombies.Find((ZombieCardMetaData zcmdf) => {
 						return zcmdf.zombieName == zombPropLogic.zombieName;
 					});
-					found.increaseKillCount(1, zombPropLogic.ZombieInstance.BaseData.getKillsPerUpgrade(1));
+					if (found != null) {
+						found.increaseKillCount(1, zombPropLogic.ZombieInstance.BaseData.getKillsPerUpgrade(1));
+					}
 				}
 			}
 		}
