@@ -195,8 +195,8 @@ public class PowerUpSatellite : PowerUp
             return;
         }
 
-        // Integer division: 3 drones sit 120 degrees apart, 7 drones 51 degrees apart.
-        float angle = 360 / length;
+        // Even spacing: 3 drones sit 120 degrees apart, 7 drones about 51.4 degrees apart.
+        float angle = 360f / length;
 
         for (int i = 0; i < length; ++i)
         {
