@@ -43,6 +43,7 @@ public class PowerupMaker : MonoBehaviour
 		if(powerupDatabase == null)
 		{
 			Debug.LogError("Failed to load powerup database at path: " + PowerupDatabase.path);
+			return;
 		}
 
 		//index each type of power up
@@ -71,7 +72,7 @@ public class PowerupMaker : MonoBehaviour
 	string GetDataFilePathOnCurrentDevice(string path)
 	{
 		string prefix = "file://";
-		return path;
+		return prefix + path;
 	}
 
 	//the function that will load our data
@@ -83,8 +84,10 @@ public class PowerupMaker : MonoBehaviour
 		//declare a www and assign it to the file we want to load
 		WWW www = new WWW (localPath);
 		float downloadStart = Time.time;
+		while (!www.isDone) { }
 
 		//assign the xml configuration data to our dictionary lookup
 		m_Configuration.files.Add (name, www.text);
+		www.Dispose ();
 	}
 }

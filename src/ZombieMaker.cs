@@ -51,6 +51,7 @@ public class ZombieMaker : MonoBehaviour
 		if (database == null)
 		{
 			Debug.LogError("Failed to load zombie database at path: " + ZombieDatabase.path);
+			return;
 		}
 
 		zombies = database.pool;
@@ -72,7 +73,7 @@ public class ZombieMaker : MonoBehaviour
 	string GetDataFilePathOnCurrentDevice(string path)
 	{
 		string prefix = "file://";
-		return path;
+		return prefix + path;
 	}
 
 	//the function that will load our data
@@ -84,9 +85,11 @@ public class ZombieMaker : MonoBehaviour
 		//declare a www and assign it to the file we want to load
 		WWW www = new WWW (localPath);
 		float downloadStart = Time.time;
+		while (!www.isDone) { }
 
 		//assign the configuration data to our dictionary lookup
 		m_Configuration.files.Add (name, www.text);
+		www.Dispose ();
 
 
 
