@@ -20,7 +20,7 @@ public class PowerupPool : Singleton<PowerupPool>
 		LoadPowerupDatabase();
 
 		//index each type of power up
-		powerups = new List<PowerUp.Attributes> (powerupDatabase.pool);
+		powerups = powerupDatabase != null ? new List<PowerUp.Attributes> (powerupDatabase.pool) : new List<PowerUp.Attributes> ();
 
 		transform.position = Vector3.one * 999;
 	}
