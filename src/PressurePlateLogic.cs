@@ -37,6 +37,7 @@ public class PressurePlateLogic : MonoBehaviour
     /// Counted per collider, so an object with several colliders adds several.
     /// </summary>
     int objectsOnPlate = 0;
+    private HashSet<Collider> countedColliders = new HashSet<Collider>();
 
     private bool coroutineRunning = false;
     private bool disabled = false;
@@ -46,12 +47,14 @@ public class PressurePlateLogic : MonoBehaviour
         // Reset so an interrupted press cannot leave the plate down or block the next press
         // coroutine.
         objectsOnPlate = 0;
+        countedColliders.Clear();
         setPlateToUntriggered();
     }
     private void OnDisable()
     {
         coroutineRunning = false;
         objectsOnPlate = 0;
+        countedColliders.Clear();
         setPlateToUntriggered();
     }
     void OnTriggerEnter(Collider other)
@@ -65,7 +68,10 @@ public class PressurePlateLogic : MonoBehaviour
             if (CustomMethods.HasLayer(other.gameObject, validTriggerLayers))
             {
 
-                objectsOnPlate++;
+                if (countedColliders.Add(other))
+                {
+                    objectsOnPlate++;
+                }
                 // Objects entering during a press only extend it. They do not fire again.
                 if (!coroutineRunning)
                 {
@@ -79,7 +85,10 @@ public class PressurePlateLogic : MonoBehaviour
     {
         if (CustomMethods.HasLayer(other.gameObject, validTriggerLayers))
         {
-            objectsOnPlate--;
+            if (countedColliders.Remove(other))
+            {
+                objectsOnPlate--;
+            }
         }
     }
 
