@@ -31,6 +31,7 @@ public class PressureToggleLogic : MonoBehaviour
     private Coroutine activation_coroutine;
 
     private bool disabled = false;
+    private bool plateDisabled = false;
     private bool isTriggered = false;
     /// <summary>
     /// The setter changes only the flag, with no material change and no event.
@@ -63,6 +64,9 @@ public class PressureToggleLogic : MonoBehaviour
         // Resets the plate without OnUntriggered. Enabling again restores the startTriggered
         // state.
         setPlateToUntriggered();
+        // Only a disablePlate call outlives the lockout and activation coroutines stopped here.
+        disabled = plateDisabled;
+        activation_coroutine = null;
     }
     void OnTriggerEnter(Collider other)
     {
@@ -127,12 +131,14 @@ public class PressureToggleLogic : MonoBehaviour
         // Cancels any pending lockout or delayed activation toggle.
         StopAllCoroutines();
         disabled = true;
+        plateDisabled = true;
         modelRenderer.material = DisabledMaterial;
     }
     public void enablePlate()
     {
         StopAllCoroutines();
         disabled = false;
+        plateDisabled = false;
         if (isTriggered)
         {
             setPlateToTriggered();
