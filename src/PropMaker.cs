@@ -47,11 +47,11 @@ public class PropMaker : MonoBehaviour, IControlableBySwitch
         // These are static events shared by every instance, so each spawner subscribes only if its
         // prefab can raise them and filters senders by currentObject. OnDisable removes the same
         // handlers so a disabled spawner is not called.
-        if (prefabToMake.GetComponent<DamagableLogic>() != null)
+        if (prefabToMake != null && prefabToMake.GetComponent<DamagableLogic>() != null)
         {
             DamagableLogic.OnDamagableObjectDie += DamagableLogic_OnDamagableObjectDie;
         }
-        if (prefabToMake.GetComponent<CloudHandlerLogic>() != null)
+        if (prefabToMake != null && prefabToMake.GetComponent<CloudHandlerLogic>() != null)
         {
             CloudHandlerLogic.onCloudExpired += cloudExpired;
         }
@@ -86,11 +86,11 @@ public class PropMaker : MonoBehaviour, IControlableBySwitch
 
     private void OnDisable()
     {
-        if (prefabToMake.GetComponent<DamagableLogic>() != null)
+        if (prefabToMake != null && prefabToMake.GetComponent<DamagableLogic>() != null)
         {
             DamagableLogic.OnDamagableObjectDie -= DamagableLogic_OnDamagableObjectDie;
         }
-        if (prefabToMake.GetComponent<CloudHandlerLogic>() != null)
+        if (prefabToMake != null && prefabToMake.GetComponent<CloudHandlerLogic>() != null)
         {
             CloudHandlerLogic.onCloudExpired -= cloudExpired;
         }
@@ -190,9 +190,9 @@ public class PropMaker : MonoBehaviour, IControlableBySwitch
             }
             else
             {
-                // Pooled zombies are parented to the spawner and are then fully set up by
+                // Pooled zombies are parented to the spawner's parent and are then fully set up by
                 // ActivateZombie.
-                currentObject = Singleton<ZombiePool>.Instance.Spawn(prefabToMake.GetComponent<ZombieLogic>().zombieName, transform.position, transform.rotation, transform);
+                currentObject = Singleton<ZombiePool>.Instance.Spawn(prefabToMake.GetComponent<ZombieLogic>().zombieName, transform.position, transform.rotation, transform.parent);
 
                 ExecuteEvents.Execute<IActive>(currentObject, null, (x, y) => x.SetActive(true));
                 ActivateZombie(currentObject);
