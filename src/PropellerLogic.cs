@@ -55,7 +55,7 @@ public class PropellerLogic : MonoBehaviour
     }
     private void OnDrawGizmosSelected()
     {
-        facingDir = transform.TransformDirection(propelDir * 5);
-        DrawArrowLogic.ForGizmo(transform.position, facingDir, 0.25f, 20);
+        Vector3 gizmoDir = transform.TransformDirection(propelDir * 5);
+        DrawArrowLogic.ForGizmo(transform.position, gizmoDir, 0.25f, 20);
     }
 }
