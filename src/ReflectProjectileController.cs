@@ -134,6 +134,7 @@ public class ReflectProjectileController : MonoBehaviour, ISubTriggerOwner
         if (cachedBlockTarget == null && incAmmoAttempt != null && blockCount < maxBlockAmount && other.gameObject.CompareTag(GlobalSettings.tag_zombie))
         {
             cachedBlockTarget = other.gameObject;
+            shieldPosition = shield.transform.position;
 
             //If Monster is going to attack the shield, stop it's current action FSM
             StopAllCoroutines();
