@@ -60,14 +60,17 @@ public class ResearchMaker : MonoBehaviour {
 
     private string GetDataFilePathOnCurrentDevice(string path)
     {
-        return path;
+        return "file://" + path;
     }
 
     private void LoadAsset(string name, string url, string localPath)
     {
-        // The text is read straight after creating the request and stored under name.
-        WWW reader = new WWW(localPath);
+        // The text is read once the request has finished and stored under name.
+        using (WWW reader = new WWW(localPath))
+        {
+            while (!reader.isDone) { }
 
-        this.m_Configuration.files.Add(name, reader.text);
+            this.m_Configuration.files.Add(name, reader.text);
+        }
     }
 }
