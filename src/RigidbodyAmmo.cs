@@ -107,6 +107,7 @@ public class RigidbodyAmmo : GenericAmmo, ISubTriggerOwner
     {
         SetActive(true);
         destination = _destination;
+        speed = _speed;
         startPosition = transform.position;
         timer = maxExistTime;
     }
