@@ -77,7 +77,8 @@ public class SectionDoor : MonoBehaviour
             return;
 
         int lvl = this.previousLevelID;
-        if (Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.mapData.mapLevelProgressList.Find(x => x.id == lvl).st != LevelStatus.hasFinished)
+        LevelPointProgressData prevProgressData = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.mapData.mapLevelProgressList.Find(x => x.id == lvl);
+        if (prevProgressData == null || prevProgressData.st != LevelStatus.hasFinished)
         {
             return;
         }
