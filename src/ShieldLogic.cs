@@ -94,7 +94,8 @@ public class ShieldLogic : MonoBehaviour, IEquipable, IDeath, IBallHit, IElement
             return;
         m_Element = element;
         main_renderer.material = mat;
-        droppedShield.GetComponentInChildren<Renderer>().material = mat;
+        if (droppedShield != null)
+            droppedShield.GetComponentInChildren<Renderer>().material = mat;
     }
 
     public void OnBallHit(Collider ball, Vector3 position)
@@ -137,7 +138,7 @@ public class ShieldLogic : MonoBehaviour, IEquipable, IDeath, IBallHit, IElement
 
     public void Equip(IEquipmentOwner _owner, GameObject _ownerGameObject)
     {
-        if (initializedTransform == false)
+        if (initializedTransform == false && droppedShield != null)
         {
             initializedTransform = true;
             droppedShieldInitLocalPosition = droppedShield.transform.localPosition;
