@@ -65,6 +65,12 @@ public class SimpleUIAudioLogic_Button : SimpleUIAudioLogic
 
     }
 
+	void OnDisable()
+	{
+		// Deactivation stops the lockout coroutine, so the lockout ends here.
+		restrictAudio = false;
+	}
+
 	public IEnumerator restrictCoroutine(){
 		restrictAudio = true;
 		float timer = audioLength;
