@@ -164,7 +164,14 @@ public class SkyboxManager : MonoBehaviour, ISwitchToMoment
         if (inFever)
         {
             // Whatever skybox is active when fever starts becomes the base for tinting.
+            Material previousTempMat = tempSkyboxMat;
             tempSkyboxMat = new Material(RenderSettings.skybox);
+            if (previousTempMat != null)
+            {
+                if (RenderSettings.skybox == previousTempMat)
+                    RenderSettings.skybox = tempSkyboxMat;
+                Destroy(previousTempMat);
+            }
         }
         else
         {
