@@ -2,7 +2,7 @@
  * Runs a snowman enemy that, on a fixed interval, looks for one activated target on the explosion
  * layer inside the stage's main zone and lobs a pooled snowball at it on a high arc. When a ball
  * hits it, it replays its freeze animation with a different variant. Awake sets up a three-slot
- * collider buffer and the animator hashes, Start launches the shooting coroutine, and OnBallHit
+ * collider buffer and the animator hashes, OnEnable launches the shooting coroutine, and OnBallHit
  * only touches the animator. It reuses the freeze-zombie flags of its IceWall base and resets them
  * each time it is enabled.
  */
@@ -28,6 +28,7 @@ public class SnowMan : IceWall, IBallHit {
     int anim_hash_freeze;
     Animator anim;
     int currentFreezeway;
+    Coroutine shootSnowballRoutine;
 
     /// <summary>
     /// Resets the inherited freeze check so that it counts from the moment of enabling.
@@ -35,6 +36,10 @@ public class SnowMan : IceWall, IBallHit {
     protected override void OnEnable() {
         base.canFreezeZombie = true;
         base.lastCheckFreezeZombieTime = Time.time;
+        if (shootSnowballRoutine != null) {
+            StopCoroutine(shootSnowballRoutine);
+        }
+        shootSnowballRoutine = StartCoroutine(ShootSnowballCoroutine());
     }
 
     protected override void Awake() {
@@ -48,13 +53,9 @@ public class SnowMan : IceWall, IBallHit {
         currentFreezeway = UnityEngine.Random.Range(0, 4);
     }
 
-    void Start() {
-        StartCoroutine(ShootSnowballCoroutine());
-    }
-
     /// <summary>
     /// The timer drops by deltaTime each frame and shoots once it goes below zero. With an interval
-    /// of 1, the first shot comes about one second after Start. The enabled check runs only after
+    /// of 1, the first shot comes about one second after enabling. The enabled check runs only after
     /// each shot, so disabling the component still lets the pending countdown fire once more.
     /// </summary>
     IEnumerator ShootSnowballCoroutine() {
