@@ -64,6 +64,7 @@ public class SpawnItemLogic : MonoBehaviour, IDeath
         // In non-random mode this stays a fresh SpawnedItem, so the amount below comes from its
         // default value.
         SpawnedItem selectedItem = new SpawnedItem();
+        targetPrefab = null;
         if (!spawnRandomly)
         {
             var rand = UnityEngine.Random.Range(0f, 1f);
