@@ -85,7 +85,7 @@ public class StatueShieldLogic : MonoBehaviour, IBallHit, IElemental {
         colliderInRange = new Collider[50];
         // The pose is set by charge fraction: with hitsNeededToTrigger 3 and 1 hit, 1/2 puts the
         // shield halfway from the low to the high point.
-        this.shieldTransform.rotation = Quaternion.Lerp(this.shieldAnimationLowPoint.rotation, this.shieldAnimationHighPoint.rotation, (float)this.currentHits / (float)(this.hitsNeededToTrigger - 1));
+        this.shieldTransform.rotation = Quaternion.Lerp(this.shieldAnimationLowPoint.rotation, this.shieldAnimationHighPoint.rotation, (float)this.currentHits / (float)Mathf.Max(1, this.hitsNeededToTrigger - 1));
     }
 
     #region Firing Logic
@@ -131,7 +131,7 @@ public class StatueShieldLogic : MonoBehaviour, IBallHit, IElemental {
             if (this.fx_ready != null) {
                 this.fx_ready.Stop();
             }
-            this.counter = this.duration * this.ticksPerSecond;
+            this.counter = (this.duration + durationBonus) * this.ticksPerSecond;
             if (this.ticksPerSecond <= 0) {
                 this.ticksPerSecond = 1;
             }
@@ -181,16 +181,17 @@ public class StatueShieldLogic : MonoBehaviour, IBallHit, IElemental {
                 // tick. That tick applies the research freeze in place of additionalEffect.
                 if (additionalEffect != BattleEffectName.none || (counter == 1 && freezeDuration > 0)) {
                     BattleEffect effect;
+                    var param = this.effectParam;
 
                     if (freezeDuration > 0 && counter == 1) {
                         effect = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.frozen, null);
-                        effectParam.duration = freezeDuration;
-                        effectParam.initDegree = 100;
+                        param.duration = freezeDuration;
+                        param.initDegree = 100;
                     } else {
                         effect = Singleton<BattleEffectPool>.Instance.Get(additionalEffect, null);
                     }
                     if (effect != null) {
-                        effect.param = this.effectParam;
+                        effect.param = param;
                         ExecuteEvents.Execute<IEffectable>(col.gameObject, null, (x, y) => x.Add(effect, false));
                     }
                 }
@@ -324,7 +325,7 @@ public class StatueShieldLogic : MonoBehaviour, IBallHit, IElemental {
             this.currentHits += 1;
             if (this.currentHits >= this.hitsNeededToTrigger) {
                 this.currentHits = 0;
-                StartCoroutine(rotateShieldBack(this.duration));
+                StartCoroutine(rotateShieldBack(this.duration + durationBonus));
             } else {
                 AudioManager.PlayAudio(this.m_Audio, this.sfx_charge, false);
 
