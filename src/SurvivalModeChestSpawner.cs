@@ -135,6 +135,9 @@ public class SurvivalModeChestSpawner : MonoBehaviour {
 		damagableOnTouch.damageMode = DamagableOnTouch.DamageMode.fix;
 		damagableOnTouch.damagableLayerWhenTouching = GlobalSettings.destructable;
 		
+		Collider collider = clone.GetComponent<Collider>();
+		collider.isTrigger = true;
+
 		chestList.Add(clone);
 		return true;
 	}
