@@ -41,7 +41,7 @@ public class SurvivalModePropSpawner : MonoBehaviour {
 		if (propPatternList == null)
 			propPatternList = new SurvivalModePropPattern[1];
 		if (bossPropPatternList == null)
-			bossPropPatternList = new SurvivalModePropPattern[1];
+			bossPropPatternList = new SurvivalModePropPattern[0];
 		
 		for (int i = 0; i < propPatternList.Length; i++) {
 			SurvivalModePropPattern pattern = propPatternList[i];
