@@ -67,11 +67,11 @@ public class SurvivalModeSpawnableObject : MonoBehaviour {
 		if (!isOnGround) {
 			Vector3 pos = transform.position;
 			if (pos.y > 0) {
-				// Speed gains twice gravity times the frame time and is applied as a distance each
-				// frame. With gravity -9.81 and 0.02 s frames, the object moves about 0.39 units
-				// in the first frame and 0.78 in the second.
+				// Speed gains twice gravity times the frame time and is applied as a velocity scaled
+				// by the frame time. With gravity -9.81 and 0.02 s frames, the object moves about 0.008
+				// units in the first frame and 0.016 in the second.
 				speed += Physics.gravity.y * 2f * Time.deltaTime;
-				transform.Translate(Vector3.up * speed);
+				transform.Translate(Vector3.up * speed * Time.deltaTime);
 			}
 			else if (transform.position.y <= 0) {
 				// Any overshoot below ground is snapped to y 0 before the landing effect plays.
