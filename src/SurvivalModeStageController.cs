@@ -222,7 +222,7 @@ public class SurvivalModeStageController : LevelLogic {
     /// <summary>
     /// Base difficulty rises only once per whole period and never drops below initLevelDifficulty;
     /// the curve then shapes it by position within the period. The period parameter hides the
-    /// field. With period 9 and increase 0.5, phase 28 gives progress 3, base 20 * 1.5 = 30, and
+    /// field. With period 9 and increase 0.5, phase 28 gives progress 3, base 20 * 2.5 = 50, and
     /// the curve is read at 1.
     /// </summary>
     public int CalculateCurrentDifficulty( AnimationCurve curve, int phase, int period )
@@ -236,7 +236,7 @@ public class SurvivalModeStageController : LevelLogic {
         if ( validPhase == 0 ) {
             validPhase = period;
         }
-        returnVal = (int)( initLevelDifficulty * Mathf.Max( 1 , ( difficultyIncreasementAfterPeriod * phasePeriodProgress ) ) );
+        returnVal = (int)( initLevelDifficulty * Mathf.Max( 1 , ( 1 + difficultyIncreasementAfterPeriod * phasePeriodProgress ) ) );
         float relativeWeight = curve.Evaluate( validPhase );
         int difficulty = Mathf.FloorToInt( relativeWeight * returnVal );
         // The result always stays within initLevelDifficulty..maxDifficulty, whatever the curve
