@@ -4,6 +4,7 @@
  */
 using UnityEngine;
 using UnityEngine.EventSystems;
+using System.Globalization;
 
 public class TalentBallMod_Alien_WhatIsGravity : TalentBallMod {
 	public float liftChance = 0.5f;
@@ -11,7 +12,7 @@ public class TalentBallMod_Alien_WhatIsGravity : TalentBallMod {
     public TalentBallMod_Alien_WhatIsGravity(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out liftChance))
+        if (!float.TryParse(data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out liftChance))
         {
            liftChance = 0.5f;
         }
@@ -26,7 +27,7 @@ public class TalentBallMod_Alien_GravityField : TalentBallMod {
     public TalentBallMod_Alien_GravityField(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out fieldSize))
+        if (!float.TryParse(data.param_1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fieldSize))
         {
             fieldSize = 2;
         }

@@ -16,7 +16,7 @@ public class TalentBallMod_Exorcist_SealingPurification : TalentBallMod {
     public TalentBallMod_Exorcist_SealingPurification(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out duration))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out duration))
         {
             duration = 10;
         }

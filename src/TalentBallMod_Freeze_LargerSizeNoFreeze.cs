@@ -13,7 +13,7 @@ public class TalentBallMod_Freeze_LargerSizeNoFreeze : TalentBallMod_Freeze {
         damageParam.considerElementRelation = false;
 
         // Falls back to 3 when param_1 is empty or not a number.
-        if (!float.TryParse(data.param_1, out fx_frozen_scaleMultiplier))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fx_frozen_scaleMultiplier))
             fx_frozen_scaleMultiplier = 3f;
     }
 

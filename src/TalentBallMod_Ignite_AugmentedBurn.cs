@@ -15,11 +15,11 @@ public class TalentBallMod_Ignite_AugmentedBurn : TalentBallMod_Ignite {
             additionalStackLevel = 1;
         }
 
-        if (!float.TryParse(data.param_2, out passedFireInitDegreeMultiplier)) {
+        if (!float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out passedFireInitDegreeMultiplier)) {
             passedFireInitDegreeMultiplier = 1.3f;
         }
 
-        if (!float.TryParse(data.param_3, out fireDamageTimerIntervalMultiplier)) {
+        if (!float.TryParse(data.param_3, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fireDamageTimerIntervalMultiplier)) {
             fireDamageTimerIntervalMultiplier = 0.75f;
         }
 

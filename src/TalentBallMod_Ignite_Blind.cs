@@ -9,7 +9,7 @@ public class TalentBallMod_Ignite_Blind : TalentBallMod_Ignite {
         this.data = _data;
 
         // Falls back to 3 when param_1 is empty or not a number.
-        if (!float.TryParse(data.param_1, out blindEffectMoveSpeedMultiplier))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out blindEffectMoveSpeedMultiplier))
             blindEffectMoveSpeedMultiplier = 3f;
 
         this.fx_fire_overrideStartColor = new Color(0.2f, 0.2f, 0.9f);

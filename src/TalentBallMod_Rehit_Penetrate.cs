@@ -35,7 +35,7 @@ public class TalentBallMod_Rehit_Penetrate : TalentBallMod_Rehit
         // The constructor overwrites the field defaults of 4 hits and 2 seconds, and int/float
         // TryParse writes 0 when a parameter is not a number.
         int.TryParse(_data.param_1, out penerateHitNum);
-        float.TryParse(_data.param_2, out penerateTime);
+        float.TryParse(_data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out penerateTime);
     }
 
     public override string GetDescription()

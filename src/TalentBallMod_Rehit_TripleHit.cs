@@ -18,11 +18,11 @@ public class TalentBallMod_Rehit_TripleHit : TalentBallMod_Rehit {
             additionalMaxHitNum = 1;
         }
 
-        if (!float.TryParse(data.param_2, out fatalHealthThreshold)) {
+        if (!float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fatalHealthThreshold)) {
             fatalHealthThreshold = 1f;
         }
 
-        if (!float.TryParse(data.param_3, out fatalDamageMultiplier)) {
+        if (!float.TryParse(data.param_3, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fatalDamageMultiplier)) {
             fatalDamageMultiplier = 2f;
         }
     }

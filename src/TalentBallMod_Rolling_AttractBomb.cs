@@ -26,8 +26,8 @@ public class TalentBallMod_Rolling_AttractBomb : TalentBallMod_Rolling
         data = _data;
         overrideGlowColor = new Color(0.3f, 0.1f, 1f);
 
-        float.TryParse(data.param_1, out attractBombRadius);
-        float.TryParse(data.param_2, out attractBombInterval);
+        float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out attractBombRadius);
+        float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out attractBombInterval);
         int.TryParse(data.param_3, out maxRollingNumModifier);
 
         // The buffer has a fixed size, so each scan sees at most 20 colliders and ignores the

@@ -16,7 +16,7 @@ public class TalentBallMod_Rolling_Augmented : TalentBallMod_Rolling {
         data = _data;
 
         // A param_1 that is not a number gives 1.5, not the field default of 1.2.
-        if (!float.TryParse(data.param_1, out ballDensityModValue))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ballDensityModValue))
         {
             ballDensityModValue = 1.5f;
         }

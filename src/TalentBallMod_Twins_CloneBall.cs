@@ -47,7 +47,7 @@ public class TalentBallMod_Twins_CloneBall : TalentBallMod_Twins
             maxAdditionalCloneBallNum = 2;
         }
 
-        if (!float.TryParse(data.param_2, out collisionVelocityThreshold))
+        if (!float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out collisionVelocityThreshold))
         {
             collisionVelocityThreshold = 10;
         }

@@ -29,14 +29,14 @@ public class TalentBallMod_Twins_LightningCollision : TalentBallMod_Twins
         fx_lightingCollisionHeap = new Collider[10];
         fx_lightingCollisionDamageData = CalculatedDamageData.One;
         
-        if (!float.TryParse(data.param_1, out fx_lightingCollisionDamageMultiplier))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fx_lightingCollisionDamageMultiplier))
         {
             fx_lightingCollisionDamageMultiplier = 2;
         }
 
         // Defaults when a value is not a number: multiplier 2, radius 3 (not the field's 2),
         // threshold 10.
-        if (!float.TryParse(data.param_2, out fx_lightingCollisionRadius))
+        if (!float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fx_lightingCollisionRadius))
         {
             fx_lightingCollisionRadius = 3;
         }

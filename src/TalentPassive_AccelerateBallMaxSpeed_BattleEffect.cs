@@ -17,7 +17,7 @@ public class TalentPassive_AccelerateBallMaxSpeed_BattleEffect : TalentPassive
             battleEffectName = BattleEffectName.none;
         }
 
-        if (!float.TryParse(data.param_2, out speedChangeAmount))
+        if (!float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out speedChangeAmount))
         {
             speedChangeAmount = 1;
         }

@@ -13,7 +13,7 @@ public class TalentPassive_AccelerateSkillCooldown_Crit : TalentPassive
     public TalentPassive_AccelerateSkillCooldown_Crit(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out cooldownReduction))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out cooldownReduction))
         {
             cooldownReduction = 1;
         }

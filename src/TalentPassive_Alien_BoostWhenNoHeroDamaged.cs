@@ -37,8 +37,8 @@ public class TalentPassive_Alien_BoostWhenNoHeroDamaged : TalentPassive, IStacka
         // A failed parse leaves the field at 0 rather than at its initializer, e.g. an empty
         // param_2 gives no attack bonus per stack.
         int.TryParse(this.data.param_1, out this.timeThreshold);
-        float.TryParse(this.data.param_2, out this.attackModValuePerStack);
-        float.TryParse(this.data.param_3, out this.speedModValuePerStack);
+        float.TryParse(this.data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.attackModValuePerStack);
+        float.TryParse(this.data.param_3, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.speedModValuePerStack);
         this.effectParam = new BattleEffect.BasicParam()
         {
             initDegree = 1f,

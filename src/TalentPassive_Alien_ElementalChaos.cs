@@ -13,7 +13,7 @@ public class TalentPassive_Alien_ElementalChaos : TalentPassive
     public TalentPassive_Alien_ElementalChaos(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out duration))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out duration))
         {
             duration = 5;
         }

@@ -28,11 +28,11 @@ public class TalentPassive_Alien_FasterThanLight : TalentPassive
         {
             this.comboThreshold = 20;
         }
-        if (!float.TryParse(this.data.param_2, out this.ballVelocityMultiplier))
+        if (!float.TryParse(this.data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.ballVelocityMultiplier))
         {
             this.ballVelocityMultiplier = 2f;
         }
-        if (!float.TryParse(this.data.param_3, out this.duration))
+        if (!float.TryParse(this.data.param_3, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.duration))
         {
             this.duration = 8f;
         }

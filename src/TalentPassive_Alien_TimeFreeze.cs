@@ -17,7 +17,7 @@ public class TalentPassive_Alien_TimeFreeze : TalentPassive
     {
         data = _data;
         float t;
-        if (float.TryParse(_data.param_1, out t))
+        if (float.TryParse(_data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out t))
         {
             dodgeChance = t;
         }

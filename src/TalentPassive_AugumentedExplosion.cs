@@ -12,7 +12,7 @@ public class TalentPassive_AugumentedExplosion : TalentPassive
     public TalentPassive_AugumentedExplosion(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out additionalExplosionRadiusMultiplier))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out additionalExplosionRadiusMultiplier))
         {
             additionalExplosionRadiusMultiplier = 1.5f;
         }

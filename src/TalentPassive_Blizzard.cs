@@ -36,9 +36,9 @@ public class TalentPassive_Blizzard : TalentPassive
         data = _data;
         // A failed parse leaves the value at 0 rather than the field's initial default, since
         // TryParse always writes its out argument.
-        float.TryParse(data.param_1, out blizzardInterval);
-        float.TryParse(data.param_2, out blizzardDuration);
-        float.TryParse(data.param_3, out blizzardMovementSpeedMultiplier);
+        float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out blizzardInterval);
+        float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out blizzardDuration);
+        float.TryParse(data.param_3, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out blizzardMovementSpeedMultiplier);
         // Set once from the parsed values. A multiplier of 0.3 chills to 0.3 for blizzardDuration,
         // and the description shows it as 30.
         chillParam.initDegree = blizzardMovementSpeedMultiplier;

@@ -13,11 +13,11 @@ public class TalentPassive_FatalCritHit : TalentPassive
     public TalentPassive_FatalCritHit(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out fatalHealthThreshold))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fatalHealthThreshold))
         {
             fatalHealthThreshold = 0.3f;
         }
-        if (!float.TryParse(data.param_2, out fatalDamageMultiplier))
+        if (!float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fatalDamageMultiplier))
         {
             fatalDamageMultiplier = 2.5f;
         }

@@ -18,7 +18,7 @@ public class TalentPassive_Fury : TalentPassive
         data = _data;
         // param_1 is a fraction of maximum health. A failed parse leaves it at 0, so fury would
         // then need health at 0 or below.
-        float.TryParse(data.param_1, out healthThreshold);
+        float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out healthThreshold);
     }
 
     public override string GetDescription()

@@ -34,7 +34,7 @@ public class TalentPassive_IceBlock : TalentPassive
     public TalentPassive_IceBlock(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out invulnerableTime))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out invulnerableTime))
         {
             invulnerableTime = 8f;
         }

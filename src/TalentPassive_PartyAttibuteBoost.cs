@@ -25,7 +25,7 @@ public class TalentPassive_PartyAttibuteBoost : TalentPassive
             isDataValid = false;
         }
         // A value that is not a number becomes 0 without marking the data invalid.
-        if (!float.TryParse(data.param_2, out modifierValue))
+        if (!float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out modifierValue))
         {
             modifierValue = 0;
         }

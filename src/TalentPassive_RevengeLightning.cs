@@ -24,8 +24,8 @@ public class TalentPassive_RevengeLightning : TalentPassive
     {
         data = _data;
         // Failed parses leave these at 0, since TryParse always writes its out argument.
-        float.TryParse(data.param_1, out damageMultiplier);
-        float.TryParse(data.param_2, out shockTime);
+        float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out damageMultiplier);
+        float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out shockTime);
         // Shock uses a fixed degree of 1; only its duration comes from the data.
         shockParam.initDegree = 1;
         shockParam.duration = shockTime;

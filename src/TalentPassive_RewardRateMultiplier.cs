@@ -12,7 +12,7 @@ public class TalentPassive_RewardRateMultiplier : TalentPassive
     public TalentPassive_RewardRateMultiplier(Talent.SerializedData _data)
     {
         data = _data;
-        if (!float.TryParse(data.param_1, out additionalRewardRateMultiplier))
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out additionalRewardRateMultiplier))
         {
             additionalRewardRateMultiplier = 2;
         }

@@ -8,7 +8,7 @@ public class TalentSkill_BallChain_FlipperChain : TalentSkill {
     {
         data = _data;
 		// TryParse writes 0 on failure, so the default 0.05 is restored.
-		if (!float.TryParse (data.param_1, out damageMultplierMod)) {
+		if (!float.TryParse (data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out damageMultplierMod)) {
 			damageMultplierMod = 0.05f;
 		}
     }

@@ -9,8 +9,8 @@ public class TalentSkill_BallChain_SaberMode : TalentSkill {
     {
         data = _data;
 		// A failed parse leaves these at 0, not at their field defaults.
-		float.TryParse (data.param_1, out saberRadius);
-		float.TryParse (data.param_2, out saberRotateSpeed);
+		float.TryParse (data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out saberRadius);
+		float.TryParse (data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out saberRotateSpeed);
     }
 
     public override void Init(UltimateSkill skill)

@@ -8,7 +8,7 @@ public class TalentSkill_Balloon_SelfExplosion : TalentSkill_Balloon {
     {
         this.data = _data;
 		// No fallback: a failed parse leaves the multiplier at 0.
-		float.TryParse (data.param_1, out bombAmountMultiplier);
+		float.TryParse (data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out bombAmountMultiplier);
 	}
 
     public override string GetDescription()

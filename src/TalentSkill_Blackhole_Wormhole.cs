@@ -8,7 +8,7 @@ public class TalentSkill_Blackhole_Wormhole : TalentSkill {
     {
         data = _data;
 		// A failed parse leaves the ratio at 0.
-		float.TryParse (data.param_1, out swapZombieRatio);
+		float.TryParse (data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out swapZombieRatio);
     }
 
     public override string GetDescription()

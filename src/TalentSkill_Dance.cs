@@ -35,12 +35,12 @@ public class TalentSkill_Dance_SuckToCenter : TalentSkill_Dance
 
         // Falls back to the defaults when a parameter does not parse: force 1000000 and interval
         // 0.5.
-        if (!float.TryParse(this.data.param_1, out suckForce))
+        if (!float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out suckForce))
         {
             this.suckForce = 1000000f;
         }
 
-        if (!float.TryParse(this.data.param_2, out suckInterval))
+        if (!float.TryParse(this.data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out suckInterval))
         {
             this.suckInterval = 0.5f;
         }
@@ -65,7 +65,7 @@ public class TalentSkill_Dance_ThreeBalls : TalentSkill_Dance
     {
         this.data = _data;
         // A failed parse sets the multiplier to 0.
-        float.TryParse(this.data.param_1, out this.durationMultiplier);
+        float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.durationMultiplier);
         this.durationMod = new AttributeModifier(durationMultiplier, AttributeModifierAlgorithmType.LinearMultiplication);
     }
 

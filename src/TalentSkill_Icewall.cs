@@ -62,7 +62,7 @@ public class TalentSkill_Icewall_RefreshCooldown : TalentSkill_Icewall
     {
         this.data = _data;
         // A failed parse sets the multiplier field to 0.
-        float.TryParse(this.data.param_1, out this.skillEnergyMulitplier);
+        float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.skillEnergyMulitplier);
     }
 
     public override string GetDescription()
@@ -122,7 +122,7 @@ public class TalentSkill_Icewall_WaterSurface : TalentSkill_Icewall
     public TalentSkill_Icewall_WaterSurface(Talent.SerializedData _data) : base()
     {
         this.data = _data;
-        if (!float.TryParse(this.data.param_1, out this.waterSurface_Duration))
+        if (!float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.waterSurface_Duration))
         {
             this.waterSurface_Duration = 10f;
         }

@@ -43,7 +43,7 @@ public class TalentSkill_Meteor_Oil : TalentSkill
     {
         this.data = _data;
 
-        if (!float.TryParse(this.data.param_1, out this.duration))
+        if (!float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.duration))
         {
             this.duration = 12f;
         }

@@ -30,7 +30,7 @@ public class TalentSkill_Smith_OilRing : TalentSkill_Smith
     {
         this.data = _data;
         // A failed parse sets the multiplier to 0.
-        float.TryParse(this.data.param_1, out this.hpMultiplier);
+        float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.hpMultiplier);
     }
 
     public override string GetDescription()

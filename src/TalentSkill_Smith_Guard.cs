@@ -13,11 +13,11 @@ public class TalentSkill_Smith_Guard : TalentSkill_Smith {
         data = _data;
 		// TryParse writes 0 on failure, so the default has to be restored here rather than relied
 		// on from the field.
-		if (!float.TryParse (data.param_1, out stimulateRangeMultiplier)) {
+		if (!float.TryParse (data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out stimulateRangeMultiplier)) {
 			stimulateRangeMultiplier = 0.5f;
 		}
 
-		if (!float.TryParse (data.param_2, out maxHpMultiplier)) {
+		if (!float.TryParse (data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out maxHpMultiplier)) {
 			maxHpMultiplier = 0.5f;
 		}
 
