@@ -8,7 +8,8 @@ public class TalentBallMod_Freeze_OozeKiller : TalentBallMod_Freeze {
     {
         this.data = _data;
 
-        float.TryParse(data.param_1, out durationMultiplier);
+        float parsedMultiplier;
+        if (float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parsedMultiplier)) durationMultiplier = parsedMultiplier;
     }
 
     public override string GetDescription()
