@@ -37,6 +37,6 @@ public class TalentBallMod_Ignite_AugmentedBurn : TalentBallMod_Ignite {
     {
         base.DecorateEffect(battleEffectBurn);
 
-        battleEffectBurn.stackMod = 1;
+        battleEffectBurn.stackMod = additionalStackLevel;
     }
 }
