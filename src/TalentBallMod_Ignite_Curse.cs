@@ -10,7 +10,8 @@ public class TalentBallMod_Ignite_Curse : TalentBallMod_Ignite {
         this.data = _data;
         fx_fire_overrideStartColor = new Color(0.2f, 0.2f, 0.9f);
 
-        float.TryParse(data.param_1, out durationMod);
+        float parsedDuration;
+        if (float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parsedDuration)) durationMod = parsedDuration;
     }
 
 

@@ -32,10 +32,9 @@ public class TalentBallMod_Rehit_Penetrate : TalentBallMod_Rehit
         ballLayer = LayerMask.NameToLayer("Pinball");
         ingoreZombieBallLayer = LayerMask.NameToLayer("IgnoreZombiePinball");
 
-        // The constructor overwrites the field defaults of 4 hits and 2 seconds, and int/float
-        // TryParse writes 0 when a parameter is not a number.
-        int.TryParse(_data.param_1, out penerateHitNum);
-        float.TryParse(_data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out penerateTime);
+        // A parameter that is not a number keeps the field defaults of 4 hits and 2 seconds.
+        if (!int.TryParse(_data.param_1, out penerateHitNum)) penerateHitNum = 4;
+        if (!float.TryParse(_data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out penerateTime)) penerateTime = 2;
     }
 
     public override string GetDescription()

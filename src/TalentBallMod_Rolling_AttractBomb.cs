@@ -26,8 +26,8 @@ public class TalentBallMod_Rolling_AttractBomb : TalentBallMod_Rolling
         data = _data;
         overrideGlowColor = new Color(0.3f, 0.1f, 1f);
 
-        float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out attractBombRadius);
-        float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out attractBombInterval);
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out attractBombRadius)) attractBombRadius = 7;
+        if (!float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out attractBombInterval)) attractBombInterval = 0.5f;
         int.TryParse(data.param_3, out maxRollingNumModifier);
 
         // The buffer has a fixed size, so each scan sees at most 20 colliders and ignores the
@@ -71,7 +71,7 @@ public class TalentBallMod_Rolling_AttractBomb : TalentBallMod_Rolling
         base.Update(ballMod);
 
         // The pull and reset happen in the frame after the timer reaches zero, so pulls come a
-        // little later than each interval; an interval of 0 (a failed parse) pulls every frame.
+        // little later than each interval; an interval of 0 pulls every frame.
         if (attractBombTimer > 0)
         {
             attractBombTimer -= Time.deltaTime;

@@ -34,11 +34,9 @@ public class TalentPassive_Alien_BoostWhenNoHeroDamaged : TalentPassive, IStacka
     public TalentPassive_Alien_BoostWhenNoHeroDamaged(Talent.SerializedData _data) : base()
     {
         this.data = _data;
-        // A failed parse leaves the field at 0 rather than at its initializer, e.g. an empty
-        // param_2 gives no attack bonus per stack.
-        int.TryParse(this.data.param_1, out this.timeThreshold);
-        float.TryParse(this.data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.attackModValuePerStack);
-        float.TryParse(this.data.param_3, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.speedModValuePerStack);
+        if (!int.TryParse(this.data.param_1, out this.timeThreshold)) this.timeThreshold = 20;
+        if (!float.TryParse(this.data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.attackModValuePerStack)) this.attackModValuePerStack = 1f;
+        if (!float.TryParse(this.data.param_3, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.speedModValuePerStack)) this.speedModValuePerStack = 10f;
         this.effectParam = new BattleEffect.BasicParam()
         {
             initDegree = 1f,

@@ -34,11 +34,9 @@ public class TalentPassive_Blizzard : TalentPassive
     public TalentPassive_Blizzard(Talent.SerializedData _data)
     {
         data = _data;
-        // A failed parse leaves the value at 0 rather than the field's initial default, since
-        // TryParse always writes its out argument.
-        float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out blizzardInterval);
-        float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out blizzardDuration);
-        float.TryParse(data.param_3, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out blizzardMovementSpeedMultiplier);
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out blizzardInterval)) blizzardInterval = 20f;
+        if (!float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out blizzardDuration)) blizzardDuration = 6f;
+        if (!float.TryParse(data.param_3, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out blizzardMovementSpeedMultiplier)) blizzardMovementSpeedMultiplier = 0.3f;
         // Set once from the parsed values. A multiplier of 0.3 chills to 0.3 for blizzardDuration,
         // and the description shows it as 30.
         chillParam.initDegree = blizzardMovementSpeedMultiplier;

@@ -16,9 +16,8 @@ public class TalentPassive_Fury : TalentPassive
     public TalentPassive_Fury(Talent.SerializedData _data)
     {
         data = _data;
-        // param_1 is a fraction of maximum health. A failed parse leaves it at 0, so fury would
-        // then need health at 0 or below.
-        float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out healthThreshold);
+        // param_1 is a fraction of maximum health.
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out healthThreshold)) healthThreshold = 0.3f;
     }
 
     public override string GetDescription()

@@ -23,9 +23,8 @@ public class TalentPassive_RevengeLightning : TalentPassive
     public TalentPassive_RevengeLightning(Talent.SerializedData _data)
     {
         data = _data;
-        // Failed parses leave these at 0, since TryParse always writes its out argument.
-        float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out damageMultiplier);
-        float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out shockTime);
+        if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out damageMultiplier)) damageMultiplier = 2;
+        if (!float.TryParse(data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out shockTime)) shockTime = 5;
         // Shock uses a fixed degree of 1; only its duration comes from the data.
         shockParam.initDegree = 1;
         shockParam.duration = shockTime;

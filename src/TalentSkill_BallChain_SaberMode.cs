@@ -8,9 +8,8 @@ public class TalentSkill_BallChain_SaberMode : TalentSkill {
 	public TalentSkill_BallChain_SaberMode(Talent.SerializedData _data)
     {
         data = _data;
-		// A failed parse leaves these at 0, not at their field defaults.
-		float.TryParse (data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out saberRadius);
-		float.TryParse (data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out saberRotateSpeed);
+		if (!float.TryParse (data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out saberRadius)) saberRadius = 6f;
+		if (!float.TryParse (data.param_2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out saberRotateSpeed)) saberRotateSpeed = 360f;
     }
 
     public override void Init(UltimateSkill skill)

@@ -7,7 +7,7 @@ public class TalentSkill_Balloon_GiantBomb : TalentSkill_Balloon
 	public TalentSkill_Balloon_GiantBomb (Talent.SerializedData _data)
 	{
 		data = _data;
-		float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out bombAmountMultiplier);
+		if (!float.TryParse(data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out bombAmountMultiplier)) bombAmountMultiplier = 1.5f;
 	}
 
 	public override string GetDescription()

@@ -7,8 +7,7 @@ public class TalentSkill_Balloon_SelfExplosion : TalentSkill_Balloon {
    public TalentSkill_Balloon_SelfExplosion(Talent.SerializedData _data)
     {
         this.data = _data;
-		// No fallback: a failed parse leaves the multiplier at 0.
-		float.TryParse (data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out bombAmountMultiplier);
+		if (!float.TryParse (data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out bombAmountMultiplier)) bombAmountMultiplier = 1.5f;
 	}
 
     public override string GetDescription()

@@ -7,8 +7,7 @@ public class TalentSkill_Blackhole_Wormhole : TalentSkill {
 	public TalentSkill_Blackhole_Wormhole(Talent.SerializedData _data)
     {
         data = _data;
-		// A failed parse leaves the ratio at 0.
-		float.TryParse (data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out swapZombieRatio);
+		if (!float.TryParse (data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out swapZombieRatio)) swapZombieRatio = 0.3f;
     }
 
     public override string GetDescription()

@@ -64,8 +64,7 @@ public class TalentSkill_Dance_ThreeBalls : TalentSkill_Dance
     public TalentSkill_Dance_ThreeBalls(Talent.SerializedData _data)
     {
         this.data = _data;
-        // A failed parse sets the multiplier to 0.
-        float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.durationMultiplier);
+        if (!float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.durationMultiplier)) this.durationMultiplier = 0.7f;
         this.durationMod = new AttributeModifier(durationMultiplier, AttributeModifierAlgorithmType.LinearMultiplication);
     }
 

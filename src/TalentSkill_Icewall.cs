@@ -61,8 +61,7 @@ public class TalentSkill_Icewall_RefreshCooldown : TalentSkill_Icewall
     public TalentSkill_Icewall_RefreshCooldown(Talent.SerializedData _data) : base()
     {
         this.data = _data;
-        // A failed parse sets the multiplier field to 0.
-        float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.skillEnergyMulitplier);
+        if (!float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.skillEnergyMulitplier)) this.skillEnergyMulitplier = 0.75f;
     }
 
     public override string GetDescription()

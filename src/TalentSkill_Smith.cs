@@ -29,8 +29,7 @@ public class TalentSkill_Smith_OilRing : TalentSkill_Smith
     public TalentSkill_Smith_OilRing(Talent.SerializedData _data) : base()
     {
         this.data = _data;
-        // A failed parse sets the multiplier to 0.
-        float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.hpMultiplier);
+        if (!float.TryParse(this.data.param_1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.hpMultiplier)) this.hpMultiplier = 2f;
     }
 
     public override string GetDescription()
