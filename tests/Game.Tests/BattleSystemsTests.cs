@@ -92,6 +92,14 @@ public class BattleSystemsTests : IDisposable
             chill.fx_frozen_Instance.transform.SetParent(prefab.transform);
         }
 
+        return BallWithBead(hero, "BallModifier_Chill");
+    }
+
+    /// <summary>
+    /// A ball in the air carrying the bead of the skill id, whose prefab the caller has set up.
+    /// </summary>
+    static PinballGameLogic BallWithBead(Hero hero, string beadId)
+    {
         GameObject go = new GameObject("ball");
         go.layer = LayerMask.NameToLayer("Pinball");
         go.tag = GlobalSettings.tag_player;
@@ -101,7 +109,7 @@ public class BattleSystemsTests : IDisposable
         go.AddComponent<PinballPhysicalLogic>();
         PinballGameLogic ball = go.AddComponent<PinballGameLogic>();
         ball.damageParam = new DamageCalculator.Param(1f, 1f, 1f, 1f);
-        BallModifier bead = (BallModifier)Singleton<SkillPool>.Instance.GetSkillLogicInstance("BallModifier_Chill", go.transform, 1);
+        BallModifier bead = (BallModifier)Singleton<SkillPool>.Instance.GetSkillLogicInstance(beadId, go.transform, 1);
         bead.SetOwner(hero);
         ball.m_Modifier = bead;
         return ball;
@@ -167,6 +175,23 @@ public class BattleSystemsTests : IDisposable
         EngineHost.Step(20);
         ball.gameObject.SendMessage("OnCollisionEnter", hit);
         Assert.Equal(2, effectable.GetEffect(BattleEffectName.chill).StackLevel);
+    }
+
+    [Fact]
+    public void PoisonBeadPoisonsTheZombieTheBallHits()
+    {
+        Singleton<SkillPool>.Instance.Init();
+        Hero hero = MakeHero();
+        player.heroSequence.AddHero(hero);
+        GameObject zombie = SpawnZombie();
+        Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + "BallModifier_Poison").AddComponent<BallModifier_Poison>();
+        PinballGameLogic ball = BallWithBead(hero, "BallModifier_Poison");
+        EngineHost.Step(1);
+
+        Collision hit = new Collision(zombie.GetComponent<Collider>(), new ContactPoint(new Vector3(0f, 0f, 0.5f), Vector3.forward));
+        ball.gameObject.SendMessage("OnCollisionEnter", hit);
+        IEffectable effectable = zombie.GetComponent<IEffectable>();
+        Assert.NotNull(effectable.GetEffect(BattleEffectName.poisoned));
     }
 
     [Fact]
