@@ -217,6 +217,25 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void ABallBackFromThePoolJoinsTheRunningFeverWhenItLands()
+    {
+        Singleton<SkillPool>.Instance.Init();
+        Hero hero = MakeHero();
+        Resources.Load<GameObject>("Prefabs/Items/FeverModBallTrigger").AddComponent<BallModifierFeverModeTrigger>();
+        PinballGameLogic ball = BallWithChillBead(hero);
+        EngineHost.Step(1);
+
+        // Put away while the fever starts, then back in play.
+        ball.gameObject.SetActive(false);
+        controller.feverManager.EnterFever(1f);
+        ball.gameObject.SetActive(true);
+        Assert.Equal(LayerMask.NameToLayer("Pinball"), ball.gameObject.layer);
+
+        ball.GetComponent<PinballPhysicalLogic>().LandOnGround();
+        Assert.Equal(LayerMask.NameToLayer("IgnoreZombiePinball"), ball.gameObject.layer);
+    }
+
+    [Fact]
     public void TalentBuiltFromItsDataNeedsItsTierAndSwitchesItsKeywordWhileActive()
     {
         Singleton<TalentPool>.Instance.Init();
