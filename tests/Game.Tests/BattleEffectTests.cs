@@ -118,6 +118,28 @@ public class BattleEffectTests : IDisposable
     }
 
     [Fact]
+    public void FuryOnAZombieEndsWithItsImmunityAndDefensePenaltyTakenOff()
+    {
+        GameObject zombieObject = SpawnZombie(out Zombie zombie);
+        Activate(zombieObject);
+        IEffectable effectable = zombieObject.GetComponent<IEffectable>();
+
+        BattleEffect fury = new BattleEffectFury(zombie);
+        fury.param.duration = 1f;
+        effectable.Add(fury);
+        // Raging, the zombie loses 10 armour and takes no other effect.
+        Assert.Equal(-10f, Value(zombie, CharacterAttributeName.Armor), 3);
+        effectable.Add(new BattleEffectChill(zombie));
+        Assert.False(effectable.ContainsEffect(BattleEffectName.chill));
+
+        EngineHost.Step(70);
+        Assert.False(effectable.ContainsEffect(BattleEffectName.fury));
+        Assert.Equal(0f, Value(zombie, CharacterAttributeName.Armor), 3);
+        effectable.Add(new BattleEffectChill(zombie));
+        Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
+    }
+
+    [Fact]
     public void ZombieMoveFasterChallengeChangesEachZombieActivatedWhileItRuns()
     {
         LevelChallengeZombieMoveFaster challenge = new LevelChallengeZombieMoveFaster();
