@@ -140,6 +140,24 @@ public class BattleEffectTests : IDisposable
     }
 
     [Fact]
+    public void CharmOnAZombieItCannotTurnLeavesItsOtherEffectsAndGoes()
+    {
+        // Only some zombie types can be charmed; a Brute is not one of them.
+        GameObject zombieObject = ZombiePrefab.Spawn(new ZombieData { name = "Brute", Health = 100, Attack = 10, MovementSpeed = 2, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 }, out Zombie zombie);
+        zombieObject.tag = GlobalSettings.tag_zombie;
+        Activate(zombieObject);
+        IEffectable effectable = zombieObject.GetComponent<IEffectable>();
+        effectable.Add(new BattleEffectChill(zombie));
+
+        BattleEffect charm = new BattleEffectCharm(null);
+        charm.param.duration = 5f;
+        effectable.Add(charm);
+        Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
+        Assert.False(effectable.ContainsEffect(BattleEffectName.charm));
+        Assert.False(charm.IsActivated);
+    }
+
+    [Fact]
     public void ZombieMoveFasterChallengeChangesEachZombieActivatedWhileItRuns()
     {
         LevelChallengeZombieMoveFaster challenge = new LevelChallengeZombieMoveFaster();
