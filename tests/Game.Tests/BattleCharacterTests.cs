@@ -194,4 +194,31 @@ public class BattleCharacterTests : IDisposable
         Assert.True(health.IsDead);
         Assert.Equal(1, death.deaths);
     }
+
+    [Fact]
+    public void ABallHitOnAZombieWithAHealthLockTakesItDownToTheLockAndNoFurther()
+    {
+        Hero hero = StartBattle(out LevelLogic stage);
+        GameObject zombieObject = SpawnZombie(stage, out Zombie zombie);
+        DeathRecorder death = zombieObject.AddComponent<DeathRecorder>();
+        // Its health may not drop below half of its maximum.
+        zombieObject.GetComponent<DamagableZombieLogic>().lockHealthThreshold = 0.5f;
+        GameObject ball = Ball(new Vector3(0f, 1f, 1f));
+        PinballGameLogic pinball = ball.AddComponent<PinballGameLogic>();
+        pinball.damageParam = new DamageCalculator.Param(1f, 1f, 1f, 1f);
+        IHealth health = zombieObject.GetComponent<IHealth>();
+        EngineHost.Step(1);
+        int floor = health.MaxHP / 2;
+        health.CurrentHP = floor + 1;
+
+        CalculatedDamageData expected = DamageCalculator.Calculate(hero, zombie, 1, ball, pinball.damageParam);
+        Collision hit = new Collision(zombieObject.GetComponent<Collider>(), new ContactPoint(new Vector3(0f, 0f, 0.5f), Vector3.forward));
+        ball.SendMessage("OnCollisionEnter", hit);
+
+        // The hit is worth more than the one point left above the lock.
+        Assert.True(expected.damage > 1);
+        Assert.Equal(floor, health.CurrentHP);
+        Assert.False(health.IsDead);
+        Assert.Equal(0, death.deaths);
+    }
 }
