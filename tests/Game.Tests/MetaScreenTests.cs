@@ -310,6 +310,47 @@ public partial class MetaScreenTests : IDisposable
     }
 
     [Fact]
+    public void PrebattleEntryPaidWhileTheGemsAreRefusedOffersARetryThatEntersTheBattle()
+    {
+        PlayFabLocalServer.VirtualCurrency["VT"] = 5;
+        PlayFabLocalServer.VirtualCurrency["GM"] = 0;
+        Player player = Boot();
+        Overlay();
+        UILog log = Log();
+        // A player past the first level point pays the entry and the gems of the chosen items.
+        player.currentSave.mapData.farthestLevelPointId = 1;
+        PinballUtility utility = new GameObject("utility").AddComponent<PinballUtility>();
+        utility.slowMotion = utility.gameObject.AddComponent<SlowMotion>();
+        // The battle, past its first phase.
+        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
+        LevelLogic stage = new GameObject("stage").AddComponent<LevelLogic>();
+        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new List<LevelLogic> { stage });
+        stage.CurrentPhase = 1;
+        CommunicationController communication = Singleton<CommunicationController>.Instance;
+
+        // As the prebattle panel's fight and the battle's start send them.
+        communication.InitPre();
+        communication.SubtractVCPrebattle("VT", 2);
+        communication.SubtractVCPrebattle("GM", 5);
+        communication.SubtractVCPrebattle("GC", 0);
+        communication.SaveDataPrebattle();
+        // The upload waits out the throttle after the boot's.
+        EngineHost.Step(180);
+
+        Assert.True(log.isShowing);
+        Assert.Equal(jp.valtalin.minihero.ControllerStage.prebattle, communication.currentControllerStage);
+        PlayFabLocalServer.VirtualCurrency["GM"] = 5;
+        log.confirm_button.OnPointerClick(null);
+        EngineHost.Step(5);
+
+        // Only the refused gems went again: the entry was paid once.
+        Assert.Equal(jp.valtalin.minihero.ControllerStage.none, communication.currentControllerStage);
+        Assert.Equal(3, PlayFabLocalServer.VirtualCurrency["VT"]);
+        Assert.Equal(0, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.False(log.isShowing);
+    }
+
+    [Fact]
     public void PaidGemPackIsConfirmedAndItsGemsListedOnTheRewardPanel()
     {
         PlayFabLocalServer.Catalog = new List<CatalogItem> { new CatalogItem { ItemId = "gem_pack", Tags = new List<string> { "OnlyOneVC" }, Bundle = new CatalogItemBundleInfo { BundledVirtualCurrencies = new Dictionary<string, uint> { { "GM", 100 } } } } };
