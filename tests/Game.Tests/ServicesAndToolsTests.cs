@@ -275,6 +275,32 @@ public class ServicesAndToolsTests : IDisposable
     }
 
     [Fact]
+    public void EnergyTutorialOfAnotherLevelLeavesTheInputOnAtBattleStart()
+    {
+        GlobalGameController game = Singleton<GlobalGameController>.Instance;
+        game.enabled = false;
+        Player player = game.gameObject.AddComponent<Player>();
+        typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        InputController input = new GameObject("input").AddComponent<InputController>();
+        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
+        GameObject stageObject = new GameObject("stage");
+        stageObject.SetActive(false);
+        LevelLogic stage = stageObject.AddComponent<LevelLogic>();
+        stage.LevelID = 5;
+        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new List<LevelLogic> { stage });
+        // the energy tutorial, not yet seen, belongs to level 3
+        EnergyTutorial tutorial = new GameObject("energy tutorial").AddComponent<EnergyTutorial>();
+        tutorial.LevelID = 3;
+        EngineHost.Step();
+
+        ((Action)typeof(BattleController).GetField("OnBattleBegan", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))();
+        EngineHost.Step();
+
+        Assert.False(player.currentSave.tutorialData.energy);
+        Assert.True(input.canInput);
+    }
+
+    [Fact]
     public void MercenaryTutorialPointsAtItsBoosterAndEndsWhenItIsBought()
     {
         GlobalGameController game = Singleton<GlobalGameController>.Instance;
