@@ -301,6 +301,60 @@ public class ServicesAndToolsTests : IDisposable
     }
 
     [Fact]
+    public void FirstBallDropTutorialGivesBackFullSpeedOnceTheMentorHasSpoken()
+    {
+        GlobalGameController game = Singleton<GlobalGameController>.Instance;
+        game.enabled = false;
+        Player player = game.gameObject.AddComponent<Player>();
+        typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        player.currentSave.tutorialData.prologueLevel = true;
+        InputController input = new GameObject("input").AddComponent<InputController>();
+        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
+        battle.CurrentBattleState = BattleController.State.inStage;
+        GameObject utilityObject = new GameObject("utility");
+        PinballUtility utility = utilityObject.AddComponent<PinballUtility>();
+        utility.slowMotion = utilityObject.AddComponent<SlowMotion>();
+        BattleUILogic ui = new GameObject("battle ui").AddComponent<BattleUILogic>();
+        ui.focusMask = Child(ui.gameObject, "focus").AddComponent<RectTransform>();
+        GameObject skill = Child(ui.gameObject, "skill");
+        skill.SetActive(false);
+        ui.battleButtonSkill = skill.AddComponent<BattleButtonSkill>();
+        ui.battleButtonSkill.button = Child(skill, "button").AddComponent<Button>();
+        skill.SetActive(true);
+        new GameObject("screen mask").AddComponent<Image>().gameObject.AddComponent<UITutorialScreenMask>();
+        UIGlobalCanvas canvas = Singleton<UIGlobalCanvas>.Instance;
+        canvas.globalImage = new GameObject("global image").AddComponent<Image>();
+        canvas.waitingPanel = MetaScreenTests.Make<UI_LoadingPanel>();
+        canvas.waitingPanel.foreground.SetActive(false);
+        new GameObject("audio").AddComponent<AudioDictionary>();
+        canvas.gameObject.AddComponent<RectTransform>();
+        canvas.uiMentor = MetaScreenTests.Make<UIMentor>();
+        canvas.uiMentor.gameObject.AddComponent<RectTransform>();
+        new GameObject("ball drop tutorial").AddComponent<FirstBallDropTutorial>();
+        EngineHost.Step();
+
+        // the ball falls out of the field for the first time
+        ((Action<PinballGameLogic>)typeof(PinballGameLogic).GetField("OnBallOutOfBounds", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))(null);
+        EngineHost.Step(3);
+        Assert.True(canvas.uiMentor.isShowing);
+        Assert.Equal(0.1f, Time.timeScale);
+        Assert.False(input.canInput);
+        // the player taps the mentor's words away
+        Vector3 tap = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        for (int i = 0; i < 100 && canvas.uiMentor.isShowing; i++)
+        {
+            Input.SetMouse(tap, i % 2 == 0);
+            EngineHost.Step(10);
+        }
+        Input.SetMouse(tap, false);
+        EngineHost.Step(3);
+
+        Assert.True(player.currentSave.tutorialData.ballDrop);
+        Assert.True(input.canInput);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
     public void MercenaryTutorialPointsAtItsBoosterAndEndsWhenItIsBought()
     {
         GlobalGameController game = Singleton<GlobalGameController>.Instance;
