@@ -379,6 +379,29 @@ public partial class BattleFlowTests : IDisposable
     }
 
     [Fact]
+    public void ALevelWhoseFirstTrackedZombieIsGoneIsStillWonWhenItsLastZombieDies()
+    {
+        EnterBattle();
+        // The villager killed rises as a second zombie of the stage, tracked after the farmer.
+        HumanLogic villager = stage.GetComponentInChildren<HumanLogic>();
+        villager.OnCageBroken(null);
+        GameObject farmer = stage.alivedZombies[0];
+        CalculatedDamageData hit = new CalculatedDamageData(5, Relation.none, false, farmer);
+        ExecuteEvents.Execute<IOnAppyDamage>(villager.gameObject, null, (x, y) => x.OnApplyDamage(hit, false));
+        EngineHost.Step(200);
+        GameObject risen = stage.alivedZombies[1];
+
+        // The farmer is gone without a disappearance: its entry stays, destroyed, before the risen one.
+        UnityEngine.Object.Destroy(farmer);
+        EngineHost.Step(1);
+        ExecuteEvents.Execute<IDeath>(risen, null, (x, y) => x.OnDeath(0, true));
+        EngineHost.Step(600);
+
+        Assert.Empty(stage.alivedZombies);
+        Assert.Equal(BattleController.Result.win, battle.CurrentBattleResult);
+    }
+
+    [Fact]
     public void DraggingDownAndReleasingFiresTheBallAndTheReloadButtonCallsItBack()
     {
         EnterBattle();
