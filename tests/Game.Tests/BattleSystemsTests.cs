@@ -412,6 +412,26 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void HeroPowerChallengeMetInALostBattleStaysFailedWhenItsProgressIsShown()
+    {
+        // The challenge's texts, as a text database that lists them holds them (the shipped enUS.json has none yet).
+        Singleton<TextDatabase>.Instance.uielementData.challenges.Add(new TextDatabase.ChallengeTextData { type = "heroPowerNum", name = "Hero powers", description = "Use hero powers {0} times", progress = "{0}/{1}" });
+        LevelChallenge challenge = LevelChallenge.GetChallengeInstance(new LevelChallengeData(LevelChallenge.Type.heroPowerNum) { param1 = "2" });
+        challenge.StartTracking();
+        controller.skillUsesTotal = 2;
+
+        // The battle is lost, as BattleController's lose marks it, and the challenge stops.
+        typeof(BattleController).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, BattleController.State.battleOver);
+        typeof(BattleController).GetField("currentBattleResult", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, BattleController.Result.lose);
+        challenge.StopTracking();
+        Assert.Equal(LevelChallenge.State.failed, challenge.state);
+
+        // The result page reads its progress: still failed.
+        Assert.Equal("2/2", challenge.GetProgressInfo());
+        Assert.Equal(LevelChallenge.State.failed, challenge.state);
+    }
+
+    [Fact]
     public void FeverStageBringsUpDancingZombiesWhileTheFeverLastsAndKillsThemAtItsEnd()
     {
         // The zombie prefab, and the pool's entry for it from the zombie database.
