@@ -179,6 +179,24 @@ public class BattleEffectTests : IDisposable
     }
 
     [Fact]
+    public void AttackOfTitanLeavesASmallSplitZombieAliveAfterItsThirtySeconds()
+    {
+        LevelChallenge challenge = LevelChallenge.GetChallengeInstance(new LevelChallengeData(LevelChallenge.Type.attackOfTitan) { param1 = "2" });
+        challenge.StartTracking();
+
+        // A zombie split from a giant: activated, then set to its small size (0.5 to 0.8).
+        GameObject child = SpawnZombie(out _);
+        child.tag = GlobalSettings.tag_zombie;
+        Activate(child);
+        child.transform.localScale = Vector3.one * 0.6f;
+
+        // Only a giant near the ground is split after 30 s; a small one lives on.
+        EngineHost.Step(31 * 60);
+        Assert.False(child.GetComponent<IHealth>().IsDead);
+        challenge.StopTracking();
+    }
+
+    [Fact]
     public void BlizzardSkillChillsTheStageZombiesWhenItsDelayEnds()
     {
         new GameObject("skill").AddComponent<PassiveSkill_Blizzard>();
