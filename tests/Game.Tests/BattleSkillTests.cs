@@ -272,6 +272,37 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void BoostAttackGainsAStackOfAttackWhileNoHeroIsHitAndAHitTakesItAway()
+    {
+        Hero bear = null;
+        float attack = 0f;
+        float magic = 0f;
+        EnterBattleWithDeck(() =>
+        {
+            bear = player.heroInventory.GetHero(10001);
+            attack = bear.GetAttribute(102).CurrentValue;
+            magic = bear.GetAttribute(101).CurrentValue;
+            player.AddSkill("PassiveSkill_BoostAttack_2", 1);
+            bear.EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_BoostAttack_2"), 2, 1);
+            SkillPrefab<PassiveSkill_BoostAttack_2>(boost => boost.baseInterval = 1);
+        });
+        Assert.NotNull(bear.MyGameObject.GetComponentInChildren<PassiveSkill_BoostAttack_2>());
+
+        // Below level 3 a hit on a hero clears the stacks.
+        Action hit = () => ExecuteEvents.Execute<IOnAppyDamage>(bear.MyGameObject, null, (x, y) => x.OnApplyDamage(new CalculatedDamageData(1, Relation.none, false), true));
+        hit();
+        Assert.Equal(attack, bear.GetAttribute(102).CurrentValue, 3);
+
+        // Level 1: a stack of 3 attack after a second without a hit; magic stays as it was.
+        EngineHost.Step(70);
+        Assert.Equal(attack + 3f, bear.GetAttribute(102).CurrentValue, 3);
+        Assert.Equal(magic, bear.GetAttribute(101).CurrentValue, 3);
+        hit();
+        Assert.Equal(attack, bear.GetAttribute(102).CurrentValue, 3);
+        Assert.Equal(magic, bear.GetAttribute(101).CurrentValue, 3);
+    }
+
+    [Fact]
     public void AtNightAStageWithNoLightingOfItsOwnShowsTheGlobalNight()
     {
         LightingPreset night = new LightingPreset();
