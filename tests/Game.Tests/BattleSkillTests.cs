@@ -322,6 +322,42 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void AThunderFlashShowsForAMomentAndAnInstantSwitchDuringItKeepsTheNewLight()
+    {
+        LightingPreset noon = new LightingPreset();
+        noon.directionalLightData.enabled = true;
+        noon.directionalLightData.intenstity = 1f;
+        LightingPreset night = new LightingPreset();
+        night.directionalLightData.enabled = true;
+        night.directionalLightData.intenstity = 0.2f;
+        EnterBattleWithDeck(() =>
+        {
+            Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.noon, preset = noon });
+            Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.night, preset = night });
+        });
+        battle.CurrentStage.Data.lightingPresetPool = new LightingPresetPool();
+        GameObject lightObject = new GameObject("Directional Light");
+        lightObject.SetActive(false);
+        MainLightLogic mainLight = lightObject.AddComponent<MainLightLogic>();
+        mainLight.mainDirectionalLight = lightObject.AddComponent<Light>();
+        lightObject.SetActive(true);
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.noon, true);
+
+        // The flash lasts 0.05 s: still lit the next frame, back to the noon light after it.
+        mainLight.PlayThunder();
+        EngineHost.Step(1);
+        Assert.Equal(3f, mainLight.mainDirectionalLight.intensity, 3);
+        EngineHost.Step(10);
+        Assert.Equal(1f, mainLight.mainDirectionalLight.intensity, 3);
+
+        // Night comes at once while the flash is lit: the flash ends on the night light.
+        mainLight.PlayThunder();
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.night, true);
+        EngineHost.Step(10);
+        Assert.Equal(0.2f, mainLight.mainDirectionalLight.intensity, 3);
+    }
+
+    [Fact]
     public void ANightLevelStartsAtNight()
     {
         EnterBattleWithDeck(null, DayMoment.night);
