@@ -406,4 +406,38 @@ public partial class BattleFlowTests
 
         Assert.False(battle.IsHeroCastingSpell);
     }
+
+    [Fact]
+    public void AHeroInAShortDesperateStruggleOutlivesASecondFatalHitUntilItsCountDownEnds()
+    {
+        EnterBattleWithDeck(() =>
+        {
+            player.AddSkill("PassiveSkill_DesperateStruggle", 1);
+            player.heroInventory.GetHero(10001).EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_DesperateStruggle"), 2, 1);
+            SkillPrefab<PassiveSkill_DesperateStruggle>(struggle =>
+            {
+                struggle.baseDuration = 2f;
+                struggle.deathmarkTimerPrefab = Resources.Load<GameObject>("Prefabs/UI/DeathMarkTimer");
+                Child(struggle.deathmarkTimerPrefab, "Fill").AddComponent<Image>();
+            });
+        });
+        new GameObject("WorldUI").AddComponent<WorldUILogic>();
+        Shoot();
+        GameObject bear = player.CurrentHero.MyGameObject;
+        IHealth health = bear.GetComponent<IHealth>();
+        Action fatalHit = () => ExecuteEvents.Execute<IOnAppyDamage>(bear, null, (x, y) => x.OnApplyDamage(CalculatedDamageData.Max, true));
+
+        // The count-down of 2 s follows 3 s of slow motion; a second fatal hit 4.5 s in does nothing.
+        fatalHit();
+        float start = Time.time;
+        while (Time.time - start < 4.5f)
+            EngineHost.Step(1);
+        fatalHit();
+        Assert.False(health.IsDead);
+
+        // At the count-down's end the hero falls.
+        while (Time.time - start < 5.5f)
+            EngineHost.Step(1);
+        Assert.True(health.IsDead);
+    }
 }
