@@ -223,6 +223,25 @@ public partial class MetaScreenTests : IDisposable
         Assert.True(PlayFabLocalServer.UserData.ContainsKey("zombie"));
     }
 
+    [Fact]
+    public void ZombieCardOfALaterTierLowersTheZombiesHealthWhenAnEarlierTierIsOnlyMet()
+    {
+        Player player = Boot();
+        // Male's cards take 0.01/0.02/0.03 off its health per level at tier 1, 0.02/0.04/0.06 at tier 2.
+        player.currentSave.zombieData.knownZombies.Add(new ZombieCardMetaData("Male", 1, false));
+        player.currentSave.zombieData.knownZombies.Add(new ZombieCardMetaData("Male", 2, false) { cardLevel = 1 });
+        // The battle as the scene holds it, for a level without extra zombie strength.
+        BattleController battle = new GameObject("BattleController").AddComponent<BattleController>();
+        foreach (string mod in new[] { "globalZombieHpMod", "globalZombieAttackMod", "globalZombieElemAttackMod", "globalZombieMovespeedMod" })
+            typeof(BattleController).GetField(mod, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new AttributeModifier(1f, AttributeModifierAlgorithmType.LinearMultiplication));
+
+        GameObject male = ZombiePrefab.Spawn(Singleton<ZombiePool>.Instance.GetZombie("Male").BaseData, out _);
+        UnityEngine.EventSystems.ExecuteEvents.Execute<IActive>(male, null, (x, y) => x.SetActive(true));
+
+        // 150 health, 0.02 off for the tier 2 card at level 1.
+        Assert.Equal(147, male.GetComponent<IHealth>().MaxHP);
+    }
+
     internal static LevelPoint Point(Map map, int id)
     {
         GameObject go = new GameObject("level " + id);
