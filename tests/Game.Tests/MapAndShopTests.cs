@@ -220,6 +220,30 @@ public partial class MetaScreenTests
         Assert.Equal("6", refresh.itemPrice.text);
     }
 
+    [Fact]
+    public void DescriptionOfAShopItemWithoutTextsOfItsOwnShowsTheCatalogsNameAndDescription()
+    {
+        Boot();
+        UI_PurchaseDescriptionPanel panel = TutorialGachaShop(out _, out _, out _);
+        GameObject ark = new GameObject("main ark");
+        ark.SetActive(false);
+        PlayFabShop shop = new GameObject("bundle shop").AddComponent<PlayFabShop>();
+        shop.transform.SetParent(ark.transform);
+        shop.StoreID = "BundleStore";
+        shop.content = shop.transform;
+        shop.itemPrefab = Make<PlayFab_UI_ButtonItem>();
+        ark.AddComponent<UI_CanvasMainArk>();
+        ark.SetActive(true);
+        EngineHost.Step(200);
+
+        PlayFab_UI_ButtonItem button = Assert.Single(shop.GetComponentsInChildren<PlayFab_UI_ButtonItem>());
+        button.OnClickDescription();
+
+        // "gem_bundle" has neither a "gem_bundle_n" nor a "gem_bundle_d" text.
+        Assert.Equal("Gem Pack", panel.itemName.text);
+        Assert.Equal("A pack of gems.", panel.itemDescription.text);
+    }
+
     /// <summary>The main ark's featured bundle shop of the store "BundleStore", once it has listed its one card.</summary>
     internal static UI_BundleButton ListedBundle()
     {
