@@ -392,6 +392,28 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void SurvivalStageRaisesItsBaseDifficultyOncePerPeriod()
+    {
+        BattleUILogic ui = new GameObject("BattleUI").AddComponent<BattleUILogic>();
+        ui.timeCounter.text = new GameObject("time").AddComponent<UnityEngine.UI.Text>();
+        ui.banner.phaseBanner = new GameObject("phase banner");
+        ui.banner.phaseText = new GameObject("phase").AddComponent<UnityEngine.UI.Text>();
+        ui.banner.bossBanner = new GameObject("boss banner");
+        GameObject go = new GameObject("survival stage");
+        go.SetActive(false);
+        SurvivalModeStageController survival = SurvivalStage.Add(go);
+        go.SetActive(true);
+        controller.Stages[0] = survival;
+
+        // Phase 10 opens the second period of 9: the base rises by half to 30, and the curve is
+        // read at 1 again.
+        survival.EnterPhase(10);
+        EngineHost.Step(125);
+        Assert.Equal(10, survival.CurrentPhase);
+        Assert.Equal(30, survival.LevelDifficulty);
+    }
+
+    [Fact]
     public void BattleTimeChallengeBuiltFromItsDataFailsOnceTheBattleRunsOverItsLimit()
     {
         // The battle starts now, as BattleController.StartBattle marks it.
