@@ -414,6 +414,32 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void SurvivalBossPhaseWithoutBossPropsEndsItsCinematicAndStarts()
+    {
+        BattleUILogic ui = new GameObject("BattleUI").AddComponent<BattleUILogic>();
+        ui.timeCounter.text = new GameObject("time").AddComponent<UnityEngine.UI.Text>();
+        ui.banner.phaseBanner = new GameObject("phase banner");
+        ui.banner.phaseText = new GameObject("phase").AddComponent<UnityEngine.UI.Text>();
+        ui.banner.bossBanner = new GameObject("boss banner");
+        PinballUtility utility = new GameObject("PinballUtility").AddComponent<PinballUtility>();
+        utility.movieMaskPrefab = new GameObject("movie mask").AddComponent<MovieMaskGroup>().gameObject;
+        utility.canvas = new GameObject("canvas").AddComponent<Canvas>();
+        GameObject go = new GameObject("survival stage");
+        go.SetActive(false);
+        // The stage's prop spawner has no boss pattern group, as the scene holds it.
+        SurvivalModeStageController survival = SurvivalStage.Add(go);
+        go.SetActive(true);
+        controller.Stages[0] = survival;
+
+        survival.EnterPhase(9);
+        EngineHost.Step(180);
+        Assert.True(survival.IsBossPhase);
+        Assert.False(controller.InCinematic);
+        Assert.False(controller.PauseZombieBehavior);
+        Assert.Equal(BattleController.State.inStage, controller.CurrentBattleState);
+    }
+
+    [Fact]
     public void BattleTimeChallengeBuiltFromItsDataFailsOnceTheBattleRunsOverItsLimit()
     {
         // The battle starts now, as BattleController.StartBattle marks it.
