@@ -279,9 +279,9 @@ public class DroneHarassAttack : Drone {
 
         // float.TryParse sets the out value to 0 when parsing fails, so parameters 1 and 2 must
         // hold valid numbers.
-        float.TryParse(powerup.getParamAttributeBetween(1, true), out secondsPerTick);
+        float.TryParse(powerup.getParamAttributeBetween(1, true), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out secondsPerTick);
 
-        float.TryParse(powerup.getParamAttributeBetween(2, true), out maxAttackTime);
+        float.TryParse(powerup.getParamAttributeBetween(2, true), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out maxAttackTime);
 
         // Parameter 4 must be exactly the string True to turn on the defence reduction.
         defenseReduction = (powerup.GetCurrentTierAttribute.param4 == "True");

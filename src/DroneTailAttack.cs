@@ -45,7 +45,7 @@ public class DroneTailAttack : Drone
         float initDegree = 0.5f;
         // Duration and initDegree are applied only when both parameters 1 and 2 parse; otherwise
         // the effect keeps its previous options.
-        if (float.TryParse(powerup.getParamAttributeBetween(1, true), out duration) && float.TryParse(powerup.getParamAttributeBetween(2, true), out initDegree))
+        if (float.TryParse(powerup.getParamAttributeBetween(1, true), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out duration) && float.TryParse(powerup.getParamAttributeBetween(2, true), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out initDegree))
         {
             // The options are read, changed and assigned back as a whole.
             BattleEffect.BasicParam basicParam = normalEffect.attributeOptions;

@@ -257,8 +257,8 @@ public class DroneVampire : Drone {
         // Tier parameters 0, 1 and 2 give the heal amount, the drain per second and the poison
         // duration; TryParse writes 0 for any that fail.
         int.TryParse(powerup.getParamAttributeBetween(0, false), out healthAmount);
-        float.TryParse(powerup.getParamAttributeBetween(1, true), out drainHealthSpeed);
-        float.TryParse(powerup.getParamAttributeBetween(2, true), out poisonDuration);
+        float.TryParse(powerup.getParamAttributeBetween(1, true), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out drainHealthSpeed);
+        float.TryParse(powerup.getParamAttributeBetween(2, true), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out poisonDuration);
         // Parameter 4 equal to True heals every hero; otherwise only the chosen one is healed.
         healAll = (powerup.GetCurrentTierAttribute.param4 == "True");
     }

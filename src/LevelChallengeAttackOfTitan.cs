@@ -33,7 +33,7 @@ public class LevelChallengeAttackOfTitan : LevelChallengeSpecialMode
 
 		// An unparsable or non-positive param1 falls back to 2. The result is then clamped to 1–3,
 		// so "5" gives 3 and "0.5" gives 1.
-		if (!float.TryParse(data.param1, out scaleMultiplier) || scaleMultiplier <= 0f)
+		if (!float.TryParse(data.param1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out scaleMultiplier) || scaleMultiplier <= 0f)
 		{
 			scaleMultiplier = 2f;
 		}

@@ -41,7 +41,7 @@ public class LevelChallengeTimeScale : LevelChallenge
 		base.SetCondition(data);
 		// Parsing uses the current culture. A failed parse gives 2. Any parsed value, including 0
 		// or a negative, is used unchanged.
-		if (!float.TryParse(data.param1, out this.baseTimeScale))
+		if (!float.TryParse(data.param1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out this.baseTimeScale))
 		{
 			this.baseTimeScale = 2f;
 		}

@@ -91,7 +91,7 @@ public class PowerUpSatellite : PowerUp
 
         float rotateSpeed = 60;
         // Falls back to 120 when the parameter does not parse.
-        if (!float.TryParse(getParamAttributeBetween(1, true), out rotateSpeed))
+        if (!float.TryParse(getParamAttributeBetween(1, true), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out rotateSpeed))
         {
             rotateSpeed = defaultRotateSpeed;
         }

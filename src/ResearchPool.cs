@@ -150,7 +150,7 @@ public class ResearchPool : Singleton<ResearchPool> {
 
         float retValue = 0f;
         ConditionUpgrade conditionUpgrade = getConditionUpgrade(rType, uType);
-        if (conditionUpgrade != null && float.TryParse(conditionUpgrade.paramValue, out retValue) == true)
+        if (conditionUpgrade != null && float.TryParse(conditionUpgrade.paramValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out retValue) == true)
         {
             return retValue;
         }

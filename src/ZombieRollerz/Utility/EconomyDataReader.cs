@@ -93,7 +93,7 @@ namespace ZombieRollerz.Utility
                                     };
                                 }
                                 float cellVal = 0;
-                                if (float.TryParse(reader.Value, out cellVal))
+                                if (float.TryParse(reader.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out cellVal))
                                 {
                                     // Values are rounded to the nearest integer, so 2.6 is stored
                                     // as 3.
