@@ -302,6 +302,17 @@ public partial class BattleFlowTests
         Assert.Equal(magic, bear.GetAttribute(101).CurrentValue, 3);
     }
 
+    // The scene's directional light with its logic.
+    static MainLightLogic MainLight()
+    {
+        GameObject lightObject = new GameObject("Directional Light");
+        lightObject.SetActive(false);
+        MainLightLogic mainLight = lightObject.AddComponent<MainLightLogic>();
+        mainLight.mainDirectionalLight = lightObject.AddComponent<Light>();
+        lightObject.SetActive(true);
+        return mainLight;
+    }
+
     [Fact]
     public void AtNightAStageWithNoLightingOfItsOwnShowsTheGlobalNight()
     {
@@ -310,11 +321,7 @@ public partial class BattleFlowTests
         night.directionalLightData.intenstity = 0.2f;
         EnterBattleWithDeck(() => Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.night, preset = night }));
         battle.CurrentStage.Data.lightingPresetPool = new LightingPresetPool();
-        GameObject lightObject = new GameObject("Directional Light");
-        lightObject.SetActive(false);
-        MainLightLogic mainLight = lightObject.AddComponent<MainLightLogic>();
-        mainLight.mainDirectionalLight = lightObject.AddComponent<Light>();
-        lightObject.SetActive(true);
+        MainLightLogic mainLight = MainLight();
 
         Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.night, true);
         Assert.True(RenderSettings.fog);
@@ -336,11 +343,7 @@ public partial class BattleFlowTests
             Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.night, preset = night });
         });
         battle.CurrentStage.Data.lightingPresetPool = new LightingPresetPool();
-        GameObject lightObject = new GameObject("Directional Light");
-        lightObject.SetActive(false);
-        MainLightLogic mainLight = lightObject.AddComponent<MainLightLogic>();
-        mainLight.mainDirectionalLight = lightObject.AddComponent<Light>();
-        lightObject.SetActive(true);
+        MainLightLogic mainLight = MainLight();
         Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.noon, true);
 
         // The flash lasts 0.05 s: still lit the next frame, back to the noon light after it.

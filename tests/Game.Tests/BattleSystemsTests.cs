@@ -356,8 +356,9 @@ public class BattleSystemsTests : IDisposable
         Assert.Equal(0, satellite.DroneNum);
     }
 
-    [Fact]
-    public void SurvivalStageRunsAPhaseAtTheCurveDifficultyAndMovesOnWhenItsTimeRunsOut()
+    // A survival stage in the battle, as the scene holds it, with the battle UI's timer and banners and the utility's
+    // movie mask, which it reports to.
+    SurvivalModeStageController SurvivalStageInBattle(params SpecifiedDaymomentAtPhase[] moments)
     {
         BattleUILogic ui = new GameObject("BattleUI").AddComponent<BattleUILogic>();
         ui.timeCounter.text = new GameObject("time").AddComponent<UnityEngine.UI.Text>();
@@ -370,9 +371,17 @@ public class BattleSystemsTests : IDisposable
         GameObject go = new GameObject("survival stage");
         go.SetActive(false);
         SurvivalModeStageController survival = SurvivalStage.Add(go);
-        survival.specifiedDaymomentAtPhaseList.Add(new SpecifiedDaymomentAtPhase { phase = 1, moment = DayMoment.dusk });
+        survival.specifiedDaymomentAtPhaseList.AddRange(moments);
         go.SetActive(true);
         controller.Stages[0] = survival;
+        return survival;
+    }
+
+    [Fact]
+    public void SurvivalStageRunsAPhaseAtTheCurveDifficultyAndMovesOnWhenItsTimeRunsOut()
+    {
+        SurvivalModeStageController survival = SurvivalStageInBattle(new SpecifiedDaymomentAtPhase { phase = 1, moment = DayMoment.dusk });
+        BattleUILogic ui = SingleInstance<BattleUILogic>.Instance;
 
         survival.EnterPhase(1);
         EngineHost.Step(125);
@@ -394,16 +403,7 @@ public class BattleSystemsTests : IDisposable
     [Fact]
     public void SurvivalStageRaisesItsBaseDifficultyOncePerPeriod()
     {
-        BattleUILogic ui = new GameObject("BattleUI").AddComponent<BattleUILogic>();
-        ui.timeCounter.text = new GameObject("time").AddComponent<UnityEngine.UI.Text>();
-        ui.banner.phaseBanner = new GameObject("phase banner");
-        ui.banner.phaseText = new GameObject("phase").AddComponent<UnityEngine.UI.Text>();
-        ui.banner.bossBanner = new GameObject("boss banner");
-        GameObject go = new GameObject("survival stage");
-        go.SetActive(false);
-        SurvivalModeStageController survival = SurvivalStage.Add(go);
-        go.SetActive(true);
-        controller.Stages[0] = survival;
+        SurvivalModeStageController survival = SurvivalStageInBattle();
 
         // Phase 10 opens the second period of 9: the base rises by half to 30, and the curve is
         // read at 1 again.
@@ -416,20 +416,8 @@ public class BattleSystemsTests : IDisposable
     [Fact]
     public void SurvivalBossPhaseWithoutBossPropsEndsItsCinematicAndStarts()
     {
-        BattleUILogic ui = new GameObject("BattleUI").AddComponent<BattleUILogic>();
-        ui.timeCounter.text = new GameObject("time").AddComponent<UnityEngine.UI.Text>();
-        ui.banner.phaseBanner = new GameObject("phase banner");
-        ui.banner.phaseText = new GameObject("phase").AddComponent<UnityEngine.UI.Text>();
-        ui.banner.bossBanner = new GameObject("boss banner");
-        PinballUtility utility = new GameObject("PinballUtility").AddComponent<PinballUtility>();
-        utility.movieMaskPrefab = new GameObject("movie mask").AddComponent<MovieMaskGroup>().gameObject;
-        utility.canvas = new GameObject("canvas").AddComponent<Canvas>();
-        GameObject go = new GameObject("survival stage");
-        go.SetActive(false);
         // The stage's prop spawner has no boss pattern group, as the scene holds it.
-        SurvivalModeStageController survival = SurvivalStage.Add(go);
-        go.SetActive(true);
-        controller.Stages[0] = survival;
+        SurvivalModeStageController survival = SurvivalStageInBattle();
 
         survival.EnterPhase(9);
         EngineHost.Step(180);
