@@ -152,6 +152,23 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void AHeroAtItsTiersLevelCapGainsNoXpFromAWonLevel()
+    {
+        EnterBattle();
+        battle.starRatingLogic.parameters.normalXp = 40;
+        hero.CurXP = Hero.NextLevelXP(hero.MaxLevel);
+        int xp = hero.CurXP;
+
+        Kill(stage.alivedZombies[0]);
+        EngineHost.Step(600);
+        ui.postBattlePanel.collectButton.onClick.Invoke();
+        EngineHost.Step(20);
+
+        Assert.Equal(10, hero.Level);
+        Assert.Equal(xp, hero.CurXP);
+    }
+
+    [Fact]
     public void PotionsAndAStonePickedUpInAWonBattleReachTheInventoryThePotionsDoubledByTheVideo()
     {
         EnterBattle();

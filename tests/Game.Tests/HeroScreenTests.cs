@@ -279,6 +279,20 @@ public class HeroScreenTests : IDisposable
     }
 
     [Fact]
+    public void ASignInKeepsTheServersXpOfAHeroEvolvedPastTheCapOfItsSavedTier()
+    {
+        // The saved hero list still holds the hero at tier 0's cap, 38400 XP for level 10; its own record is newer.
+        int capXp = 38400, xp = capXp + 5000;
+        PlayFabLocalServer.UserData["hero"] = new UserDataRecord { Value = JsonUtility.ToJson(new PlayerSave.HerosData { heros = { new HeroMetaData { id = 10001, currentXP = capXp } } }) };
+        PlayFabLocalServer.UserData["10001_xp"] = new UserDataRecord { Value = "{\"xp\":" + xp + ",\"tier\":1}" };
+        Player player = Boot();
+
+        Hero hero = player.heroInventory.GetHero(10001);
+        Assert.Equal(1, hero.Tier);
+        Assert.Equal(xp, hero.CurXP);
+    }
+
+    [Fact]
     public void ResetOnlineStartsAFreshPlayerWithNoCurrencyAtTheNextBoot()
     {
         PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xp_potion_S_1", ItemInstanceId = "POTION", RemainingUses = 3 });
