@@ -233,13 +233,32 @@ public class ServicesAndToolsTests : IDisposable
         Assert.Equal("Normal: 0, Precious: 1", log.text.text);
     }
 
-    [Fact]
-    public void ClownIntroHoldsInputFromBattleStartUntilPhaseOneIsIntroduced()
+    // The game controller's player, as the boot sets it.
+    static Player PlayerOfTheGame()
     {
         GlobalGameController game = Singleton<GlobalGameController>.Instance;
         game.enabled = false;
         Player player = game.gameObject.AddComponent<Player>();
         typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        return player;
+    }
+
+    // The battle's one stage, of the given level. It wakes after the battle start, whose stage part needs the stage
+    // scene's contents.
+    static LevelLogic SleepingStage(BattleController battle, int levelId)
+    {
+        GameObject stageObject = new GameObject("stage");
+        stageObject.SetActive(false);
+        LevelLogic stage = stageObject.AddComponent<LevelLogic>();
+        stage.LevelID = levelId;
+        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new List<LevelLogic> { stage });
+        return stage;
+    }
+
+    [Fact]
+    public void ClownIntroHoldsInputFromBattleStartUntilPhaseOneIsIntroduced()
+    {
+        Player player = PlayerOfTheGame();
         foreach (int id in new[] { 10003, 10001 })
         {
             Hero hero = new Hero("hero" + id);
@@ -248,12 +267,7 @@ public class ServicesAndToolsTests : IDisposable
         }
         InputController input = new GameObject("input").AddComponent<InputController>();
         BattleController battle = new GameObject("battle").AddComponent<BattleController>();
-        // the stage wakes after the battle start, whose stage part needs the stage scene's contents
-        GameObject stageObject = new GameObject("stage");
-        stageObject.SetActive(false);
-        LevelLogic stage = stageObject.AddComponent<LevelLogic>();
-        stage.LevelID = 3;
-        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new List<LevelLogic> { stage });
+        LevelLogic stage = SleepingStage(battle, 3);
         ClownIntroTutorial tutorial = new GameObject("clown intro").AddComponent<ClownIntroTutorial>();
         tutorial.LevelID = 3;
         EngineHost.Step();
@@ -261,7 +275,7 @@ public class ServicesAndToolsTests : IDisposable
         ((Action)typeof(BattleController).GetField("OnBattleBegan", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))();
         Assert.True(player.currentSave.tutorialData.clownIntro);
         Assert.False(input.canInput);
-        stageObject.SetActive(true);
+        stage.gameObject.SetActive(true);
         stage.EnterPhase(1);
         EngineHost.Step(50);
         Assert.True(battle.inTutorial);
@@ -277,17 +291,10 @@ public class ServicesAndToolsTests : IDisposable
     [Fact]
     public void EnergyTutorialOfAnotherLevelLeavesTheInputOnAtBattleStart()
     {
-        GlobalGameController game = Singleton<GlobalGameController>.Instance;
-        game.enabled = false;
-        Player player = game.gameObject.AddComponent<Player>();
-        typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        Player player = PlayerOfTheGame();
         InputController input = new GameObject("input").AddComponent<InputController>();
         BattleController battle = new GameObject("battle").AddComponent<BattleController>();
-        GameObject stageObject = new GameObject("stage");
-        stageObject.SetActive(false);
-        LevelLogic stage = stageObject.AddComponent<LevelLogic>();
-        stage.LevelID = 5;
-        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new List<LevelLogic> { stage });
+        LevelLogic stage = SleepingStage(battle, 5);
         // the energy tutorial, not yet seen, belongs to level 3
         EnergyTutorial tutorial = new GameObject("energy tutorial").AddComponent<EnergyTutorial>();
         tutorial.LevelID = 3;
@@ -303,10 +310,7 @@ public class ServicesAndToolsTests : IDisposable
     [Fact]
     public void FirstBallDropTutorialGivesBackFullSpeedOnceTheMentorHasSpoken()
     {
-        GlobalGameController game = Singleton<GlobalGameController>.Instance;
-        game.enabled = false;
-        Player player = game.gameObject.AddComponent<Player>();
-        typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        Player player = PlayerOfTheGame();
         player.currentSave.tutorialData.prologueLevel = true;
         InputController input = new GameObject("input").AddComponent<InputController>();
         BattleController battle = new GameObject("battle").AddComponent<BattleController>();
@@ -357,11 +361,8 @@ public class ServicesAndToolsTests : IDisposable
     [Fact]
     public void MercenaryTutorialPointsAtItsBoosterAndEndsWhenItIsBought()
     {
-        GlobalGameController game = Singleton<GlobalGameController>.Instance;
-        game.enabled = false;
-        Player player = game.gameObject.AddComponent<Player>();
-        typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
-        game.currentLevelPointData = new LevelPointProgressData { id = 8, st = LevelStatus.hasFinished };
+        Player player = PlayerOfTheGame();
+        Singleton<GlobalGameController>.Instance.currentLevelPointData = new LevelPointProgressData { id = 8, st = LevelStatus.hasFinished };
         player.currentSave.tutorialData.unlockPbMercenary = true;
         player.currentSave.mapData.farthestLevelPointId = 8;
         player.setBank(ItemType.gems, 50);
