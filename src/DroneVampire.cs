@@ -110,14 +110,14 @@ public class DroneVampire : Drone {
         if (hasTarget && target!=null && target.activeSelf)
         {
             // the timer used to change healing points in a volatile way, hitTargetTimeMax -> hitTargetTimeMin
-            float damagePercentage = drainnedHealthPoint / drainHealthSpeed;
+            float damagePercentage = drainnedHealthPoint / healThreshold;
 
             // Hover centre above the target, scaled by verticalOffsetMultiplier.
             Vector3 top = target.transform.position + targetTopPosition * verticalOffsetMultiplier;
             if (attackTimer < 0)
             {
-                // damagePercentage is drained points over drainHealthSpeed, and Mathf.Lerp clamps
-                // it to 0..1; e.g. 0.25 drained at speed 0.5 gives 0.5, so with the defaults the
+                // damagePercentage is drained points over healThreshold, and Mathf.Lerp clamps
+                // it to 0..1; e.g. 5 drained of the 10-point threshold gives 0.5, so with the defaults the
                 // next hop comes after 0.2s instead of 0.3s.
                 attackTimer = Mathf.Lerp(attackTimeMax, attackTimeMin, damagePercentage);
                 ErraticMovement(top, target.transform.localScale.y);
@@ -257,8 +257,8 @@ public class DroneVampire : Drone {
         // Tier parameters 0, 1 and 2 give the heal amount, the drain per second and the poison
         // duration; TryParse writes 0 for any that fail.
         int.TryParse(powerup.getParamAttributeBetween(0, false), out healthAmount);
-        float.TryParse(powerup.getParamAttributeBetween(1, true), out drainHealthSpeed);
-        float.TryParse(powerup.getParamAttributeBetween(2, true), out poisonDuration);
+        float.TryParse(powerup.getParamAttributeBetween(1, true), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out drainHealthSpeed);
+        float.TryParse(powerup.getParamAttributeBetween(2, true), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out poisonDuration);
         // Parameter 4 equal to True heals every hero; otherwise only the chosen one is healed.
         healAll = (powerup.GetCurrentTierAttribute.param4 == "True");
     }

@@ -33,7 +33,7 @@ public class LevelChallengeAttackOfTitan : LevelChallengeSpecialMode
 
 		// An unparsable or non-positive param1 falls back to 2. The result is then clamped to 1–3,
 		// so "5" gives 3 and "0.5" gives 1.
-		if (!float.TryParse(data.param1, out scaleMultiplier) || scaleMultiplier <= 0f)
+		if (!float.TryParse(data.param1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out scaleMultiplier) || scaleMultiplier <= 0f)
 		{
 			scaleMultiplier = 2f;
 		}
@@ -83,7 +83,7 @@ public class LevelChallengeAttackOfTitan : LevelChallengeSpecialMode
 	{
 		var health = zombie.GetComponent<IHealth>();
 		// A zombie that is still alive, reached through the timer, is killed before it splits.
-		if(health != null && !health.IsDead){
+		if(health != null && !health.IsDead && zombie.transform.localScale.x > 1f && zombie.transform.position.y < 0.1f){
 			ExecuteEvents.Execute<IDeath>(zombie, null, delegate (IDeath x, BaseEventData y)
 			{
 				x.OnDeath(0, true);

@@ -91,7 +91,7 @@ public class PowerUpSatellite : PowerUp
 
         float rotateSpeed = 60;
         // Falls back to 120 when the parameter does not parse.
-        if (!float.TryParse(getParamAttributeBetween(1, true), out rotateSpeed))
+        if (!float.TryParse(getParamAttributeBetween(1, true), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out rotateSpeed))
         {
             rotateSpeed = defaultRotateSpeed;
         }
@@ -195,8 +195,8 @@ public class PowerUpSatellite : PowerUp
             return;
         }
 
-        // Integer division: 3 drones sit 120 degrees apart, 7 drones 51 degrees apart.
-        float angle = 360 / length;
+        // Even spacing: 3 drones sit 120 degrees apart, 7 drones about 51.4 degrees apart.
+        float angle = 360f / length;
 
         for (int i = 0; i < length; ++i)
         {

@@ -118,6 +118,46 @@ public class BattleEffectTests : IDisposable
     }
 
     [Fact]
+    public void FuryOnAZombieEndsWithItsImmunityAndDefensePenaltyTakenOff()
+    {
+        GameObject zombieObject = SpawnZombie(out Zombie zombie);
+        Activate(zombieObject);
+        IEffectable effectable = zombieObject.GetComponent<IEffectable>();
+
+        BattleEffect fury = new BattleEffectFury(zombie);
+        fury.param.duration = 1f;
+        effectable.Add(fury);
+        // Raging, the zombie loses 10 armour and takes no other effect.
+        Assert.Equal(-10f, Value(zombie, CharacterAttributeName.Armor), 3);
+        effectable.Add(new BattleEffectChill(zombie));
+        Assert.False(effectable.ContainsEffect(BattleEffectName.chill));
+
+        EngineHost.Step(70);
+        Assert.False(effectable.ContainsEffect(BattleEffectName.fury));
+        Assert.Equal(0f, Value(zombie, CharacterAttributeName.Armor), 3);
+        effectable.Add(new BattleEffectChill(zombie));
+        Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
+    }
+
+    [Fact]
+    public void CharmOnAZombieItCannotTurnLeavesItsOtherEffectsAndGoes()
+    {
+        // Only some zombie types can be charmed; a Brute is not one of them.
+        GameObject zombieObject = ZombiePrefab.Spawn(new ZombieData { name = "Brute", Health = 100, Attack = 10, MovementSpeed = 2, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 }, out Zombie zombie);
+        zombieObject.tag = GlobalSettings.tag_zombie;
+        Activate(zombieObject);
+        IEffectable effectable = zombieObject.GetComponent<IEffectable>();
+        effectable.Add(new BattleEffectChill(zombie));
+
+        BattleEffect charm = new BattleEffectCharm(null);
+        charm.param.duration = 5f;
+        effectable.Add(charm);
+        Assert.True(effectable.ContainsEffect(BattleEffectName.chill));
+        Assert.False(effectable.ContainsEffect(BattleEffectName.charm));
+        Assert.False(charm.IsActivated);
+    }
+
+    [Fact]
     public void ZombieMoveFasterChallengeChangesEachZombieActivatedWhileItRuns()
     {
         LevelChallengeZombieMoveFaster challenge = new LevelChallengeZombieMoveFaster();
@@ -136,6 +176,24 @@ public class BattleEffectTests : IDisposable
         GameObject later = SpawnZombie(out Zombie laterZombie);
         Activate(later);
         Assert.Equal(2f, Value(laterZombie, CharacterAttributeName.MovementSpeed), 3);
+    }
+
+    [Fact]
+    public void AttackOfTitanLeavesASmallSplitZombieAliveAfterItsThirtySeconds()
+    {
+        LevelChallenge challenge = LevelChallenge.GetChallengeInstance(new LevelChallengeData(LevelChallenge.Type.attackOfTitan) { param1 = "2" });
+        challenge.StartTracking();
+
+        // A zombie split from a giant: activated, then set to its small size (0.5 to 0.8).
+        GameObject child = SpawnZombie(out _);
+        child.tag = GlobalSettings.tag_zombie;
+        Activate(child);
+        child.transform.localScale = Vector3.one * 0.6f;
+
+        // Only a giant near the ground is split after 30 s; a small one lives on.
+        EngineHost.Step(31 * 60);
+        Assert.False(child.GetComponent<IHealth>().IsDead);
+        challenge.StopTracking();
     }
 
     [Fact]

@@ -272,6 +272,48 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void BoostAttackGainsAStackOfAttackWhileNoHeroIsHitAndAHitTakesItAway()
+    {
+        Hero bear = null;
+        float attack = 0f;
+        float magic = 0f;
+        EnterBattleWithDeck(() =>
+        {
+            bear = player.heroInventory.GetHero(10001);
+            attack = bear.GetAttribute(102).CurrentValue;
+            magic = bear.GetAttribute(101).CurrentValue;
+            player.AddSkill("PassiveSkill_BoostAttack_2", 1);
+            bear.EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_BoostAttack_2"), 2, 1);
+            SkillPrefab<PassiveSkill_BoostAttack_2>(boost => boost.baseInterval = 1);
+        });
+        Assert.NotNull(bear.MyGameObject.GetComponentInChildren<PassiveSkill_BoostAttack_2>());
+
+        // Below level 3 a hit on a hero clears the stacks.
+        Action hit = () => ExecuteEvents.Execute<IOnAppyDamage>(bear.MyGameObject, null, (x, y) => x.OnApplyDamage(new CalculatedDamageData(1, Relation.none, false), true));
+        hit();
+        Assert.Equal(attack, bear.GetAttribute(102).CurrentValue, 3);
+
+        // Level 1: a stack of 3 attack after a second without a hit; magic stays as it was.
+        EngineHost.Step(70);
+        Assert.Equal(attack + 3f, bear.GetAttribute(102).CurrentValue, 3);
+        Assert.Equal(magic, bear.GetAttribute(101).CurrentValue, 3);
+        hit();
+        Assert.Equal(attack, bear.GetAttribute(102).CurrentValue, 3);
+        Assert.Equal(magic, bear.GetAttribute(101).CurrentValue, 3);
+    }
+
+    // The scene's directional light with its logic.
+    static MainLightLogic MainLight()
+    {
+        GameObject lightObject = new GameObject("Directional Light");
+        lightObject.SetActive(false);
+        MainLightLogic mainLight = lightObject.AddComponent<MainLightLogic>();
+        mainLight.mainDirectionalLight = lightObject.AddComponent<Light>();
+        lightObject.SetActive(true);
+        return mainLight;
+    }
+
+    [Fact]
     public void AtNightAStageWithNoLightingOfItsOwnShowsTheGlobalNight()
     {
         LightingPreset night = new LightingPreset();
@@ -279,14 +321,42 @@ public partial class BattleFlowTests
         night.directionalLightData.intenstity = 0.2f;
         EnterBattleWithDeck(() => Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.night, preset = night }));
         battle.CurrentStage.Data.lightingPresetPool = new LightingPresetPool();
-        GameObject lightObject = new GameObject("Directional Light");
-        lightObject.SetActive(false);
-        MainLightLogic mainLight = lightObject.AddComponent<MainLightLogic>();
-        mainLight.mainDirectionalLight = lightObject.AddComponent<Light>();
-        lightObject.SetActive(true);
+        MainLightLogic mainLight = MainLight();
 
         Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.night, true);
         Assert.True(RenderSettings.fog);
+        Assert.Equal(0.2f, mainLight.mainDirectionalLight.intensity, 3);
+    }
+
+    [Fact]
+    public void AThunderFlashShowsForAMomentAndAnInstantSwitchDuringItKeepsTheNewLight()
+    {
+        LightingPreset noon = new LightingPreset();
+        noon.directionalLightData.enabled = true;
+        noon.directionalLightData.intenstity = 1f;
+        LightingPreset night = new LightingPreset();
+        night.directionalLightData.enabled = true;
+        night.directionalLightData.intenstity = 0.2f;
+        EnterBattleWithDeck(() =>
+        {
+            Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.noon, preset = noon });
+            Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.night, preset = night });
+        });
+        battle.CurrentStage.Data.lightingPresetPool = new LightingPresetPool();
+        MainLightLogic mainLight = MainLight();
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.noon, true);
+
+        // The flash lasts 0.05 s: still lit the next frame, back to the noon light after it.
+        mainLight.PlayThunder();
+        EngineHost.Step(1);
+        Assert.Equal(3f, mainLight.mainDirectionalLight.intensity, 3);
+        EngineHost.Step(10);
+        Assert.Equal(1f, mainLight.mainDirectionalLight.intensity, 3);
+
+        // Night comes at once while the flash is lit: the flash ends on the night light.
+        mainLight.PlayThunder();
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.night, true);
+        EngineHost.Step(10);
         Assert.Equal(0.2f, mainLight.mainDirectionalLight.intensity, 3);
     }
 
@@ -338,5 +408,39 @@ public partial class BattleFlowTests
         Press(skillButton.button);
 
         Assert.False(battle.IsHeroCastingSpell);
+    }
+
+    [Fact]
+    public void AHeroInAShortDesperateStruggleOutlivesASecondFatalHitUntilItsCountDownEnds()
+    {
+        EnterBattleWithDeck(() =>
+        {
+            player.AddSkill("PassiveSkill_DesperateStruggle", 1);
+            player.heroInventory.GetHero(10001).EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_DesperateStruggle"), 2, 1);
+            SkillPrefab<PassiveSkill_DesperateStruggle>(struggle =>
+            {
+                struggle.baseDuration = 2f;
+                struggle.deathmarkTimerPrefab = Resources.Load<GameObject>("Prefabs/UI/DeathMarkTimer");
+                Child(struggle.deathmarkTimerPrefab, "Fill").AddComponent<Image>();
+            });
+        });
+        new GameObject("WorldUI").AddComponent<WorldUILogic>();
+        Shoot();
+        GameObject bear = player.CurrentHero.MyGameObject;
+        IHealth health = bear.GetComponent<IHealth>();
+        Action fatalHit = () => ExecuteEvents.Execute<IOnAppyDamage>(bear, null, (x, y) => x.OnApplyDamage(CalculatedDamageData.Max, true));
+
+        // The count-down of 2 s follows 3 s of slow motion; a second fatal hit 4.5 s in does nothing.
+        fatalHit();
+        float start = Time.time;
+        while (Time.time - start < 4.5f)
+            EngineHost.Step(1);
+        fatalHit();
+        Assert.False(health.IsDead);
+
+        // At the count-down's end the hero falls.
+        while (Time.time - start < 5.5f)
+            EngineHost.Step(1);
+        Assert.True(health.IsDead);
     }
 }

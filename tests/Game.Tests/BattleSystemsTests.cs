@@ -92,6 +92,14 @@ public class BattleSystemsTests : IDisposable
             chill.fx_frozen_Instance.transform.SetParent(prefab.transform);
         }
 
+        return BallWithBead(hero, "BallModifier_Chill");
+    }
+
+    /// <summary>
+    /// A ball in the air carrying the bead of the skill id, whose prefab the caller has set up.
+    /// </summary>
+    static PinballGameLogic BallWithBead(Hero hero, string beadId)
+    {
         GameObject go = new GameObject("ball");
         go.layer = LayerMask.NameToLayer("Pinball");
         go.tag = GlobalSettings.tag_player;
@@ -101,7 +109,7 @@ public class BattleSystemsTests : IDisposable
         go.AddComponent<PinballPhysicalLogic>();
         PinballGameLogic ball = go.AddComponent<PinballGameLogic>();
         ball.damageParam = new DamageCalculator.Param(1f, 1f, 1f, 1f);
-        BallModifier bead = (BallModifier)Singleton<SkillPool>.Instance.GetSkillLogicInstance("BallModifier_Chill", go.transform, 1);
+        BallModifier bead = (BallModifier)Singleton<SkillPool>.Instance.GetSkillLogicInstance(beadId, go.transform, 1);
         bead.SetOwner(hero);
         ball.m_Modifier = bead;
         return ball;
@@ -170,6 +178,23 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void PoisonBeadPoisonsTheZombieTheBallHits()
+    {
+        Singleton<SkillPool>.Instance.Init();
+        Hero hero = MakeHero();
+        player.heroSequence.AddHero(hero);
+        GameObject zombie = SpawnZombie();
+        Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + "BallModifier_Poison").AddComponent<BallModifier_Poison>();
+        PinballGameLogic ball = BallWithBead(hero, "BallModifier_Poison");
+        EngineHost.Step(1);
+
+        Collision hit = new Collision(zombie.GetComponent<Collider>(), new ContactPoint(new Vector3(0f, 0f, 0.5f), Vector3.forward));
+        ball.gameObject.SendMessage("OnCollisionEnter", hit);
+        IEffectable effectable = zombie.GetComponent<IEffectable>();
+        Assert.NotNull(effectable.GetEffect(BattleEffectName.poisoned));
+    }
+
+    [Fact]
     public void FeverTurnsTheBeadedBallIntoAFeverBallUntilTheFeverEnds()
     {
         Singleton<SkillPool>.Instance.Init();
@@ -189,6 +214,25 @@ public class BattleSystemsTests : IDisposable
         Assert.Equal(LayerMask.NameToLayer("Pinball"), ball.gameObject.layer);
         Assert.Equal(maxSpeed, physics.MaxSpeedAttribute.CurrentValue, 3);
         Assert.Null(ball.GetComponentInChildren<BallModifierFeverModeTrigger>());
+    }
+
+    [Fact]
+    public void ABallBackFromThePoolJoinsTheRunningFeverWhenItLands()
+    {
+        Singleton<SkillPool>.Instance.Init();
+        Hero hero = MakeHero();
+        Resources.Load<GameObject>("Prefabs/Items/FeverModBallTrigger").AddComponent<BallModifierFeverModeTrigger>();
+        PinballGameLogic ball = BallWithChillBead(hero);
+        EngineHost.Step(1);
+
+        // Put away while the fever starts, then back in play.
+        ball.gameObject.SetActive(false);
+        controller.feverManager.EnterFever(1f);
+        ball.gameObject.SetActive(true);
+        Assert.Equal(LayerMask.NameToLayer("Pinball"), ball.gameObject.layer);
+
+        ball.GetComponent<PinballPhysicalLogic>().LandOnGround();
+        Assert.Equal(LayerMask.NameToLayer("IgnoreZombiePinball"), ball.gameObject.layer);
     }
 
     [Fact]
@@ -312,8 +356,9 @@ public class BattleSystemsTests : IDisposable
         Assert.Equal(0, satellite.DroneNum);
     }
 
-    [Fact]
-    public void SurvivalStageRunsAPhaseAtTheCurveDifficultyAndMovesOnWhenItsTimeRunsOut()
+    // A survival stage in the battle, as the scene holds it, with the battle UI's timer and banners and the utility's
+    // movie mask, which it reports to.
+    SurvivalModeStageController SurvivalStageInBattle(params SpecifiedDaymomentAtPhase[] moments)
     {
         BattleUILogic ui = new GameObject("BattleUI").AddComponent<BattleUILogic>();
         ui.timeCounter.text = new GameObject("time").AddComponent<UnityEngine.UI.Text>();
@@ -326,9 +371,17 @@ public class BattleSystemsTests : IDisposable
         GameObject go = new GameObject("survival stage");
         go.SetActive(false);
         SurvivalModeStageController survival = SurvivalStage.Add(go);
-        survival.specifiedDaymomentAtPhaseList.Add(new SpecifiedDaymomentAtPhase { phase = 1, moment = DayMoment.dusk });
+        survival.specifiedDaymomentAtPhaseList.AddRange(moments);
         go.SetActive(true);
         controller.Stages[0] = survival;
+        return survival;
+    }
+
+    [Fact]
+    public void SurvivalStageRunsAPhaseAtTheCurveDifficultyAndMovesOnWhenItsTimeRunsOut()
+    {
+        SurvivalModeStageController survival = SurvivalStageInBattle(new SpecifiedDaymomentAtPhase { phase = 1, moment = DayMoment.dusk });
+        BattleUILogic ui = SingleInstance<BattleUILogic>.Instance;
 
         survival.EnterPhase(1);
         EngineHost.Step(125);
@@ -345,6 +398,33 @@ public class BattleSystemsTests : IDisposable
         Assert.Equal("2", ui.banner.phaseText.text);
         // Phase 2 of 9 reads the curve at 2: 1.25 x 20.
         Assert.Equal(25, survival.LevelDifficulty);
+    }
+
+    [Fact]
+    public void SurvivalStageRaisesItsBaseDifficultyOncePerPeriod()
+    {
+        SurvivalModeStageController survival = SurvivalStageInBattle();
+
+        // Phase 10 opens the second period of 9: the base rises by half to 30, and the curve is
+        // read at 1 again.
+        survival.EnterPhase(10);
+        EngineHost.Step(125);
+        Assert.Equal(10, survival.CurrentPhase);
+        Assert.Equal(30, survival.LevelDifficulty);
+    }
+
+    [Fact]
+    public void SurvivalBossPhaseWithoutBossPropsEndsItsCinematicAndStarts()
+    {
+        // The stage's prop spawner has no boss pattern group, as the scene holds it.
+        SurvivalModeStageController survival = SurvivalStageInBattle();
+
+        survival.EnterPhase(9);
+        EngineHost.Step(180);
+        Assert.True(survival.IsBossPhase);
+        Assert.False(controller.InCinematic);
+        Assert.False(controller.PauseZombieBehavior);
+        Assert.Equal(BattleController.State.inStage, controller.CurrentBattleState);
     }
 
     [Fact]
@@ -365,6 +445,26 @@ public class BattleSystemsTests : IDisposable
         Assert.Equal(LevelChallenge.State.running, slow.state);
         EngineHost.Step(40);
         Assert.Equal(LevelChallenge.State.failed, slow.state);
+    }
+
+    [Fact]
+    public void HeroPowerChallengeMetInALostBattleStaysFailedWhenItsProgressIsShown()
+    {
+        // The challenge's texts, as a text database that lists them holds them (the shipped enUS.json has none yet).
+        Singleton<TextDatabase>.Instance.uielementData.challenges.Add(new TextDatabase.ChallengeTextData { type = "heroPowerNum", name = "Hero powers", description = "Use hero powers {0} times", progress = "{0}/{1}" });
+        LevelChallenge challenge = LevelChallenge.GetChallengeInstance(new LevelChallengeData(LevelChallenge.Type.heroPowerNum) { param1 = "2" });
+        challenge.StartTracking();
+        controller.skillUsesTotal = 2;
+
+        // The battle is lost, as BattleController's lose marks it, and the challenge stops.
+        typeof(BattleController).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, BattleController.State.battleOver);
+        typeof(BattleController).GetField("currentBattleResult", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, BattleController.Result.lose);
+        challenge.StopTracking();
+        Assert.Equal(LevelChallenge.State.failed, challenge.state);
+
+        // The result page reads its progress: still failed.
+        Assert.Equal("2/2", challenge.GetProgressInfo());
+        Assert.Equal(LevelChallenge.State.failed, challenge.state);
     }
 
     [Fact]

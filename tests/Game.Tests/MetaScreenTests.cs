@@ -223,6 +223,25 @@ public partial class MetaScreenTests : IDisposable
         Assert.True(PlayFabLocalServer.UserData.ContainsKey("zombie"));
     }
 
+    [Fact]
+    public void ZombieCardOfALaterTierLowersTheZombiesHealthWhenAnEarlierTierIsOnlyMet()
+    {
+        Player player = Boot();
+        // Male's cards take 0.01/0.02/0.03 off its health per level at tier 1, 0.02/0.04/0.06 at tier 2.
+        player.currentSave.zombieData.knownZombies.Add(new ZombieCardMetaData("Male", 1, false));
+        player.currentSave.zombieData.knownZombies.Add(new ZombieCardMetaData("Male", 2, false) { cardLevel = 1 });
+        // The battle as the scene holds it, for a level without extra zombie strength.
+        BattleController battle = new GameObject("BattleController").AddComponent<BattleController>();
+        foreach (string mod in new[] { "globalZombieHpMod", "globalZombieAttackMod", "globalZombieElemAttackMod", "globalZombieMovespeedMod" })
+            typeof(BattleController).GetField(mod, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new AttributeModifier(1f, AttributeModifierAlgorithmType.LinearMultiplication));
+
+        GameObject male = ZombiePrefab.Spawn(Singleton<ZombiePool>.Instance.GetZombie("Male").BaseData, out _);
+        UnityEngine.EventSystems.ExecuteEvents.Execute<IActive>(male, null, (x, y) => x.SetActive(true));
+
+        // 150 health, 0.02 off for the tier 2 card at level 1.
+        Assert.Equal(147, male.GetComponent<IHealth>().MaxHP);
+    }
+
     internal static LevelPoint Point(Map map, int id)
     {
         GameObject go = new GameObject("level " + id);
@@ -307,6 +326,47 @@ public partial class MetaScreenTests : IDisposable
         Assert.Equal("BattleScene", GlobalGameController.currentScene);
         Assert.Equal(3, PlayFabLocalServer.VirtualCurrency["VT"]);
         Assert.Equal(10001, player.heroSequence.heros[0].ID);
+    }
+
+    [Fact]
+    public void PrebattleEntryPaidWhileTheGemsAreRefusedOffersARetryThatEntersTheBattle()
+    {
+        PlayFabLocalServer.VirtualCurrency["VT"] = 5;
+        PlayFabLocalServer.VirtualCurrency["GM"] = 0;
+        Player player = Boot();
+        Overlay();
+        UILog log = Log();
+        // A player past the first level point pays the entry and the gems of the chosen items.
+        player.currentSave.mapData.farthestLevelPointId = 1;
+        PinballUtility utility = new GameObject("utility").AddComponent<PinballUtility>();
+        utility.slowMotion = utility.gameObject.AddComponent<SlowMotion>();
+        // The battle, past its first phase.
+        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
+        LevelLogic stage = new GameObject("stage").AddComponent<LevelLogic>();
+        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new List<LevelLogic> { stage });
+        stage.CurrentPhase = 1;
+        CommunicationController communication = Singleton<CommunicationController>.Instance;
+
+        // As the prebattle panel's fight and the battle's start send them.
+        communication.InitPre();
+        communication.SubtractVCPrebattle("VT", 2);
+        communication.SubtractVCPrebattle("GM", 5);
+        communication.SubtractVCPrebattle("GC", 0);
+        communication.SaveDataPrebattle();
+        // The upload waits out the throttle after the boot's.
+        EngineHost.Step(180);
+
+        Assert.True(log.isShowing);
+        Assert.Equal(jp.valtalin.minihero.ControllerStage.prebattle, communication.currentControllerStage);
+        PlayFabLocalServer.VirtualCurrency["GM"] = 5;
+        log.confirm_button.OnPointerClick(null);
+        EngineHost.Step(5);
+
+        // Only the refused gems went again: the entry was paid once.
+        Assert.Equal(jp.valtalin.minihero.ControllerStage.none, communication.currentControllerStage);
+        Assert.Equal(3, PlayFabLocalServer.VirtualCurrency["VT"]);
+        Assert.Equal(0, PlayFabLocalServer.VirtualCurrency["GM"]);
+        Assert.False(log.isShowing);
     }
 
     [Fact]

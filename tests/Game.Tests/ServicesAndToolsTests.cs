@@ -233,13 +233,32 @@ public class ServicesAndToolsTests : IDisposable
         Assert.Equal("Normal: 0, Precious: 1", log.text.text);
     }
 
-    [Fact]
-    public void ClownIntroHoldsInputFromBattleStartUntilPhaseOneIsIntroduced()
+    // The game controller's player, as the boot sets it.
+    static Player PlayerOfTheGame()
     {
         GlobalGameController game = Singleton<GlobalGameController>.Instance;
         game.enabled = false;
         Player player = game.gameObject.AddComponent<Player>();
         typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        return player;
+    }
+
+    // The battle's one stage, of the given level. It wakes after the battle start, whose stage part needs the stage
+    // scene's contents.
+    static LevelLogic SleepingStage(BattleController battle, int levelId)
+    {
+        GameObject stageObject = new GameObject("stage");
+        stageObject.SetActive(false);
+        LevelLogic stage = stageObject.AddComponent<LevelLogic>();
+        stage.LevelID = levelId;
+        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new List<LevelLogic> { stage });
+        return stage;
+    }
+
+    [Fact]
+    public void ClownIntroHoldsInputFromBattleStartUntilPhaseOneIsIntroduced()
+    {
+        Player player = PlayerOfTheGame();
         foreach (int id in new[] { 10003, 10001 })
         {
             Hero hero = new Hero("hero" + id);
@@ -248,12 +267,7 @@ public class ServicesAndToolsTests : IDisposable
         }
         InputController input = new GameObject("input").AddComponent<InputController>();
         BattleController battle = new GameObject("battle").AddComponent<BattleController>();
-        // the stage wakes after the battle start, whose stage part needs the stage scene's contents
-        GameObject stageObject = new GameObject("stage");
-        stageObject.SetActive(false);
-        LevelLogic stage = stageObject.AddComponent<LevelLogic>();
-        stage.LevelID = 3;
-        typeof(BattleController).GetField("stages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, new List<LevelLogic> { stage });
+        LevelLogic stage = SleepingStage(battle, 3);
         ClownIntroTutorial tutorial = new GameObject("clown intro").AddComponent<ClownIntroTutorial>();
         tutorial.LevelID = 3;
         EngineHost.Step();
@@ -261,7 +275,7 @@ public class ServicesAndToolsTests : IDisposable
         ((Action)typeof(BattleController).GetField("OnBattleBegan", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))();
         Assert.True(player.currentSave.tutorialData.clownIntro);
         Assert.False(input.canInput);
-        stageObject.SetActive(true);
+        stage.gameObject.SetActive(true);
         stage.EnterPhase(1);
         EngineHost.Step(50);
         Assert.True(battle.inTutorial);
@@ -275,13 +289,80 @@ public class ServicesAndToolsTests : IDisposable
     }
 
     [Fact]
+    public void EnergyTutorialOfAnotherLevelLeavesTheInputOnAtBattleStart()
+    {
+        Player player = PlayerOfTheGame();
+        InputController input = new GameObject("input").AddComponent<InputController>();
+        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
+        LevelLogic stage = SleepingStage(battle, 5);
+        // the energy tutorial, not yet seen, belongs to level 3
+        EnergyTutorial tutorial = new GameObject("energy tutorial").AddComponent<EnergyTutorial>();
+        tutorial.LevelID = 3;
+        EngineHost.Step();
+
+        ((Action)typeof(BattleController).GetField("OnBattleBegan", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))();
+        EngineHost.Step();
+
+        Assert.False(player.currentSave.tutorialData.energy);
+        Assert.True(input.canInput);
+    }
+
+    [Fact]
+    public void FirstBallDropTutorialGivesBackFullSpeedOnceTheMentorHasSpoken()
+    {
+        Player player = PlayerOfTheGame();
+        player.currentSave.tutorialData.prologueLevel = true;
+        InputController input = new GameObject("input").AddComponent<InputController>();
+        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
+        battle.CurrentBattleState = BattleController.State.inStage;
+        GameObject utilityObject = new GameObject("utility");
+        PinballUtility utility = utilityObject.AddComponent<PinballUtility>();
+        utility.slowMotion = utilityObject.AddComponent<SlowMotion>();
+        BattleUILogic ui = new GameObject("battle ui").AddComponent<BattleUILogic>();
+        ui.focusMask = Child(ui.gameObject, "focus").AddComponent<RectTransform>();
+        GameObject skill = Child(ui.gameObject, "skill");
+        skill.SetActive(false);
+        ui.battleButtonSkill = skill.AddComponent<BattleButtonSkill>();
+        ui.battleButtonSkill.button = Child(skill, "button").AddComponent<Button>();
+        skill.SetActive(true);
+        new GameObject("screen mask").AddComponent<Image>().gameObject.AddComponent<UITutorialScreenMask>();
+        UIGlobalCanvas canvas = Singleton<UIGlobalCanvas>.Instance;
+        canvas.globalImage = new GameObject("global image").AddComponent<Image>();
+        canvas.waitingPanel = MetaScreenTests.Make<UI_LoadingPanel>();
+        canvas.waitingPanel.foreground.SetActive(false);
+        new GameObject("audio").AddComponent<AudioDictionary>();
+        canvas.gameObject.AddComponent<RectTransform>();
+        canvas.uiMentor = MetaScreenTests.Make<UIMentor>();
+        canvas.uiMentor.gameObject.AddComponent<RectTransform>();
+        new GameObject("ball drop tutorial").AddComponent<FirstBallDropTutorial>();
+        EngineHost.Step();
+
+        // the ball falls out of the field for the first time
+        ((Action<PinballGameLogic>)typeof(PinballGameLogic).GetField("OnBallOutOfBounds", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))(null);
+        EngineHost.Step(3);
+        Assert.True(canvas.uiMentor.isShowing);
+        Assert.Equal(0.1f, Time.timeScale);
+        Assert.False(input.canInput);
+        // the player taps the mentor's words away
+        Vector3 tap = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        for (int i = 0; i < 100 && canvas.uiMentor.isShowing; i++)
+        {
+            Input.SetMouse(tap, i % 2 == 0);
+            EngineHost.Step(10);
+        }
+        Input.SetMouse(tap, false);
+        EngineHost.Step(3);
+
+        Assert.True(player.currentSave.tutorialData.ballDrop);
+        Assert.True(input.canInput);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
     public void MercenaryTutorialPointsAtItsBoosterAndEndsWhenItIsBought()
     {
-        GlobalGameController game = Singleton<GlobalGameController>.Instance;
-        game.enabled = false;
-        Player player = game.gameObject.AddComponent<Player>();
-        typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
-        game.currentLevelPointData = new LevelPointProgressData { id = 8, st = LevelStatus.hasFinished };
+        Player player = PlayerOfTheGame();
+        Singleton<GlobalGameController>.Instance.currentLevelPointData = new LevelPointProgressData { id = 8, st = LevelStatus.hasFinished };
         player.currentSave.tutorialData.unlockPbMercenary = true;
         player.currentSave.mapData.farthestLevelPointId = 8;
         player.setBank(ItemType.gems, 50);
