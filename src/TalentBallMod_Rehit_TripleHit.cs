@@ -31,7 +31,9 @@ public class TalentBallMod_Rehit_TripleHit : TalentBallMod_Rehit {
     {
         string desc = data.descriptionRaw;
 
-        Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(data.className + "_d", out desc);
+        if (!Singleton<TextDatabase>.Instance.uielementDict.TryGetValue(data.className + "_d", out desc)) {
+            desc = data.descriptionRaw;
+        }
 
         try {
             // Shows the total hits, e.g. 1 extra gives 3.
@@ -87,7 +89,7 @@ public class TalentBallMod_Rehit_TripleHit : TalentBallMod_Rehit {
         // 40% chance, only on the first rehit of a non-critical hit.
         if (ballMod.IsRehitting && ballMod.CurRehitNum == 1 && !damageData.isCritical && UnityEngine.Random.Range(1, 11) < 5 ) {
             damageData.isCritical = true;
-            damageData.damage = damageData.damage * (int)ballMod.GetOwner().GetAttribute(AttributeType.criticalDamage).CurrentValue;
+            damageData.damage = (int)(damageData.damage * ballMod.GetOwner().GetAttribute(AttributeType.criticalDamage).CurrentValue);
             if (fx_slash_prefab != null) {
                 Vector3 direction;
 
