@@ -1,8 +1,8 @@
 /*
  * Holds a cooldownReduction read from param_1, defaulting to 1. It also holds a handler that acts
  * on every critical hit to a zombie: it pushes back LastUseSkillTime on the current skill of each
- * hero in the player's sequence. Start and End only switch the base activation state, behind the
- * isActivated guard.
+ * hero in the player's sequence. Start and End switch the base activation state and add or remove
+ * the handler, behind the isActivated guard.
  */
 using UnityEngine;
 
@@ -31,6 +31,7 @@ public class TalentPassive_AccelerateSkillCooldown_Crit : TalentPassive
             return;
         }
         base.Start(hero);
+        DamagableZombieLogic.OnZombieDamaged += DamagableZombieLogic_OnZombieDamaged;
     }
 
     public override void End(Hero hero)
@@ -40,6 +41,7 @@ public class TalentPassive_AccelerateSkillCooldown_Crit : TalentPassive
             return;
         }
         base.End(hero);
+        DamagableZombieLogic.OnZombieDamaged -= DamagableZombieLogic_OnZombieDamaged;
     }
 
     private void DamagableZombieLogic_OnZombieDamaged(DamagableZombieLogic zombie, CalculatedDamageData damageData)
