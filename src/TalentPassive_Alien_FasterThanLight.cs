@@ -119,6 +119,8 @@ public class TalentPassive_Alien_FasterThanLight : TalentPassive
             else
             {
                 this.slowMotionTimer += duration;
+                SingleInstance<BattleController>.Instance.normalBounceStengthMultiplier = this.ballVelocityMultiplier;
+                SingleInstance<BattleController>.Instance.pinballMaxVelocityMultipiler = this.ballVelocityMultiplier;
             }
             this.count = 0;
         }
