@@ -1,6 +1,6 @@
 /*
  * While active, multiplies the BattleController's additionalExplosionRadiusMultiplier by a factor
- * from param_1 (default 1.5); End sets it to 1.
+ * from param_1 (default 1.5); End divides that factor back out.
  */
 using System;
 using UnityEngine;
@@ -39,8 +39,8 @@ public class TalentPassive_AugumentedExplosion : TalentPassive
         }
         base.Start(hero);
 
-        // Multiplying lets factors stack: two talents of 1.5 each turn 1 into 2.25. End then sets
-        // the value straight back to 1.
+        // Multiplying lets factors stack: two talents of 1.5 each turn 1 into 2.25. End then
+        // divides out only this talent's factor.
         SingleInstance<BattleController>.Instance.additionalExplosionRadiusMultiplier *= additionalExplosionRadiusMultiplier;
     }
 
@@ -52,6 +52,6 @@ public class TalentPassive_AugumentedExplosion : TalentPassive
         }
         base.End(hero);
 
-        SingleInstance<BattleController>.Instance.additionalExplosionRadiusMultiplier = 1;
+        SingleInstance<BattleController>.Instance.additionalExplosionRadiusMultiplier /= additionalExplosionRadiusMultiplier;
     }
 }
