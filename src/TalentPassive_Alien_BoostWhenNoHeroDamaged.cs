@@ -5,8 +5,7 @@
  * timer and calls AddStack, and subscribes to DamagableHeroLogic.OnHeroDamaged, whose handler
  * calls RemoveStack and restarts the timer. AddStack and RemoveStack keep one pair of
  * AttributeModifier objects, rescale their values to the stack level, and drive an aura particle
- * effect under the ship's hero stand point. End stops the coroutine by clearing isActive and
- * unhooks the event.
+ * effect under the ship's hero stand point. End stops the coroutine and unhooks the event.
  */
 using System;
 using System.Collections;
@@ -21,6 +20,7 @@ public class TalentPassive_Alien_BoostWhenNoHeroDamaged : TalentPassive, IStacka
 
     private float timer;
     private bool isActive;
+    private Coroutine checkHeroDamagedCoroutine;
     private int timeThreshold = 20;
     private float attackModValuePerStack = 1f;
     private float speedModValuePerStack = 10f;
@@ -74,7 +74,7 @@ public class TalentPassive_Alien_BoostWhenNoHeroDamaged : TalentPassive, IStacka
 
         base.Start(hero);
 
-        SingleInstance<BattleController>.Instance.StartCoroutine(CheckHeroDamagedCoroutine());
+        this.checkHeroDamagedCoroutine = SingleInstance<BattleController>.Instance.StartCoroutine(CheckHeroDamagedCoroutine());
 
         DamagableHeroLogic.OnHeroDamaged += DamagableHeroLogic_OnHeroDamaged;
     }
@@ -122,7 +122,7 @@ public class TalentPassive_Alien_BoostWhenNoHeroDamaged : TalentPassive, IStacka
             }
         });
 
-        // Reached once End clears isActive and the wait ends.
+        // End stops this coroutine before the wait sees isActive cleared, and resets this itself.
         NormalBounceLogic.additionalStrenghMultiplier = 1f;
     }
 
@@ -136,6 +136,11 @@ public class TalentPassive_Alien_BoostWhenNoHeroDamaged : TalentPassive, IStacka
         base.End(hero);
 
         this.isActive = false;
+        if (this.checkHeroDamagedCoroutine != null)
+        {
+            SingleInstance<BattleController>.Instance.StopCoroutine(this.checkHeroDamagedCoroutine);
+            this.checkHeroDamagedCoroutine = null;
+        }
         NormalBounceLogic.additionalStrenghMultiplier = 1f;
         DamagableHeroLogic.OnHeroDamaged -= DamagableHeroLogic_OnHeroDamaged;
     }

@@ -3,7 +3,7 @@
  * stage and chills every living zombie. It also chills any zombie activated while the blizzard
  * lasts, then hides the effect and waits for the interval before repeating. Start loads the prefab
  * and launches the loop on the BattleController. End clears this class's own isActivated flag,
- * which stops the loop at its next check, and unsubscribes the activation handler. Chill strength
+ * stops the loop and hides the effect, and unsubscribes the activation handler. Chill strength
  * and duration are fixed in the constructor from the parsed settings.
  */
 using System;
@@ -30,6 +30,7 @@ public class TalentPassive_Blizzard : TalentPassive
     /// one. It becomes true only when the coroutine begins.
     /// </summary>
     private bool isActivated;
+    private Coroutine blizzardCoroutine;
 
     public TalentPassive_Blizzard(Talent.SerializedData _data)
     {
@@ -64,7 +65,7 @@ public class TalentPassive_Blizzard : TalentPassive
         }
         base.Start(hero);
         blizzardPrefab = Resources.Load<GameObject>(blizzardPrefab_path);
-        SingleInstance<BattleController>.Instance.StartCoroutine(BlizzardCoroutine());
+        blizzardCoroutine = SingleInstance<BattleController>.Instance.StartCoroutine(BlizzardCoroutine());
     }
 
     private IEnumerator BlizzardCoroutine()
@@ -98,7 +99,7 @@ public class TalentPassive_Blizzard : TalentPassive
             }
             ZombieLogic.OnZombieActivated -= ZombieLogic_OnZombieActivated;
             // One cycle takes blizzardDuration plus blizzardInterval, for example 6 + 20 = 26
-            // seconds. After End, the loop stops only once the current wait has finished.
+            // seconds. End stops the loop at once.
             yield return new WaitForSeconds(blizzardInterval);
         }
     }
@@ -126,6 +127,15 @@ public class TalentPassive_Blizzard : TalentPassive
         }
         base.End(hero);
         isActivated = false;
+        if (blizzardCoroutine != null)
+        {
+            SingleInstance<BattleController>.Instance.StopCoroutine(blizzardCoroutine);
+            blizzardCoroutine = null;
+        }
+        if (blizzardInstance != null)
+        {
+            blizzardInstance.SetActive(false);
+        }
         blizzardPrefab = null;
         ZombieLogic.OnZombieActivated -= ZombieLogic_OnZombieActivated;
     }
