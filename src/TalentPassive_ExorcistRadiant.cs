@@ -1,6 +1,7 @@
 /*
  * Reads an integer from param_1 into defenseReductionAmount, falling back to 1. While active, it
- * sets the BattleController's zombieDefenseReduction to the constant 1, and End sets it back to 0.
+ * sets the BattleController's zombieDefenseReduction to defenseReductionAmount, and End sets it
+ * back to 0.
  */
 using System;
 using UnityEngine;
@@ -28,7 +29,7 @@ public class TalentPassive_ExorcistRadiant : TalentPassive
         }
         base.Start(hero);
 
-        SingleInstance<BattleController>.Instance.zombieDefenseReduction = 1;
+        SingleInstance<BattleController>.Instance.zombieDefenseReduction = defenseReductionAmount;
     }
 
     public override void End(Hero hero)
