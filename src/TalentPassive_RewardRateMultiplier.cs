@@ -1,6 +1,6 @@
 /*
  * While active, multiplies the BattleController's additionalRewardRateMultiplier by a factor from
- * param_1 (default 2); End sets it back to 1.
+ * param_1 (default 2); End divides its own factor back out.
  */
 using System;
 using UnityEngine;
@@ -53,6 +53,6 @@ public class TalentPassive_RewardRateMultiplier : TalentPassive
         }
         base.End(hero);
 
-        SingleInstance<BattleController>.Instance.additionalRewardRateMultiplier = 1;
+        SingleInstance<BattleController>.Instance.additionalRewardRateMultiplier /= additionalRewardRateMultiplier;
     }
 }
