@@ -60,6 +60,7 @@ public class TalentSkill_Dance_ThreeBalls : TalentSkill_Dance
 {
     float durationMultiplier = 0.7f;
     AttributeModifier durationMod;
+    Coroutine summonCoroutine;
 
     public TalentSkill_Dance_ThreeBalls(Talent.SerializedData _data)
     {
@@ -88,13 +89,18 @@ public class TalentSkill_Dance_ThreeBalls : TalentSkill_Dance
         skill.DurationAttribute.AddModifier(durationMod);
 
         // The coroutine runs on the BattleController and is keyed to the skill owner's ball.
-        SingleInstance<BattleController>.Instance.StartCoroutine(SummonThreeBallsCoroutine(skill.GetOwner()));
+        this.summonCoroutine = SingleInstance<BattleController>.Instance.StartCoroutine(SummonThreeBallsCoroutine(skill.GetOwner()));
     }
 
     public override void End(UltimateSkill skill)
     {
         base.End(skill);
         skill.DurationAttribute.RemoveModifier(durationMod);
+        if (this.summonCoroutine != null)
+        {
+            SingleInstance<BattleController>.Instance.StopCoroutine(this.summonCoroutine);
+            this.summonCoroutine = null;
+        }
 
         HeroSequence heroSequence = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence;
         for (int i = 0; i < heroSequence.heros.Count; i++)
