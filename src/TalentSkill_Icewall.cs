@@ -83,6 +83,7 @@ public class TalentSkill_Icewall_RefreshCooldown : TalentSkill_Icewall
 
         // The skill is kept so Clear can set its energy multiplier back to 1.
         this.m_Skill = skill;
+        this.m_Skill.EnergyMulitplier = this.skillEnergyMulitplier;
     }
 
     public override void Start(UltimateSkill skill)
