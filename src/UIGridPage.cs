@@ -18,7 +18,7 @@ public class UIGridPage : MonoBehaviour
             this.cellList.Add(go);
 
             // Hidden cells stay in cellList, so Clear still destroys them.
-            if (this.cellList.Count >= this.maxCellCount)
+            if (this.cellList.Count > this.maxCellCount)
             {
                 go.SetActive(false);
             }
