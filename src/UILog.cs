@@ -36,7 +36,10 @@ public class UILog : MonoBehaviour
         SingleInstance<UI_PanelController>.Instance.addPanelToStack(new UI_Panel(UI_Panel.panelType.uilog));
         if (pauseGame)
         {
-            lastTimeScale = Time.timeScale;
+            if (!isPausing)
+            {
+                lastTimeScale = Time.timeScale;
+            }
             Time.timeScale = 0;
             isPausing = true;
         }
@@ -61,6 +64,7 @@ public class UILog : MonoBehaviour
         if (onConfirmButtonClicked != null)
         {
             confirm_button.gameObject.SetActive(true);
+            confirm_button.onClick.RemoveAllListeners();
             confirm_button.onClick.AddListener(() => { onConfirmButtonClicked.Invoke(); });
         }
         else
