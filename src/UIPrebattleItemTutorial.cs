@@ -73,7 +73,8 @@ public class UIPrebattleItemTutorial<T> : MonoBehaviour where T : PrebattleItem
 		if (!FindPrebattleItemPurchaseButton< T > ())
 		{
 			Debug.LogError("Can't find target prebattle item purchase button");
-			// On failure the touch-blocking mask stays on and inTutorial stays false.
+			// On failure the touch-blocking mask is cleared and inTutorial stays false.
+			SingleInstance<UI_CanvasOverlay>.Instance.avoidTouchMask.SetActive(false);
 			yield break;
 		}
         inTutorial = true;
