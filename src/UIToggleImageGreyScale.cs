@@ -69,5 +69,14 @@ public class UIToggleImageGreyScale : MonoBehaviour {
         }
     }
 
+    private void OnDestroy()
+    {
+        if (matCopy != null)
+        {
+            Destroy(matCopy);
+            matCopy = null;
+        }
+    }
+
 
 }
