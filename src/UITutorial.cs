@@ -321,13 +321,22 @@ public class SwitchHeroTutorial : TutorialComponent
         
         // 接著先找到還沒被切換的英雄大頭貼
         Vector3 anotherHeroAvatar = default(Vector3);
-        // Needs at least two icons. With one hero there is nothing to switch to, so the tutorial
-        // completes at once, and the CompleteTutorial override restores energy drops.
+        // Needs at least two icons. With one hero there is nothing to switch to, so the lesson's
+        // setup is undone and the tutorial completes at once; the CompleteTutorial override
+        // restores energy drops.
         List<HeroIconPair> heroList = SingleInstance<BattleUILogic>.Instance.heroSequenceUI.getHeroIconPairList();
         
         if (heroList.Count < 2)
         {
             Debug.LogError("Only 1 hero");
+            SingleInstance<BattleUILogic>.Instance.battleButtonReload.forceHidden = false;
+            SingleInstance<InputController>.Instance.canInput = true;
+            SingleInstance<UITutorialScreenMask>.Instance
+                .transform.SetSiblingIndex(lastSibling);
+            SingleInstance<UITutorialScreenMask>.Instance
+                .GetComponent<Image>().raycastTarget = true;
+            SingleInstance<UITutorialScreenMask>.Instance.Hide();
+            SingleInstance<PinballUtility>.Instance.StopSlowMotion();
             CompleteTutorial();
             yield break;
         }
@@ -411,6 +420,8 @@ public class SwitchHeroTutorial : TutorialComponent
 
         // 關閉遮罩
         SingleInstance<UITutorialScreenMask>.Instance.Hide();
+
+        SingleInstance<PinballUtility>.Instance.StopSlowMotion();
 
         // The override below also restores energyDropMultiplier to 1, undoing the 0 set at the
         // start of the coroutine.
@@ -527,7 +538,7 @@ public class SurfaceOilTutorial2 : TutorialComponent
     /// </summary>
     void HandleEnterTutorial_OnEnterPhase(LevelLogic levelLogic, int phase)
     {
-        if (LevelID == SingleInstance<BattleController>.Instance.CurrentStage.LevelID && phase == 1)
+        if (LevelID == SingleInstance<BattleController>.Instance.CurrentStage.LevelID && phase == 1 && CanEnterTutorial())
             EnterTutorial();
     }
 
@@ -911,9 +922,9 @@ public class UIEnterSpecialModeTutorial : MonoBehaviour
         replaceButton = SingleInstance<UI_CanvasOverlay>.Instance.replaceButton;
         if (SingleInstance<MapCanvas>.Instance.CurrentLevelPoint.DynamicLevelData.levelMode == LevelMode.survival)
         {
-            isSurvival = true;
             if (!Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.survival || Singleton<GlobalGameController>.Instance.testAllTutorials)
             {
+                isSurvival = true;
                 StartCoroutine(TutorialCoroutine());
                 return;
             }
