@@ -206,7 +206,7 @@ public class UI_BundleButton : UI_PurchaseableBundle
         		(Purchaser.storeController.products.WithID(passID) != null));
         // The card may have been destroyed while waiting, so the UI is touched only if it still
         // exists.
-        if(gameObject == null || loadingObject == null)
+        if(this == null || loadingObject == null)
         {
         	yield break;
         }
