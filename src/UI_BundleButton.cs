@@ -240,8 +240,10 @@ public class UI_BundleButton : UI_PurchaseableBundle
 				// Example: a price string of $4.99 with 50 gives 4.99 / 50 * 100 = 9.98, truncated
 				// to 9, minus 0.01 = 8.99, shown as a struck $8.99. The currency prefix is
 				// everything before the first digit, and it is empty when the string starts with a
-				// digit.
-				bundleCrossOutText.text = string.Format("<s>{1}{0:N2}", (int)(expPrice / (100 - i) * 100) - 0.01f, cBase.metadata.localizedPriceString.Substring(0, (k <= 0? 0: k)));
+				// digit. A result not above the price uses the untruncated value instead.
+				float crossPrice = (int)(expPrice / (100 - i) * 100) - 0.01f;
+				if (crossPrice <= expPrice) crossPrice = expPrice / (100 - i) * 100;
+				bundleCrossOutText.text = string.Format("<s>{1}{0:N2}", crossPrice, cBase.metadata.localizedPriceString.Substring(0, (k <= 0? 0: k)));
 			}
 			else
 			{

@@ -176,10 +176,18 @@ public class UI_BundleItem : UI_PurchaseableBundle
                         // label, replacing any SaleTagText.
                         saleTagText.text = string.Format(Singleton<TextDatabase>.Instance.uielementData.bundle_tagOff, i);
                     }
-                    // Only the first character of the price string is used as the currency sign.
+                    // The currency sign is the price string's text before its first digit, or, when
+                    // the string starts with a digit, after its last one, and keeps that side.
                     // For example, $4.99 with 20 gives 4.99 / 80 * 100 = 6.2375, truncated to 6,
-                    // minus 0.01 = 5.99, shown as $5.99.
-                    crossoutText.text = string.Format("{1}{0:N2}", (int)(expPrice / (100 - i) * 100) - 0.01f, cBase.metadata.localizedPriceString[0]);
+                    // minus 0.01 = 5.99, shown as $5.99. A result not above the price uses the
+                    // untruncated value instead.
+                    float crossPrice = (int)(expPrice / (100 - i) * 100) - 0.01f;
+                    if (crossPrice <= expPrice) crossPrice = expPrice / (100 - i) * 100;
+                    string priceStr = cBase.metadata.localizedPriceString;
+                    char[] digits = "0123456789".ToCharArray();
+                    int k = priceStr.IndexOfAny(digits);
+                    string cSign = k > 0 ? priceStr.Substring(0, k) : priceStr.Substring(priceStr.LastIndexOfAny(digits) + 1);
+                    crossoutText.text = string.Format(k > 0 ? "{1}{0:N2}" : "{0:N2}{1}", crossPrice, cSign);
                 }
                 else
                 {
