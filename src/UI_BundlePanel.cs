@@ -425,6 +425,10 @@ public class UI_BundlePanel : UI_Panel {
         else
         {
             clearPanel();
+            if (pendingReference != null && pendingReference.transform.parent == contentList)
+            {
+                pendingReference = null;
+            }
             if (pendingReference == null)
             {
                 pendingReference = MonoBehaviour.Instantiate(pendingPrefab, contentList) as GameObject;

@@ -269,6 +269,10 @@ public class UI_BundleShop : MonoBehaviour
         else
         {
             clearPanel();
+            if (pendingReference != null && pendingReference.transform.parent == contentList)
+            {
+                pendingReference = null;
+            }
             if (pendingReference == null)
             {
                 pendingReference = Instantiate(pendingPrefab, contentList);
