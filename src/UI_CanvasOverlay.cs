@@ -63,8 +63,11 @@ public class UI_CanvasOverlay : SingleInstance<UI_CanvasOverlay> {
 
     public GameObject avoidTouchMask;
 
+    private Vector2 arkButtonsBarHome;
+
 
     private void Awake() {
+        arkButtonsBarHome = arkButtonsBar.GetComponent<RectTransform>().anchoredPosition;
         if(PlayFabManager.Instance != null) {
 
             // Passing true includes inactive shops, so hidden shop pages still receive the data.
@@ -93,10 +96,12 @@ public class UI_CanvasOverlay : SingleInstance<UI_CanvasOverlay> {
 	}
 
 	private void OnEnable() {
-		// For a player whose farthest level point is below 2, the bar moves 2000 units down, and
-		// this runs on every enable.
+		// For a player whose farthest level point is below 2, the bar sits 2000 units below its
+		// starting place; otherwise it is put back at its starting place.
 		if (Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.mapData.farthestLevelPointId < 2f) {
-            arkButtonsBar.GetComponent<RectTransform>().anchoredPosition += new Vector2(0, -2000f);
+            arkButtonsBar.GetComponent<RectTransform>().anchoredPosition = arkButtonsBarHome + new Vector2(0, -2000f);
+        } else {
+            arkButtonsBar.GetComponent<RectTransform>().anchoredPosition = arkButtonsBarHome;
         }
 
         PlayerSave.TutorialData tutorialData = Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData;
