@@ -155,6 +155,7 @@ public class UI_EventPanel : UI_Panel {
         foreach (Transform child in this.lowerVerticalContent) {
             Destroy(child.gameObject);
         }
+        this.lowerVerticalContent.DetachChildren();
 
         foreach (Activity a in this.tempAct.activities) {
             if (a as Activity_PassiveBonus != null) {
@@ -230,7 +231,7 @@ public class UI_EventPanel : UI_Panel {
                 Activity_Progress lastAPA = lastTAR.myAPA as Activity_Progress;
                 if (lastAPA.param0 == apa.param0) {
                     if (lastTAR.myTAR.neededAmount <= apa.currentAmount || 
-                        apa.ClaimedRewards.Contains(lastElement.GetSiblingIndex())) {
+                        lastAPA.ClaimedRewards.Contains(lastAPA.myRewards.ToList().IndexOf(lastTAR.myTAR))) {
                         return true;
                     }
                 }

@@ -128,6 +128,8 @@ namespace UnityEngine
             go.Changed(was);
         }
 
+        public void DetachChildren() { while (kids.Count > 0) kids[0].SetParent(null); }
+
         public int GetSiblingIndex() => Siblings()?.IndexOf(this) ?? 0;
         public void SetSiblingIndex(int index) => Attach(p, Math.Max(index, 0));
         public void SetAsFirstSibling() => Attach(p, 0);
