@@ -284,12 +284,13 @@ public class UI_HeroInformationPanel : UI_Panel
 
     /// <summary>
     /// Sends the batched potion uses together with tempXp, which is set only in setHero. In offline
-    /// mode it returns at once and the record is kept.
+    /// mode it calls back success at once and the record is kept.
     /// </summary>
     void UploadXpPotionData(Action<bool> callback)
     {
         if (Singleton<GlobalGameController>.Instance.offlineMode)
         {
+            callback?.Invoke(true);
             return;
         }
 
@@ -1141,6 +1142,7 @@ public class UI_HeroInformationPanel : UI_Panel
             startValue = expDisplayValue;
             prevTimerValue = 0.125f;
             totalTimerValue = 0.125f;
+            curTotalAcceleration = 0f;
         }
 
         while (timer < totalTimerValue)
@@ -1165,8 +1167,8 @@ public class UI_HeroInformationPanel : UI_Panel
     }
 
     /// <summary>
-    /// startValue holds across interrupted tweens. curTotalAcceleration only ever grows inside the
-    /// tween loop.
+    /// startValue holds across interrupted tweens. curTotalAcceleration grows inside the tween loop
+    /// and restarts at zero for each fresh tween.
     /// </summary>
     private float startValue, curTotalAcceleration;
 
