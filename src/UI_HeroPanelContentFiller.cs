@@ -184,7 +184,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour {
 	/// Has two sources. With no saved sequence, the first three heroes of the save's hero list form
 	/// the deck and are dropped from the recruited buttons. Otherwise the saved IDs are resolved
 	/// through heroInventory, and IDs with no hero are skipped. For example, IDs {4,9,7} with 9
-	/// unknown give the sequence {4,7} in slots 0 and 1.
+	/// unknown give the sequence {4,7} in slots 0 and 1, with the powerups saved for slots 0 and 2.
 	/// </summary>
 	public IEnumerator loadBattleDeck()
 	{
@@ -204,6 +204,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour {
 
 			destroyAndClearList (battleDeckList, BattleDeckPanel);
 			player.heroSequence.heros.Clear ();
+			List<int> slots = new List<int> ();
 
 			if (player.heroSequence != null) {
 				//Set this up so the sequence only loads when a hero is succesfuly input
@@ -212,6 +213,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour {
 					Hero h = player.heroInventory.GetHero (id);
 					if (h != null) {
 						player.heroSequence.heros.Add (h);
+						slots.Add (i);
 					}
 					yield return null;
 				}
@@ -220,7 +222,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour {
 			foreach (Hero h in player.heroSequence.heros) {
 
 				if (h != null) {
-					addToBattleDeck (h.ID, index, false);
+					addToBattleDeck (h.ID, slots [index], false);
 				} 
 				index++;
 				yield return null;
