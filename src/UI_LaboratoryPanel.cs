@@ -505,12 +505,12 @@ public class UI_LaboratoryPanel : MonoBehaviour
                         }
 
                 }
-                // When no tier 1 entry exists, tiers 2 and 3 are still set to 0.
-                if (t2 != null && zomb != null)
+                // Tiers 2 and 3 are set to 0 only when a tier 1 entry exists to receive their kills.
+                if (t1 != null && t2 != null && zomb != null)
                 {
                         t2.setKillCount(0, zomb.BaseData.getKillsPerUpgrade(2));
                 }
-                if (t3 != null && zomb != null)
+                if (t1 != null && t3 != null && zomb != null)
                 {
                         t3.setKillCount(0, zomb.BaseData.getKillsPerUpgrade(3));
                 }
