@@ -48,6 +48,12 @@ public class UI_LeaderboardItem : MonoBehaviour
         PlayFabClientAPI.ExecuteCloudScript(request,
             result => { // function(result)
                 var friendInfo = new PlayFabManager.FriendInfoResult();
+                if (result.Error != null || result.FunctionResult == null)
+                {
+                    Singleton<PlayFabManager>.Instance.hideLoadingPanel();
+                    btn.interactable = true;
+                    return;
+                }
                 // FunctionResult is treated as an enumerable in which each entry's position, not a
                 // key, decides which field it fills.
                 var resultEnumerable = (System.Collections.IEnumerable)result.FunctionResult;
