@@ -97,7 +97,7 @@ public class UI_LootTemplate : MonoBehaviour
             else if (MyReward.myRewardType != ItemType.none)
             {
                 myItem = Singleton<ItemPool>.Instance.RewardToItem(MyReward);
-                return myItem.GetDisplayName();
+                return myItem != null ? myItem.GetDisplayName() : string.Empty;
             }
             return string.Empty;
         }
@@ -117,7 +117,7 @@ public class UI_LootTemplate : MonoBehaviour
             else if (MyReward.myRewardType != ItemType.none)
             {
                 myItem = Singleton<ItemPool>.Instance.RewardToItem(MyReward);
-                return myItem.GetDescription;
+                return myItem != null ? myItem.GetDescription : string.Empty;
             }
             return string.Empty;
 
