@@ -1167,7 +1167,7 @@ public class UI_PrebattlePanelScript : UI_Panel
 									foreach (Reward r in rList)
 									{
 										ZombieRollerz.Item tmpItem = Singleton<ItemPool>.Instance.RewardToItem(r);
-										if (r.IsRewardMustDrop() && !lootItemList.Exists(x => x.myItem.ItemId == tmpItem.ItemId))
+										if (tmpItem != null && r.IsRewardMustDrop() && !lootItemList.Exists(x => x.myItem.ItemId == tmpItem.ItemId))
 										{
 											lootItemList.Add(new lootLocation(tmpItem));
 										}
@@ -1224,7 +1224,7 @@ public class UI_PrebattlePanelScript : UI_Panel
 				foreach (Reward tmpR in tmpRList)
 				{
 					ZombieRollerz.Item tmpItem = Singleton<ItemPool>.Instance.RewardToItem(tmpR);
-					if(!lootItemList.Exists(x => x.myItem.ItemId == tmpItem.ItemId))
+					if(tmpItem != null && !lootItemList.Exists(x => x.myItem.ItemId == tmpItem.ItemId))
 					{
 						lootItemList.Add(new lootLocation(tmpItem));
                     }
