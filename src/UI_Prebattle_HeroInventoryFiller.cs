@@ -57,6 +57,8 @@ public class UI_Prebattle_HeroInventoryFiller : UI_Panel {
     }
 
     public void setButtons() {
+        stopQuiver();
+        quiveringButton = null;
         foreach (Transform t in panelReference.transform) {
             UI_Ark_HeroButton ahb = t.GetComponent<UI_Ark_HeroButton>();
             ahb.gameObject.GetComponent<Button>().interactable = true;
