@@ -475,10 +475,10 @@ public class UI_PropCardPanel : UI_Panel {
 
             currentCost = cost;
             researchCostText.text = cost.ToString ();
-			researchCostObject.SetActive(false);
-            // A positive cost shows the disabled button with the cost in the too-poor color; only
-            // a cost of zero shows the enabled button.
-            if (cost > 0) {
+			researchCostObject.SetActive(true);
+            // A cost above the player's gold shows the disabled button with the cost in the
+            // too-poor color; otherwise the enabled button is shown.
+            if (cost > GlobalGameController.Instance.CurrentPlayer.bank[ItemType.gold]) {
                 researchButtonDisabled.SetActive(true);
                 researchButtonEnabled.SetActive(false);
                 researchButtonTextDisabled.text = TextDatabase.Instance.uielementData.upgradenow;
