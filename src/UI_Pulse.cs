@@ -11,7 +11,7 @@ public class UI_Pulse : MonoBehaviour {
     [Range(0, 10)]
     public float pulseRate = 6;
     [Range (0, 1)]
-    public float pulseMagnitude = 10;
+    public float pulseMagnitude = 0.1f;
 
     public bool startAsPulsing = true;
 
