@@ -232,6 +232,8 @@ public class UI_Shop_GachaButton : MonoBehaviour
         // The banner starts hidden and appears only for a tag beginning with SALE in any letter
         // case; if several tags match, the last one's text wins.
         itemSpecialBanner.SetActive(false);
+        if (cItem == null || cItem.Tags == null)
+            return;
         
         for(int i = 0; i < cItem.Tags.Count; i++)
         {
@@ -263,6 +265,8 @@ public class UI_Shop_GachaButton : MonoBehaviour
     {
         // The panel receives expectedPrice, which is 0 for a free draw, next to the catalog price
         // for vcCode; buyWithCurrency tells it whether currency is spent.
+        if (myItem == null)
+            return;
         SingleInstance<UI_GachaRewardPanel>.Instance.gachaAnimation.setImage(topImage.sprite, botImage.sprite);
         SingleInstance<UI_CanvasOverlay>.Instance.PurchaseDescriptionPanel.setNonCatalogItem(vcCode, expectedPrice, myIcon, myItem.GetDisplayName(), myItem.GetDescription, 1, itemPriceImage.sprite, expectedPrice, (int)getCodePrice(getCatalogItem(),vcCode), true, buyWithCurrency, GachaType);
         SingleInstance<UI_CanvasOverlay>.Instance.PurchaseDescriptionPanel.setSpecialFlags(false, false);
