@@ -21,6 +21,9 @@ public class UI_SingleSkillRewardPanel : SingleInstance<UI_SingleSkillRewardPane
 
     public Animator myAnimator;
 
+    private Coroutine popCoroutine;
+    private Vector3 popNormalScale;
+
 
     public void setSkillHero(SkillMetaData smd, Hero h){
         SingleInstance<UI_SkillCardPanel>.Instance.SetHero(h);
@@ -30,6 +33,7 @@ public class UI_SingleSkillRewardPanel : SingleInstance<UI_SingleSkillRewardPane
     public IEnumerator popRoutine()
     {
         Vector3 normalScale = skillButton.transform.localScale;
+        popNormalScale = normalScale;
         // The tile grows to popScaleValue times its size over popUpTime and shrinks back over
         // popDownTime; with 1.2 it grows by a fifth. Unscaled time keeps the pop running even when
         // Time.timeScale is 0, and the last assignment restores the exact starting scale.
@@ -49,13 +53,19 @@ public class UI_SingleSkillRewardPanel : SingleInstance<UI_SingleSkillRewardPane
             yield return null;
         }
         skillButton.transform.localScale = normalScale;
+        popCoroutine = null;
     }
 
     public void showPanel()
     {
         background.SetActive(true);
         foreground.SetActive(true);
-        StartCoroutine(popRoutine());
+        if (popCoroutine != null)
+        {
+            StopCoroutine(popCoroutine);
+            skillButton.transform.localScale = popNormalScale;
+        }
+        popCoroutine = StartCoroutine(popRoutine());
     }
 
     public void hidePanel()
