@@ -93,7 +93,7 @@ public class UI_SkillButton_Inventory : MonoBehaviour {
         heroEquipped(myData, true);
         yield return new WaitForSeconds(0.25f);
         heroEquipped(myData, false);
-        if (ID == myData.ID && myHeroEquippedAnimator != null)
+        if (myData != null && ID == myData.ID && myHeroEquippedAnimator != null)
         {
             myHeroEquippedAnimator.Play("UI_Smash", -1, 0f);
         }
@@ -236,7 +236,7 @@ public class UI_SkillButton_Inventory : MonoBehaviour {
     public void updateLevel(string id, int level)
     {
         // Writes the level into the shared SkillMetaData, so later reads of myData.Level see it.
-        if (myData.ID == id)
+        if (myData != null && myData.ID == id)
         {
             myData.Level = level;
             setLevel(myData.Level);
@@ -312,7 +312,7 @@ public class UI_SkillButton_Inventory : MonoBehaviour {
 
     public void heroEquipped(SkillMetaData smd ,bool overrideHide = false)
     {
-        if(hideEquippedHero || overrideHide)
+        if(hideEquippedHero || overrideHide || smd == null)
         {
             heroEquippedObject.SetActive(false);
             return;
