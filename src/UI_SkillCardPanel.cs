@@ -161,7 +161,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
                 {
                     if (currentSkill.level >= level)
                     {
-                        if (MapCanvas.Instance.GatchaShop.openedFakeGacha)
+                        if (MapCanvas.Instance.GatchaShop != null && MapCanvas.Instance.GatchaShop.openedFakeGacha)
                         {
 
                         }
@@ -848,7 +848,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
     public void showPanel()
     {
         AudioManager.PlayAudio(Singleton<AudioManager>.Instance.audioSource_UI, SingleInstance<AudioDictionary>.Instance.getAudioClip(AudioDictionary.audioKey.ui_windowOpen), false);
-        myAnimator.Play("Panel_Focus,-1,0");
+        myAnimator.Play("Panel_Focus", -1, 0);
         background.SetActive(true);
         foreground.SetActive(true);
         SingleInstance<UI_PanelController>.Instance.addPanelToStack(new UI_Panel(UI_Panel.panelType.skillCardPanel));
