@@ -465,7 +465,7 @@ public class UI_ZombieCardPanel : UI_Panel
 			}
 			else
 			{
-				currentBonusText.text = createBonusText(zcs.valuePerUpgrade.Count - 1, zcs.type);
+				currentBonusText.text = createBonusText(zcs.valuePerUpgrade[zcs.valuePerUpgrade.Count - 1], zcs.type);
 			}
 		}
 		else
@@ -575,9 +575,9 @@ public class UI_ZombieCardPanel : UI_Panel
 
 	/// <summary>
 	/// The card counts as maxed when cardLevel reaches the number of kill thresholds; then the
-	/// progress bar is hidden and the disabled button reads maxed. Otherwise a positive cost shows
-	/// the disabled button and colors the price with tooPoorColor, and a cost of 0 shows the
-	/// enabled button.
+	/// progress bar is hidden and the disabled button reads maxed. Otherwise a cost above the gold
+	/// balance shows the disabled button and colors the price with tooPoorColor, and an affordable
+	/// cost shows the enabled button.
 	/// </summary>
 	public void initResearchCost(int cost)
 	{
@@ -599,10 +599,10 @@ public class UI_ZombieCardPanel : UI_Panel
 		else
 		{
 			progressBarObject.SetActive(true);
-			researchCostObject.SetActive(false);
+			researchCostObject.SetActive(true);
 			currentCost = cost;
 			researchCostText.text = cost.ToString();
-			if (cost > 0)
+			if (cost > Singleton<GlobalGameController>.Instance.CurrentPlayer.bank[ItemType.gold])
 			{
 				researchButtonDisabled.SetActive(true);
 				researchButtonEnabled.SetActive(false);
