@@ -104,8 +104,8 @@ public class UltimateHint : HintComponent
                 RectTransform rect = hintInstance.GetComponent<RectTransform>();
                 rect.SetParent(battleButton.transform.parent);
                 rect.localScale = Vector3.one;
-                rect.anchoredPosition = Vector2.zero;
-                // The finger sits at the anchor origin of the button's parent, raised by
+                rect.anchoredPosition = battleButton.GetComponent<RectTransform>().anchoredPosition;
+                // The finger sits at the button's anchored position, raised by
                 // fingerPositionOffsetY; the default of 100 puts it 100 units above.
                 rect.anchoredPosition += Vector2.up * fingerPositionOffsetY;
                 fingerAnimator = hintInstance.GetComponentInChildren<HintAnimLogic>();
