@@ -32,7 +32,7 @@ public class UltimateSkill_BallChain : UltimateSkill
     BallModifier_Clone ballModTwin;
 
     /// <summary>
-    /// Makes the fade start only once per activation; CastSkillOver resets it.
+    /// Makes the fade start only once until a recast or CastSkillOver resets it.
     /// </summary>
     bool atten_Triggered = false;
     float atten_RemainTimeThreshold = 4f;
@@ -103,6 +103,7 @@ public class UltimateSkill_BallChain : UltimateSkill
             // Recasting while active extends the remaining time by a full Duration and cancels any
             // running fade.
             timer += Duration;
+            atten_Triggered = false;
             if (fx_chain_instance != null) {
                 fx_chain_instance.StopAttenuationEffect();
             }
