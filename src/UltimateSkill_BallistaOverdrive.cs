@@ -180,7 +180,7 @@ public class UltimateSkill_BallistaOverdrive : UltimateSkill
         }
         if (delayReloadBallCoroutine != null)
         {
-            StopCoroutine(delayReloadBallCoroutine);
+            SingleInstance<BattleController>.Instance.StopCoroutine(delayReloadBallCoroutine);
         }
         // Fallback retrieval if the shot has neither hit nor landed within 6 seconds.
         delayReloadBallCoroutine = SingleInstance<BattleController>.Instance.StartCoroutine(DelayedRetrieveBall(6));
@@ -190,7 +190,7 @@ public class UltimateSkill_BallistaOverdrive : UltimateSkill
     {
         if (delayReloadBallCoroutine != null)
         {
-            StopCoroutine(delayReloadBallCoroutine);
+            SingleInstance<BattleController>.Instance.StopCoroutine(delayReloadBallCoroutine);
             delayReloadBallCoroutine = null;
         }
         Vector3 vector = pinball.transform.position;
