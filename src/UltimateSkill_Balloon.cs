@@ -153,7 +153,10 @@ public class UltimateSkill_Balloon : UltimateSkill
                 // destroyed.
                 SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(balloon_placeholder);
             }
-            ui_hint_point_instance.Close();
+            if (ui_hint_point_instance != null)
+            {
+                ui_hint_point_instance.Close();
+            }
             CastSkillOver();
         }
     }

@@ -208,8 +208,10 @@ public class UltimateSkill_SummonVillagers : UltimateSkill, IEvolvable
                 GameObject.Destroy(groundMark_instance);
             }
 
-            // This assumes the hint view was created by SkillHintCoroutine.
-            ui_hint_point_instance.Close();
+            if (ui_hint_point_instance != null)
+            {
+                ui_hint_point_instance.Close();
+            }
 
             // Ending here also stops the slow motion started in SkillCoroutine.
             CastSkillOver();

@@ -254,7 +254,8 @@ public class Ultimate_Bell : UltimateSkill
     protected override void FinishQTE()
     {
         base.FinishQTE();
-        ui_hint_point_instance.Close();
+        if (ui_hint_point_instance != null)
+            ui_hint_point_instance.Close();
 
         ClearMark();
     }
