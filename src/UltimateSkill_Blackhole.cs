@@ -170,9 +170,8 @@ public class UltimateSkill_Blackhole : UltimateSkill
                 {
                     if (ui_hint_point_instance.HasPlayerPassedSkillTutorial)
                     {
-                        // At a steady nonzero time scale this lasts about 2.5 real seconds; at 0.5
-                        // it waits 1.25 scaled seconds.
-                        yield return new WaitForSeconds(2.5f * Time.timeScale);
+                        // This lasts 2.5 real seconds whatever the time scale.
+                        yield return new WaitForSecondsRealtime(2.5f);
                     }
                     ui_hint_point_instance.ShowUIHint();
                 }
