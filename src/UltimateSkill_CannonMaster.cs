@@ -353,8 +353,8 @@ public class UltimateSkill_CannonMaster : UltimateSkill
         leftWrap.transform.position = leftEnd + Vector3.up * 10f;
         rightWrap.transform.position = rightEnd + Vector3.up * 10f;
 
-        leftStart = Vector3.forward * 5f;
-        rightStart = Vector3.forward * 5f;
+        leftStart = leftWrap.transform.position;
+        rightStart = rightWrap.transform.position;
 
         leftCannon.transform.localRotation = Quaternion.identity;
         rightCannon.transform.localRotation = Quaternion.identity;
