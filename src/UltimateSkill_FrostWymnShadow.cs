@@ -186,7 +186,7 @@ public class UltimateSkill_FrostWymnShadow : UltimateSkill {
         // Both operands are ints, so the spacing is whole degrees, e.g. 7 souls give 51.
         float angle = (360 / BulletAmount);
         int center = BulletAmount / 2;
-        for(int i = -center; i < center; i++) {
+        for(int i = -center; i < BulletAmount - center; i++) {
 
             var forward = Quaternion.Euler(0, i * angle, 0) * Vector3.forward;
             Vector3 pos = pinball.transform.position;
