@@ -90,9 +90,9 @@ public class UltimateSkill_InfernoSphere : UltimateSkill
             infernoSphereObject = GameObject.Instantiate(infernoSpherePrefab, Vector3.zero, Quaternion.identity);
 
         mainBall = owner.MyGameObject.GetComponent<HeroLogic>().MyBall;
-        mainBall.GetComponent<ChangeColorLogic>().PushColorChange(colorMod);
         if (mainBall != null)
         {
+            mainBall.GetComponent<ChangeColorLogic>().PushColorChange(colorMod);
             infernoSphereObject.GetComponent<SphereCollider>().radius = radius;
 
             foreach (Transform trans in infernoSphereObject.transform)
@@ -156,7 +156,7 @@ public class UltimateSkill_InfernoSphere : UltimateSkill
             }
             if (infernoSphereObject != null)
             {
-                if (mainBall.isActiveAndEnabled)
+                if (mainBall != null && mainBall.isActiveAndEnabled)
                     infernoSphereObject.transform.position = mainBall.transform.position;
                 else
                     infernoSphereObject.transform.position = Vector3.down * 500;
@@ -177,14 +177,15 @@ public class UltimateSkill_InfernoSphere : UltimateSkill
         AudioManager.Stop(audioSource_Looping);
 
         base.CastSkillOver();
-        mainBall.GetComponent<ChangeColorLogic>().RemoveColorChange(colorMod.name);
+        if (mainBall != null)
+            mainBall.GetComponent<ChangeColorLogic>().RemoveColorChange(colorMod.name);
 
         if (infernoSphereObject != null)
         {
             Destroy(infernoSphereObject);
             infernoSphereObject = null;
         }
-        if (Level >= 3)
+        if (Level >= 3 && mainBall != null)
             SingleInstance<BattleController>.Instance.MainBall.delegateOnBallHitObject -= OnBallHitObject;
     }
 
