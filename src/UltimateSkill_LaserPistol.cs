@@ -213,7 +213,7 @@ public class UltimateSkill_LaserPistol : UltimateSkill
     void FlipperPhysicalLogic_OnFlipperTouchBall( FlipperPhysicalLogic sender, PinballPhysicalLogic ball, ShipItemSlot slot )
     {
         // The run ends once the flippers touch the tracked ball.
-        if( ball.gameObject == currentPinball.gameObject )
+        if( currentPinball != null && ball.gameObject == currentPinball.gameObject )
         {
             CastSkillOver();
         }
@@ -229,8 +229,8 @@ public class UltimateSkill_LaserPistol : UltimateSkill
 
     private void PinballGameLogic_OnBallHitObject( PinballGameLogic pinball, GameObject target, Vector3 hitPosition, bool isDirectShoot )
     {
-        // Only enemy-layer objects with IHealth count.
-        if( target.HasLayer( GlobalSettings.enemyLayer ) )
+        // Only enemy-layer objects with IHealth count, and only when hit by the tracked ball.
+        if( currentPinball != null && pinball == currentPinball && target.HasLayer( GlobalSettings.enemyLayer ) )
         {
             IHealth hp = target.GetComponent<IHealth>();
             if( hp == null )
