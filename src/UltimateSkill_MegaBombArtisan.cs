@@ -314,7 +314,7 @@ public class UltimateSkill_MegaBombArtisan : UltimateSkill
         }
         // Linking runs only after every bomb exists. Each bomb then gets the same shared list, so
         // each sees all bombs of this cast.
-        if (Level >= 5) {
+        if (Level >= 5 && linkBombs) {
             for (int z = 0; z < mbaList.Count; z++) {
                 mbaList[z].linkHits = true;
                 mbaList[z].linkList = mbaList;
