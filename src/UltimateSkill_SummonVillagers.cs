@@ -175,12 +175,12 @@ public class UltimateSkill_SummonVillagers : UltimateSkill, IEvolvable
         // The squared thresholds mean closer than 5 units or farther than 27 units from the ship.
         if (disFromShip < 25f)
         {
-            spawnPosition.z = SingleInstance<BattleController>.Instance.CurrentStage.transform.position.z - 5f;
+            candidatePosition.z = SingleInstance<BattleController>.Instance.CurrentStage.transform.position.z - 5f;
         }
 
         else if (disFromShip > 729f)
         {
-            spawnPosition.z = SingleInstance<BattleController>.Instance.CurrentStage.transform.position.z - 27f;
+            candidatePosition.z = SingleInstance<BattleController>.Instance.CurrentStage.transform.position.z - 27f;
         }
 
 
