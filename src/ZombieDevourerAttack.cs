@@ -260,7 +260,7 @@ public class ZombieDevourerAttack : BasicCharacterRangeAttack {
                     Rigidbody rigid = go.GetComponent<Rigidbody>();
                     if (rigid != null)
                     {
-                        Vector3 shootingDirection = spawnAmmoTransform.TransformDirection(spawnAmmoTransform.forward);
+                        Vector3 shootingDirection = spawnAmmoTransform != null ? spawnAmmoTransform.forward : transform.forward;
                         rigid.AddForce(shootingDirection * shootAmmoForce * 1.5f, ForceMode.Acceleration);
                     }
 
