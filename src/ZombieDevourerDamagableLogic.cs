@@ -323,6 +323,10 @@ public class ZombieDevourerDamagableLogic : DamagableZombieLogic
         yield return new WaitForSeconds(10);
 
         ExecuteEvents.Execute<IMovable>(gameObject, null, (x, y) => { x.IsMovable = true; });
+        if (zombieSpawner != null)
+        {
+            zombieSpawner.SetActive(false);
+        }
         zombieLogic.ExitFaint();
 
         zombieLogic.CrawlOntoGround();
