@@ -39,7 +39,7 @@ public class ZombieGroupDatabase : ScriptableObject
     {
         ZombieGroupData asset = ScriptableObject.CreateInstance<ZombieGroupData>();
         
-        UnityEditor.AssetDatabase.CreateAsset(asset, "Assets/Resources/ZombieGroupData.asset");
+        UnityEditor.AssetDatabase.CreateAsset(asset, UnityEditor.AssetDatabase.GenerateUniqueAssetPath("Assets/Resources/ZombieGroupData.asset"));
         UnityEditor.AssetDatabase.SaveAssets();
     }
 }
