@@ -55,7 +55,7 @@ public class ZombieGroupLeader : MonoBehaviour, IDeath
 
 
     /// <summary>
-    /// Shared by all leaders; Start replaces it with a positive overrideScaleMultiplier before
+    /// Shared by all leaders; Start uses a positive overrideScaleMultiplier in its place when
     /// scaling.
     /// </summary>
     public static float scaleMultiplier = 1.25f;
@@ -71,10 +71,11 @@ public class ZombieGroupLeader : MonoBehaviour, IDeath
         if (body == null || body.headTop == null)
             return;
 
+        float scale = scaleMultiplier;
         if (overrideData.overrideScaleMultiplier > 0)
-            scaleMultiplier = overrideData.overrideScaleMultiplier;
+            scale = overrideData.overrideScaleMultiplier;
 
-        transform.localScale *= scaleMultiplier;
+        transform.localScale *= scale;
 
         if (flag_prefab == null)
             flag_prefab = Resources.Load<GameObject>("Prefabs/Items/zomibeLeader_flag");
