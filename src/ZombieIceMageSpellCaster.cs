@@ -143,6 +143,10 @@ public class ZombieIceMageSpellCaster : BasicCharacterSpellCaster
             // The target position is read once, and each frame the coroutine checks whether
             // RotateTo reports the mage facing it.
             yield return new WaitUntil(() => movable.RotateTo(targetPosition));
+            if (!isCastingSpell)
+            {
+                yield break;
+            }
         }
         gameObject.Execute<CharacterAnim>(delegate (CharacterAnim x)
         {
@@ -156,6 +160,7 @@ public class ZombieIceMageSpellCaster : BasicCharacterSpellCaster
         // Ends when something clears isCastingSpell or four seconds after lastCastSpellTIme,
         // turning time included; a cast started at t=10 is released by t=14 at the latest.
         yield return new WaitUntil(() => !isCastingSpell || (Time.time - lastCastSpellTIme) > 4.0f);
+        FinishCastSpell();
         isCastingSpell = false;
     }
 

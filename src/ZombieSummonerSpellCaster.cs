@@ -348,6 +348,7 @@ public class ZombieSummonerSpellCaster : BasicCharacterSpellCaster, IDeath
         // The cast closes when something else clears isCastingSpell or 6 seconds after it began,
         // so a cast never blocks Update for longer than that.
         yield return new WaitUntil(() => !isCastingSpell || Time.time - lastCastSpellTIme > 6);
+        FinishCastSpell();
         isCastingSpell = false;
     }
 
