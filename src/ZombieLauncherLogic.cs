@@ -464,7 +464,7 @@ public class ZombieLauncherLogic : MonoBehaviour, IBallHit {
 
 	public void launchPinball() {
 		//If too many balls already, don't add a ball, just add coins
-		if( SingleInstance<BattleController>.Instance.MainBall.CloneBallList.Count > cloneLimit ) {
+		if( SingleInstance<BattleController>.Instance.MainBall.CloneBallList.Count >= cloneLimit ) {
 			spawnCoins( 15, 25 );
 			return;
 		}
@@ -510,8 +510,8 @@ public class ZombieLauncherLogic : MonoBehaviour, IBallHit {
 					zombieNames.RemoveAt( index );
 				}
 				qm_sparkleSystem_zombie.maxParticles = numZombiesRemaining;
-				return true;
 			}
+			return true;
 		}
 
 		return false;
