@@ -300,10 +300,12 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
 					SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(dropOnGroundFXPrefab, transform.position, dropOnGroundFXPrefab.transform.rotation);
 				}
 
-				// Listeners accumulate through BlowIntoAir's += and are only cleared in OnDisable.
+				// Listeners added through BlowIntoAir fire once, on the next landing.
 				if(OnFallOnGround != null)
 				{
-					OnFallOnGround(gameObject, this);
+					var onFall = OnFallOnGround;
+					OnFallOnGround = null;
+					onFall(gameObject, this);
 				}
 			} else if(characterHealth.IsDead) {
 				// A corpse touching ground loses its collider and is frozen in place.
@@ -977,7 +979,7 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
 			// length.
 			if(eliteEyeHaloAmount < 40) {
 				for(int i = 0; i < fx_elite_eyes.Length; ++i) {
-					if(fx_elite_eyes[i] != null) {
+					if(fx_elite_eyes[i] != null && !fx_elite_eyes[i].activeSelf) {
 						fx_elite_eyes[i].SetActive(true);
 						++eliteEyeHaloAmount;
 					}
@@ -1032,8 +1034,15 @@ public class ZombieLogic : AbstractCharacterLogic, IStimulatable, IAttributeCont
 			newTier = Mathf.Clamp(newTier, 1, MaxTier);
 
 			if (newTier < zombieInstance.Tier) {
-				// Removes the tier 3 rim before SetTier, since SetTier never removes it.
+				// Removes the tier 3 rim and hides the tier extras before SetTier, since SetTier never
+				// removes them.
 				ExecuteEvents.Execute<IChangeColorMod>(gameObject, null, (x, y) => x.RemoveColorChange(tier_3_colorMod.name));
+				for (int i = 0; i < tier_2_objects.Length; ++i) {
+					tier_2_objects[i].SetActive(false);
+				}
+				for (int i = 0; i < tier_3_objects.Length; ++i) {
+					tier_3_objects[i].SetActive(false);
+				}
 				SetTier(newTier);
 				characterHealth.MaxHP = (int)zombieInstance.GetAttribute(Attribute.Id.MAX_HP).CurrentValue;
 				characterHealth.CurrentHP = Mathf.Min(characterHealth.CurrentHP, characterHealth.MaxHP);
