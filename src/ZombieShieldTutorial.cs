@@ -29,6 +29,13 @@ public class ZombieShieldTutorial : TutorialComponent
 		LevelLogic.OnEnterPhase -= HandleOnEnterPhase;
 	}
 
+	private void OnDestroy ()
+	{
+		PinballPhysicalLogic.onPinballHitZombieFromBallistaShoot -= HandleKnockDownZombie;
+		ShieldBallHitModifer.OnShieldBlock -= HandleOnShieldBlock;
+		ShieldBallHitModifer.OnShieldNotBlock -= HandleOnShieldNotBlock;
+	}
+
 	public override void Init ()
 	{
 		base.Init ();
