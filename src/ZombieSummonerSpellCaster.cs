@@ -66,7 +66,8 @@ public class ZombieSummonerSpellCaster : BasicCharacterSpellCaster, IDeath
     private IMovable movable;
     private IAttackable attackable;
     /// <summary>
-    /// Grows with every activated bomb and is emptied only in OnDeath.
+    /// Grows with every activated bomb; inactive entries are dropped in Update and the rest are
+    /// emptied in OnDeath.
     /// </summary>
     private List<GameObject> summonedBombs;
     /// <summary>
@@ -200,9 +201,7 @@ public class ZombieSummonerSpellCaster : BasicCharacterSpellCaster, IDeath
             int num = (int)(summonZombieNum * (evolvable.Tier < 2 ? 1 : eliteZombieBombNumMulitplier));
             for (int i = 0; i < num; i++)
             {
-                // The position index is i, so ids from summonZombieNum onward go past 360 degrees
-                // and repeat earlier angles; for example, with 5 and 7 bombs, i = 5 gives 360,
-                // which lands on i = 0.
+                // The position index is i, spaced over all num bombs so the ring stays even.
                 Vector3 pos = CalculateSummonZombiePositionCircle(i);
                 if (!Rect2D.ContainsPosition(SingleInstance<BattleController>.Instance.CurrentStage.MainZone, pos))
                 {
@@ -245,9 +244,10 @@ public class ZombieSummonerSpellCaster : BasicCharacterSpellCaster, IDeath
 
     private Vector3 CalculateSummonZombiePositionCircle(int id)
     {
-        // The angle uses integer math: with summonZombieNum 3, ids 0, 1 and 2 give 0, 120 and 240
-        // degrees. The caller guards against summonZombieNum being 0.
-        Vector3 pos = transform.position + Quaternion.AngleAxis(360 * id / summonZombieNum, transform.up) * Vector3.forward * summonZombieRadius * transform.localScale.y;
+        // The angle uses integer math over the wave's bomb count: with 3 bombs, ids 0, 1 and 2
+        // give 0, 120 and 240 degrees. The caller guards against summonZombieNum being 0.
+        int num = (int)(summonZombieNum * (evolvable.Tier < 2 ? 1 : eliteZombieBombNumMulitplier));
+        Vector3 pos = transform.position + Quaternion.AngleAxis(360 * id / num, transform.up) * Vector3.forward * summonZombieRadius * transform.localScale.y;
         pos.y = 2f;
         return pos;
     }
@@ -293,6 +293,8 @@ public class ZombieSummonerSpellCaster : BasicCharacterSpellCaster, IDeath
 
     void Update()
     {
+        summonedBombs.RemoveAll(b => b == null || !b.activeSelf);
+
         // While interrupted, any running cast is ended and no new cast can start.
         if (IsInterrupted)
         {
@@ -336,7 +338,7 @@ public class ZombieSummonerSpellCaster : BasicCharacterSpellCaster, IDeath
         if (attackable.AttackTarget != null)
         {
             // Calls RotateTo every frame until it returns true; the spell animation waits for it.
-            yield return new WaitUntil(() => movable.RotateTo(attackable.AttackTarget.transform.position));
+            yield return new WaitUntil(() => attackable.AttackTarget == null || movable.RotateTo(attackable.AttackTarget.transform.position));
         }
 
         // Play animation
@@ -414,15 +416,19 @@ public class ZombieSummonerSpellCaster : BasicCharacterSpellCaster, IDeath
                         {
                             continue;
                         }
-                        // Mount a watermelonHat on target
-                        //Spawn a new hat instance
-                        watermelonHatGO = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(hatPrefab,
-                                                                                                         zombieBody.hat.position, hatPrefab.transform.rotation, zombieBody.hat);
-
                         // Parenting the bomb to the hat makes it move with its carrier.
                         bombGO = Singleton<ZombiePool>.Instance.Spawn(summonZombieName,
                                                                       collider.transform.position, Quaternion.identity, collider.gameObject.GetComponent<GenericCharacterBody>().hat, 1,
                                                                       evolvable.Tier, characterRef.GetClassInstance().Element);
+                        if (bombGO == null)
+                        {
+                            continue;
+                        }
+
+                        // Mount a watermelonHat on target
+                        //Spawn a new hat instance
+                        watermelonHatGO = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(hatPrefab,
+                                                                                                         zombieBody.hat.position, hatPrefab.transform.rotation, zombieBody.hat);
 
                         watermelonHatGO.GetComponent<WatermelonHat>().InstallBomb(collider.gameObject, bombGO, targetHealth, zombieBody.hat);
 
