@@ -134,7 +134,10 @@ public class ZombieWarriorSpellCaster : BasicCharacterSpellCaster, ICharm
 
                 // The mask only follows while moving. Without a destination it stays where it was
                 // created.
-                protectMaskGO.transform.position = transform.position;
+                if (protectMaskGO != null)
+                {
+                    protectMaskGO.transform.position = transform.position;
+                }
             }
 
             // Burning aura's effect
@@ -164,7 +167,7 @@ public class ZombieWarriorSpellCaster : BasicCharacterSpellCaster, ICharm
                     {
                         // The first zombie remove that target to be player
                         inRange[i] = Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.MyGameObject.GetComponent<Collider>();
-                        spellDuration = closeSpellDuration;
+                        spellTimer = Mathf.Min(spellTimer, closeSpellDuration);
 
                     }
 
@@ -343,6 +346,7 @@ public class ZombieWarriorSpellCaster : BasicCharacterSpellCaster, ICharm
 
             // Movement
             BattleController.Instance.gameObjectPool.AddObjectToPool(shieldAura);
+            shieldAura = null;
             Destroy(protectMaskGO);
             normalBounceLogic.canHitByBall = true;
             spellTimer = 0;
