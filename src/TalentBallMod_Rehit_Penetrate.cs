@@ -106,7 +106,7 @@ public class TalentBallMod_Rehit_Penetrate : TalentBallMod_Rehit
     {
         isPenerating = false;
         penerateHitCounter = 0;
-        if (ballMod != null)
+        if (ballMod != null && ballMod.MyBall != null)
         {
             ballMod.MyBall.gameObject.layer = ballLayer;
             ballMod.MyBall.GetComponentInChildren<GenericSubTrigger>(true).gameObject.SetActive(false);
