@@ -254,6 +254,41 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void CooldownTalentTakesASecondOffTheHerosSkillCooldownOnACriticalHit()
+    {
+        Hero hero = MakeHero();
+        hero.MyGameObject = new GameObject("Knight");
+        UltimateSkill skill = new GameObject("skill").AddComponent<UltimateSkill>();
+        hero.MyGameObject.AddComponent<HeroSpellCaster>().SetSkill(skill);
+        player.heroSequence.AddHero(hero);
+        GameObject zombie = SpawnZombie();
+        TalentPassive talent = new TalentPassive_AccelerateSkillCooldown_Crit(new Talent.SerializedData("cooldowncrit") { param_1 = "1" });
+        skill.LastUseSkillTime = 10f;
+
+        talent.Start(hero);
+        try
+        {
+            ExecuteEvents.Execute<IOnAppyDamage>(zombie, null, (x, y) => x.OnApplyDamage(new CalculatedDamageData(10, Relation.none, true), false));
+        }
+        finally
+        {
+            talent.End(hero);
+        }
+        Assert.Equal(9f, skill.LastUseSkillTime);
+    }
+
+    [Fact]
+    public void RadiantTalentLowersTheDefenceOfAZombieByItsAmount()
+    {
+        TalentPassive talent = new TalentPassive_ExorcistRadiant(new Talent.SerializedData("radiant") { param_1 = "3" });
+        talent.Start(MakeHero());
+        SpawnZombie(out Zombie zombie);
+        talent.End(null);
+
+        Assert.Equal(2f, zombie.GetAttribute(CharacterAttributeName.Armor).CurrentValue);
+    }
+
+    [Fact]
     public void EnergyBeanDroppedIsPotentialEnergyAndPickedUpBecomesEnergy()
     {
         GameObject bean = new GameObject("energy bean");
