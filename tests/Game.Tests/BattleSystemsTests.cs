@@ -289,6 +289,23 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void RewardRateTalentEndingKeepsTheFactorOfAnotherStillActive()
+    {
+        // Two heroes' reward talents, of factors 2 and 1.5, stack to 3.
+        Talent.SerializedData data = new Talent.SerializedData("reward") { className = "TalentPassive_RewardRateMultiplier", param_1 = "2" };
+        TalentPassive doubling = (TalentPassive)TalentPool.CreateTalentFromName(data);
+        data.param_1 = "1.5";
+        TalentPassive other = (TalentPassive)TalentPool.CreateTalentFromName(data);
+        doubling.Start(MakeHero());
+        other.Start(MakeHero());
+        Assert.Equal(3f, controller.RewardRateMultiplier);
+
+        doubling.End(null);
+
+        Assert.Equal(1.5f, controller.RewardRateMultiplier);
+    }
+
+    [Fact]
     public void EnergyBeanDroppedIsPotentialEnergyAndPickedUpBecomesEnergy()
     {
         GameObject bean = new GameObject("energy bean");
