@@ -289,6 +289,64 @@ public class ServicesAndToolsTests : IDisposable
     }
 
     [Fact]
+    public void SwitchHeroTutorialGivesBackFullSpeedOnceTheHeroIsSwitched()
+    {
+        Player player = PlayerOfTheGame();
+        foreach (int id in new[] { 10001, 10003 })
+        {
+            Hero hero = new Hero("hero" + id);
+            hero.LoadData(new HeroData { id = id, name = "hero" + id, BaseHighLvlHealth = 100 });
+            player.heroSequence.AddHero(hero);
+        }
+        InputController input = new GameObject("input").AddComponent<InputController>();
+        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
+        LevelLogic stage = SleepingStage(battle, 3);
+        GameObject utilityObject = new GameObject("utility");
+        PinballUtility utility = utilityObject.AddComponent<PinballUtility>();
+        utility.slowMotion = utilityObject.AddComponent<SlowMotion>();
+        BattleUILogic ui = new GameObject("battle ui").AddComponent<BattleUILogic>();
+        ui.focusMask = Child(ui.gameObject, "focus").AddComponent<RectTransform>();
+        GameObject reload = Child(ui.gameObject, "reload");
+        reload.SetActive(false);
+        ui.battleButtonReload = reload.AddComponent<BattleButtonReload>();
+        ui.battleButtonReload.button = reload.AddComponent<Button>();
+        reload.SetActive(true);
+        GameObject icon = Child(ui.gameObject, "icon");
+        icon.SetActive(false);
+        ui.heroSequenceUI.iconPrefab = icon.AddComponent<UIHeroIconInBattle>();
+        ui.heroSequenceUI.iconPrefab.icon = icon.AddComponent<Image>();
+        ui.heroSequenceUI.iconParent = ui.transform;
+        ui.heroSequenceUI.Build(player.heroSequence.heros);
+        new GameObject("screen mask").AddComponent<Image>().gameObject.AddComponent<UITutorialScreenMask>();
+        UIGlobalCanvas canvas = Singleton<UIGlobalCanvas>.Instance;
+        canvas.gameObject.AddComponent<RectTransform>();
+        canvas.uiMentor = MetaScreenTests.Make<UIMentor>();
+        canvas.uiMentor.gameObject.AddComponent<RectTransform>();
+        new GameObject("audio").AddComponent<AudioDictionary>();
+        GameObject finger = new GameObject("finger");
+        finger.AddComponent<RectTransform>();
+        Child(finger, "hand").AddComponent<Animator>();
+        SwitchHeroTutorial tutorial = new GameObject("switch hero").AddComponent<SwitchHeroTutorial>();
+        tutorial.LevelID = 3;
+        tutorial.fingerPrefab = finger;
+        EngineHost.Step();
+
+        stage.gameObject.SetActive(true);
+        stage.EnterPhase(1);
+        EngineHost.Step(100);
+        Assert.True(battle.inTutorial);
+        Assert.Equal(0f, Time.timeScale);
+        // the battle's own switch handling needs a cannon
+        battle.enabled = false;
+        player.heroSequence.ChooseHero(1);
+        EngineHost.Step(3);
+
+        Assert.False(battle.inTutorial);
+        Assert.True(input.canInput);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
     public void EnergyTutorialOfAnotherLevelLeavesTheInputOnAtBattleStart()
     {
         Player player = PlayerOfTheGame();
