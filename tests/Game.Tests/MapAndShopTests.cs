@@ -304,6 +304,25 @@ public partial class MetaScreenTests
     }
 
     [Fact]
+    public void BundleCardAtHalfOffCrossesOutAPriceAboveItsOwn()
+    {
+        // "gem_bundle" sells at $0.99, so before half off it cost $1.98.
+        PlayFabLocalServer.Catalog.Find(item => item.ItemId == "gem_bundle").CustomData = "{\"category\":\"3\",\"enUS_Name\":\"Gem Pack\",\"CrossOutText\":\"50\"}";
+        Boot();
+        Overlay();
+        Singleton<Purchaser>.Instance.addProduct("gem_bundle", UnityEngine.Purchasing.ProductType.Consumable);
+        Singleton<Purchaser>.Instance.InitPurchaser(ok => { });
+        UI_BundleItem card = Make<UI_BundleItem>();
+        card.bundleItemPrefab = Make<UI_LootTemplate>().gameObject;
+
+        card.init(PlayFabLocalServer.Stores["BundleStore"][0], Make<UI_BundlePanel>());
+        EngineHost.Step(5);
+
+        Assert.Equal("$0.99", card.bundlePriceText.text);
+        Assert.Equal("$1.98", card.crossoutText.text);
+    }
+
+    [Fact]
     public void TappingOnePotionButtonUsesOnePotion()
     {
         PlayFabLocalServer.Inventory.Add(new ItemInstance { ItemId = "xp_potion_S_1", ItemInstanceId = "SMALL", RemainingUses = 3 });
