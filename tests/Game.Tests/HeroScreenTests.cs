@@ -243,6 +243,30 @@ public class HeroScreenTests : IDisposable
     }
 
     [Fact]
+    public void HeroPanelDeckGivesALaterHeroThePowerupOfItsOwnSlotWhenAnEarlierSavedHeroIsGone()
+    {
+        PlayFabLocalServer.UserData["hero"] = new UserDataRecord { Value = JsonUtility.ToJson(new PlayerSave.HerosData { heros = { new HeroMetaData(10001, 1), new HeroMetaData(10004, 1) } }) };
+        Player player = Boot();
+        Overlay();
+        UI_Global_PriceColorImage.Instance.puGenreImages = new Sprite[5];
+        PowerupMetaData gone = new PowerupMetaData(PowerUp.Genre.satellite, 1, 1), own = new PowerupMetaData(PowerUp.Genre.tail, 1, 1);
+        player.currentSave.upData.powerupsSaveData.Add(gone);
+        player.currentSave.upData.powerupsSaveData.Add(own);
+        // the middle slot's hero has left the team since the deck was saved
+        player.currentSave.heroData.heroSequenceIDs = new[] { 10001, 0, 10004 };
+        player.currentSave.upData.powerupSequence = new[] { -1, 0, 1 };
+        UI_HeroPanelContentFiller filler = Make<UI_HeroPanelContentFiller>();
+        filler.BattleDeckPrefab = Make<UI_Ark_HeroButton>().gameObject;
+
+        filler.StartCoroutine(filler.loadBattleDeck());
+        EngineHost.Step(10);
+
+        UI_Ark_HeroButton[] deck = filler.BattleDeckPanel.GetComponentsInChildren<UI_Ark_HeroButton>();
+        Assert.Equal(10004, deck[1].myID);
+        Assert.Same(own, deck[1].myHero.powerupData);
+    }
+
+    [Fact]
     public void EventPanelOpensAndAFinishedQuestsTierIsPaid()
     {
         PlayFabLocalServer.VirtualCurrency["GC"] = 100;
