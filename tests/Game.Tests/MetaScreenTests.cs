@@ -196,6 +196,19 @@ public partial class MetaScreenTests : IDisposable
     }
 
     [Fact]
+    public void PropCardWithTheGoldForItsUpgradeShowsThePriceAndTheEnabledResearchButton()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 2000;
+        Player player = Boot();
+
+        UI_PropCardPanel panel = OpenCrateResearch(player);
+
+        Assert.True(panel.researchCostObject.activeSelf);
+        Assert.True(panel.researchButtonEnabled.activeSelf);
+        Assert.False(panel.researchButtonDisabled.activeSelf);
+    }
+
+    [Fact]
     public void ZombieCardWithEnoughKillsIsResearchedFreeWithoutAServerCall()
     {
         PlayFabLocalServer.VirtualCurrency["GC"] = 0;
@@ -221,6 +234,30 @@ public partial class MetaScreenTests : IDisposable
         Assert.Equal("1", card.levelText.text);
         Assert.Equal(0, PlayFabLocalServer.VirtualCurrency["GC"]);
         Assert.True(PlayFabLocalServer.UserData.ContainsKey("zombie"));
+    }
+
+    [Fact]
+    public void ZombieCardMissingKillsShowsThePriceAndTheEnabledResearchButtonToAPlayerWithTheGold()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 100;
+        Player player = Boot();
+        Overlay();
+        MapCanvas map = Map();
+        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        overlay.ZombieCardPanel = Make<UI_ZombieCardPanel>();
+        overlay.ZombieCardPanel.ZombieCardButtonParent = map.LaboratoryPanel.zombieCardPanel;
+        // Boy's first card level takes 10 kills at 5 gold for each one missing.
+        player.currentSave.zombieData.knownZombies.Add(new ZombieCardMetaData("Boy", 1, false) { zombieKills = 4 });
+        UI_ZombieCardButton card = Make<UI_ZombieCardButton>();
+        card.transform.SetParent(overlay.ZombieCardPanel.ZombieCardButtonParent);
+        card.init(Singleton<ZombiePool>.Instance.GetZombie("Boy").BaseData, 1);
+
+        card.onPressed();
+
+        Assert.Equal("30", overlay.ZombieCardPanel.researchCostText.text);
+        Assert.True(overlay.ZombieCardPanel.researchCostObject.activeSelf);
+        Assert.True(overlay.ZombieCardPanel.researchButtonEnabled.activeSelf);
+        Assert.False(overlay.ZombieCardPanel.researchButtonDisabled.activeSelf);
     }
 
     [Fact]
