@@ -205,6 +205,22 @@ public class HeroScreenTests : IDisposable
     }
 
     [Fact]
+    public void SkillRewardOfALevelAlreadyOwnedLoadsItsCardWithoutAGachaShop()
+    {
+        Player player = Boot();
+        Overlay();
+        Map();
+        UI_SkillCardPanel card = SkillCard(out _);
+        SkillMetaData skill = Singleton<SkillPool>.Instance.GetSkill("BallModifier_Chill");
+        player.AddSkill(skill.ID, 2);
+
+        card.loadSkill(skill, 1, true);
+
+        Assert.Equal(skill.DisplayName, card.titleText.text);
+        Assert.Null(SingleInstance<UI_CanvasOverlay>.Instance.SkillPanel.CurrentHero);
+    }
+
+    [Fact]
     public void SoulStoneOfALaterHeroWonAsARewardReachesTheInventory()
     {
         Player player = Boot();
