@@ -232,6 +232,71 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void FrostWymnShadowLaunchesAllTheSoulsOfItsLevel()
+    {
+        GameObject soulPrefab = null;
+        EnterBattleWithDeck(() =>
+        {
+            player.AddSkill("UltimateSkill_FrostWymnShadow", 1);
+            player.heroInventory.GetHero(10001).EquipSkill(Singleton<SkillPool>.Instance.GetSkill("UltimateSkill_FrostWymnShadow"), 1, 1);
+            SkillPrefab<UltimateSkill_FrostWymnShadow>(shadow =>
+            {
+                shadow.fx_wymn_prefab = Resources.Load<GameObject>("Prefabs/Skills/FrostWymn");
+                shadow.fx_wymn_prefab.AddComponent<FrostWymn>();
+                soulPrefab = shadow.ammo_wymnSoul = Resources.Load<GameObject>("Prefabs/Skills/WymnSoul");
+                soulPrefab.AddComponent<GenericAmmo>();
+            });
+        });
+        Shoot();
+        player.AddEnergy(10);
+        UltimateSkill shadow = CastMeteor();
+        Assert.IsType<UltimateSkill_FrostWymnShadow>(shadow);
+        for (int i = 0; i < 1200 && shadow.IsActivated; i++)
+            EngineHost.Step(1);
+        Assert.False(shadow.IsActivated);
+
+        // Level 1: seven souls, still flying half a second after the launch.
+        int souls = 0;
+        foreach (GenericAmmo ammo in UnityEngine.Object.FindObjectsOfType<GenericAmmo>())
+        {
+            if (ammo.name == soulPrefab.name && ammo.IsActivated)
+                souls++;
+        }
+        Assert.Equal(7, souls);
+    }
+
+    [Fact]
+    public void BalloonWithoutAHintEndsOnTheReleaseOverTheGroundAndTheGameRunsAgain()
+    {
+        EnterBattleWithDeck(() =>
+        {
+            player.AddSkill("UltimateSkill_Balloon", 1);
+            player.heroInventory.GetHero(10001).EquipSkill(Singleton<SkillPool>.Instance.GetSkill("UltimateSkill_Balloon"), 1, 1);
+            // No hint on the skill.
+            SkillPrefab<UltimateSkill_Balloon>(balloon =>
+            {
+                balloon.balloon_groundMark_prefab = Resources.Load<GameObject>("Prefabs/Particles/Balloon_Mark");
+                balloon.balloon_placeholder_prefab = Resources.Load<GameObject>("Prefabs/Skills/Balloon_Placeholder");
+            });
+        });
+        Shoot();
+        player.AddEnergy(10);
+        UltimateSkill balloon = CastMeteor();
+        Assert.IsType<UltimateSkill_Balloon>(balloon);
+
+        // Aimed on the ground and released there.
+        Vector2 spot = new Vector2(Screen.width * 0.5f, Screen.height * 0.3f);
+        Input.SetTouches(new Touch { fingerId = 0, position = spot, phase = TouchPhase.Began });
+        EngineHost.Step(2);
+        Input.SetTouches(new Touch { fingerId = 0, position = spot, phase = TouchPhase.Ended });
+        EngineHost.Step(2);
+        Input.SetTouches();
+        EngineHost.Step(2);
+        Assert.False(balloon.IsActivated);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
     public void PressingAHeroIconSwitchesToItsHeroOnTheShipAndASecondPressInTheCooldownIsRefused()
     {
         EnterBattleWithDeck();
