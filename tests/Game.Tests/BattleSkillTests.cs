@@ -297,6 +297,42 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void SummonVillagersPutsAVillagerDraggedFarDownTheFieldAt27UnitsFromTheShip()
+    {
+        EnterBattleWithDeck();
+        Shoot();
+        // Bear's skill becomes Summon Villagers, as the villager defence challenge makes it.
+        SkillPrefab<UltimateSkill_SummonVillagers>(summon =>
+        {
+            summon.groundMask_prefab = Resources.Load<GameObject>("Prefabs/Particles/Summon_Mark");
+            summon.ui_hint_prefab = Resources.Load<GameObject>("Prefabs/UI/SkillHint_Point");
+            summon.ui_hint_prefab.AddComponent<UISkillHintPointView>();
+        });
+        GameObject bear = player.CurrentHero.MyGameObject;
+        bear.GetComponent<HeroSpellCaster>().SetSkill((UltimateSkill)Singleton<SkillPool>.Instance.GetSkillLogicInstance("UltimateSkill_SummonVillagers", bear.transform, 1));
+        skillButton.SetSkill(player.CurrentHero);
+        battle.isDisableSkillHint = true;
+        player.AddEnergy(10);
+        Press(skillButton.button);
+        EngineHost.Step(100);
+        HeroAnimCallback animation = bear.GetComponentInChildren<HeroAnimCallback>();
+        animation.OnSpellAnimHit();
+        animation.OnSpellAnimFinish();
+        EngineHost.Step(5);
+
+        // The camera high over the ship: a touch near the screen's top lands about 45 units down
+        // the field. Time stands still while placing, so the mark shows where the villager will stand.
+        Camera.main.transform.parent.position = Vector3.up * 30f;
+        Vector2 far = new Vector2(Screen.width * 0.5f, Screen.height * 0.9f);
+        Input.SetTouches(new Touch { fingerId = 0, position = far, phase = TouchPhase.Began });
+        EngineHost.Step(1);
+        Input.SetTouches(new Touch { fingerId = 0, position = far, phase = TouchPhase.Moved });
+        EngineHost.Step(1);
+        Input.SetTouches();
+        Assert.Equal(battle.CurrentStage.transform.position.z - 27f, GameObject.Find("Summon_Mark(Clone)").transform.position.z, 3);
+    }
+
+    [Fact]
     public void PressingAHeroIconSwitchesToItsHeroOnTheShipAndASecondPressInTheCooldownIsRefused()
     {
         EnterBattleWithDeck();
