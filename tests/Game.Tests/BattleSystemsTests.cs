@@ -149,6 +149,27 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void ATierThreeZombieRegressedToTierTwoShowsOnlyItsTierTwoExtras()
+    {
+        GameObject zombie = SpawnZombie();
+        ZombieLogic logic = zombie.GetComponent<ZombieLogic>();
+        GameObject tier2Extra = new GameObject("tier 2 extra"), tier3Extra = new GameObject("tier 3 extra");
+        tier2Extra.SetActive(false);
+        tier3Extra.SetActive(false);
+        logic.tier_2_objects = new[] { tier2Extra };
+        logic.tier_3_objects = new[] { tier3Extra };
+        ExecuteEvents.Execute<IEvolvable>(zombie, null, (x, y) => x.SetTier(3));
+        Assert.True(tier3Extra.activeSelf);
+
+        // As the regression ultimate does it: one tier down.
+        Assert.True(zombie.GetComponent<IRegression>().Regress(1));
+
+        Assert.Equal(2, logic.Tier);
+        Assert.True(tier2Extra.activeSelf);
+        Assert.False(tier3Extra.activeSelf);
+    }
+
+    [Fact]
     public void ChillBeadChillsTheZombieTheBallHitsAndStacksOnTheNextHit()
     {
         Singleton<SkillPool>.Instance.Init();
