@@ -170,6 +170,26 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void AGroupLeaderWithoutAScaleOverrideGrowsByTheDefaultAfterOneWithAnOverride()
+    {
+        // Two leaders of a stage's groups, as ZombiePlaceholder makes them: the first with its
+        // group's scale override of 2, the second with none.
+        GameObject[] zombies = { SpawnZombie(), SpawnZombie() };
+        float[] overrideScales = { 2f, 0f };
+        for (int i = 0; i < zombies.Length; i++)
+        {
+            zombies[i].AddComponent<GenericCharacterBody>().headTop = new GameObject("head top").transform;
+            zombies[i].AddComponent<ZombieGroupLeader>().overrideData = new ZombieGroupLeader.OverrideData { overrideScaleMultiplier = overrideScales[i], override_auraPrefabs = new GameObject[0] };
+        }
+        float scale = zombies[1].transform.localScale.x;
+
+        EngineHost.Step(1);
+
+        Assert.Equal(scale * 2f, zombies[0].transform.localScale.x, 3);
+        Assert.Equal(scale * 1.25f, zombies[1].transform.localScale.x, 3);
+    }
+
+    [Fact]
     public void ChillBeadChillsTheZombieTheBallHitsAndStacksOnTheNextHit()
     {
         Singleton<SkillPool>.Instance.Init();
