@@ -208,21 +208,28 @@ public partial class MetaScreenTests : IDisposable
         Assert.False(panel.researchButtonDisabled.activeSelf);
     }
 
+    // Boy's tier 1 card, known to the player, listed on the laboratory's zombie card page.
+    static UI_ZombieCardButton BoyCardInTheLaboratory(Player player, ZombieCardMetaData boy, out UI_CanvasOverlay overlay)
+    {
+        Overlay();
+        MapCanvas map = Map();
+        overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        overlay.ZombieCardPanel = Make<UI_ZombieCardPanel>();
+        overlay.ZombieCardPanel.ZombieCardButtonParent = map.LaboratoryPanel.zombieCardPanel;
+        player.currentSave.zombieData.knownZombies.Add(boy);
+        UI_ZombieCardButton card = Make<UI_ZombieCardButton>();
+        card.transform.SetParent(overlay.ZombieCardPanel.ZombieCardButtonParent);
+        card.init(Singleton<ZombiePool>.Instance.GetZombie("Boy").BaseData, 1);
+        return card;
+    }
+
     [Fact]
     public void ZombieCardWithEnoughKillsIsResearchedFreeWithoutAServerCall()
     {
         PlayFabLocalServer.VirtualCurrency["GC"] = 0;
         Player player = Boot();
-        Overlay();
-        MapCanvas map = Map();
-        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
-        overlay.ZombieCardPanel = Make<UI_ZombieCardPanel>();
-        overlay.ZombieCardPanel.ZombieCardButtonParent = map.LaboratoryPanel.zombieCardPanel;
         ZombieCardMetaData boy = new ZombieCardMetaData("Boy", 1, false) { zombieKills = 12 };
-        player.currentSave.zombieData.knownZombies.Add(boy);
-        UI_ZombieCardButton card = Make<UI_ZombieCardButton>();
-        card.transform.SetParent(overlay.ZombieCardPanel.ZombieCardButtonParent);
-        card.init(Singleton<ZombiePool>.Instance.GetZombie("Boy").BaseData, 1);
+        UI_ZombieCardButton card = BoyCardInTheLaboratory(player, boy, out UI_CanvasOverlay overlay);
 
         card.onPressed();
         Assert.True(overlay.ZombieCardPanel.researchButtonEnabled.activeSelf);
@@ -241,16 +248,8 @@ public partial class MetaScreenTests : IDisposable
     {
         PlayFabLocalServer.VirtualCurrency["GC"] = 100;
         Player player = Boot();
-        Overlay();
-        MapCanvas map = Map();
-        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
-        overlay.ZombieCardPanel = Make<UI_ZombieCardPanel>();
-        overlay.ZombieCardPanel.ZombieCardButtonParent = map.LaboratoryPanel.zombieCardPanel;
         // Boy's first card level takes 10 kills at 5 gold for each one missing.
-        player.currentSave.zombieData.knownZombies.Add(new ZombieCardMetaData("Boy", 1, false) { zombieKills = 4 });
-        UI_ZombieCardButton card = Make<UI_ZombieCardButton>();
-        card.transform.SetParent(overlay.ZombieCardPanel.ZombieCardButtonParent);
-        card.init(Singleton<ZombiePool>.Instance.GetZombie("Boy").BaseData, 1);
+        UI_ZombieCardButton card = BoyCardInTheLaboratory(player, new ZombieCardMetaData("Boy", 1, false) { zombieKills = 4 }, out UI_CanvasOverlay overlay);
 
         card.onPressed();
 

@@ -233,13 +233,19 @@ public class ServicesAndToolsTests : IDisposable
         Assert.Equal("Normal: 0, Precious: 1", log.text.text);
     }
 
-    // The game controller's player, as the boot sets it.
-    static Player PlayerOfTheGame()
+    // The game controller's player, as the boot sets it, with a hero of each id in order.
+    static Player PlayerOfTheGame(params int[] heroIds)
     {
         GlobalGameController game = Singleton<GlobalGameController>.Instance;
         game.enabled = false;
         Player player = game.gameObject.AddComponent<Player>();
         typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        foreach (int id in heroIds)
+        {
+            Hero hero = new Hero("hero" + id);
+            hero.LoadData(new HeroData { id = id, name = "hero" + id, BaseHighLvlHealth = 100 });
+            player.heroSequence.AddHero(hero);
+        }
         return player;
     }
 
@@ -258,13 +264,7 @@ public class ServicesAndToolsTests : IDisposable
     [Fact]
     public void ClownIntroHoldsInputFromBattleStartUntilPhaseOneIsIntroduced()
     {
-        Player player = PlayerOfTheGame();
-        foreach (int id in new[] { 10003, 10001 })
-        {
-            Hero hero = new Hero("hero" + id);
-            hero.LoadData(new HeroData { id = id, name = "hero" + id, BaseHighLvlHealth = 100 });
-            player.heroSequence.AddHero(hero);
-        }
+        Player player = PlayerOfTheGame(10003, 10001);
         InputController input = new GameObject("input").AddComponent<InputController>();
         BattleController battle = new GameObject("battle").AddComponent<BattleController>();
         LevelLogic stage = SleepingStage(battle, 3);
@@ -291,13 +291,7 @@ public class ServicesAndToolsTests : IDisposable
     [Fact]
     public void SwitchHeroTutorialGivesBackFullSpeedOnceTheHeroIsSwitched()
     {
-        Player player = PlayerOfTheGame();
-        foreach (int id in new[] { 10001, 10003 })
-        {
-            Hero hero = new Hero("hero" + id);
-            hero.LoadData(new HeroData { id = id, name = "hero" + id, BaseHighLvlHealth = 100 });
-            player.heroSequence.AddHero(hero);
-        }
+        Player player = PlayerOfTheGame(10001, 10003);
         InputController input = new GameObject("input").AddComponent<InputController>();
         BattleController battle = new GameObject("battle").AddComponent<BattleController>();
         LevelLogic stage = SleepingStage(battle, 3);
