@@ -232,6 +232,107 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void FrostWymnShadowLaunchesAllTheSoulsOfItsLevel()
+    {
+        GameObject soulPrefab = null;
+        EnterBattleWithDeck(() =>
+        {
+            player.AddSkill("UltimateSkill_FrostWymnShadow", 1);
+            player.heroInventory.GetHero(10001).EquipSkill(Singleton<SkillPool>.Instance.GetSkill("UltimateSkill_FrostWymnShadow"), 1, 1);
+            SkillPrefab<UltimateSkill_FrostWymnShadow>(shadow =>
+            {
+                shadow.fx_wymn_prefab = Resources.Load<GameObject>("Prefabs/Skills/FrostWymn");
+                shadow.fx_wymn_prefab.AddComponent<FrostWymn>();
+                soulPrefab = shadow.ammo_wymnSoul = Resources.Load<GameObject>("Prefabs/Skills/WymnSoul");
+                soulPrefab.AddComponent<GenericAmmo>();
+            });
+        });
+        Shoot();
+        player.AddEnergy(10);
+        UltimateSkill shadow = CastMeteor();
+        Assert.IsType<UltimateSkill_FrostWymnShadow>(shadow);
+        for (int i = 0; i < 1200 && shadow.IsActivated; i++)
+            EngineHost.Step(1);
+        Assert.False(shadow.IsActivated);
+
+        // Level 1: seven souls, still flying half a second after the launch.
+        int souls = 0;
+        foreach (GenericAmmo ammo in UnityEngine.Object.FindObjectsOfType<GenericAmmo>())
+        {
+            if (ammo.name == soulPrefab.name && ammo.IsActivated)
+                souls++;
+        }
+        Assert.Equal(7, souls);
+    }
+
+    [Fact]
+    public void BalloonWithoutAHintEndsOnTheReleaseOverTheGroundAndTheGameRunsAgain()
+    {
+        EnterBattleWithDeck(() =>
+        {
+            player.AddSkill("UltimateSkill_Balloon", 1);
+            player.heroInventory.GetHero(10001).EquipSkill(Singleton<SkillPool>.Instance.GetSkill("UltimateSkill_Balloon"), 1, 1);
+            // No hint on the skill.
+            SkillPrefab<UltimateSkill_Balloon>(balloon =>
+            {
+                balloon.balloon_groundMark_prefab = Resources.Load<GameObject>("Prefabs/Particles/Balloon_Mark");
+                balloon.balloon_placeholder_prefab = Resources.Load<GameObject>("Prefabs/Skills/Balloon_Placeholder");
+            });
+        });
+        Shoot();
+        player.AddEnergy(10);
+        UltimateSkill balloon = CastMeteor();
+        Assert.IsType<UltimateSkill_Balloon>(balloon);
+
+        // Aimed on the ground and released there.
+        Vector2 spot = new Vector2(Screen.width * 0.5f, Screen.height * 0.3f);
+        Input.SetTouches(new Touch { fingerId = 0, position = spot, phase = TouchPhase.Began });
+        EngineHost.Step(2);
+        Input.SetTouches(new Touch { fingerId = 0, position = spot, phase = TouchPhase.Ended });
+        EngineHost.Step(2);
+        Input.SetTouches();
+        EngineHost.Step(2);
+        Assert.False(balloon.IsActivated);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void SummonVillagersPutsAVillagerDraggedFarDownTheFieldAt27UnitsFromTheShip()
+    {
+        EnterBattleWithDeck();
+        Shoot();
+        // Bear's skill becomes Summon Villagers, as the villager defence challenge makes it.
+        SkillPrefab<UltimateSkill_SummonVillagers>(summon =>
+        {
+            summon.groundMask_prefab = Resources.Load<GameObject>("Prefabs/Particles/Summon_Mark");
+            summon.ui_hint_prefab = Resources.Load<GameObject>("Prefabs/UI/SkillHint_Point");
+            summon.ui_hint_prefab.AddComponent<UISkillHintPointView>();
+        });
+        GameObject bear = player.CurrentHero.MyGameObject;
+        bear.GetComponent<HeroSpellCaster>().SetSkill((UltimateSkill)Singleton<SkillPool>.Instance.GetSkillLogicInstance("UltimateSkill_SummonVillagers", bear.transform, 1));
+        skillButton.SetSkill(player.CurrentHero);
+        battle.isDisableSkillHint = true;
+        player.AddEnergy(10);
+        Press(skillButton.button);
+        EngineHost.Step(100);
+        HeroAnimCallback animation = bear.GetComponentInChildren<HeroAnimCallback>();
+        animation.OnSpellAnimHit();
+        animation.OnSpellAnimFinish();
+        EngineHost.Step(5);
+
+        // The camera high over the ship: a touch near the screen's top lands about 45 units down
+        // the field. Time stands still while placing, so the mark shows where the villager will stand.
+        Camera.main.transform.parent.position = Vector3.up * 30f;
+        Vector2 far = new Vector2(Screen.width * 0.5f, Screen.height * 0.9f);
+        Input.SetTouches(new Touch { fingerId = 0, position = far, phase = TouchPhase.Began });
+        EngineHost.Step(1);
+        Input.SetTouches(new Touch { fingerId = 0, position = far, phase = TouchPhase.Moved });
+        EngineHost.Step(1);
+        Input.SetTouches();
+        Assert.Equal(battle.CurrentStage.transform.position.z - 27f, GameObject.Find("Summon_Mark(Clone)").transform.position.z, 3);
+    }
+
+    [Fact]
     public void PressingAHeroIconSwitchesToItsHeroOnTheShipAndASecondPressInTheCooldownIsRefused()
     {
         EnterBattleWithDeck();

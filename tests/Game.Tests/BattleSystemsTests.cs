@@ -149,6 +149,47 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void ATierThreeZombieRegressedToTierTwoShowsOnlyItsTierTwoExtras()
+    {
+        GameObject zombie = SpawnZombie();
+        ZombieLogic logic = zombie.GetComponent<ZombieLogic>();
+        GameObject tier2Extra = new GameObject("tier 2 extra"), tier3Extra = new GameObject("tier 3 extra");
+        tier2Extra.SetActive(false);
+        tier3Extra.SetActive(false);
+        logic.tier_2_objects = new[] { tier2Extra };
+        logic.tier_3_objects = new[] { tier3Extra };
+        ExecuteEvents.Execute<IEvolvable>(zombie, null, (x, y) => x.SetTier(3));
+        Assert.True(tier3Extra.activeSelf);
+
+        // As the regression ultimate does it: one tier down.
+        Assert.True(zombie.GetComponent<IRegression>().Regress(1));
+
+        Assert.Equal(2, logic.Tier);
+        Assert.True(tier2Extra.activeSelf);
+        Assert.False(tier3Extra.activeSelf);
+    }
+
+    [Fact]
+    public void AGroupLeaderWithoutAScaleOverrideGrowsByTheDefaultAfterOneWithAnOverride()
+    {
+        // Two leaders of a stage's groups, as ZombiePlaceholder makes them: the first with its
+        // group's scale override of 2, the second with none.
+        GameObject[] zombies = { SpawnZombie(), SpawnZombie() };
+        float[] overrideScales = { 2f, 0f };
+        for (int i = 0; i < zombies.Length; i++)
+        {
+            zombies[i].AddComponent<GenericCharacterBody>().headTop = new GameObject("head top").transform;
+            zombies[i].AddComponent<ZombieGroupLeader>().overrideData = new ZombieGroupLeader.OverrideData { overrideScaleMultiplier = overrideScales[i], override_auraPrefabs = new GameObject[0] };
+        }
+        float scale = zombies[1].transform.localScale.x;
+
+        EngineHost.Step(1);
+
+        Assert.Equal(scale * 2f, zombies[0].transform.localScale.x, 3);
+        Assert.Equal(scale * 1.25f, zombies[1].transform.localScale.x, 3);
+    }
+
+    [Fact]
     public void ChillBeadChillsTheZombieTheBallHitsAndStacksOnTheNextHit()
     {
         Singleton<SkillPool>.Instance.Init();
@@ -251,6 +292,58 @@ public class BattleSystemsTests : IDisposable
         Assert.True(Singleton<KeywordPool>.Instance.IsKeywordTrue("effect_shock_appendDamage"));
         passive.Clear();
         Assert.False(Singleton<KeywordPool>.Instance.IsKeywordTrue("effect_shock_appendDamage"));
+    }
+
+    [Fact]
+    public void CooldownTalentTakesASecondOffTheHerosSkillCooldownOnACriticalHit()
+    {
+        Hero hero = MakeHero();
+        hero.MyGameObject = new GameObject("Knight");
+        UltimateSkill skill = new GameObject("skill").AddComponent<UltimateSkill>();
+        hero.MyGameObject.AddComponent<HeroSpellCaster>().SetSkill(skill);
+        player.heroSequence.AddHero(hero);
+        GameObject zombie = SpawnZombie();
+        TalentPassive talent = new TalentPassive_AccelerateSkillCooldown_Crit(new Talent.SerializedData("cooldowncrit") { param_1 = "1" });
+        skill.LastUseSkillTime = 10f;
+
+        talent.Start(hero);
+        try
+        {
+            ExecuteEvents.Execute<IOnAppyDamage>(zombie, null, (x, y) => x.OnApplyDamage(new CalculatedDamageData(10, Relation.none, true), false));
+        }
+        finally
+        {
+            talent.End(hero);
+        }
+        Assert.Equal(9f, skill.LastUseSkillTime);
+    }
+
+    [Fact]
+    public void RadiantTalentLowersTheDefenceOfAZombieByItsAmount()
+    {
+        TalentPassive talent = new TalentPassive_ExorcistRadiant(new Talent.SerializedData("radiant") { param_1 = "3" });
+        talent.Start(MakeHero());
+        SpawnZombie(out Zombie zombie);
+        talent.End(null);
+
+        Assert.Equal(2f, zombie.GetAttribute(CharacterAttributeName.Armor).CurrentValue);
+    }
+
+    [Fact]
+    public void RewardRateTalentEndingKeepsTheFactorOfAnotherStillActive()
+    {
+        // Two heroes' reward talents, of factors 2 and 1.5, stack to 3.
+        Talent.SerializedData data = new Talent.SerializedData("reward") { className = "TalentPassive_RewardRateMultiplier", param_1 = "2" };
+        TalentPassive doubling = (TalentPassive)TalentPool.CreateTalentFromName(data);
+        data.param_1 = "1.5";
+        TalentPassive other = (TalentPassive)TalentPool.CreateTalentFromName(data);
+        doubling.Start(MakeHero());
+        other.Start(MakeHero());
+        Assert.Equal(3f, controller.RewardRateMultiplier);
+
+        doubling.End(null);
+
+        Assert.Equal(1.5f, controller.RewardRateMultiplier);
     }
 
     [Fact]

@@ -196,20 +196,40 @@ public partial class MetaScreenTests : IDisposable
     }
 
     [Fact]
-    public void ZombieCardWithEnoughKillsIsResearchedFreeWithoutAServerCall()
+    public void PropCardWithTheGoldForItsUpgradeShowsThePriceAndTheEnabledResearchButton()
     {
-        PlayFabLocalServer.VirtualCurrency["GC"] = 0;
+        PlayFabLocalServer.VirtualCurrency["GC"] = 2000;
         Player player = Boot();
+
+        UI_PropCardPanel panel = OpenCrateResearch(player);
+
+        Assert.True(panel.researchCostObject.activeSelf);
+        Assert.True(panel.researchButtonEnabled.activeSelf);
+        Assert.False(panel.researchButtonDisabled.activeSelf);
+    }
+
+    // Boy's tier 1 card, known to the player, listed on the laboratory's zombie card page.
+    static UI_ZombieCardButton BoyCardInTheLaboratory(Player player, ZombieCardMetaData boy, out UI_CanvasOverlay overlay)
+    {
         Overlay();
         MapCanvas map = Map();
-        UI_CanvasOverlay overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
+        overlay = new GameObject("overlay").AddComponent<UI_CanvasOverlay>();
         overlay.ZombieCardPanel = Make<UI_ZombieCardPanel>();
         overlay.ZombieCardPanel.ZombieCardButtonParent = map.LaboratoryPanel.zombieCardPanel;
-        ZombieCardMetaData boy = new ZombieCardMetaData("Boy", 1, false) { zombieKills = 12 };
         player.currentSave.zombieData.knownZombies.Add(boy);
         UI_ZombieCardButton card = Make<UI_ZombieCardButton>();
         card.transform.SetParent(overlay.ZombieCardPanel.ZombieCardButtonParent);
         card.init(Singleton<ZombiePool>.Instance.GetZombie("Boy").BaseData, 1);
+        return card;
+    }
+
+    [Fact]
+    public void ZombieCardWithEnoughKillsIsResearchedFreeWithoutAServerCall()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 0;
+        Player player = Boot();
+        ZombieCardMetaData boy = new ZombieCardMetaData("Boy", 1, false) { zombieKills = 12 };
+        UI_ZombieCardButton card = BoyCardInTheLaboratory(player, boy, out UI_CanvasOverlay overlay);
 
         card.onPressed();
         Assert.True(overlay.ZombieCardPanel.researchButtonEnabled.activeSelf);
@@ -221,6 +241,22 @@ public partial class MetaScreenTests : IDisposable
         Assert.Equal("1", card.levelText.text);
         Assert.Equal(0, PlayFabLocalServer.VirtualCurrency["GC"]);
         Assert.True(PlayFabLocalServer.UserData.ContainsKey("zombie"));
+    }
+
+    [Fact]
+    public void ZombieCardMissingKillsShowsThePriceAndTheEnabledResearchButtonToAPlayerWithTheGold()
+    {
+        PlayFabLocalServer.VirtualCurrency["GC"] = 100;
+        Player player = Boot();
+        // Boy's first card level takes 10 kills at 5 gold for each one missing.
+        UI_ZombieCardButton card = BoyCardInTheLaboratory(player, new ZombieCardMetaData("Boy", 1, false) { zombieKills = 4 }, out UI_CanvasOverlay overlay);
+
+        card.onPressed();
+
+        Assert.Equal("30", overlay.ZombieCardPanel.researchCostText.text);
+        Assert.True(overlay.ZombieCardPanel.researchCostObject.activeSelf);
+        Assert.True(overlay.ZombieCardPanel.researchButtonEnabled.activeSelf);
+        Assert.False(overlay.ZombieCardPanel.researchButtonDisabled.activeSelf);
     }
 
     [Fact]

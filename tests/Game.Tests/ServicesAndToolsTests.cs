@@ -233,13 +233,19 @@ public class ServicesAndToolsTests : IDisposable
         Assert.Equal("Normal: 0, Precious: 1", log.text.text);
     }
 
-    // The game controller's player, as the boot sets it.
-    static Player PlayerOfTheGame()
+    // The game controller's player, as the boot sets it, with a hero of each id in order.
+    static Player PlayerOfTheGame(params int[] heroIds)
     {
         GlobalGameController game = Singleton<GlobalGameController>.Instance;
         game.enabled = false;
         Player player = game.gameObject.AddComponent<Player>();
         typeof(GlobalGameController).GetProperty("CurrentPlayer").SetValue(game, player);
+        foreach (int id in heroIds)
+        {
+            Hero hero = new Hero("hero" + id);
+            hero.LoadData(new HeroData { id = id, name = "hero" + id, BaseHighLvlHealth = 100 });
+            player.heroSequence.AddHero(hero);
+        }
         return player;
     }
 
@@ -258,13 +264,7 @@ public class ServicesAndToolsTests : IDisposable
     [Fact]
     public void ClownIntroHoldsInputFromBattleStartUntilPhaseOneIsIntroduced()
     {
-        Player player = PlayerOfTheGame();
-        foreach (int id in new[] { 10003, 10001 })
-        {
-            Hero hero = new Hero("hero" + id);
-            hero.LoadData(new HeroData { id = id, name = "hero" + id, BaseHighLvlHealth = 100 });
-            player.heroSequence.AddHero(hero);
-        }
+        Player player = PlayerOfTheGame(10003, 10001);
         InputController input = new GameObject("input").AddComponent<InputController>();
         BattleController battle = new GameObject("battle").AddComponent<BattleController>();
         LevelLogic stage = SleepingStage(battle, 3);
@@ -286,6 +286,58 @@ public class ServicesAndToolsTests : IDisposable
         Assert.False(battle.inTutorial);
         Assert.True(input.canInput);
         Assert.Equal(10003, player.heroSequence.CurrentHero.ID);
+    }
+
+    [Fact]
+    public void SwitchHeroTutorialGivesBackFullSpeedOnceTheHeroIsSwitched()
+    {
+        Player player = PlayerOfTheGame(10001, 10003);
+        InputController input = new GameObject("input").AddComponent<InputController>();
+        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
+        LevelLogic stage = SleepingStage(battle, 3);
+        GameObject utilityObject = new GameObject("utility");
+        PinballUtility utility = utilityObject.AddComponent<PinballUtility>();
+        utility.slowMotion = utilityObject.AddComponent<SlowMotion>();
+        BattleUILogic ui = new GameObject("battle ui").AddComponent<BattleUILogic>();
+        ui.focusMask = Child(ui.gameObject, "focus").AddComponent<RectTransform>();
+        GameObject reload = Child(ui.gameObject, "reload");
+        reload.SetActive(false);
+        ui.battleButtonReload = reload.AddComponent<BattleButtonReload>();
+        ui.battleButtonReload.button = reload.AddComponent<Button>();
+        reload.SetActive(true);
+        GameObject icon = Child(ui.gameObject, "icon");
+        icon.SetActive(false);
+        ui.heroSequenceUI.iconPrefab = icon.AddComponent<UIHeroIconInBattle>();
+        ui.heroSequenceUI.iconPrefab.icon = icon.AddComponent<Image>();
+        ui.heroSequenceUI.iconParent = ui.transform;
+        ui.heroSequenceUI.Build(player.heroSequence.heros);
+        new GameObject("screen mask").AddComponent<Image>().gameObject.AddComponent<UITutorialScreenMask>();
+        UIGlobalCanvas canvas = Singleton<UIGlobalCanvas>.Instance;
+        canvas.gameObject.AddComponent<RectTransform>();
+        canvas.uiMentor = MetaScreenTests.Make<UIMentor>();
+        canvas.uiMentor.gameObject.AddComponent<RectTransform>();
+        new GameObject("audio").AddComponent<AudioDictionary>();
+        GameObject finger = new GameObject("finger");
+        finger.AddComponent<RectTransform>();
+        Child(finger, "hand").AddComponent<Animator>();
+        SwitchHeroTutorial tutorial = new GameObject("switch hero").AddComponent<SwitchHeroTutorial>();
+        tutorial.LevelID = 3;
+        tutorial.fingerPrefab = finger;
+        EngineHost.Step();
+
+        stage.gameObject.SetActive(true);
+        stage.EnterPhase(1);
+        EngineHost.Step(100);
+        Assert.True(battle.inTutorial);
+        Assert.Equal(0f, Time.timeScale);
+        // the battle's own switch handling needs a cannon
+        battle.enabled = false;
+        player.heroSequence.ChooseHero(1);
+        EngineHost.Step(3);
+
+        Assert.False(battle.inTutorial);
+        Assert.True(input.canInput);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
