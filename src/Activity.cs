@@ -481,7 +481,7 @@ public class Activity_Progress : Activity_PlayerAction
                 currentAmount = 0;
                 foreach (Hero hero in Singleton<GlobalGameController>.Instance.CurrentPlayer.heroInventory.Heros)
                 {
-                    if (heroToFind == (int)hero.ID)
+                    if (heroToFind == hero.ID)
                     {
                         currentAmount = hero.Level;
                     }

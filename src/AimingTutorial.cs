@@ -203,8 +203,8 @@ public class AimingTutorial : TutorialComponent
         fingerInstanceLeft = Instantiate(fingerPrefabDownwards);
         fingerInstanceRight = Instantiate(fingerPrefabDownwards);
 
-        leftTouchFX = Instantiate(touchFX) as GameObject;
-        rightTouchFX = Instantiate(touchFX) as GameObject;
+        leftTouchFX = Instantiate(touchFX);
+        rightTouchFX = Instantiate(touchFX);
         leftTouchFX.transform.SetParent(SingleInstance<BattleUILogic>.Instance.transform, false);
         rightTouchFX.transform.SetParent(SingleInstance<BattleUILogic>.Instance.transform, false);
 

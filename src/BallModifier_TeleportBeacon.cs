@@ -619,7 +619,7 @@ public class BallModifier_TeleportBeacon : BallModifier {
             // or negative. An enemy marked at 10 s with duration 2 stores 12; at teleport time 12
             // the difference is 0, which passes.
             if (teleportTimeStamp - target.Value <= calculatedTeleportDuration && !isTargetDead (target.Key)) {
-                StartCoroutine (teleport (target.Key) as IEnumerator);
+                StartCoroutine (teleport (target.Key));
             }
         }
         // The beacons go back to the pool in the same frame they were detached.

@@ -227,7 +227,7 @@ public class Balloon : MonoBehaviour, IHasOwner<Character>, IMovable, IAttackabl
 			AudioManager.PlayAudio (m_Audio, sfx_dropBomb, false);
 
 			//drop bomb
-			GameObject bomb = (GameObject) Instantiate (currentBombPrefab, transform.position, bombPrefab.transform.rotation);
+			GameObject bomb = Instantiate (currentBombPrefab, transform.position, bombPrefab.transform.rotation);
 			ExecuteEvents.Execute<IActive>(bomb, null, (x,y) => x.SetActive(true));
 			ExecuteEvents.Execute<IHasOwner<Character>>(bomb, null, (x,y) => x.SetOwner(owner));
 

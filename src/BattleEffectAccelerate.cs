@@ -44,8 +44,8 @@ public class BattleEffectAccelerate : BattleEffect {
 			targetCharacter = target.GetComponent<IAttributeContainerReference<Character>>().GetClassInstance();
 		}
 		if (targetCharacter != null) {
-			targetCharacter.GetAttribute((int)AttributeType.Speed).AddModifier(speedMod);
-			targetCharacter.GetAttribute((int)AttributeType.AttackInterval).AddModifier(attackIntervalMod);
+			targetCharacter.GetAttribute(AttributeType.Speed).AddModifier(speedMod);
+			targetCharacter.GetAttribute(AttributeType.AttackInterval).AddModifier(attackIntervalMod);
 		}
 		timer = Duration;
 		accelerationBuffInstance = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(particle_accelerationBuff_prefab, target.transform.position+Vector3.up*0.2f);
@@ -74,8 +74,8 @@ public class BattleEffectAccelerate : BattleEffect {
 	public override void Die() {
 		// Modifiers are removed before base.Die, which clears target.
 		if (targetCharacter != null) {
-			targetCharacter.GetAttribute((int)AttributeType.Speed).RemoveModifier(speedMod);
-			targetCharacter.GetAttribute((int)AttributeType.AttackInterval).RemoveModifier(attackIntervalMod);
+			targetCharacter.GetAttribute(AttributeType.Speed).RemoveModifier(speedMod);
+			targetCharacter.GetAttribute(AttributeType.AttackInterval).RemoveModifier(attackIntervalMod);
 		}
 		if (accelerationBuffInstance != null) {
 			SingleInstance<BattleController>.Instance.gameObjectPool.AddObjectToPool(accelerationBuffInstance);

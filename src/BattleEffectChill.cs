@@ -98,8 +98,8 @@ public class BattleEffectChill : BattleEffect
             }
             if (targetCharacter != null)
             {
-                targetCharacter.GetAttribute((int)AttributeEnum.Speed).AddModifier(speedMod);
-                targetCharacter.GetAttribute((int)AttributeEnum.AttackInterval).AddModifier(attackIntervalMod);
+                targetCharacter.GetAttribute(AttributeEnum.Speed).AddModifier(speedMod);
+                targetCharacter.GetAttribute(AttributeEnum.AttackInterval).AddModifier(attackIntervalMod);
             }
         }
 
@@ -115,7 +115,7 @@ public class BattleEffectChill : BattleEffect
             }
             if (targetCharacter != null)
             {
-                targetCharacter.GetAttribute((int)AttributeEnum.Defence).AddModifier(defMod);
+                targetCharacter.GetAttribute(AttributeEnum.Defence).AddModifier(defMod);
             }
         }
 
@@ -160,13 +160,13 @@ public class BattleEffectChill : BattleEffect
         speedMod.value = baseChilledSpeedMultipiler;
         if (targetCharacter != null)
         {
-            targetCharacter.GetAttribute((int)AttributeEnum.Speed).RemoveModifier(speedMod);
-            targetCharacter.GetAttribute((int)AttributeEnum.AttackInterval).RemoveModifier(attackIntervalMod);
+            targetCharacter.GetAttribute(AttributeEnum.Speed).RemoveModifier(speedMod);
+            targetCharacter.GetAttribute(AttributeEnum.AttackInterval).RemoveModifier(attackIntervalMod);
 
             // Defence was only lowered in Start under the same keyword.
             if (Singleton<KeywordPool>.Instance.IsKeywordTrue("effect_frozen_reduceDef"))
             {
-                targetCharacter.GetAttribute((int)AttributeEnum.Defence).RemoveModifier(defMod);
+                targetCharacter.GetAttribute(AttributeEnum.Defence).RemoveModifier(defMod);
             }
         }
 
@@ -208,7 +208,7 @@ public class BattleEffectChill : BattleEffect
             speedMod.value *= chilledSpeedMultiplierStep;
             if (targetCharacter != null)
             {
-                targetCharacter.GetAttribute((int)AttributeEnum.Speed).AddModifier(speedMod);
+                targetCharacter.GetAttribute(AttributeEnum.Speed).AddModifier(speedMod);
             }
 
             if (target_Effectable != null)

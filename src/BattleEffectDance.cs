@@ -97,7 +97,7 @@ public class BattleEffectDance : BattleEffect
             var character = target.GetComponent<IAttributeContainerReference<Character>>().GetClassInstance();
             if (character != null)
             {
-                defAttribute = character.GetAttribute((int)AttributeEnum.Defence);
+                defAttribute = character.GetAttribute(AttributeEnum.Defence);
                 if (defAttribute != null)
                 {
                     defAttribute.AddModifier(defMod);

@@ -102,8 +102,8 @@ public class BattleEffectExorcised : BattleEffect
         {
             Character c = target.GetComponent<IAttributeContainerReference<Character>>().GetClassInstance();
         
-            attr_def = c.GetAttribute((int)BaseAttributeName.def);
-            attr_moveSpeed = c.GetAttribute((int)BaseAttributeName.moveSpeed);
+            attr_def = c.GetAttribute(BaseAttributeName.def);
+            attr_moveSpeed = c.GetAttribute(BaseAttributeName.moveSpeed);
         }
 
         if(ExecuteEvents.CanHandleEvent<ZombieAnimLogic>(target))
@@ -129,7 +129,7 @@ public class BattleEffectExorcised : BattleEffect
         {
             // Each seal deals damage equal to the sender's current attack; without a sender the
             // damage is 1, and SpawnAmulet applies none.
-            damageData.damage = (int)(sender.GetAttribute((int) BaseAttributeName.atk).CurrentValue * 1f);
+            damageData.damage = (int)(sender.GetAttribute(BaseAttributeName.atk).CurrentValue * 1f);
         }
         else
         {

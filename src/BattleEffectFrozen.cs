@@ -115,7 +115,7 @@ public class BattleEffectFrozen : BattleEffect
             }
             if (targetCharacter != null)
             {
-                targetCharacter.GetAttribute((int)ZombieAttributeType.Defense).AddModifier(defMod);
+                targetCharacter.GetAttribute(ZombieAttributeType.Defense).AddModifier(defMod);
             }
         }
 
@@ -124,7 +124,7 @@ public class BattleEffectFrozen : BattleEffect
         onHit_damageData.damage = 0;
         if (sender != null)
         {
-            onHit_damageData.damage = (int)(sender.GetAttribute((int)ZombieAttributeType.AttackPower).CurrentValue * onHit_damageMultiplier);
+            onHit_damageData.damage = (int)(sender.GetAttribute(ZombieAttributeType.AttackPower).CurrentValue * onHit_damageMultiplier);
         }
         // Die re-equips the target only if it is not dead.
         ExecuteEvents.Execute<IEquipmentOwner>(target, null, (x, y) => x.UnequipAll());
@@ -214,7 +214,7 @@ public class BattleEffectFrozen : BattleEffect
         }
         if(targetCharacter != null && Singleton<KeywordPool>.Instance.IsKeywordTrue(kw_reduceDef))
         {
-            targetCharacter.GetAttribute((int)ZombieAttributeType.Defense).RemoveModifier(defMod);
+            targetCharacter.GetAttribute(ZombieAttributeType.Defense).RemoveModifier(defMod);
         }
         // Cleared so that the next Start resolves the character again.
         targetCharacter = null;

@@ -86,14 +86,14 @@ public class BattleEffectFury : BattleEffect {
         CustomAttribute targetAttribute;
         if (targetCharacter != null) {
             if (targetCharacter is Hero) {
-                targetCharacter.GetAttribute((int)HeroAttributeType.AttackPower).AddModifier(atkMod);
-                targetCharacter.GetAttribute((int)HeroAttributeType.MagicPower).AddModifier(magicMod);
+                targetCharacter.GetAttribute(HeroAttributeType.AttackPower).AddModifier(atkMod);
+                targetCharacter.GetAttribute(HeroAttributeType.MagicPower).AddModifier(magicMod);
             }
             else if (targetCharacter is Zombie) {
-                targetCharacter.GetAttribute((int)ZombieAttributeType.Speed).AddModifier(speedMod);
-                targetCharacter.GetAttribute((int)ZombieAttributeType.AttackSpeed).AddModifier(attackSpeedMod);
-                targetCharacter.GetAttribute((int)ZombieAttributeType.Defense).AddModifier(defenseMod);
-                targetAttribute = targetCharacter.GetAttribute((int)ZombieAttributeType.AttackRange);
+                targetCharacter.GetAttribute(ZombieAttributeType.Speed).AddModifier(speedMod);
+                targetCharacter.GetAttribute(ZombieAttributeType.AttackSpeed).AddModifier(attackSpeedMod);
+                targetCharacter.GetAttribute(ZombieAttributeType.Defense).AddModifier(defenseMod);
+                targetAttribute = targetCharacter.GetAttribute(ZombieAttributeType.AttackRange);
                 // Only attackers whose range is above 5 get the 0.7 range scale, so melee-range
                 // zombies keep their reach.
                 if (targetAttribute.CurrentValue > 5f) {
@@ -144,14 +144,14 @@ public class BattleEffectFury : BattleEffect {
         // and range, removes the listed immunity genres and restores flipper hits and effects.
         if (targetCharacter != null) {
             if (targetCharacter is Hero) {
-                targetCharacter.GetAttribute((int)HeroAttributeType.AttackPower).RemoveModifier(atkMod);
-                targetCharacter.GetAttribute((int)HeroAttributeType.MagicPower).RemoveModifier(magicMod);
+                targetCharacter.GetAttribute(HeroAttributeType.AttackPower).RemoveModifier(atkMod);
+                targetCharacter.GetAttribute(HeroAttributeType.MagicPower).RemoveModifier(magicMod);
             }
             else if (targetCharacter is Zombie) {
-                targetCharacter.GetAttribute((int)ZombieAttributeType.Speed).RemoveModifier(speedMod);
-                targetCharacter.GetAttribute((int)ZombieAttributeType.AttackSpeed).RemoveModifier(attackSpeedMod);
-                targetCharacter.GetAttribute((int)ZombieAttributeType.Defense).RemoveModifier(defenseMod);
-                targetCharacter.GetAttribute((int)ZombieAttributeType.AttackRange).RemoveModifier(attackRangeMod);
+                targetCharacter.GetAttribute(ZombieAttributeType.Speed).RemoveModifier(speedMod);
+                targetCharacter.GetAttribute(ZombieAttributeType.AttackSpeed).RemoveModifier(attackSpeedMod);
+                targetCharacter.GetAttribute(ZombieAttributeType.Defense).RemoveModifier(defenseMod);
+                targetCharacter.GetAttribute(ZombieAttributeType.AttackRange).RemoveModifier(attackRangeMod);
                 ExecuteEvents.Execute<IEffectImmune>(target, null, (x, y) => x.RemoveImmunedEffectGenere(BattleEffectGenre.faint | BattleEffectGenre.speedMod | BattleEffectGenre.debuff | BattleEffectGenre.blind));
                 ExecuteEvents.Execute<IEffectImmune>(target, null, (x, y) => x.ImmuneToAllEffects = false);
                 ExecuteEvents.Execute<IFlipperHittable>(target, null, (x, y) => x.ToggleIgnoreFlipperHit(false));
@@ -184,8 +184,8 @@ public class BattleEffectFury : BattleEffect {
 
         // Only heroes get the stacked values. Zombies keep the modifiers applied in Start.
         if (targetCharacter != null && targetCharacter is Hero) {
-            targetCharacter.GetAttribute((int)HeroAttributeType.AttackPower).AddModifier(atkMod);
-            targetCharacter.GetAttribute((int)HeroAttributeType.MagicPower).AddModifier(magicMod);
+            targetCharacter.GetAttribute(HeroAttributeType.AttackPower).AddModifier(atkMod);
+            targetCharacter.GetAttribute(HeroAttributeType.MagicPower).AddModifier(magicMod);
         }
     }
 }

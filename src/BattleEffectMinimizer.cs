@@ -101,7 +101,7 @@ public class BattleEffectMinimizer : BattleEffect
 
         // Take the ratio before MaxHP changes so the health fraction carries over: 80/100 HP with
         // scale 2 becomes 40/50.
-        float ratio = (float)(health.CurrentHP) / (float)(health.MaxHP);
+        float ratio = (float)(health.CurrentHP) / health.MaxHP;
 
         health.MaxHP = (int)(health.MaxHP / scale);
         health.CurrentHP = (int)(health.MaxHP * ratio);
@@ -169,7 +169,7 @@ public class BattleEffectMinimizer : BattleEffect
             IHealth health = target.GetComponent<IHealth>();
             // Read the fraction before MaxHP is reset: 40/50 with an original max of 100 restores
             // to 80/100.
-            int currentHP = (int)((float)(health.CurrentHP) / (float)(health.MaxHP) * originalMaxHealth);
+            int currentHP = (int)((float)(health.CurrentHP) / health.MaxHP * originalMaxHealth);
 
             health.MaxHP = (int)originalMaxHealth;
             health.CurrentHP = currentHP;

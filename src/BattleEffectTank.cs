@@ -103,7 +103,7 @@ public class BattleEffectTank : BattleEffect {
             targetHealth.CurrentHP = targetHealth.MaxHP;
 
             //set damage of self damage
-            selfDamageData.damage = Mathf.RoundToInt((float)targetHealth.MaxHP / Duration);
+            selfDamageData.damage = Mathf.RoundToInt(targetHealth.MaxHP / Duration);
 
         } catch {
             // Any failure, such as a missing component, ends the effect.

@@ -106,14 +106,14 @@ public static class DamageCalculator
         {
             if (param.attackMultiplier > 0)
             {
-                newDamage = attacker.GetAttribute((int)Attribute.Type.ATTACK).CurrentValue * damageMultiplier * param.attackMultiplier;
+                newDamage = attacker.GetAttribute(Attribute.Type.ATTACK).CurrentValue * damageMultiplier * param.attackMultiplier;
                 physicalDamage += newDamage;
                 damage += newDamage;
             }
 
             if (param.elementMultiplier > 0)
             {
-                newDamage = attacker.GetAttribute((int)Attribute.Type.ELEMENTAL_ATTACK).CurrentValue * damageMultiplier * param.elementMultiplier;
+                newDamage = attacker.GetAttribute(Attribute.Type.ELEMENTAL_ATTACK).CurrentValue * damageMultiplier * param.elementMultiplier;
                 elementDamage += newDamage;
                 damage += newDamage;
             }
@@ -131,7 +131,7 @@ public static class DamageCalculator
             // element. Element-heavy, fixed and HP-based hits skip it.
             if (param.ignoreDefense == false && param.damageMode == DamageMode.damageMultiplier && param.attackMultiplier >= param.elementMultiplier)
             {
-                float defense = defender.GetAttribute((int)Attribute.Type.DEFENCE).CurrentValue;
+                float defense = defender.GetAttribute(Attribute.Type.DEFENCE).CurrentValue;
                 damageReductionByDefense = DamageMultiplierWithDefense(defense);
             }
 
@@ -144,7 +144,7 @@ public static class DamageCalculator
                     if (ret.elementEffect == Relation.strong)
                     {
                         Singleton<QuestPool>.Instance.advanceSimpleCounterQuests(1, SimpleCounterQuest.countType.ElementalSuperiority);
-                        elementalRelationBonus = attacker != null ? attacker.GetAttribute((int)Attribute.Type.ELEMENTAL_ATTACK).CurrentValue : 0;
+                        elementalRelationBonus = attacker != null ? attacker.GetAttribute(Attribute.Type.ELEMENTAL_ATTACK).CurrentValue : 0;
                         elementalRelationBonus *= damageMultiplier * (1 + BattleController.Instance.extraElementalRelationEffect);
 
                         if (param.elementMultiplier > 0)
@@ -170,7 +170,7 @@ public static class DamageCalculator
                 {
                     if (ret.elementEffect == Relation.strong)
                     {
-                        elementalRelationBonus = attacker != null ? attacker.GetAttribute((int)Attribute.Type.ELEMENTAL_ATTACK).CurrentValue : 0;
+                        elementalRelationBonus = attacker != null ? attacker.GetAttribute(Attribute.Type.ELEMENTAL_ATTACK).CurrentValue : 0;
                         elementalRelationBonus *= damageMultiplier * (1 + BattleController.Instance.extraElementalRelationEffect);
                         if (param.elementMultiplier > 0)
                         {
@@ -212,9 +212,9 @@ public static class DamageCalculator
         {
             // Only the part of CRIT_DAMAGE above 1 is scaled. CRIT_DAMAGE 1.5 with a multiplier of
             // 2 gives 2.0.
-            critDamage = 1 + (attacker.GetAttribute((int)Attribute.Type.CRIT_DAMAGE).CurrentValue - 1) * param.critDamageMultiplier;
+            critDamage = 1 + (attacker.GetAttribute(Attribute.Type.CRIT_DAMAGE).CurrentValue - 1) * param.critDamageMultiplier;
 
-            float critChance = attacker.GetAttribute((int)Attribute.Type.CRIT_CHANCE).CurrentValue * param.critChanceMultiplier;
+            float critChance = attacker.GetAttribute(Attribute.Type.CRIT_CHANCE).CurrentValue * param.critChanceMultiplier;
             // Hitting a zombie with a strong element adds a flat 0.2 crit chance.
             if (defender != null && defender.IsZombie && ret.elementEffect == Relation.strong)
             {
@@ -269,7 +269,7 @@ public static class DamageCalculator
 
         float defence = 0f;
         if (defender != null)
-            defence = defender.GetAttribute((int)Attribute.Type.DEFENCE).CurrentValue;
+            defence = defender.GetAttribute(Attribute.Type.DEFENCE).CurrentValue;
 
         damageReductionByDefense = DamageMultiplierWithDefense(defence);
 

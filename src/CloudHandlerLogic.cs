@@ -198,7 +198,7 @@ public class CloudHandlerLogic : MonoBehaviour
 				if (additionalEffect != BattleEffectName.none)
 				{
 					// The effect's owner is the current player's hero, not this cloud.
-					BattleEffect effect = Singleton<BattleEffectPool>.Instance.Get (additionalEffect, effectParam, (Character)Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero);
+					BattleEffect effect = Singleton<BattleEffectPool>.Instance.Get (additionalEffect, effectParam, Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero);
 					if (effect != null)
 					{
 						ExecuteEvents.Execute<IEffectable>(col.gameObject, null, (x,y) => x.Add (effect, false));

@@ -21,7 +21,7 @@ public class CrateAnimLogic : MonoBehaviour, IOnAppyDamage, IBallHit {
         // Awake has already searched for a child animator. If none was found, anim is null and the
         // float is skipped.
         if(anim != null){
-            anim.SetFloat("BounceWay", (float)bounceWay);
+            anim.SetFloat("BounceWay", bounceWay);
         }
     }
 

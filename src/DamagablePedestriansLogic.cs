@@ -451,7 +451,7 @@ public class DamagablePedestriansLogic : DamagableLogic,
         MaxHP = (int)character.GetAttribute(CharacterAttributeType.MaxHp).CurrentValue;
         
         // The result is truncated: maxHitPoint 250 with multiplier 0.5 gives 125.
-        hitPoint = (int)((float)maxHitPoint * reviveHPMultiplier);
+        hitPoint = (int)(maxHitPoint * reviveHPMultiplier);
 
         // Enable collider
         GetComponent<Collider>().enabled = true;

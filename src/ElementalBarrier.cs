@@ -276,7 +276,7 @@ public class ElementalBarrier: MonoBehaviour {
     /// (-1)^n flips the sign each step. n = 1 to 5 gives 0, 1, -1, 2, -2.
     /// </summary>
     public float oddFormula(int n) {
-        return 0.25f * ((2*Mathf.Pow(-1,(float)n))*n - Mathf.Pow(-1, (float)n) + 1);
+        return 0.25f * ((2*Mathf.Pow(-1,n))*n - Mathf.Pow(-1, n) + 1);
     }
 
     /// <summary>

@@ -279,7 +279,7 @@ public class GenericBomb : MonoBehaviour, IBomb, IElemental, IActive, IHasOwner<
             blinkColor.b = Mathf.Abs(1 - blinkColor.b);
 
             if(anim != null)
-                anim.speed = Mathf.Lerp(1f, 3f, (float)i / (float)flashAmount);
+                anim.speed = Mathf.Lerp(1f, 3f, (float)i / flashAmount);
 
             yield return this.waitForExplosion;
         }

@@ -274,7 +274,7 @@ public class Hero : Character, ILevelable
 			// Same as sqrt(star * sum of levels) * 100. For example, levels summing to 9 at star 4
 			// give 3 * 2 * 100 = 600. Tier 2 adds 100, and stats of 100 each add 210. That is 910
 			// before the costume bonus, which is added after truncation.
-			return (int)(Mathf.Sqrt(skillPower) * Mathf.Sqrt((float)this.star) * BASE_BATTLEPOWER_SKILL + this.Tier * BASE_BATTLEPOWER_TIER + (damage + health + number) * BASE_BATTLEPOWER_STAT) + costumePower;
+			return (int)(Mathf.Sqrt(skillPower) * Mathf.Sqrt(this.star) * BASE_BATTLEPOWER_SKILL + this.Tier * BASE_BATTLEPOWER_TIER + (damage + health + number) * BASE_BATTLEPOWER_STAT) + costumePower;
 		}
 	}
 
@@ -606,7 +606,7 @@ public class Hero : Character, ILevelable
 			int points = this.Level - 1;
 			// One point per level above 1, plus one per HERO_BADGESPERSKILLPOINT badges. Level 10
 			// with 7 badges and a setting of 3 gives 9 + 2 = 11.
-			int attributePointsFromSoloBadge = Mathf.FloorToInt((float)this.FinishedSoloLevelAmount / (float)Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.HERO_BADGESPERSKILLPOINT);
+			int attributePointsFromSoloBadge = Mathf.FloorToInt((float)this.FinishedSoloLevelAmount / Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.HERO_BADGESPERSKILLPOINT);
 			points += attributePointsFromSoloBadge;
 			return points;
 		}
@@ -694,15 +694,15 @@ public class Hero : Character, ILevelable
 		// 30.
 		if(nextLevel > 30)
 		{
-			xp = (int)(xp * Mathf.Sqrt((float)level));
+			xp = (int)(xp * Mathf.Sqrt(level));
 		}
 		else if (nextLevel > 20)
 		{
-			xp = (int)(xp * Mathf.Sqrt((float)level) * 0.7f);
+			xp = (int)(xp * Mathf.Sqrt(level) * 0.7f);
 		}
 		else if(nextLevel > ap_t3)
 		{
-			xp = (int)(xp * Mathf.Sqrt((float)level) * 0.5f);
+			xp = (int)(xp * Mathf.Sqrt(level) * 0.5f);
 		}
 
 		return xp;
@@ -905,9 +905,9 @@ public class Hero : Character, ILevelable
 		// The high-level attributes must exist first, because the derived ones below read from
 		// them. Health and armor follow health, attack and crits follow attack, and the rest
 		// follow number.
-		CustomHeroAttribute health = (CustomHeroAttribute)SetAttribute((int)CharacterAttributeName.HighLevelHealth, (float)baseData.BaseHighLvlHealth, baseData.HealthGrowth);
-		CustomHeroAttribute attack = (CustomHeroAttribute)SetAttribute((int)CharacterAttributeName.HighLevelAttack, (float)baseData.BaseHighLvlAttack, baseData.AttackGrowth);
-		CustomHeroAttribute number = (CustomHeroAttribute)SetAttribute((int)CharacterAttributeName.HighLevelNumber, (float)baseData.BaseHighLvlMagic, baseData.MagicGrowth);
+		CustomHeroAttribute health = (CustomHeroAttribute)SetAttribute((int)CharacterAttributeName.HighLevelHealth, baseData.BaseHighLvlHealth, baseData.HealthGrowth);
+		CustomHeroAttribute attack = (CustomHeroAttribute)SetAttribute((int)CharacterAttributeName.HighLevelAttack, baseData.BaseHighLvlAttack, baseData.AttackGrowth);
+		CustomHeroAttribute number = (CustomHeroAttribute)SetAttribute((int)CharacterAttributeName.HighLevelNumber, baseData.BaseHighLvlMagic, baseData.MagicGrowth);
 
 		health.modifierPerSoloBadge = baseData.HealthModPerSoloBadge;
 		attack.modifierPerSoloBadge = baseData.AttackModPerSoloBadge;

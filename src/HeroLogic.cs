@@ -229,7 +229,7 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
 
         onShip = false;
 
-        transform.SetParent(SingleInstance<BattleController>.Instance.Ship.heroPreparePoint as Transform);
+        transform.SetParent(SingleInstance<BattleController>.Instance.Ship.heroPreparePoint);
         moveAnimation.MoveToAlongCurve(SingleInstance<BattleController>.Instance.Ship.heroPreparePoint.position, 5f, Vector3.up, enterShipTime, EaseType.none, null, null);
 
         gameObject.ExecuteEvent<IActive>((x, y) => x.SetActive(false));
@@ -247,7 +247,7 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
 
         // Unlike ExitShip, this snaps the hero to the prepare point at once, with no move
         // animation.
-        transform.SetParent(SingleInstance<BattleController>.Instance.Ship.heroPreparePoint as Transform);
+        transform.SetParent(SingleInstance<BattleController>.Instance.Ship.heroPreparePoint);
         transform.localPosition = Vector3.zero;
         transform.rotation = Quaternion.Euler(Vector3.up * 180f);
     }
@@ -259,7 +259,7 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
         transform.localScale = Vector3.one * 0.8f;
         gameObject.ExecuteEvent<CharacterAnim>((x, y) => x.OnAnimIdle(IdleAnimWay.normal));
 
-        transform.SetParent(SingleInstance<BattleController>.Instance.Ship.heroPreparePoint as Transform);
+        transform.SetParent(SingleInstance<BattleController>.Instance.Ship.heroPreparePoint);
         moveAnimation.MoveToAlongCurve(SingleInstance<BattleController>.Instance.Ship.heroPreparePoint.position, 7f, Vector3.up, 1f, EaseType.none, null, null);
         gameObject.ExecuteEvent<IActive>((x, y) => x.SetActive(false));
 

@@ -183,7 +183,7 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 			}
 			// Quadratic curve whose control point is 5 units above the midpoint; t runs from 1/40
 			// to 40/40, so the last frame lands exactly on end.
-			base.transform.position = BezierCurve.GetPoint(start, (start + end) / 2f + Vector3.up * 5f, end, ((float)k + 1f) / 40f);
+			base.transform.position = BezierCurve.GetPoint(start, (start + end) / 2f + Vector3.up * 5f, end, (k + 1f) / 40f);
 			yield return null;
 			k++;
 		}
@@ -879,8 +879,8 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 
 	public virtual void FreeRigidboy()
 	{
-		// Zero unlocks every position and rotation axis.
-		this.m_Rigidbody.constraints = (RigidbodyConstraints)0;
+		// None unlocks every position and rotation axis.
+		this.m_Rigidbody.constraints = RigidbodyConstraints.None;
 		this.m_Rigidbody.drag = 0f;
 	}
 

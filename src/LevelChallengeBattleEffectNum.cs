@@ -143,7 +143,7 @@ public class LevelChallengeBattleEffectNum : LevelChallenge
         if (state == State.completedOnce || state == State.disabled)
             return 0;
         else
-            return Mathf.Clamp01((float)battleEffectCount/(float)minBattleEffectNum);
+            return Mathf.Clamp01((float)battleEffectCount/minBattleEffectNum);
     }
 
     protected override bool CheckResult()

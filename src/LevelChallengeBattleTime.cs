@@ -116,7 +116,7 @@ public class LevelChallengeBattleTime : LevelChallenge
         if (state == State.completedOnce || state == State.disabled)
             return 0;
         else
-            return Mathf.Clamp01((float)BattleController.Instance.CurrentBattleTime/(float)time);
+            return Mathf.Clamp01((float)BattleController.Instance.CurrentBattleTime/time);
     }
 
     protected override bool CheckResult()

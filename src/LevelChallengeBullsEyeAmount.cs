@@ -100,7 +100,7 @@ public class LevelChallengeBullsEyeAmount : LevelChallenge {
             return 0f;
         }
         // Example: 9 of 15 hits gives 0.6.
-        return Mathf.Clamp01((float)this.count / (float)this.threshold);
+        return Mathf.Clamp01((float)this.count / this.threshold);
     }
 
     protected override bool CheckResult() {

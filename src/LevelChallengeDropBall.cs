@@ -112,7 +112,7 @@ public class LevelChallengeDropBall : LevelChallenge
         if (state == State.completedOnce || state == State.disabled)
             return 0;
         else
-            return Mathf.Clamp01((float)cur/(float)(max+1));
+            return Mathf.Clamp01((float)cur/(max+1));
     }
 
     protected override bool CheckResult()

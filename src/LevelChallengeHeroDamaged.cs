@@ -126,7 +126,7 @@ public class LevelChallengeHeroDamaged : LevelChallenge
         if (state == State.completedOnce || state == State.disabled)
             return 0;
         else
-            return Mathf.Clamp01((float)heroDamagedCount/(float)(maxDamagedNum+1));
+            return Mathf.Clamp01((float)heroDamagedCount/(maxDamagedNum+1));
     }
 
     protected override bool CheckResult()

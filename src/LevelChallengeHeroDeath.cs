@@ -124,7 +124,7 @@ public class LevelChallengeHeroDeath : LevelChallenge
         if (state == State.completedOnce || state == State.disabled)
             return 0;
         else
-            return Mathf.Clamp01((float)heroDeathNum/(float)(maxDeathNum+1));
+            return Mathf.Clamp01((float)heroDeathNum/(maxDeathNum+1));
     }
 
     protected override bool CheckResult()

@@ -105,7 +105,7 @@ public class LevelChallengeHeroPowerNum : LevelChallenge
         if (state == State.completedOnce || state == State.disabled)
             return 0;
         else
-            return Mathf.Clamp01((float)BattleController.Instance.skillUsesTotal/(float)goal);
+            return Mathf.Clamp01((float)BattleController.Instance.skillUsesTotal/goal);
     }
 
     protected override bool CheckResult()

@@ -62,11 +62,11 @@ public class LevelChallengeImmortal : LevelChallengeMod
 		if (!this.zombieList.Contains(zombie.gameObject) && damageData.damage >= zombie.CurrentHP && !CustomMethods.ContainsString(zombie.name, "SuicideBomb", StringComparison.OrdinalIgnoreCase))
 		{
 			this.zombieList.Add(zombie.gameObject);
-			zombie.EnterInvulnerable((float)2);
+			zombie.EnterInvulnerable(2);
 			zombie.CurrentHP = 1;
 			ExecuteEvents.Execute<IFaintable>(zombie.gameObject, null, delegate(IFaintable x, BaseEventData y)
 			{
-				x.EnterFaint((float)1);
+				x.EnterFaint(1);
 			});
 			ExecuteEvents.Execute<IEffectable>(zombie.gameObject, null, delegate(IEffectable x, BaseEventData y)
 			{

@@ -103,7 +103,7 @@ public class LevelChallengeKillRangedZombieBeforeItAttacks : LevelChallenge {
         }
         // Example: 6 of 15 gives 0.4, and the value is clamped to 1 once the count exceeds
         // threshold.
-        return Mathf.Clamp01((float)this.count / (float)this.threshold);
+        return Mathf.Clamp01((float)this.count / this.threshold);
     }
 
     protected override bool CheckResult() {

@@ -105,7 +105,7 @@ public class LevelChallengeKillShieldZombieWithNoShield : LevelChallenge {
             return 0f;
         }
         // Example: 5 of 10 gives 0.5.
-        return Mathf.Clamp01((float)this.count / (float)this.threshold);
+        return Mathf.Clamp01((float)this.count / this.threshold);
     }
 
     protected override bool CheckResult() {

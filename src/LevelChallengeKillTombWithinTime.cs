@@ -115,7 +115,7 @@ public class LevelChallengeKillTombWithinTime : LevelChallenge {
             return 0f;
         }
         // Example: 1 of 3 tombs gives about 0.33.
-        return Mathf.Clamp01((float)this.count / (float)this.amountThreshold);
+        return Mathf.Clamp01((float)this.count / this.amountThreshold);
     }
 
     protected override bool CheckResult() {

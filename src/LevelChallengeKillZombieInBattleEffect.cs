@@ -120,7 +120,7 @@ public class LevelChallengeKillZombieInBattleEffect : LevelChallenge {
             return 0f;
         }
         // Example: 4 of 8 kills gives 0.5.
-        return Mathf.Clamp01((float)this.count / (float)this.threshold);
+        return Mathf.Clamp01((float)this.count / this.threshold);
     }
 
     protected override bool CheckResult() {

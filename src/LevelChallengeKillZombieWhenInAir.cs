@@ -106,7 +106,7 @@ public class LevelChallengeKillZombieWhenInAir : LevelChallenge {
             return 0f;
         }
         // Example: 7 kills against a threshold of 10 gives 0.7. Reaching 12 kills clamps to 1.
-        return Mathf.Clamp01((float)this.count / (float)this.threshold);
+        return Mathf.Clamp01((float)this.count / this.threshold);
     }
 
     protected override bool CheckResult() {

@@ -60,7 +60,7 @@ public class LevelChallengeKillZombieWithinTime : LevelChallenge {
             // A kill more than time seconds after the streak start begins a new streak at 1.
             // Example with time 5: kills at 0, 2 and 4 give 3. A kill at 6 resets to 1 with the
             // window now starting at 6.
-            if (Time.time - this.lastCountTime > (float)this.time) {
+            if (Time.time - this.lastCountTime > this.time) {
                 this.lastCountTime = Time.time;
                 this.count = 1;
             } else {
@@ -116,7 +116,7 @@ public class LevelChallengeKillZombieWithinTime : LevelChallenge {
         if (this.state == LevelChallenge.State.completedOnce || this.state == LevelChallenge.State.notStarted) {
             return 0f;
         }
-        return Mathf.Clamp01((float)this.count / (float)this.threshold);
+        return Mathf.Clamp01((float)this.count / this.threshold);
     }
 
     protected override bool CheckResult() {

@@ -62,7 +62,7 @@ public class LevelChallengeLowCrit : LevelChallengeMod
 		attributeChangeRecords.Clear();
 		critChanceModifier.value = -0.01f;
 
-        WaitForSeconds waitForNextTick = new WaitForSeconds((float)LevelChallengeLowCrit.interval);
+        WaitForSeconds waitForNextTick = new WaitForSeconds(LevelChallengeLowCrit.interval);
 
 		HeroSequence heroSequence = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence;
 		// The coroutine ends only when it sees a state other than running after a wait.

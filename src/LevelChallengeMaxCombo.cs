@@ -93,7 +93,7 @@ public class LevelChallengeMaxCombo : LevelChallenge
         if (state == State.completedOnce || state == State.disabled)
             return 0;
         else
-            return Mathf.Clamp01((float)curMax/(float)goal);
+            return Mathf.Clamp01((float)curMax/goal);
     }
 
     public override string GetCondition()

@@ -112,7 +112,7 @@ public class LevelChallengePropBroke : LevelChallenge
         if (state == State.completedOnce || state == State.disabled)
             return 0;
         else
-            return Mathf.Clamp01((float)cur/(float)goal);
+            return Mathf.Clamp01((float)cur/goal);
     }
 
     protected override bool CheckResult()

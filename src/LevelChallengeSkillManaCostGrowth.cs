@@ -29,7 +29,7 @@ public class LevelChallengeSkillManaCostGrowth : LevelChallengeMod {
     /// refreshed to show the new cost.
     /// </summary>
     private void UltimateSkill_OnSkillBegan(UltimateSkill skill) {
-        AttributeModifier modifier = new AttributeModifier((float)this.manaCostGrowth, AttributeModifierAlgorithmType.Addition);
+        AttributeModifier modifier = new AttributeModifier(this.manaCostGrowth, AttributeModifierAlgorithmType.Addition);
         skill.EnergyCostAttribute.AddModifier(modifier);
         SingleInstance<BattleUILogic>.Instance.battleButtonSkill.SetEnergy(skill.EnergyCost);
     }

@@ -111,7 +111,7 @@ public class LevelPoint : MonoBehaviour
         // A name label is only created for levels that are not locked.
         if (doesDisplayName && levelProgressData.st != LevelStatus.locked && ui_name_prefab != null)
         {
-            ui_name = Instantiate(ui_name_prefab, transform.position + ui_name_offset, ui_name_prefab.transform.rotation) as GameObject;
+            ui_name = Instantiate(ui_name_prefab, transform.position + ui_name_offset, ui_name_prefab.transform.rotation);
             ui_name.transform.SetParent(SingleInstance<MapManager>.Instance.worldCanvas.transform, false);
             ui_name.transform.rotation = Quaternion.Euler(ui_name_rotationOffset + transform.eulerAngles );
             // The offset is turned by this point's rotation and measured from the scene child, not
@@ -155,7 +155,7 @@ public class LevelPoint : MonoBehaviour
         {
 			if(showOnCompleted && ui_indicator_prefab != null)
             {
-				GameObject ui_indicator = Instantiate(ui_indicator_prefab, indicator_offset, Quaternion.Euler(Vector3.zero)) as GameObject;
+				GameObject ui_indicator = Instantiate(ui_indicator_prefab, indicator_offset, Quaternion.Euler(Vector3.zero));
 				ui_indicator.transform.SetParent(GetComponentInChildren<LevelPointScene>(true).transform, false);
 				ui_indicator.transform.localPosition = indicator_offset;
 			}
@@ -164,7 +164,7 @@ public class LevelPoint : MonoBehaviour
         {
 			if(!showOnCompleted && ui_indicator_prefab != null)
             {
-                GameObject ui_indicator = Instantiate(ui_indicator_prefab, indicator_offset, Quaternion.Euler(Vector3.zero)) as GameObject;
+                GameObject ui_indicator = Instantiate(ui_indicator_prefab, indicator_offset, Quaternion.Euler(Vector3.zero));
                 ui_indicator.transform.SetParent(GetComponentInChildren<LevelPointScene>().transform, false);
 				ui_indicator.transform.localPosition = indicator_offset;
 				didCreateIndicator = true;
@@ -174,7 +174,7 @@ public class LevelPoint : MonoBehaviour
         {
 		    if(!showOnCompleted && ui_indicator_prefab != null)
             {
-				GameObject ui_indicator = Instantiate(ui_indicator_prefab, indicator_offset, Quaternion.Euler(Vector3.zero)) as GameObject;
+				GameObject ui_indicator = Instantiate(ui_indicator_prefab, indicator_offset, Quaternion.Euler(Vector3.zero));
                 ui_indicator.transform.SetParent(GetComponentInChildren<LevelPointScene>(true).transform, false);
 				ui_indicator.transform.localPosition = indicator_offset;
 				didCreateIndicator = true;

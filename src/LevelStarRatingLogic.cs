@@ -146,7 +146,7 @@ public class LevelStarRatingLogic : MonoBehaviour {
                     int breaktime = 5 * tomb.Tier;
                     float lifetime = tomb.LifeTime;
                     if (lifetime < breaktime) {
-                        int scoreGet = (int)Mathf.Lerp(0, (float)kTomb, 1f - Mathf.Clamp01(lifetime / breaktime));
+                        int scoreGet = (int)Mathf.Lerp(0, kTomb, 1f - Mathf.Clamp01(lifetime / breaktime));
                         score_fastKillingTomb += scoreGet;
                         SingleInstance<PinballUtility>.Instance.PopupInWorldCanvas(
                             obj.transform.position + Vector3.up,
@@ -234,9 +234,9 @@ public class LevelStarRatingLogic : MonoBehaviour {
         int lvlId = Singleton<GlobalGameController>.Instance.currentLevelPointData == null ? 0 : Singleton<GlobalGameController>.Instance.currentLevelPointData.id;
 
         duration = SingleInstance<BattleController>.Instance.CurrentBattleTime;
-        int zombieKilled = (int)SingleInstance<BattleController>.Instance.ZombiesKilledAmount;
-        int eliteKilled = (int)SingleInstance<BattleController>.Instance.EliteKilledAmount;
-        int masterKilled = (int)SingleInstance<BattleController>.Instance.MasterKilledAmount;
+        int zombieKilled = SingleInstance<BattleController>.Instance.ZombiesKilledAmount;
+        int eliteKilled = SingleInstance<BattleController>.Instance.EliteKilledAmount;
+        int masterKilled = SingleInstance<BattleController>.Instance.MasterKilledAmount;
 
         // A combo still running at settlement never raised OnComboStop, so it is added here. A
         // count of 1 is not a combo and is skipped.
@@ -311,8 +311,8 @@ public class LevelStarRatingLogic : MonoBehaviour {
 
         // Example: 40 kills gives 40 × 40 × 0.5 × 0.5 = 400 (cap 4000), plus 200, so 600. This is
         // split across the stages.
-        float achieveMax = Mathf.Clamp(zombieKilled * zombieKilled * k4 * 0.5f, 0f, (float)(zombieKilled * 100)) + zombieKilled * 5f;
-        achieveMax /= (float)SingleInstance<BattleController>.Instance.Stages.Count;
+        float achieveMax = Mathf.Clamp(zombieKilled * zombieKilled * k4 * 0.5f, 0f, zombieKilled * 100) + zombieKilled * 5f;
+        achieveMax /= SingleInstance<BattleController>.Instance.Stages.Count;
         scores.rating_combo = CalculateRating(achieve, achieveMax);
 
         scores.rating_ballDrop = CalculateRating(ballDep, k5 / 3f);

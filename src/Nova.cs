@@ -135,7 +135,7 @@ public class Nova : MonoBehaviour
             //effect application
             if (ExecuteEvents.CanHandleEvent<IEffectable>(other.gameObject))
             {
-                BattleEffect effectable = Singleton<BattleEffectPool>.Instance.Get(effectName, effectParam, (Character)GlobalGameController.Instance.CurrentPlayer.CurrentHero);
+                BattleEffect effectable = Singleton<BattleEffectPool>.Instance.Get(effectName, effectParam, GlobalGameController.Instance.CurrentPlayer.CurrentHero);
                 if (effectable != null)
                 {
                     ExecuteEvents.Execute<IEffectable>(other.gameObject, null,

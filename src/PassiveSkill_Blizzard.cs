@@ -136,7 +136,7 @@ public class PassiveSkill_Blizzard : PassiveSkill
 
     void AddChillEffect(GameObject zombie)
     {
-        BattleEffectChill chillEffect = (BattleEffectChill)Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.chill, chillParam, (Character)GlobalGameController.Instance.CurrentPlayer.CurrentHero);
+        BattleEffectChill chillEffect = (BattleEffectChill)Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.chill, chillParam, GlobalGameController.Instance.CurrentPlayer.CurrentHero);
         if (chillEffect != null)
         {
             // Lets a chill from this skill escalate to freeze.

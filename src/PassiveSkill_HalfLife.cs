@@ -155,10 +155,10 @@ public class PassiveSkill_HalfLife : PassiveSkill
                     {
                         // For example, per-effect 3 plus scaling 2 with 4 counted debuffs adds (3
                         // + 2) * 4 = 20.
-                        damageData.damage += (int)((calculatedDamagePerEffect + calculatedZombieDamageScalingPerEffect) * (float)getDebuffCount(zombieLogic.GetComponent<IEffectable>().List));
+                        damageData.damage += (int)((calculatedDamagePerEffect + calculatedZombieDamageScalingPerEffect) * getDebuffCount(zombieLogic.GetComponent<IEffectable>().List));
                         // Compares the HP fraction before this hit, so the stun applies whether or
                         // not the hit kills.
-                        if (Level >= 5 && (float)zombieLogic.ZombieInstance.MyHealth.CurrentHP / (float)zombieLogic.ZombieInstance.MyHealth.MaxHP <= HPBelowHitStunRequirement)
+                        if (Level >= 5 && (float)zombieLogic.ZombieInstance.MyHealth.CurrentHP / zombieLogic.ZombieInstance.MyHealth.MaxHP <= HPBelowHitStunRequirement)
                         {
                             ExecuteEvents.Execute<IFaintable>(zombies[i], null, delegate (IFaintable x, BaseEventData y)
                             {

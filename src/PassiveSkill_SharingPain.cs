@@ -44,7 +44,7 @@ public class PassiveSkill_SharingPain : PassiveSkill
     private void BeforeApplyDamageToHero(DamagableShip ship, ref CalculatedDamageData damageData, ref GameObject heroGo)
     {
         // Raised before a target is chosen, so the choice uses the raised damage.
-        damageData.damage = (int)((float)damageData.damage * (1f + ExtraDamageMultiplier));
+        damageData.damage = (int)(damageData.damage * (1f + ExtraDamageMultiplier));
 
         int hpSum = 0;
         
@@ -93,7 +93,7 @@ public class PassiveSkill_SharingPain : PassiveSkill
                     {
                         // The share is proportional to HP. With 100 of 400 total HP and 200
                         // damage, the current hero takes 50.
-                        orgDamage = (int)((float)heros.MyHealth.CurrentHP / (float)hpSum * damageData.damage);
+                        orgDamage = (int)((float)heros.MyHealth.CurrentHP / hpSum * damageData.damage);
                         // If its share would kill it anyway, or it has 1 HP left, it takes exactly
                         // its current HP and nothing is shared.
                         if (orgDamage >= heros.MyHealth.CurrentHP || heros.MyHealth.CurrentHP <= 1)
@@ -112,7 +112,7 @@ public class PassiveSkill_SharingPain : PassiveSkill
                         if (heros.MyHealth.IsDead)
                             continue;
 
-                        int tempDamage = (int)((float)heros.MyHealth.CurrentHP / (float)hpSum * damageData.damage);
+                        int tempDamage = (int)((float)heros.MyHealth.CurrentHP / hpSum * damageData.damage);
                         if (heros != Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero)
                         {
                             // Other heroes always keep at least 1 HP.

@@ -78,7 +78,7 @@ public class PassiveSkill_ThornyGround : PassiveSkill {
 		// The same thorn object is reused across stages; only the rise animation repeats.
 		if (thornInstance == null)
 		{
-			thornInstance = Instantiate(thornPrefab, SingleInstance<BattleController>.Instance.Ship.transform.position + thornCreationOffset + thornUndergroundLocation, Quaternion.identity) as GameObject;
+			thornInstance = Instantiate(thornPrefab, SingleInstance<BattleController>.Instance.Ship.transform.position + thornCreationOffset + thornUndergroundLocation, Quaternion.identity);
 			thornInstance_dote = thornInstance.GetComponent<DamagableOnTouch_Ext>();
 		}
 

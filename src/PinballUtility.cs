@@ -272,7 +272,7 @@ public class PinballUtility : SingleInstance<PinballUtility>
         if (!movieMaskCreated)
         {
             movieMaskCreated = true;
-            movieMaskInstance = Instantiate(prefab, prefab.transform.position, prefab.transform.rotation) as GameObject;
+            movieMaskInstance = Instantiate(prefab, prefab.transform.position, prefab.transform.rotation);
             if (canvas == null)
             {
                 Canvas curCanvas = null;
@@ -366,7 +366,7 @@ public class PinballUtility : SingleInstance<PinballUtility>
     {
         if (ui_finger_prefab != null)
         {
-            GameObject hint_instance = Instantiate(ui_finger_prefab, pos, ui_finger_prefab.transform.rotation) as GameObject;
+            GameObject hint_instance = Instantiate(ui_finger_prefab, pos, ui_finger_prefab.transform.rotation);
             hint_instance.transform.SetParent(WorldUILogic.Instance.transform, true);
             // Toggling active runs the prefab's OnDisable and OnEnable again after the scale is
             // set.
@@ -405,7 +405,7 @@ public class PinballUtility : SingleInstance<PinballUtility>
             
             if (cinematic_title_instance == null)
             {
-                cinematic_title_instance = Instantiate(cinematic_title_prefab, cinematic_title_prefab.transform.position, cinematic_title_prefab.transform.rotation) as GameObject;
+                cinematic_title_instance = Instantiate(cinematic_title_prefab, cinematic_title_prefab.transform.position, cinematic_title_prefab.transform.rotation);
                 cinematic_title_instance.GetComponent<BossCinematicUI>().ShowBossName(content, duration);
                 if (offsetY != 0f)
                 {

@@ -212,7 +212,7 @@ public class PowerUpSatellite : PowerUp
 
     protected virtual Drone SpawnDrone()
     {
-        GameObject obj = Instantiate(dronePrefab, transform.position, dronePrefab.transform.rotation) as GameObject;
+        GameObject obj = Instantiate(dronePrefab, transform.position, dronePrefab.transform.rotation);
         if (obj != null)
         {
             Drone drone = obj.GetComponent<Drone>();

@@ -237,7 +237,7 @@ public class PowerUpTail : PowerUp
     /// </summary>
     protected virtual Drone SpawnDrone()
     {
-        GameObject obj = Instantiate(dronePrefab, transform.position, dronePrefab.transform.rotation) as GameObject;
+        GameObject obj = Instantiate(dronePrefab, transform.position, dronePrefab.transform.rotation);
         if (obj != null)
         {
             Drone drone = obj.GetComponent<Drone>();

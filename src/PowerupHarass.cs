@@ -172,7 +172,7 @@ public class PowerupHarass : PowerUp
 
     protected virtual DroneHarassAttack SpawnDrone()
     {
-        GameObject obj = Instantiate(dronePrefab, transform.position, dronePrefab.transform.rotation) as GameObject;
+        GameObject obj = Instantiate(dronePrefab, transform.position, dronePrefab.transform.rotation);
         if (obj != null)
         {
             DroneHarassAttack drone = obj.GetComponent<DroneHarassAttack>();

@@ -182,7 +182,7 @@ public class PowerupVampire : PowerUp
 
     protected virtual DroneVampire SpawnDrone()
     {
-        GameObject obj = Instantiate(dronePrefab, transform.position, dronePrefab.transform.rotation) as GameObject;
+        GameObject obj = Instantiate(dronePrefab, transform.position, dronePrefab.transform.rotation);
         if (obj != null)
         {
             DroneVampire drone = obj.GetComponent<DroneVampire>();

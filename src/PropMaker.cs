@@ -63,7 +63,7 @@ public class PropMaker : MonoBehaviour, IControlableBySwitch
                 {
                     // This first object is parented to the spawner itself. Objects from
                     // spawnObject are parented to the spawner's parent instead.
-                    currentObject = GameObject.Instantiate(prefabToMake, transform.position, transform.rotation) as GameObject;
+                    currentObject = GameObject.Instantiate(prefabToMake, transform.position, transform.rotation);
 
                     currentObject.transform.SetParent(gameObject.transform);
                 }
@@ -184,7 +184,7 @@ public class PropMaker : MonoBehaviour, IControlableBySwitch
             AudioManager.PlayAudio(m_Audio, sfx_Summon);
             if (prefabToMake.GetComponent<ZombieLogic>() == null)
             {
-                currentObject = GameObject.Instantiate(prefabToMake, transform.position, transform.rotation) as GameObject;
+                currentObject = GameObject.Instantiate(prefabToMake, transform.position, transform.rotation);
                 currentObject.SetActive(true);
                 currentObject.transform.SetParent(transform.parent);
             }

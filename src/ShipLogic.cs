@@ -215,7 +215,7 @@ public class ShipLogic : MonoBehaviour
         }
         SingleInstance<PinballUtility>.Instance.CameraShake(moveForwardTime, 0.3f, 30, 2, false);
 
-        particleArkRushInstance = Instantiate(particleArkRushPrefab, particleArkRushTransform.position, particleArkRushTransform.rotation) as GameObject;
+        particleArkRushInstance = Instantiate(particleArkRushPrefab, particleArkRushTransform.position, particleArkRushTransform.rotation);
         // Passing false and zeroing the local position puts the effect on the emitter point and
         // lets it inherit the emitter's scale.
         particleArkRushInstance.transform.SetParent(particleArkRushTransform, false);//方便调整emitter的缩放特效

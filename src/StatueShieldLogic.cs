@@ -85,7 +85,7 @@ public class StatueShieldLogic : MonoBehaviour, IBallHit, IElemental {
         colliderInRange = new Collider[50];
         // The pose is set by charge fraction: with hitsNeededToTrigger 3 and 1 hit, 1/2 puts the
         // shield halfway from the low to the high point.
-        this.shieldTransform.rotation = Quaternion.Lerp(this.shieldAnimationLowPoint.rotation, this.shieldAnimationHighPoint.rotation, (float)this.currentHits / (float)Mathf.Max(1, this.hitsNeededToTrigger - 1));
+        this.shieldTransform.rotation = Quaternion.Lerp(this.shieldAnimationLowPoint.rotation, this.shieldAnimationHighPoint.rotation, (float)this.currentHits / Mathf.Max(1, this.hitsNeededToTrigger - 1));
     }
 
     #region Firing Logic
@@ -269,7 +269,7 @@ public class StatueShieldLogic : MonoBehaviour, IBallHit, IElemental {
         this.curTimer = 0;
         this.timeDest = rotationSpeed;
         this.tempStartRotation = this.shieldTransform.rotation;
-        this.destinationRotation = Quaternion.Lerp(this.shieldAnimationLowPoint.rotation, this.shieldAnimationHighPoint.rotation, (float)this.currentHits / (float)(this.hitsNeededToTrigger - 1));
+        this.destinationRotation = Quaternion.Lerp(this.shieldAnimationLowPoint.rotation, this.shieldAnimationHighPoint.rotation, (float)this.currentHits / (this.hitsNeededToTrigger - 1));
         // OnBallHit may push curTimer and timeDest forward while this loop runs, extending the
         // rotation.
         while(this.curTimer < this.timeDest) {
@@ -334,11 +334,11 @@ public class StatueShieldLogic : MonoBehaviour, IBallHit, IElemental {
                         this.curTimer += rotationSpeed;
                         this.timeDest += rotationSpeed;
                     }
-                    this.destinationRotation = Quaternion.Lerp(this.shieldAnimationLowPoint.rotation, this.shieldAnimationHighPoint.rotation, (float)this.currentHits / (float)(this.hitsNeededToTrigger - 1));
+                    this.destinationRotation = Quaternion.Lerp(this.shieldAnimationLowPoint.rotation, this.shieldAnimationHighPoint.rotation, (float)this.currentHits / (this.hitsNeededToTrigger - 1));
                 } else {
                     this.curTimer = rotationSpeed;
                     this.tempStartRotation = this.shieldTransform.rotation;
-                    this.destinationRotation = Quaternion.Lerp(this.shieldAnimationLowPoint.rotation, this.shieldAnimationHighPoint.rotation, (float)this.currentHits / (float)(this.hitsNeededToTrigger - 1));
+                    this.destinationRotation = Quaternion.Lerp(this.shieldAnimationLowPoint.rotation, this.shieldAnimationHighPoint.rotation, (float)this.currentHits / (this.hitsNeededToTrigger - 1));
                     StartCoroutine(rotateShield());
                 }
             }

@@ -68,7 +68,7 @@ public class SurvivalModeChestSpawner : MonoBehaviour {
 			return false;
 		}
 		
-		var clone = (GameObject) Instantiate(
+		var clone = Instantiate(
 			chestPrefab,
 			spawnPosition + Vector3.up * 10,
 			chestPrefab.transform.rotation
@@ -111,7 +111,7 @@ public class SurvivalModeChestSpawner : MonoBehaviour {
 		chestList.Clear();
 		var spawnPosition = new Vector3(0, 0, -10);
 
-		var clone = (GameObject) Instantiate(
+		var clone = Instantiate(
 			chestPrefab,
 			spawnPosition + Vector3.up * 10,
 			chestPrefab.transform.rotation

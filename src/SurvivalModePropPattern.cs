@@ -124,7 +124,7 @@ public class SurvivalModePropPattern : MonoBehaviour {
 			}
 
 			try {
-				var spawnedObject = (GameObject)Instantiate(pattern.prefab, pattern.prefab.transform.position, pattern.prefab.transform.rotation);
+				var spawnedObject = Instantiate(pattern.prefab, pattern.prefab.transform.position, pattern.prefab.transform.rotation);
 				spawnedObject.transform.SetParent(this.transform);
 				spawnedObject.transform.localPosition = pattern.positionOffset;
 				spawnedObject.transform.localRotation = Quaternion.Euler(pattern.rotation);

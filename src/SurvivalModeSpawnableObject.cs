@@ -107,7 +107,7 @@ public class SurvivalModeSpawnableObject : MonoBehaviour {
 		// Nothing spawns unless this template's occupier accepts one of validPoints. The clone is
 		// placed at that occupier's coordinatePoint and occupies it through its own Occupier.
 		if (coordinateOccupier.HasValidCoordinates(validPoints)) {
-			SurvivalModeSpawnableObject spawnableObject = (SurvivalModeSpawnableObject) Instantiate(
+			SurvivalModeSpawnableObject spawnableObject = Instantiate(
 				this,
 				coordinateOccupier.coordinatePoint.position,
 				transform.rotation

@@ -73,7 +73,7 @@ public class SurvivalModeSpecialModeBarrelsLogic : SurvivalModeSpecialModeContro
 					isOutterBarrel = false;
 				}
 				barrelPrefab = isOutterBarrel ? outterBarrelPrefab : innerBarrelPrefab;
-				GameObject clone = (GameObject)Instantiate(barrelPrefab, pos, barrelPrefab.transform.rotation);
+				GameObject clone = Instantiate(barrelPrefab, pos, barrelPrefab.transform.rotation);
 				barrelList.Add(clone);
 				
 				if (isOutterBarrel) {
@@ -130,7 +130,7 @@ public class SurvivalModeSpecialModeBarrelsLogic : SurvivalModeSpecialModeContro
 		isRunning = true;
 
 		// From here the round lasts duration seconds, however many barrels are broken.
-		yield return new WaitForSeconds((float)duration);
+		yield return new WaitForSeconds(duration);
 
 		for (int i = 0; i < barrelList.Count; i++) {
 			var item = barrelList[i];
@@ -167,7 +167,7 @@ public class SurvivalModeSpecialModeBarrelsLogic : SurvivalModeSpecialModeContro
 	/// it to face the segment's horizontal normal, with high bounce-back.
 	/// </summary>
 	private GameObject BuildBorder (Vector3 pos1, Vector3 pos2, GameObject prefab) {
-		GameObject clone = (GameObject)Instantiate(prefab, (pos1 + pos2) / 2, prefab.transform.rotation);
+		GameObject clone = Instantiate(prefab, (pos1 + pos2) / 2, prefab.transform.rotation);
 		
 		Vector3 axisOfProp = pos2 - pos1;
 		Vector3 direction = CustomMethods.HorizontalNormalVecotr(axisOfProp, 1);
@@ -200,7 +200,7 @@ public class SurvivalModeSpecialModeBarrelsLogic : SurvivalModeSpecialModeContro
 		
 		// The countdown UI is parented to the centre QTE transform without keeping its world
 		// position, and it counts down the same duration the round waits for.
-		timerGO = (GameObject)Instantiate(timerPrefab);
+		timerGO = Instantiate(timerPrefab);
 		timerGO.transform.SetParent(SingleInstance<BattleUILogic>.Instance.qteUITransformCenter, false);
 		timerGO.transform.localPosition = Vector3.zero;
 		timerInstance = timerGO.GetComponentInChildren<UICountdown>();

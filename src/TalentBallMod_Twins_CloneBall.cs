@@ -89,7 +89,7 @@ public class TalentBallMod_Twins_CloneBall : TalentBallMod_Twins
                 {
                     Rigidbody cloneBallRb = ballMod.CloneBall.GetComponent<Rigidbody>();
 
-                    float cloneBallVelSqrMag = (cloneBallRb as Rigidbody).velocity.sqrMagnitude;
+                    float cloneBallVelSqrMag = cloneBallRb.velocity.sqrMagnitude;
                     float pinballVelSqrMag = ballMod.MyBallPhysic.MyRigidBody.velocity.sqrMagnitude;
 
                     // Squared speeds avoid a square root: threshold 10 compares against 100, so a

@@ -79,7 +79,7 @@ public class UISkillHintNumCounterView : UISkillHintView
             return;
         base.ShowUIHint();
         if (fingerPrefab != null) {
-            fingerInstance = Instantiate(fingerPrefab) as GameObject;
+            fingerInstance = Instantiate(fingerPrefab);
             // Keeps its world position when reparented under the world UI.
             fingerInstance.transform.SetParent(SingleInstance<WorldUILogic>.Instance.transform, true);
             fingerInstance.transform.localScale = Vector3.one;

@@ -32,7 +32,7 @@ public class UISkillHintPointView : UISkillHintView
         if (hasTouchedScreen)
             return;
         base.ShowUIHint();
-        fingerInstance = Instantiate(fingerPrefab) as GameObject;
+        fingerInstance = Instantiate(fingerPrefab);
         fingerInstance.transform.SetParent(SingleInstance<BattleUILogic>.Instance.transform, false);
         fingerInstance.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 600);
         fingerInstance.GetComponentInChildren<Animator>().Play("UI_Hint_Bell");

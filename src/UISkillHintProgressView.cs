@@ -44,7 +44,7 @@ public class UISkillHintProgressView : UISkillHintView
         if (hasTouchedScreen)
             return;
         base.ShowUIHint();
-        fingerInstance = Instantiate(fingerPrefab) as GameObject;
+        fingerInstance = Instantiate(fingerPrefab);
         fingerInstance.transform.SetParent(SingleInstance<BattleUILogic>.Instance.transform, false);
         // Places the finger left of centre near the top of the battle UI.
         fingerInstance.GetComponent<RectTransform>().anchoredPosition = new Vector2(-200, 600);

@@ -801,7 +801,7 @@ public class SwitchHeroHint : HintComponent
             {
                 // A hero-name mismatch returns before isShowingHint is set, so a later call for
                 // the right hero can still show it.
-                hintInstance = Instantiate(fingerPrefab) as GameObject;
+                hintInstance = Instantiate(fingerPrefab);
                 RectTransform rect = hintInstance.GetComponent<RectTransform>();
                 // The first SetParent keeps world values and then fixes local scale at one under
                 // the button's parent. The second, also keeping world values, makes the finger

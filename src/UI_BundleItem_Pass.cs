@@ -121,7 +121,7 @@ public class UI_BundleItem_Pass : UI_BundleItem {
         getItemsText.text = string.Format(Singleton<TextDatabase>.Instance.uielementData.bundle_getInstantlyAndDaily, (originalGems - Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.MONTHLYGEM), Singleton<GlobalGameController>.Instance.CurrentGlobalSetting.MONTHLYGEM);
         // Extra panel entry for the free ad, using an icon named by the item's freeAdIcon value
         // and an amount of zero.
-        GameObject newItem = Instantiate(bundleItemPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject newItem = Instantiate(bundleItemPrefab, Vector3.zero, Quaternion.identity);
         newItem.transform.SetParent(bundleItemPanel);
         newItem.transform.localScale = Vector3.one;
         UI_LootTemplate adItem = newItem.GetComponent<UI_LootTemplate>();

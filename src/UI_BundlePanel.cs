@@ -298,7 +298,7 @@ public class UI_BundlePanel : UI_Panel {
 
             if (createItem)
             {
-                GameObject go = MonoBehaviour.Instantiate(bundlePrefab, Vector3.zero, Quaternion.identity) as GameObject;
+                GameObject go = MonoBehaviour.Instantiate(bundlePrefab, Vector3.zero, Quaternion.identity);
                 // SetParent keeps the world transform by default, so the local scale is reset to
                 // one afterward.
                 go.transform.SetParent(contentList);
@@ -317,7 +317,7 @@ public class UI_BundlePanel : UI_Panel {
             {
                 // The promotion copy is never parented to this list; it is handed to the overlay's
                 // promotion panel and flagged as a promotion item.
-                GameObject go = MonoBehaviour.Instantiate(promotedBundle) as GameObject;
+                GameObject go = MonoBehaviour.Instantiate(promotedBundle);
                 go.GetComponent<UI_BundleItem>().init(promotedStore, this);
                 go.GetComponent<UI_BundleItem>().IsPromotionItem = true;
                 SingleInstance<UI_CanvasOverlay>.Instance.bundlePromotionPanel.loadItem(go);
@@ -408,7 +408,7 @@ public class UI_BundlePanel : UI_Panel {
             SingleInstance<UI_CanvasOverlay>.Instance.bundlePromotionPanel.clearPanel();
             if (pendingReference == null)
             {
-                pendingReference = MonoBehaviour.Instantiate(pendingPrefab, SingleInstance<UI_CanvasOverlay>.Instance.bundlePromotionPanel.contentList) as GameObject;
+                pendingReference = MonoBehaviour.Instantiate(pendingPrefab, SingleInstance<UI_CanvasOverlay>.Instance.bundlePromotionPanel.contentList);
                 pendingReference.transform.localScale = Vector3.one;
             }
         }
@@ -431,7 +431,7 @@ public class UI_BundlePanel : UI_Panel {
             }
             if (pendingReference == null)
             {
-                pendingReference = MonoBehaviour.Instantiate(pendingPrefab, contentList) as GameObject;
+                pendingReference = MonoBehaviour.Instantiate(pendingPrefab, contentList);
                 pendingReference.transform.localScale = Vector3.one;
             }
         }
@@ -479,7 +479,7 @@ public class UI_BundlePanel : UI_Panel {
 
         if(isEmpty)
         {
-            GameObject go = MonoBehaviour.Instantiate(noBundlesText, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject go = MonoBehaviour.Instantiate(noBundlesText, Vector3.zero, Quaternion.identity);
             go.transform.SetParent(contentList);
             go.transform.localScale = Vector3.one;
             go.GetComponentInChildren<Text>().text = Singleton<TextDatabase>.Instance.uielementData.noBundles;

@@ -328,7 +328,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
         AudioManager.PlayAudio(Singleton<AudioManager>.Instance.audioSource_UI, audio_pop, false);
 
         canSpawnObject = false;
-        GameObject fxInstance = Instantiate(flyingPrimaryLootFXPrefab, gachaBall.position, Quaternion.identity) as GameObject;
+        GameObject fxInstance = Instantiate(flyingPrimaryLootFXPrefab, gachaBall.position, Quaternion.identity);
         fxInstance.transform.SetParent(fxPanel);
 
         float timer = 0.0f;
@@ -399,9 +399,9 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
             }
 
             if (isSkill)
-                fxRevealInstance = Instantiate(fxRevealToCreate, skillPanel.position, Quaternion.identity) as GameObject;
+                fxRevealInstance = Instantiate(fxRevealToCreate, skillPanel.position, Quaternion.identity);
             else
-                fxRevealInstance = Instantiate(fxRevealToCreate, heroPanel.position, Quaternion.identity) as GameObject;
+                fxRevealInstance = Instantiate(fxRevealToCreate, heroPanel.position, Quaternion.identity);
 
             fxRevealInstance.transform.SetParent(fxPanel);
             // This tells the skip coroutine that the primary reveal already happened, so it does
@@ -438,7 +438,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
 
                 AudioManager.PlayAudio(Singleton<AudioManager>.Instance.audioSource_UI, audio_duplicateCurrencyExplosion, false);
                 if (storedGResult.skillInfo.dust > 0)
-                    fxRevealInstance = Instantiate(duplicateLootDustExplosion, duplicateLoot.transform.position, Quaternion.identity) as GameObject;
+                    fxRevealInstance = Instantiate(duplicateLootDustExplosion, duplicateLoot.transform.position, Quaternion.identity);
 
                 if (fxRevealInstance != null)
                 {
@@ -453,7 +453,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
                 duplicateLoot.lootImage.raycastTarget = true;
                 duplicateLoot.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
 
-                fxRevealInstance = Instantiate(primaryNormalFX, duplicateLoot.transform.position, Quaternion.identity) as GameObject;
+                fxRevealInstance = Instantiate(primaryNormalFX, duplicateLoot.transform.position, Quaternion.identity);
                 fxRevealInstance.transform.SetParent(fxPanel);
             }
         }
@@ -488,7 +488,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
     {
         yield return null;
 
-        GameObject fxInstance = Instantiate(flyingLootFXPrefab, gachaBall.position, Quaternion.identity) as GameObject;
+        GameObject fxInstance = Instantiate(flyingLootFXPrefab, gachaBall.position, Quaternion.identity);
         fxInstance.transform.SetParent(fxPanel);
 
         float timer = 0.0f;
@@ -537,7 +537,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
             // effect a second time.
             shownIndices[index] = true;
             //show pop FX
-            fxRevealInstance = Instantiate(fxRevealToCreate, destinationPosition, Quaternion.identity) as GameObject;
+            fxRevealInstance = Instantiate(fxRevealToCreate, destinationPosition, Quaternion.identity);
             fxRevealInstance.transform.SetParent(fxPanel);
         }
 
@@ -663,7 +663,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
 
                 if (!shownIndices[index])
                 {
-                    fxRevealInstance = Instantiate(normalFX, temp.transform.position, Quaternion.identity) as GameObject;
+                    fxRevealInstance = Instantiate(normalFX, temp.transform.position, Quaternion.identity);
                     fxRevealInstance.transform.SetParent(fxPanel);
                 }
             }
@@ -743,7 +743,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
                 duplicateLoot.gameObject.SetActive(true);
 
                 if (storedGResult.skillInfo.dust > 0)
-                    fxRevealInstance = Instantiate(duplicateLootDustExplosion, duplicateLoot.transform.position, Quaternion.identity) as GameObject;
+                    fxRevealInstance = Instantiate(duplicateLootDustExplosion, duplicateLoot.transform.position, Quaternion.identity);
 
                 if (fxRevealInstance != null)
                 {
@@ -757,7 +757,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
 
                 duplicateLoot.lootImage.raycastTarget = true;
                 duplicateLoot.GetComponent<UI_TooltipHandler>().canTriggerByPress = true;
-                fxRevealInstance = Instantiate(primaryNormalFX, duplicateLoot.transform.position, Quaternion.identity) as GameObject;
+                fxRevealInstance = Instantiate(primaryNormalFX, duplicateLoot.transform.position, Quaternion.identity);
                 fxRevealInstance.transform.SetParent(fxPanel);
             }
         }
@@ -768,7 +768,7 @@ public class UI_GachaRewardPanel : SingleInstance<UI_GachaRewardPanel>
 
         // This is spawned at skillPanel's position whichever panel is shown. skillPanel was moved
         // to normalLootPrimaryPosition at the start.
-        fxRevealInstance = Instantiate(primaryNormalFX, skillPanel.transform.position, Quaternion.identity) as GameObject;
+        fxRevealInstance = Instantiate(primaryNormalFX, skillPanel.transform.position, Quaternion.identity);
         fxRevealInstance.transform.SetParent(fxPanel);
 
         AudioManager.PlayAudio(Singleton<AudioManager>.Instance.audioSource_UI, audio_primaryLootReveal, false);

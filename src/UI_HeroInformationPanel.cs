@@ -683,7 +683,7 @@ public class UI_HeroInformationPanel : UI_Panel
                 {
                     numHeroStonesText.text = string.Format("{0}/{1}", soulStoneMetaData.amount.ToString(),
                         Hero.NextTierSoulStone(CurrentHero.Tier + 1));
-                    stoneProgressBar.fillAmount = (float)soulStoneMetaData.amount / (float)Hero.NextTierSoulStone(CurrentHero.Tier + 1);
+                    stoneProgressBar.fillAmount = (float)soulStoneMetaData.amount / Hero.NextTierSoulStone(CurrentHero.Tier + 1);
                 }
             }
             else
@@ -915,7 +915,7 @@ public class UI_HeroInformationPanel : UI_Panel
         }
         for (int i = 0; i < amount; i++)
         {
-            GameObject starInstance = Instantiate(starPrefab, this.transform.position, this.transform.rotation) as GameObject;
+            GameObject starInstance = Instantiate(starPrefab, this.transform.position, this.transform.rotation);
             starInstance.transform.SetParent(this.starPanel);
             starInstance.transform.localScale = Vector3.one;
         }
@@ -1175,7 +1175,7 @@ public class UI_HeroInformationPanel : UI_Panel
     public void setProgressBar()
     {
         expDisplayValue = CurrentHero.CurXP;
-        this.setProgressBar((float)CurrentHero.CurXP);
+        this.setProgressBar(CurrentHero.CurXP);
     }
 
     /// <summary>
@@ -1262,7 +1262,7 @@ public class UI_HeroInformationPanel : UI_Panel
             if (item is XpPotion)
             {
                 // SetParent keeps world scale, so the local scale is reset to one afterwards.
-                GameObject potionInstance = Instantiate(this.potionPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+                GameObject potionInstance = Instantiate(this.potionPrefab, Vector3.zero, Quaternion.identity);
                 potionInstance.transform.SetParent(potionGroup);
                 potionInstance.transform.localScale = Vector3.one;
                 potionInstance.GetComponent<UI_PotionButton>().setPotion((XpPotion)item);

@@ -399,7 +399,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour {
 	/// </summary>
 	public void addToRecruited(int id)
 	{
-		GameObject temp = Instantiate (HeroButtonPrefab, transform.position, transform.rotation) as GameObject;
+		GameObject temp = Instantiate (HeroButtonPrefab, transform.position, transform.rotation);
 		temp.transform.SetParent (RecruitedPanel.transform);
 		recruitedList.Add (temp);
 		temp.transform.localScale = Vector3.one;
@@ -414,7 +414,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour {
 	/// </summary>
 	public UI_Ark_HeroButton addToBattleDeck(int id, int index, bool save)
 	{
-		GameObject battleDeckObj = Instantiate (BattleDeckPrefab, transform.position, transform.rotation) as GameObject;
+		GameObject battleDeckObj = Instantiate (BattleDeckPrefab, transform.position, transform.rotation);
 		battleDeckObj.transform.SetParent (BattleDeckPanel.transform);
 		battleDeckList.Add (battleDeckObj);
 		battleDeckObj.transform.localScale = Vector3.one;
@@ -480,7 +480,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour {
 	/// </summary>
 	public void addPrincess(Transform parentPanel)
 	{
-		GameObject temp = Instantiate (HeroButtonPrefab, transform.position, transform.rotation) as GameObject;
+		GameObject temp = Instantiate (HeroButtonPrefab, transform.position, transform.rotation);
 		temp.transform.SetParent (parentPanel);
 		temp.transform.localScale = Vector3.one;
 		temp.GetComponent<UI_Ark_HeroButton> ().loadHero (10000, UI_HeroInformationPanel.infoType.recruited);
@@ -490,7 +490,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour {
 	public void addSkillBook(Transform parentPanel)
 	{
         // skillBookButton is overwritten with the newest instance on each load.
-        GameObject go = Instantiate(SkillBookPrefab, transform.position, transform.rotation) as GameObject;
+        GameObject go = Instantiate(SkillBookPrefab, transform.position, transform.rotation);
 		go.transform.SetParent (parentPanel);
         go.transform.localScale = Vector3.one;
 
@@ -504,7 +504,7 @@ public class UI_HeroPanelContentFiller : MonoBehaviour {
 	/// </summary>
 	public void addToHidden(int id)
 	{
-		GameObject temp = Instantiate (HeroButtonPrefab, transform.position, transform.rotation) as GameObject;
+		GameObject temp = Instantiate (HeroButtonPrefab, transform.position, transform.rotation);
 		temp.transform.SetParent (ToFindPanel.transform);
 		toFindList.Add (temp);
 		temp.transform.localScale = Vector3.one;

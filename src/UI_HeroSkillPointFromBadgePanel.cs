@@ -41,7 +41,7 @@ public class UI_HeroSkillPointFromBadgePanel : MonoBehaviour {
         for (int i = 0; i < GlobalGameController.Instance.CurrentGlobalSetting.HERO_BADGESPERSKILLPOINT; i++) {
             yield return new WaitForSeconds(timeBetweenBadgeAppearances);
 
-            temp = Instantiate(badgeImage, transform.position, Quaternion.identity) as GameObject;
+            temp = Instantiate(badgeImage, transform.position, Quaternion.identity);
             temp.transform.SetParent(gameObject.transform);
             temp.transform.localScale = Vector3.one * 0.75f;
             temp.transform.position = transform.position + new Vector3(Mathf.Cos(i*-anglePerInstance) * distanceFromCenter, Mathf.Sin(i*-anglePerInstance) * distanceFromCenter, 0);
@@ -73,7 +73,7 @@ public class UI_HeroSkillPointFromBadgePanel : MonoBehaviour {
 
         // A full-size badge replaces the hidden ring at the panel centre before it flies to
         // skillpointDestination.
-        temp = Instantiate(badgeImage, transform.position, Quaternion.identity) as GameObject;
+        temp = Instantiate(badgeImage, transform.position, Quaternion.identity);
         temp.transform.SetParent(gameObject.transform);
         temp.transform.localScale = Vector3.one;
         temp.transform.localPosition = Vector3.zero;

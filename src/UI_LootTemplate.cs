@@ -477,12 +477,12 @@ public class UI_LootTemplate : MonoBehaviour
         }
         else if (iValue >= 10000 && iValue < 1000000)
         {
-            float relValue = (((int)(iValue / 100)) / 10.0f);
+            float relValue = ((iValue / 100) / 10.0f);
             return (relValue.ToString() + "K");
         }
         else if (iValue >= 1000000)
         {
-            float relValue = (float)(iValue / 1000) / 1000.0f;
+            float relValue = (iValue / 1000) / 1000.0f;
             return (relValue.ToString() + "M");
         }
         else

@@ -769,7 +769,7 @@ public class UI_PrebattlePanelScript : UI_Panel
         {
             if(Singleton<GlobalGameController>.Instance.CurrentPlayer.purchaseBeforeBattle[i].isUnlocked)
             { 
-                GameObject newGameitemShelf = GameObject.Instantiate(ItemPrefab, this.transform.position, this.transform.rotation) as GameObject;
+                GameObject newGameitemShelf = GameObject.Instantiate(ItemPrefab, this.transform.position, this.transform.rotation);
                 // SetParent keeps world transform here, which is why localScale is reset right
                 // after.
                 newGameitemShelf.transform.SetParent(ItemPanel.transform);
@@ -782,7 +782,7 @@ public class UI_PrebattlePanelScript : UI_Panel
             }
             else
             {
-                GameObject newGameitemShelf = GameObject.Instantiate(LockedItemPrefab) as GameObject;
+                GameObject newGameitemShelf = GameObject.Instantiate(LockedItemPrefab);
                 newGameitemShelf.transform.SetParent(ItemPanel.transform, false);
                 // lock
             }
@@ -1002,7 +1002,7 @@ public class UI_PrebattlePanelScript : UI_Panel
 
     public void addEmpty()
     {
-        GameObject battleDeckGameObject = GameObject.Instantiate(BattleDeckPrefab, this.transform.position, this.transform.rotation) as GameObject;
+        GameObject battleDeckGameObject = GameObject.Instantiate(BattleDeckPrefab, this.transform.position, this.transform.rotation);
         battleDeckGameObject.transform.SetParent(BattleDeckPanel.transform);
         battleDeckList.Add(battleDeckGameObject);
         battleDeckGameObject.transform.localScale = Vector3.one;
@@ -1012,7 +1012,7 @@ public class UI_PrebattlePanelScript : UI_Panel
 
     public void addToBattleDeck(int id, int index, string ownerId)
     {
-        GameObject battleDeckGameObject = GameObject.Instantiate(BattleDeckPrefab, this.transform.position, this.transform.rotation) as GameObject;
+        GameObject battleDeckGameObject = GameObject.Instantiate(BattleDeckPrefab, this.transform.position, this.transform.rotation);
         battleDeckGameObject.transform.SetParent(BattleDeckPanel.transform);
         battleDeckList.Add(battleDeckGameObject);
         battleDeckGameObject.transform.localScale = Vector3.one;
@@ -1278,7 +1278,7 @@ public class UI_PrebattlePanelScript : UI_Panel
 
         foreach (lootLocation loot in lootItemList)
         {
-            GameObject newGameObject = Instantiate(imageTemplate) as GameObject;
+            GameObject newGameObject = Instantiate(imageTemplate);
             newGameObject.transform.SetParent(lootPanel);
             newGameObject.transform.localScale = Vector3.one;
             // Badges show DisplayName, since getDescription looks up a text key built from ItemId.
@@ -1318,7 +1318,7 @@ public class UI_PrebattlePanelScript : UI_Panel
                 // instance.
                 if (difficulty == LevelDifficulty.elite && levelData.challengeDataList.Count > 0)
 				{
-                    GameObject levelInfoGameObject = Instantiate(ChallengeItemPrefab) as GameObject;
+                    GameObject levelInfoGameObject = Instantiate(ChallengeItemPrefab);
                     levelInfoGameObject.transform.SetParent(ChallengesPanel.transform, false);
                     levelInfoGameObject.transform.localScale = Vector3.one;
                     levelInfoGameObject.GetComponent<UI_PreAndPostBattleChallengeItem>().SetElite(curLevelPoint.LevelProgressData);
@@ -1330,7 +1330,7 @@ public class UI_PrebattlePanelScript : UI_Panel
 						
 						if (challenge != null)
 						{
-							levelInfoGameObject = Instantiate(ChallengeItemPrefab) as GameObject;
+							levelInfoGameObject = Instantiate(ChallengeItemPrefab);
 							levelInfoGameObject.transform.SetParent(ChallengesPanel.transform, false);
 							levelInfoGameObject.transform.localScale = Vector3.one;
 							levelInfoGameObject.GetComponent<UI_PreAndPostBattleChallengeItem>().SetObjective(challenge, curLevelPoint.LevelProgressData);

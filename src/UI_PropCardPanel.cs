@@ -426,7 +426,7 @@ public class UI_PropCardPanel : UI_Panel {
 		// The fill is computed before the clamp, and a maximum of zero makes this float division
 		// infinite or NaN. The clamp only keeps the remaining-count text from going negative: 12
 		// of 10 shows 0 remaining, and 3 of 10 shows 7.
-		progressBar.fillAmount = (float) currentAmount / (float) maximumAmount;
+		progressBar.fillAmount = (float) currentAmount / maximumAmount;
 		if(currentAmount > maximumAmount) {
 			currentAmount = maximumAmount;
 		}

@@ -119,7 +119,7 @@ public class UI_SkillDescriptionPanel : SingleInstance<UI_SkillDescriptionPanel>
     }
     void CreateItem(SkillMetaData smd, int level, Transform panel)
     {
-        GameObject item = Instantiate(skillDescriptionItemPrefab, this.transform.position, this.transform.rotation) as GameObject;
+        GameObject item = Instantiate(skillDescriptionItemPrefab, this.transform.position, this.transform.rotation);
         item.transform.SetParent(panel);
         item.transform.localScale = Vector3.one;
         item.GetComponent<UI_SkillDescriptionItem>().setSkill(smd, level);

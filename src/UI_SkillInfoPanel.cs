@@ -111,7 +111,7 @@ public class UI_SkillInfoPanel : MonoBehaviour
     }
     public void addEquippable(Hero h)
     {
-        GameObject go = Instantiate(equippablePrefab) as GameObject;
+        GameObject go = Instantiate(equippablePrefab);
         go.transform.SetParent(equippableGroup);
         go.transform.localScale = Vector3.one;
         go.GetComponent<Image>().sprite = h.DialogIcon;

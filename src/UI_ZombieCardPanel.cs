@@ -546,7 +546,7 @@ public class UI_ZombieCardPanel : UI_Panel
 		//initialize new ones equal to the number of stars
 		for (int i = 0; i < amount; i++)
 		{
-			GameObject temp = Instantiate(starPrefab, this.transform.position, transform.rotation) as GameObject;
+			GameObject temp = Instantiate(starPrefab, this.transform.position, transform.rotation);
 			temp.transform.SetParent(starPanel);
 			temp.transform.localScale = Vector3.one;
 		}
@@ -561,7 +561,7 @@ public class UI_ZombieCardPanel : UI_Panel
 	public void initProgressBar(int currentAmount, int maximumAmount)
 	{
 
-		progressBar.fillAmount = (float)currentAmount / (float)maximumAmount;
+		progressBar.fillAmount = (float)currentAmount / maximumAmount;
 
 		//if the current amount is greater than the maximum amount, it means the player has unused kills
 		//do not display these, display zero instead

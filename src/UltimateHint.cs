@@ -100,7 +100,7 @@ public class UltimateHint : HintComponent
             // A new finger is created on each show, because HideHint destroys the previous one.
             if (hintInstance == null)
             {
-                hintInstance = Instantiate(fingerPrefab) as GameObject;
+                hintInstance = Instantiate(fingerPrefab);
                 RectTransform rect = hintInstance.GetComponent<RectTransform>();
                 rect.SetParent(battleButton.transform.parent);
                 rect.localScale = Vector3.one;

@@ -179,7 +179,7 @@ public class UltimateSkill_BallChain : UltimateSkill
             return;
         }
         if (fx_chain_prefab != null) {
-            var clone = GameObject.Instantiate(fx_chain_prefab) as GameObject;
+            var clone = GameObject.Instantiate(fx_chain_prefab);
             if (clone != null) {
                 clone.transform.position = ball1.transform.position;
                 chain = clone.GetComponent<PinballBallChain>();

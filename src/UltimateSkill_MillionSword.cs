@@ -133,7 +133,7 @@ public class UltimateSkill_MillionSword : UltimateSkill
 
             // The interval uses baseSwordAmount, not the total sword count. With duration 3 and 30
             // base swords that is 0.1 s per sword, so 50 swords take 5 s.
-            yield return new WaitForSeconds((float)duration / (float)baseSwordAmount);
+            yield return new WaitForSeconds((float)duration / baseSwordAmount);
         }
     }
 }

@@ -15,7 +15,7 @@ public class UltimateSkill_MultiBall : UltimateSkill
     {
         // level / 2 is integer division before the ceiling. Level 1 gives 3 clones, and level 5
         // gives 3 + 2 = 5.
-        get { return 3 + Mathf.CeilToInt((float)(level/2)); }
+        get { return 3 + Mathf.CeilToInt(level/2); }
     }
 
     public override float Duration
@@ -87,7 +87,7 @@ public class UltimateSkill_MultiBall : UltimateSkill
                 startPos = SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies[i].transform.position;
             } else {
                 if (aliveZombieCount != 0) {
-                    startPos = SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies[Mathf.FloorToInt(i / Mathf.Ceil((float)cloneBallCount / (float)aliveZombieCount))].transform.position;
+                    startPos = SingleInstance<BattleController>.Instance.CurrentStage.alivedZombies[Mathf.FloorToInt(i / Mathf.Ceil((float)cloneBallCount / aliveZombieCount))].transform.position;
                 }
             }
 
@@ -131,7 +131,7 @@ public class UltimateSkill_MultiBall : UltimateSkill
                 var ddata = DamageCalculator.Calculate(Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.CurrentHero, null, lightningDamageMultiplier, gameObject, dcparam);
                 for (int i = 0; i < zCount; i++) {
                     if (ExecuteEvents.CanHandleEvent<IEffectable>(zombies[i].gameObject)) {
-                        var bef = (BattleEffectShock)Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.shock, beparam, (Character)Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.CurrentHero);
+                        var bef = (BattleEffectShock)Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.shock, beparam, Singleton<GlobalGameController>.Instance.CurrentPlayer.heroSequence.CurrentHero);
                         if (bef != null) {
                             ExecuteEvents.Execute<IEffectable>(zombies[i].gameObject, null, (x, y) => x.Add(bef, false));
                         }

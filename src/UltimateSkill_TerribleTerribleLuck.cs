@@ -119,7 +119,7 @@ public class UltimateSkill_TerribleTerribleLuck : UltimateSkill
 
     public override void CastSkillBegan(GameObject target, Vector3 position)
     {
-        fxAttachment_Instance = (GameObject)GameObject.Instantiate(fx_ballAttachment, Vector3.zero, fx_ballAttachment.transform.rotation);
+        fxAttachment_Instance = GameObject.Instantiate(fx_ballAttachment, Vector3.zero, fx_ballAttachment.transform.rotation);
 
 
         mainBall = owner.MyGameObject.GetComponent<HeroLogic>().MyBall;

@@ -154,7 +154,7 @@ public class UltimateSkill_ThreePinball : UltimateSkill
             pinball.disappearWhenSwithHero = false;
 
             // The object casts make this a reference comparison, bypassing any == overload.
-            if ((object)hero != (object)sender)
+            if (hero != sender)
             {
                 GameObject pinballGameObject = pinball.gameObject;
 

@@ -42,7 +42,7 @@ public class ZombieDevourerDamagableLogic : DamagableZombieLogic
     /// </summary>
     public float CurrentHealthToMaxHealth {
         get {
-            return (float)CurrentHP / (float)MaxHP;
+            return (float)CurrentHP / MaxHP;
         }
     }
 

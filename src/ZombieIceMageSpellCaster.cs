@@ -102,7 +102,7 @@ public class ZombieIceMageSpellCaster : BasicCharacterSpellCaster
             // and kept when the mage dies; ExecuteSkill adds to it later.
             if (evolvable.Tier >= 2)
             {
-                protectMaskGO = (GameObject)Instantiate(protectMask, transform.position, Quaternion.identity);
+                protectMaskGO = Instantiate(protectMask, transform.position, Quaternion.identity);
                 protectMaskGO.transform.SetParent(transform, false);
                 protectMaskGO.transform.localScale = Vector3.one;
                 protectMaskGO.transform.localPosition = Vector3.zero;

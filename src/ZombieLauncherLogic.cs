@@ -289,7 +289,7 @@ public class ZombieLauncherLogic : MonoBehaviour, IBallHit {
 		//Check if the number of hits has been met and the timer is done
 		if( ( currentHits >= hitsRequiredToSpawn ) && ( timer <= 0 ) ) {
 			//Get a random chance from 0 to total weight
-			float rand = UnityEngine.Random.Range( 0f, (float)totalWeight );
+			float rand = UnityEngine.Random.Range( 0f, totalWeight );
 
 			//See what the rand passes
 			float tempCounter = 0;
@@ -391,7 +391,7 @@ public class ZombieLauncherLogic : MonoBehaviour, IBallHit {
         while( randomNumber > 0 ) {
             //Keep spawning health items until suppose random number is reached
             if( timer <= 0 ) {
-                GameObject go = (GameObject)Instantiate( freeHPPrefab, spawnPoint.position, Quaternion.identity );
+                GameObject go = Instantiate( freeHPPrefab, spawnPoint.position, Quaternion.identity );
                 launchRigidbody( go.GetComponent<Rigidbody>(), collectiveLaunchStrength );
                 randomNumber--;
                 timer = 1.0f / spawnRateForItems;
@@ -422,7 +422,7 @@ public class ZombieLauncherLogic : MonoBehaviour, IBallHit {
         while( randomNumber > 0 ) {
             //Keep spawning energy items until suppose random number is reached
             if( timer <= 0 ) {
-		        GameObject go = (GameObject)Instantiate( freeEnergyPrefab, spawnPoint.position, Quaternion.identity );
+		        GameObject go = Instantiate( freeEnergyPrefab, spawnPoint.position, Quaternion.identity );
 		        launchRigidbody( go.GetComponent<Rigidbody>(), collectiveLaunchStrength );
                 randomNumber--;
                 timer = 1.0f / spawnRateForItems;
@@ -451,7 +451,7 @@ public class ZombieLauncherLogic : MonoBehaviour, IBallHit {
 		int index = Random.Range( 0, bombPrefabList.Length );
 		// The bomb is given to the current hero as owner and has all rotation frozen before it is
 		// launched.
-		GameObject go = (GameObject)Instantiate( bombPrefabList[index], spawnPoint.position, Quaternion.identity );
+		GameObject go = Instantiate( bombPrefabList[index], spawnPoint.position, Quaternion.identity );
 		//Make it active
 		go.GetComponent<DropBomb>().SetActive(true);
 		//Set the owner
