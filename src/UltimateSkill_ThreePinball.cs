@@ -153,7 +153,6 @@ public class UltimateSkill_ThreePinball : UltimateSkill
             pinball.retrieveWhenOutOfBound = false;
             pinball.disappearWhenSwithHero = false;
 
-            // The object casts make this a reference comparison, bypassing any == overload.
             if (hero != sender)
             {
                 GameObject pinballGameObject = pinball.gameObject;
