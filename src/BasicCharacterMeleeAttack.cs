@@ -228,7 +228,6 @@ public class BasicCharacterMeleeAttack : AbstracterCharacterAttackable
 		{
 			lastChargeRaycastTime = Time.time;
 			Vector3 dir = (GetClosetPositionNearTarget(attackTarget) - transform.position).normalized;
-			float extraDist = Mathf.Max(distanceToTarget - 0.5f, 0.8f);
 			// The ray starts half a unit up and runs max(chargeDistance - 0.5, 0.75), which is 3.0
 			// by default, against unwalkable layers; the charge is allowed if nothing is hit or
 			// the first hit is tagged as a player.
