@@ -476,15 +476,15 @@ public class BallModifier_TeleportBeacon : BallModifier {
     /// once per batch through the shared flags.
     /// </summary>
     protected IEnumerator teleport (GameObject target) {
-        IHealth hsv = target.GetComponent<IHealth> ();
-        Collider hsw = target.GetComponent<Collider> ();
-        if (!hsv.IsDead) {
+        IHealth health = target.GetComponent<IHealth> ();
+        Collider targetCollider = target.GetComponent<Collider> ();
+        if (!health.IsDead) {
             // Hit recovery and faint both last the whole shrink, limbo and grow time, so the enemy
             // cannot act while it is small or hidden.
             ExecuteEvents.Execute<IFaintable> (target, null, (x, y) => x.EnterHitRecovery (shrinkTime + limboTime + growTime));
             ExecuteEvents.Execute<IFaintable> (target, null, (x, y) => x.EnterFaint (shrinkTime + limboTime + growTime));
             if (disableZombieCollidersWhenTeleporting) {
-                hsw.enabled = false;
+                targetCollider.enabled = false;
             }
             // Started on BattleController so the scale restore finishes even if this modifier is
             // disabled mid-batch.
@@ -502,13 +502,13 @@ public class BallModifier_TeleportBeacon : BallModifier {
         }
         // Dead enemies are not moved, but the waits and collider restore above and below still
         // run.
-        if (!hsv.IsDead) {
+        if (!health.IsDead) {
             teleportTarget (target);
         }
         // If the collider is not a CapsuleCollider, the cast gives null and restoreRadius does
         // nothing.
         if (attemptSmoothTeleportation) {
-            BattleController.Instance.StartCoroutine (restoreRadius (hsw as CapsuleCollider));
+            BattleController.Instance.StartCoroutine (restoreRadius (targetCollider as CapsuleCollider));
         }
         yield return new UnityEngine.WaitForSeconds (growTime);
         if (!playingRestored) {
@@ -516,11 +516,11 @@ public class BallModifier_TeleportBeacon : BallModifier {
             playAudio (audio_restored);
         }
         if (disableZombieCollidersWhenTeleporting) {
-            hsw.enabled = true;
+            targetCollider.enabled = true;
         }
         // Damage is read from the dictionary count at this moment, so enemies that died since
         // marking lower it.
-        if (!hsv.IsDead) {
+        if (!health.IsDead) {
             CalculatedDamageData damageData = new CalculatedDamageData ();
             if (Level >= 5 && dealsAdditionalDamage) {
                 // Level 5 example: teleport damage 5 and owner Damage 2 give 10, added to
