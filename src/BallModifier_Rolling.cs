@@ -185,12 +185,12 @@ public class BallModifier_Rolling : BallModifier_KnockDown
 
 								FallDownAnimWay anim;
 								anim=FallDownAnimWay.random;
-								// Despite its name, this is a z difference. Beyond ±0.5 it picks
+								// Beyond a z difference of ±0.5 it picks
 								// the back or front fall, and inside that band the fall is random.
-								float toLastestX=pinballPhysicLogic.LastestPastFrame.z-target.transform.position.z;
-								if(toLastestX>0.5f)
+								float toLastestZ=pinballPhysicLogic.LastestPastFrame.z-target.transform.position.z;
+								if(toLastestZ>0.5f)
 									anim=FallDownAnimWay.back;
-								else if(toLastestX<-0.5f)
+								else if(toLastestZ<-0.5f)
 									anim=FallDownAnimWay.front;
 
 								faintableZombieLogic.FallDown(faintDuration, false, true, anim);
