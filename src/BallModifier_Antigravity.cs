@@ -222,17 +222,17 @@ public class BallModifier_Antigravity : BallModifier
                     // refresh the duration.
                     if(effect == null)
                     {
-                        BattleEffect artPro = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.antigravity, owner);
+                        BattleEffect antigravityEffect = Singleton<BattleEffectPool>.Instance.Get(BattleEffectName.antigravity, owner);
                         // The lift duration from the current level replaces the 3 s default set in
                         // Awake.
                         antigravityEffectParam.duration = calculatedLiftDuration;
                         antigravityEffectParam.initDegree = 0f;
                         // The pool may return null, in which case the hit applies nothing.
-                        if(artPro != null)
+                        if(antigravityEffect != null)
                         {
-                            artPro.param = antigravityEffectParam;
-                            artPro.Sender = owner;
-                            ExecuteEvents.Execute<IEffectable>(target, null, (x, y) => { x.Add(artPro, false); });
+                            antigravityEffect.param = antigravityEffectParam;
+                            antigravityEffect.Sender = owner;
+                            ExecuteEvents.Execute<IEffectable>(target, null, (x, y) => { x.Add(antigravityEffect, false); });
                         }
                     }
                     else
