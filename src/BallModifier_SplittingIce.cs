@@ -184,7 +184,7 @@ public class BallModifier_SplittingIce : BallModifier
 
 
 				extraDamageParam.elementMultiplier=extraDamageMultiplier;
-				var extraDamage=DamageCalculator.Calculate(owner, null,1,gameObject, extraDamageParam);
+				DamageCalculator.Calculate(owner, null,1,gameObject, extraDamageParam);
 
 				Character attacker=null;
 				var characterOfTarget=target.GetComponent<IAttributeContainerReference<Character>>();
