@@ -186,15 +186,15 @@ public class BallModifier_SplittingIce : BallModifier
 				extraDamageParam.elementMultiplier=extraDamageMultiplier;
 				DamageCalculator.Calculate(owner, null,1,gameObject, extraDamageParam);
 
-				Character attacker=null;
+				Character defender=null;
 				var characterOfTarget=target.GetComponent<IAttributeContainerReference<Character>>();
 				if(characterOfTarget!=null)
 				{
-					attacker=characterOfTarget.GetClassInstance();
+					defender=characterOfTarget.GetClassInstance();
 				}
 
 				///Damage
-				var damageData=DamageCalculator.Calculate(owner, attacker,1,gameObject, extraDamageParam);
+				var damageData=DamageCalculator.Calculate(owner, defender,1,gameObject, extraDamageParam);
 				ExecuteEvents.Execute<IOnAppyDamage>(target, null, delegate(IOnAppyDamage x, BaseEventData y) {
 					x.OnApplyDamage(damageData, true);
 				});
