@@ -453,10 +453,10 @@ public class Balloon : MonoBehaviour, IHasOwner<Character>, IMovable, IAttackabl
 		Vector3 clampedTarget = target;
 		// rotateSpeed is in degrees per second. RotateTowards takes radians, so the value is
 		// converted.
-		float maxDegreesDelta = rotateSpeed * rotateSpeedMultiplier * Mathf.Deg2Rad * Time.deltaTime;
+		float maxRadiansDelta = rotateSpeed * rotateSpeedMultiplier * Mathf.Deg2Rad * Time.deltaTime;
 		Vector3 xzdirection = clampedTarget - transform.position;
 		xzdirection.y = 0f;
-		Vector3 dir = Vector3.RotateTowards(transform.forward, xzdirection, maxDegreesDelta, 0f);
+		Vector3 dir = Vector3.RotateTowards(transform.forward, xzdirection, maxRadiansDelta, 0f);
 		dir.y = 0f;
 		transform.rotation = Quaternion.LookRotation(dir, Vector3.up);
 
