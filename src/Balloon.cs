@@ -450,11 +450,10 @@ public class Balloon : MonoBehaviour, IHasOwner<Character>, IMovable, IAttackabl
 	//return true if rotated befor the target
 	public bool RotateTo (Vector3 target, float rotateSpeedMultiplier = 1f)
 	{
-		Vector3 clampedTarget = target;
 		// rotateSpeed is in degrees per second. RotateTowards takes radians, so the value is
 		// converted.
 		float maxRadiansDelta = rotateSpeed * rotateSpeedMultiplier * Mathf.Deg2Rad * Time.deltaTime;
-		Vector3 xzdirection = clampedTarget - transform.position;
+		Vector3 xzdirection = target - transform.position;
 		xzdirection.y = 0f;
 		Vector3 dir = Vector3.RotateTowards(transform.forward, xzdirection, maxRadiansDelta, 0f);
 		dir.y = 0f;
