@@ -709,8 +709,8 @@ public class BallifyLogic : MonoBehaviour, IElemental
         Instantiate(explosionFX, position, Quaternion.identity);
         // At most 50 colliders are handled; any beyond that are ignored.
         Collider[] localColliders = new Collider[colliderInRange.Length];
-        int radiusSize = Physics.OverlapSphereNonAlloc(position, radius, localColliders, damagableLayer);
-        for (int i = 0; i < radiusSize; i++)
+        int colliderCount = Physics.OverlapSphereNonAlloc(position, radius, localColliders, damagableLayer);
+        for (int i = 0; i < colliderCount; i++)
         {
             Collider col = localColliders[i];
             Rigidbody tempRigidBody = null;
