@@ -136,7 +136,7 @@ public class BattleController : SingleInstance<BattleController>
     public int directShoot;
     public int flipperPresses;
 
-    private float averageFPS;
+    private float fpsSum;
     private int frames;
 
     // Audio
@@ -719,7 +719,7 @@ public class BattleController : SingleInstance<BattleController>
         starRatingLogic = GetComponent<LevelStarRatingLogic>();
         m_Audio = GetComponent<AudioSource>();
 
-        averageFPS = 0;
+        fpsSum = 0;
         frames = 0;
 
         zombieDamageMultiplier = new CustomAttribute(1);
@@ -734,7 +734,7 @@ public class BattleController : SingleInstance<BattleController>
     void Update()
     {
         // This is a running sum of per-frame FPS; divide by frames to get the mean.
-        averageFPS += 1 / Time.unscaledDeltaTime;
+        fpsSum += 1 / Time.unscaledDeltaTime;
         frames++;
 
         // Scaled time is used here, so the retrieve cooldown freezes while paused and slows during
