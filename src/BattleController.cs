@@ -1364,8 +1364,6 @@ public class BattleController : SingleInstance<BattleController>
             OnBattleOverCallbackList[i](currentStageId, false);
         }
         {
-            int currentLevel = Singleton<GlobalGameController>.Instance.currentLevelPointData == null ? 1 : Singleton<GlobalGameController>.Instance.currentLevelPointData.id;
-
             curBattleTime = (int)(Time.time - startBattleTime);
 
             AnalyticsManager.stageEndEvent(this);
