@@ -869,26 +869,26 @@ public class BattleController : SingleInstance<BattleController>
         // The bonus is m·log10(1100/(10m)) and is skipped for m ≤ 0, which also avoids dividing by
         // zero. For m = 1 it is log10(110) ≈ 2.04, so Hp ≈ 3.04. For m = 0.5 it is 0.5·log10(220)
         // ≈ 1.17, so Hp ≈ 2.17. The log term reaches zero at m = 110 and turns negative above it.
-        float hpMultiplier = globalAttributeMultiplier > 0 ? globalAttributeMultiplier * Mathf.Log10(1100 / (globalAttributeMultiplier * 10)) : 0;
+        float hpMultiplier = globalAttributeMultiplier > 0 ? globalAttributeMultiplier * Mathf.Log10(GlobalSettings.GLOBAL_BUFF_HP_REFMULTIPLIER_MAX / (globalAttributeMultiplier * 10)) : 0;
         hpMultiplier += 1;
         // Solo difficulty has already set zombieMaxHpMultiplier to 0.3, so it must stay set before
         // this line. With m = 1 solo Hp is about 3.04 × 0.3 ≈ 0.91.
         hpMultiplier *= zombieMaxHpMultiplier;
 
         // Same curve scaled by 0.65. For m = 1 this gives 1 + 0.65·2.04 ≈ 2.33.
-        float atkMultiplier = globalAttributeMultiplier > 0 ? globalAttributeMultiplier * 0.65f * Mathf.Log10(1100 / (globalAttributeMultiplier * 10)) : 0;
+        float atkMultiplier = globalAttributeMultiplier > 0 ? globalAttributeMultiplier * 0.65f * Mathf.Log10(GlobalSettings.GLOBAL_BUFF_ATK_REFMULTIPLIER_MAX / (globalAttributeMultiplier * 10)) : 0;
         atkMultiplier += 1;
 
         // Uses 800 instead of 1100, so its log term hits zero at m = 80. For m = 1 this gives 1 +
         // 0.65·log10(80) ≈ 2.24.
-        float elemMultiplier = globalAttributeMultiplier > 0 ? globalAttributeMultiplier * 0.65f * Mathf.Log10(800 / (globalAttributeMultiplier * 10)) : 0;
+        float elemMultiplier = globalAttributeMultiplier > 0 ? globalAttributeMultiplier * 0.65f * Mathf.Log10(GlobalSettings.GLOBAL_BUFF_ELEM_REFMULTIPLIER_MAX / (globalAttributeMultiplier * 10)) : 0;
         elemMultiplier += 1;
 
         // Uses 700 and a 0.2 scale, so the term hits zero at m = 70. For m = 1 this gives 1 +
         // 0.2·log10(70) ≈ 1.37. The next line caps the result at 3.
-        float speedMultiplier = globalAttributeMultiplier > 0 ? globalAttributeMultiplier * 0.2f * Mathf.Log10(700 / (globalAttributeMultiplier * 10)) : 0;
+        float speedMultiplier = globalAttributeMultiplier > 0 ? globalAttributeMultiplier * 0.2f * Mathf.Log10(GlobalSettings.GLOBAL_BUFF_SPEED_REFMULTIPLIER_MAX / (globalAttributeMultiplier * 10)) : 0;
         speedMultiplier += 1;
-        speedMultiplier = Mathf.Min(speedMultiplier, 3);
+        speedMultiplier = Mathf.Min(speedMultiplier, GlobalSettings.maxGlobalBuffOfMovementSpeedMultiplier);
 
         Debug.LogFormat("Global buff\nBase: {0}\nHp: {1}\nAtk: {2}\nElem: {3}\nSpeed: {4}", 1 + dynamicLevelData.extraZombieAttributeMultiplier, hpMultiplier, atkMultiplier, elemMultiplier, speedMultiplier);
 
