@@ -856,7 +856,7 @@ public class BattleController : SingleInstance<BattleController>
         CurrentDifficulty = dynamicLevelGenerationData.fixedDifficulty;
         if (CurrentDifficulty == LevelDifficulty.solo)
         {
-            zombieMaxHpMultiplier = 0.3f;
+            zombieMaxHpMultiplier = GlobalSettings.zombieHpMultiplierInSolo;
         }
         // If difficulty is normal and freeRevive is enabled, give an extra free revive.
 
