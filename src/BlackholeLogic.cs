@@ -547,7 +547,6 @@ public class BlackholeLogic : MonoBehaviour
 		Rigidbody otherRigidbody = other.GetComponent<Rigidbody>();
 
 
-		float normalGravityMultiplier = 1;
 		float returnScaleTimer = returnToNormalScaleTime;
 		float normalMass = otherRigidbody.mass;
 
