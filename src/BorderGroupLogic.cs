@@ -63,18 +63,18 @@ public class BorderGroupLogic : MonoBehaviour
         Init();
 
         {
-            BorderAnchorPoint borderPoint1 = AddPoint(new Vector3(-7f, 0f, -3f));
+            AddPoint(new Vector3(-7f, 0f, -3f));
         }
 
         {
-            BorderAnchorPoint borderPoint1 = AddPoint(new Vector3(-7f, 0f, -28f));
-            BorderAnchorPoint borderPoint2 = AddPoint(new Vector3(-2.8f, 0f, -28f));
-            BorderAnchorPoint borderPoint3 = AddPoint(new Vector3(2.8f, 0f, -28f));
-            BorderAnchorPoint borderPoint4 = AddPoint(new Vector3(7f, 0f, -28f));
+            AddPoint(new Vector3(-7f, 0f, -28f));
+            AddPoint(new Vector3(-2.8f, 0f, -28f));
+            AddPoint(new Vector3(2.8f, 0f, -28f));
+            AddPoint(new Vector3(7f, 0f, -28f));
         }
 
         {
-            BorderAnchorPoint borderPoint1 = AddPoint(new Vector3(7f, 0f, -3f));
+            AddPoint(new Vector3(7f, 0f, -3f));
         }
     }
 
