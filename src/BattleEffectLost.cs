@@ -65,10 +65,10 @@ public class BattleEffectLost : BattleEffect
 		isLost = true;
 		isKicked = false; // 直接把kick的状态归零
 
-		// AOE damage is the sender's attribute 1 times 0.8, truncated, e.g. 45 becomes 36; 30
+		// AOE damage is the sender's attack times 0.8, truncated, e.g. 45 becomes 36; 30
 		// without a sender.
 		if (sender != null)
-			kicked_aoe_damageData.damage = (int)(sender.GetAttribute(1).CurrentValue * kicked_aoe_damageMultiplier);
+			kicked_aoe_damageData.damage = (int)(sender.GetAttribute(CharacterAttributeName.Attack).CurrentValue * kicked_aoe_damageMultiplier);
 		else
 			kicked_aoe_damageData.damage = 30;
 

@@ -63,7 +63,7 @@ public class BattleEffectReduceDefense : BattleEffect
         targetCharacter = target.GetComponent<IAttributeContainerReference<Character>>().GetClassInstance();
         if (targetCharacter != null)
         {
-            targetCharacter.GetAttribute(2).AddModifier(defenseMod);
+            targetCharacter.GetAttribute(CharacterAttributeName.Armor).AddModifier(defenseMod);
         }
 
         // The marker is parented to the stage and sits 1 unit above the target's physical height,
@@ -111,7 +111,7 @@ public class BattleEffectReduceDefense : BattleEffect
 
         if(targetCharacter != null)
         {
-            targetCharacter.GetAttribute(2).RemoveModifier(defenseMod);
+            targetCharacter.GetAttribute(CharacterAttributeName.Armor).RemoveModifier(defenseMod);
         }
         maxStackLevel = 1;
                 
@@ -132,7 +132,7 @@ public class BattleEffectReduceDefense : BattleEffect
             
             if (targetCharacter != null)
             {
-                targetCharacter.GetAttribute(2).AddModifier(defenseMod);
+                targetCharacter.GetAttribute(CharacterAttributeName.Armor).AddModifier(defenseMod);
             }
         }
     }

@@ -13,7 +13,7 @@ using UnityEngine.EventSystems;
 public class DamagableOnTrigger: MonoBehaviour, IHasOwner<Character>, IEventSystemHandler
 {
     /// <summary>
-    /// fix deals damage as it is; multiplier scales it by the owner's attribute 1.
+    /// fix deals damage as it is; multiplier scales it by the owner's attack.
     /// </summary>
     public DamageMode damageMode;
     public enum DamageMode {
@@ -103,12 +103,12 @@ public class DamagableOnTrigger: MonoBehaviour, IHasOwner<Character>, IEventSyst
 
     protected void DamageTarget(GameObject target)
     {
-        // e.g. in multiplier mode with attribute 1 at 40 and damage 1.5, the hit is 60; in fix
+        // e.g. in multiplier mode with attack at 40 and damage 1.5, the hit is 60; in fix
         // mode, or with no hero, it is 1.5, with the hero's GameObject or null as source.
         SetOwner(Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero);
         if(this.damageMode == DamageMode.multiplier && owner != null)
         {
-            calculatedDamageData = new CalculatedDamageData(owner.GetAttribute(1).CurrentValue * damage, Relation.none, false, owner.MyGameObject);
+            calculatedDamageData = new CalculatedDamageData(owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue * damage, Relation.none, false, owner.MyGameObject);
         }
         else
         {
