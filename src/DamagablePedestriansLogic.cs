@@ -187,14 +187,14 @@ public class DamagablePedestriansLogic : DamagableLogic,
 		if(ui_zombie_hpBar == null && hpBarPrefab != null){
             // The bar is parented to the world UI panel, not to the enemy, which is why Update
             // moves it toward HpBarPosition.
-            GameObject then = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(
+            GameObject hpBarInst = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(
 				hpBarPrefab, HpBarPosition, 
 				hpBarPrefab.transform.rotation, 
 				SingleInstance<WorldUILogic>.Instance.UIPanel.transform);
 			
-            if (then != null)
+            if (hpBarInst != null)
             {
-                ui_zombie_hpBar = then.GetComponent<UIZombieHpBar>();
+                ui_zombie_hpBar = hpBarInst.GetComponent<UIZombieHpBar>();
             }
 		}
 		
