@@ -548,7 +548,6 @@ public class BlackholeLogic : MonoBehaviour
 
 
 		float returnScaleTimer = returnToNormalScaleTime;
-		float normalMass = otherRigidbody.mass;
 
 		other.transform.rotation = Quaternion.LookRotation(other.transform.position - this.transform.position);
 		otherRigidbody.constraints = RigidbodyConstraints.None;
