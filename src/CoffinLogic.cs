@@ -141,7 +141,6 @@ public class CoffinLogic : NormalBounceLogic, IBallHit {
 					SingleInstance<BattleController>.Instance.CurrentStage.AddZombie(spawnedObject);
 					ExecuteEvents.Execute<ILevelID>(spawnedObject, null, (x, y) => x.LevelID = SingleInstance<BattleController>.Instance.CurrentStageId);
 					ExecuteEvents.Execute<IActive>(spawnedObject, null, (x,y) => x.SetActive(true));
-					ZombieLogic zombieLogic = spawnedObject.GetComponent<ZombieLogic>();
 					ExecuteEvents.Execute<IAttackable>(spawnedObject, null, (x, y) => x.SetAttackTarget(SingleInstance<BattleController>.Instance.ShipStim.gameObject));
 					if (ejectSpawnedObject) {
 
