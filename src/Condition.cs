@@ -210,6 +210,6 @@ public class Condition_MaxEnergy : Condition {
 		if (GlobalGameController.currentScene != "BattleScene") {
 			return false;
 		}
-		return Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentEnergy >= 99;
+		return Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentEnergy >= EnergyInventory.maxEnergy;
 	}
 }
