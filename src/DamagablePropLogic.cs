@@ -236,7 +236,7 @@ public class DamagablePropLogic : DamagableLogic, IInvulnerable
                     }
 
                     if (ignoreGlobalPropDamageMultiplier == false)
-					    damageData.damage = Mathf.RoundToInt(damageData.damage / 15f);
+					    damageData.damage = Mathf.RoundToInt(damageData.damage / (float)GlobalSettings.propDamageMultiplier);
 				    
                     damageData.damage = Mathf.Max(1, damageData.damage);
 				    
@@ -248,7 +248,7 @@ public class DamagablePropLogic : DamagableLogic, IInvulnerable
 				    {
 					    // Outside fever, hits from enemy-layer sources deal 1.5 times as much, so
 					    // 20 becomes 30.
-					    damageData.damage = Mathf.RoundToInt(damageData.damage * 1.5f);
+					    damageData.damage = Mathf.RoundToInt(damageData.damage * GlobalSettings.zombieAttackPropDamageMultiplier);
 				    }
 
                     if (lockHealthThreshold > 0 && hitPoint - damageData.damage <= maxHitPoint * lockHealthThreshold)
