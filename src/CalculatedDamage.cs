@@ -158,7 +158,7 @@ public static class DamageCalculator
                         // The weak penalty takes 65% of the element share after defense. Element
                         // 100 with a multiplier of 0.625 gives -40.625, before the extra relation
                         // effect scales it.
-                        elementalRelationBonus = -elementDamage * damageReductionByDefense * 0.65f;
+                        elementalRelationBonus = -elementDamage * damageReductionByDefense * GlobalSettings.elementRelation_weak_damageModifier;
                         elementalRelationBonus *= 1 + BattleController.Instance.extraElementalRelationEffect;
                     }
                     else if (ret.elementEffect == Relation.neutral)
@@ -179,7 +179,7 @@ public static class DamageCalculator
                     }
                     else if (ret.elementEffect == Relation.weak)
                     {
-                        elementalRelationBonus = -elementDamage * damageReductionByDefense * 0.65f;
+                        elementalRelationBonus = -elementDamage * damageReductionByDefense * GlobalSettings.elementRelation_weak_damageModifier;
                         elementalRelationBonus *= 1 + BattleController.Instance.extraElementalRelationEffect;
                     }
                 }
