@@ -218,7 +218,7 @@ public static class DamageCalculator
             // Hitting a zombie with a strong element adds a flat 0.2 crit chance.
             if (defender != null && defender.IsZombie && ret.elementEffect == Relation.strong)
             {
-                critChance += 0.2f;
+                critChance += GlobalSettings.elementRelation_strong_citChanceMultiplier;
             }
             critChance = Mathf.Max(0, critChance);
             ret.isCritical = Random.Range(0f, 1f) < critChance;
