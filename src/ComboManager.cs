@@ -54,7 +54,7 @@ public class ComboManager : MonoBehaviour
         {
             // Adds 0.1 for each full 10 hits. For example, a combo of 37 gives 0.3. Reading the
             // property writes BaseValue each time.
-            extraAttackMultiplier.BaseValue = (currentCombo / 10) * 0.1f;
+            extraAttackMultiplier.BaseValue = (currentCombo / 10) * GlobalSettings.comboAdditionalDamage;
             return extraAttackMultiplier;
         }
     }
