@@ -326,16 +326,16 @@ public class DamagablePedestriansLogic : DamagableLogic,
     			// Detailed mode shows "CRIT 42" or " 42" coloured by element relation; otherwise
     			// only "CRIT!" and the element indicator appear.
     			if(SingleInstance<BattleUILogic>.Instance.showDetailedBattleUI){
-                    float infoLifeTime = 55;
+                    float infoSize = 55;
                     Color damageColor = ElementRelation.GetElementRelationColor(damageData.elementEffect);
                     string critIndicator = damageData.isCritical ? "CRIT" : string.Empty;
-                    infoQueue.Enqueue(new BattleInfo(string.Format("{0} {1}", critIndicator, damage), damageColor, infoLifeTime));
+                    infoQueue.Enqueue(new BattleInfo(string.Format("{0} {1}", critIndicator, damage), damageColor, infoSize));
                 }
                 else {
                     if (damageData.isCritical)
                     {
-                        float infoLifeTime = 55;
-                        infoQueue.Enqueue(new BattleInfo("CRIT!", Color.white, infoLifeTime));
+                        float infoSize = 55;
+                        infoQueue.Enqueue(new BattleInfo("CRIT!", Color.white, infoSize));
                     }
 
                     if (damageData.elementEffect != Relation.none && elementOwner != null)
