@@ -430,22 +430,22 @@ public class EffectableObject : MonoBehaviour, IEffectable,IEffectImmune,IChange
 		} else if (ignoreExistingEffect == false) {
 
 			for (int i = 0; i < list.Count; i++) {
-				BattleEffect aiqie = list [i];
+				BattleEffect existingEffect = list [i];
 				Relation relation = BattleEffectRelation.GetBattleEffectRelation (
-					                    aiqie.EffectGenre,
+					                    existingEffect.EffectGenre,
 					                    effect.EffectGenre);
 				// Same name: a stackable effect gains one stack, passing on a freeze upgrade, and
 				// the new effect is dropped. A non-stackable one just drops the new effect.
-				if (aiqie.EffectName == effect.EffectName) {
-					if (aiqie.IsStackable) {
+				if (existingEffect.EffectName == effect.EffectName) {
+					if (existingEffect.IsStackable) {
 						if (effect is BattleEffectChill) {
 							if (((BattleEffectChill)effect).canUpgradeToFreeze) {
-								if (aiqie is BattleEffectChill) {
-									((BattleEffectChill)aiqie).canUpgradeToFreeze = true;
+								if (existingEffect is BattleEffectChill) {
+									((BattleEffectChill)existingEffect).canUpgradeToFreeze = true;
 								}
 							}
 						}
-						aiqie.AddStack (1);
+						existingEffect.AddStack (1);
 						effect.Die ();
 					}
 					needToAdd = false;
@@ -455,8 +455,8 @@ public class EffectableObject : MonoBehaviour, IEffectable,IEffectImmune,IChange
 					needToAdd = false;
 					break;
 				} else if (relation == Relation.weak) {
-					aiqie.Die ();
-					if (i >= list.Count || list [i] != aiqie)
+					existingEffect.Die ();
+					if (i >= list.Count || list [i] != existingEffect)
 						i--;
 				} else if (relation == Relation.none) {
 				}
