@@ -25,7 +25,7 @@ public class ExplosiveAmmo : GenericAmmo, IElemental
         colliderInRange = new Collider[30];
 
         // Flat damage used for bombs, for non-character targets and when there is no owner.
-        // OnEnable refreshes its amount from the owner's attribute 1 or from
+        // OnEnable refreshes its amount from the owner's attack or from
         // damageParam.baseDamage.
         defaultDamageData = new CalculatedDamageData(0, Relation.none, false, gameObject);
     }
@@ -37,7 +37,7 @@ public class ExplosiveAmmo : GenericAmmo, IElemental
 
         if (owner != null)
         {
-            defaultDamageData.damage = (int)owner.GetAttribute(1).CurrentValue;
+            defaultDamageData.damage = (int)owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue;
         }
         else
         {

@@ -26,12 +26,12 @@ public class ExplosiveRigidbodyAmmo : RigidbodyAmmo, IElemental
     protected override void OnEnable()
     {
         // The base OnEnable runs first. Then the flat damage is refreshed from the owner's
-        // attribute 1 or damageParam.baseDamage on each reuse from the pool.
+        // attack or damageParam.baseDamage on each reuse from the pool.
         base.OnEnable();
 
         if (owner != null)
         {
-            defaultDamageData.damage = (int)owner.GetAttribute(1).CurrentValue;
+            defaultDamageData.damage = (int)owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue;
         }
         else
         {

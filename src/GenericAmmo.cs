@@ -205,7 +205,7 @@ public class GenericAmmo : MonoBehaviour, IAmmo, IEvolvable, IActive, IHasOwner<
         }
 
         // A target backed by a Character gets calculated damage; any other target gets the current
-        // value of the owner's attribute 1 as flat damage.
+        // value of the owner's attack as flat damage.
         if (ExecuteEvents.CanHandleEvent<IAttributeContainerReference<Character>>(target) && owner != null)
         {
             var _character = target.GetComponent<IAttributeContainerReference<Character>>().GetClassInstance();
@@ -214,7 +214,7 @@ public class GenericAmmo : MonoBehaviour, IAmmo, IEvolvable, IActive, IHasOwner<
         }
         else
         {
-            var damageData = new CalculatedDamageData(owner.GetAttribute(1).CurrentValue, Relation.none, false, owner == null ? this.gameObject : owner.MyGameObject);
+            var damageData = new CalculatedDamageData(owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue, Relation.none, false, owner == null ? this.gameObject : owner.MyGameObject);
             ExecuteEvents.Execute<IOnAppyDamage>(target, null, (x, y) => x.OnApplyDamage(damageData));
         }
         SpawnHitFx(transform.position);
