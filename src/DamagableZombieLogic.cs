@@ -292,7 +292,7 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
     public override void OnBallHit(Collider ball, Vector3 position)
     {
         base.OnBallHit(ball, position);
-        GameObject fx = SpawnParticle(fx_damaged_param);
+        SpawnParticle(fx_damaged_param);
         ToggleIgnoreFlipperHit(false);
     }
 
@@ -727,7 +727,7 @@ public class DamagableZombieLogic : DamagableLogic, IFlipperHittable, IAttribute
     {
         flipperHitAmount++;
         
-        GameObject fx = SpawnParticle(fx_damaged_param);
+        SpawnParticle(fx_damaged_param);
         if(m_Audio!=null)
         AudioManager.PlayAudio(m_Audio, sfx_flipperHit);
 
