@@ -145,7 +145,6 @@ public class FirstBallDropTutorial : TutorialComponent
     {
         base.CompleteTutorial();
 
-        float timeScale = Time.timeScale;
         PinballUtility.Instance.StopSlowMotion();
         BattleUILogic.Instance.battleButtonSkill.forceHidden = false;
         InputController.Instance.canInput = true;
