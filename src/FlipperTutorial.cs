@@ -175,7 +175,6 @@ public class FlipperTutorial : TutorialComponent
 
     void SpawnSingleTouchFX(bool left, ref UI_gameplay_hint_button fx, bool loop)
     {
-        Vector3 pos = left ? leftTouchPos : rightToughPos;
         GameObject instance = GameObject.Instantiate(touchFX);
         RectTransform instanceRT = instance.GetComponent<RectTransform>();
                 
