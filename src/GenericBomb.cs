@@ -247,7 +247,6 @@ public class GenericBomb : MonoBehaviour, IBomb, IElemental, IActive, IHasOwner<
     System.Collections.IEnumerator DelayedExplodeCorouine(float delay)
     {
         var flashAmount = 10;
-        var initDelayTime = delay;
         // With a delay of 1 or more, it waits delay - 1 and then blinks 10 times at 0.1 s, so the
         // total equals the delay. Below 1, it waits the whole delay and then blinks ceil(delay /
         // 0.1) times. A delay of 0.25 therefore waits 0.25 s and adds 3 flashes, about 0.55 s in
