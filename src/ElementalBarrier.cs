@@ -199,7 +199,6 @@ public class ElementalBarrier: MonoBehaviour {
     }
 
     public void destroyWall() {
-        List<Vector3> positions = getWallPositions();
         // DestroyImmediate removes the child at once, so the count drops and index 0 is always the
         // next child.
         while (wallHolder.transform.childCount > 0) {
