@@ -408,10 +408,10 @@ public class GatchaShop : MonoBehaviour
 				{
 					if (this.itemTestStats.ContainsKey(gResult.itemsInfo[i].id))
 					{
-						Dictionary<string, int> jq = this.itemTestStats;
-						int ib = jq[gResult.itemsInfo[i].id];
-						ib += gResult.itemsInfo[i].amount;
-						jq[gResult.itemsInfo[i].id] = ib;
+						Dictionary<string, int> itemStats = this.itemTestStats;
+						int itemAmount = itemStats[gResult.itemsInfo[i].id];
+						itemAmount += gResult.itemsInfo[i].amount;
+						itemStats[gResult.itemsInfo[i].id] = itemAmount;
 					}
 					else
 					{
@@ -573,8 +573,8 @@ public class GatchaShop : MonoBehaviour
 					{
 						if (this.itemTestStats.ContainsKey(gacha.itemsInfo.items[i]))
 						{
-							Dictionary<string, int> jr = this.itemTestStats;
-							jr[gacha.itemsInfo.items[i]] = jr[gacha.itemsInfo.items[i]] + gacha.itemsInfo.amounts[i];
+							Dictionary<string, int> itemStats = this.itemTestStats;
+							itemStats[gacha.itemsInfo.items[i]] = itemStats[gacha.itemsInfo.items[i]] + gacha.itemsInfo.amounts[i];
 						}
 						else
 						{
