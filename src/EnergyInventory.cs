@@ -10,7 +10,7 @@ public class EnergyInventory
 	public EnergyInventory ()
 	{
 		currentEnergy = 0;
-		maxEnergyAttribute = new CustomAttribute (99);
+		maxEnergyAttribute = new CustomAttribute (maxEnergy);
 	}
 	public int MaxEnergy{get{ return maxEnergyAttribute.CurrentIntValue;}}
 	public CustomAttribute MaxEnergyAttribute{ get { return maxEnergyAttribute; } }
