@@ -319,13 +319,13 @@ public class GlobalSettings {
     public static float SurvivalModeZombieExtraAttributeMultiplier(int tier)
     {
         float result = 0;
-        if (tier <= 6)
+        if (tier <= SURVIVAL_DIFFICULTY_THRESHOLD_0)
         {
             result = (tier-1)*0.05f; //test value
         }
         else if(tier<= SURVIVAL_DIFFICULTY_THRESHOLD_1)
         {
-            result = SurvivalModeZombieExtraAttributeMultiplier(6) + (tier - 6) * 0.15f; //test value
+            result = SurvivalModeZombieExtraAttributeMultiplier(SURVIVAL_DIFFICULTY_THRESHOLD_0) + (tier - SURVIVAL_DIFFICULTY_THRESHOLD_0) * 0.15f; //test value
         }
         else if(tier<= SURVIVAL_DIFFICULTY_THRESHOLD_2)
         {
