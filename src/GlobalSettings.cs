@@ -288,7 +288,7 @@ public class GlobalSettings {
         }
         else
         {
-            result = tier * MAXLEVELIDFORBADGE + 400;
+            result = tier * 100 + 400;
         }
         return result;
     }
@@ -298,7 +298,7 @@ public class GlobalSettings {
         float result = 0;
         if (tier <= SURVIVAL_DIFFICULTY_THRESHOLD_2)
         {
-            result = (tier-1) * comboAdditionalDamage;
+            result = (tier-1) * 0.1f;
         }
         else if (tier<= SURVIVAL_DIFFICULTY_THRESHOLD_3)
         {
@@ -310,7 +310,7 @@ public class GlobalSettings {
         }
         else
         {
-            result = SurvivalModeRewardMultiplier(SURVIVAL_DIFFICULTY_THRESHOLD_4) + (tier - SURVIVAL_DIFFICULTY_THRESHOLD_4) * comboAdditionalDamage;
+            result = SurvivalModeRewardMultiplier(SURVIVAL_DIFFICULTY_THRESHOLD_4) + (tier - SURVIVAL_DIFFICULTY_THRESHOLD_4) * 0.1f;
         }
 
         return result;
@@ -333,7 +333,7 @@ public class GlobalSettings {
         }
         else if (tier <= SURVIVAL_DIFFICULTY_THRESHOLD_3)
         {
-            result = SurvivalModeZombieExtraAttributeMultiplier(SURVIVAL_DIFFICULTY_THRESHOLD_2) + (tier - SURVIVAL_DIFFICULTY_THRESHOLD_2) * GlobalSettings.zombieHpMultiplierInSolo; //test value
+            result = SurvivalModeZombieExtraAttributeMultiplier(SURVIVAL_DIFFICULTY_THRESHOLD_2) + (tier - SURVIVAL_DIFFICULTY_THRESHOLD_2) * 0.3f; //test value
         }
         else if (tier <= SURVIVAL_DIFFICULTY_THRESHOLD_4)
         {
