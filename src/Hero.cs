@@ -21,9 +21,6 @@ public class Hero : Character, ILevelable
 	/// </summary>
 	public const int ap_t2 = 5;
 	public const int ap_t3 = 10;
-	/// <summary>
-	/// BASE_BATTLEPOWER_TIER (50) is also the hard level cap in MaxLevel.
-	/// </summary>
 	const int BASE_BATTLEPOWER_SKILL = 100;
 	const int BASE_BATTLEPOWER_TIER = 50;
 	const float BASE_BATTLEPOWER_STAT = 0.7f;
@@ -1157,7 +1154,7 @@ public class Hero : Character, ILevelable
 		get
 		{
 			// Ten levels per tier, capped at 50. Tier 0 allows 10 and tier 4 allows 50.
-			return Mathf.Min((this.Tier + 1) * ap_t2 * 2, BASE_BATTLEPOWER_TIER);
+			return Mathf.Min((this.Tier + 1) * GlobalSettings.HERO_LEVEL_PER_EVOLVE, GlobalSettings.HERO_MAX_LEVEL);
 		}
 	}
 
