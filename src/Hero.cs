@@ -1068,7 +1068,7 @@ public class Hero : Character, ILevelable
 			// each hero stone up to the amount needed for the next tier grants 5 health
             itemAmount = Mathf.Min(MaxAmountOfHeroStoneToAddBonusAttribute(Tier), itemAmount);
 
-			hpModifierFromHeroStone.value = itemAmount * 5;
+			hpModifierFromHeroStone.value = itemAmount * GlobalSettings.BONUS_HP_PER_STONE;
 			this.GetAttribute (CharacterAttributeName.Health).AddModifier (hpModifierFromHeroStone);
 		} else {
 			this.GetAttribute (CharacterAttributeName.Health).RemoveModifier (hpModifierFromHeroStone);
