@@ -1056,14 +1056,14 @@ public class Hero : Character, ILevelable
 		}
 
 		// find heroStone from items
-		 ZombieRollerz.Item HeroIndex = Singleton<ItemPool>.Instance.items.Find(new Predicate<ZombieRollerz.Item>(
+		 ZombieRollerz.Item heroStone = Singleton<ItemPool>.Instance.items.Find(new Predicate<ZombieRollerz.Item>(
 			(ZombieRollerz.Item _item) => {
 				return (_item is SoulStone) && ((SoulStone)_item).heroID  == id;
 			})
 		);
-		if (HeroIndex != null) {
+		if (heroStone != null) {
 			
-			int itemAmount = Singleton<GlobalGameController>.Instance.CurrentPlayer.GetItemAmountByItemId(HeroIndex.ItemId);
+			int itemAmount = Singleton<GlobalGameController>.Instance.CurrentPlayer.GetItemAmountByItemId(heroStone.ItemId);
 
 			// each hero stone up to the amount needed for the next tier grants 5 health
             itemAmount = Mathf.Min(MaxAmountOfHeroStoneToAddBonusAttribute(Tier), itemAmount);
