@@ -288,7 +288,7 @@ public class DroneVampire : Drone {
                 }
             }
 
-            int heroID = 0;
+            int iconIndex = 0;
             // Finds the chosen hero's icon in the battle UI and converts the position of its HP
             // number to world space as the flight target; if no icon matches, the previous
             // position is reused.
@@ -296,9 +296,9 @@ public class DroneVampire : Drone {
             {
                 if (lowestHPHero == heroinBattleqeueu.hero)
                 {
-                    hpbar_position = SingleInstance<BattleUILogic>.Instance.GetUIPanelPositoinInWorld(SingleInstance<BattleUILogic>.Instance.heroSequenceUI.getHeroIconPairList()[heroID].icon.hpNum.transform.position);
+                    hpbar_position = SingleInstance<BattleUILogic>.Instance.GetUIPanelPositoinInWorld(SingleInstance<BattleUILogic>.Instance.heroSequenceUI.getHeroIconPairList()[iconIndex].icon.hpNum.transform.position);
                 }
-                heroID++;
+                iconIndex++;
             }
         }
 
