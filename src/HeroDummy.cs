@@ -44,7 +44,7 @@ public class HeroDummy : MonoBehaviour, ILevelID
             || SingleInstance<BattleController>.Instance.CurrentStageId != LevelID)
             return;
         nextSpeakTime = Time.time + speakInterval;
-        Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, dialog_battle, DialogManager.DialogBubbleStyle.lowerRight_small, 0.7f);
+        Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, dialog_battle, DialogManager.DialogBubbleStyle.lowerRight_small, DialogManager.worldCanvasSmallBubbleSize);
     }
 
     public virtual void OnCameraFocusedAtIntro()

@@ -54,7 +54,7 @@ public class HeroDummyPolarBear : HeroDummy
         // Every focus listener is cleared first, so a later camera focus does not replay this
         // intro.
         cameraFocus.OnCameraFocused.RemoveAllListeners();
-        Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_intro, DialogManager.DialogBubbleStyle.lowerRight_small, UIDialogBubble.Style.typing, 3f, 3.5f, 0.7f);
+        Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_intro, DialogManager.DialogBubbleStyle.lowerRight_small, UIDialogBubble.Style.typing, 3f, 3.5f, DialogManager.worldCanvasSmallBubbleSize);
         ExecuteEvents.Execute<CharacterAnim>(gameObject, null, (x, y) => x.OnAnimAlert());
         // From here on dialog_battle holds the afraid line instead of whatever it held before.
         dialog_battle = Singleton<TextDatabase>.Instance.dialogData.hero_bear_rescued_afraid;
@@ -86,14 +86,14 @@ public class HeroDummyPolarBear : HeroDummy
         SingleInstance<PinballUtility>.Instance.StopSlowMotion();
         Singleton<UIGlobalCanvas>.Instance.uiMentor.SetPositions(5);
         UIDialogBubble bubble;
-        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat1, DialogManager.DialogBubbleStyle.lowerRight_small, 0.7f);
+        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat1, DialogManager.DialogBubbleStyle.lowerRight_small, DialogManager.worldCanvasSmallBubbleSize);
         // Each bubble step waits until the bubble reference turns null, meaning it was destroyed;
         // each mentor step waits until isShowing is false, so lines never overlap and play in the
         // order bear, knight, bear, mentor, mentor, knight, bear, mentor, bear.
         yield return new WaitUntil(()=>bubble == null);
         Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.FireKnight, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat2 }, isMovingIn: false, _maxWait: 999f);
         yield return new WaitWhile(()=>Singleton<UIGlobalCanvas>.Instance.uiMentor.isShowing);
-        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat3, DialogManager.DialogBubbleStyle.lowerRight_small, 0.7f);
+        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat3, DialogManager.DialogBubbleStyle.lowerRight_small, DialogManager.worldCanvasSmallBubbleSize);
         yield return new WaitUntil(() => bubble == null);
         Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.Mentor, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat4 }, isMovingIn: false, _maxWait: 999f);
         yield return new WaitWhile(()=>Singleton<UIGlobalCanvas>.Instance.uiMentor.isShowing);
@@ -101,11 +101,11 @@ public class HeroDummyPolarBear : HeroDummy
         yield return new WaitWhile(() => Singleton<UIGlobalCanvas>.Instance.uiMentor.isShowing);
         Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.FireKnight, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat5 }, isMovingIn: false, _maxWait: 999f);
         yield return new WaitWhile(()=>Singleton<UIGlobalCanvas>.Instance.uiMentor.isShowing);
-        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat6, DialogManager.DialogBubbleStyle.lowerRight_small, 0.7f);
+        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat6, DialogManager.DialogBubbleStyle.lowerRight_small, DialogManager.worldCanvasSmallBubbleSize);
         yield return new WaitUntil(() => bubble == null);
         Singleton<UIGlobalCanvas>.Instance.uiMentor.InGameSay(new SingleDialogData() { speaker = CharacterAvatar.Mentor, content = Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat7 }, isMovingIn: false, _maxWait: 999f);
         yield return new WaitWhile(()=>Singleton<UIGlobalCanvas>.Instance.uiMentor.isShowing);
-        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat8, DialogManager.DialogBubbleStyle.lowerRight_small, 0.7f);
+        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_chat8, DialogManager.DialogBubbleStyle.lowerRight_small, DialogManager.worldCanvasSmallBubbleSize);
         yield return new WaitUntil(() => bubble == null);
         // One extra frame passes after the last bubble is gone before the recruit button appears.
         yield return null;
@@ -138,10 +138,10 @@ public class HeroDummyPolarBear : HeroDummy
     IEnumerator SpeakOnEmergency()
     {
         UIDialogBubble bubble;
-        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_emergency1, DialogManager.DialogBubbleStyle.lowerRight_small, UIDialogBubble.Style.typing, 1.5f, 1.7f, 0.7f);
+        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_emergency1, DialogManager.DialogBubbleStyle.lowerRight_small, UIDialogBubble.Style.typing, 1.5f, 1.7f, DialogManager.worldCanvasSmallBubbleSize);
         yield return new WaitUntil(() => bubble == null);
         // The second line is not awaited; the coroutine ends once it is shown.
-        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_emergency2, DialogManager.DialogBubbleStyle.lowerRight_small, UIDialogBubble.Style.typing, 1.5f, 1.7f, 0.7f);
+        bubble = Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(transform.position, dialogPositionOffset, Singleton<TextDatabase>.Instance.dialogData.rescue_bear_emergency2, DialogManager.DialogBubbleStyle.lowerRight_small, UIDialogBubble.Style.typing, 1.5f, 1.7f, DialogManager.worldCanvasSmallBubbleSize);
     }
 
     void OnCameraDefocusedAtEmergency()
