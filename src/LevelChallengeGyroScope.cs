@@ -39,7 +39,6 @@ public class LevelChallengeGyroScope : LevelChallengeSpecialMode
         var constantForceParam = 10f;
         var constantZombieForce = 5f;
         var tiltValue = 0f;
-        var lastCalibarateTime = 0f;
 
         yield return SingleInstance<BattleController>.Instance.StartCoroutine(Calibrate());
 
