@@ -435,7 +435,7 @@ public class LevelLogic : MonoBehaviour
             if (request.isDone && request.asset != null)
             {
                 var go = request.asset as GameObject;
-                var inst = GameObject.Instantiate(go, transform.GetChild(0));
+                GameObject.Instantiate(go, transform.GetChild(0));
             }
         }
     }
