@@ -527,7 +527,7 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 				{
 					x.SetTier(tier);
 				});
-				this.m_Rigidbody.constraints = (RigidbodyConstraints)126;
+				this.m_Rigidbody.constraints = RigidbodyConstraints.FreezeAll;
 			}
 			this.isActivated = active;
 		}
@@ -895,7 +895,7 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 	{
 		this.m_Rigidbody.velocity = Vector3.zero;
 		// Same mask that SetActive applies on activation.
-		this.m_Rigidbody.constraints = (RigidbodyConstraints)126;
+		this.m_Rigidbody.constraints = RigidbodyConstraints.FreezeAll;
 		this.m_Rigidbody.drag = this.initDrag;
 		this.m_Rigidbody.angularDrag = this.initAngularDrag;
 	}
