@@ -218,7 +218,7 @@ public class HeroLogic : AbstractCharacterLogic, IAttributeContainerReference<Ch
         gameObject.ExecuteEvent<IActive>((x, y) => x.SetActive(true));
 
         if (playSwitchingSounds)
-            AudioManager.PlayAudio(m_Audio, switchInSound, false, ENERGY_REFILL_COMBO_MODIFIER);
+            AudioManager.PlayAudio(m_Audio, switchInSound, false, 0.1f);
     }
 
     public virtual void ExitShip()
