@@ -156,7 +156,7 @@ public class MapCamera : MonoBehaviour
         }
         quickFocusCalculations();
         //Since we cannot interact with the map reset all values.
-        if (canPlayerInteractWithMap())
+        if (isMapInteractionBlocked())
         {
 
             isDragging = false;
@@ -281,7 +281,7 @@ public class MapCamera : MonoBehaviour
         }
     }
 
-    public bool canPlayerInteractWithMap(){
+    public bool isMapInteractionBlocked(){
         return hasMenu || isFocusing || PinballUtility.Instance.MovieMaskInstance != null || InputController.IsTouchOverUI();
     }
 
@@ -350,7 +350,7 @@ public class MapCamera : MonoBehaviour
     {
         //Wait until force wait is false.
         yield return new WaitWhile(() => dropLPForceWait);
-        // The movie mask blocks map input through canPlayerInteractWithMap for the whole unlock
+        // The movie mask blocks map input through isMapInteractionBlocked for the whole unlock
         // sequence.
         PinballUtility.Instance.CreateMovieMask();
         yield return new WaitForSeconds(focusOnJustFinishedLevelDuration);
