@@ -434,7 +434,6 @@ public class MapCamera : MonoBehaviour
     Vector3 GetCenterPointOfLevelPoints(List<LevelPoint> list)
     {
         Vector3 average = Vector3.zero;
-        Vector3 centerPos = cameraFocusOffset;
         for (int i = 0; i < list.Count; i++)
         {
             average += list[i].transform.position;
@@ -444,7 +443,7 @@ public class MapCamera : MonoBehaviour
         average.y = 0f;
         average.x /= list.Count;
         average.z /= list.Count;
-        average += centerPos;
+        average += cameraFocusOffset;
         return average;
 
     }
