@@ -423,9 +423,6 @@ public class MapCanvas : SingleInstance<MapCanvas>
 
 	private void EnterBattle()
 	{
-		Quaternion rotation = new Quaternion();
-		rotation.eulerAngles = farViewPointRotation;
-
 		TopPanel.SetActive(false);
 
 		AnalyticsManager.levelStartEvent(SingleInstance<UI_CanvasOverlay>.Instance.PrebattlePanelScript);
