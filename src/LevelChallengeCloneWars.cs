@@ -94,7 +94,7 @@ public class LevelChallengeCloneWars : LevelChallengeSpecialMode
 			PinballGameLogic ball = Singleton<GlobalGameController>.Instance.CurrentPlayer.CurrentHero.MyGameObject.GetComponent<HeroLogic>().MyBall;
 			if (ball != null)
             {
-				CloneBallsCoroutine(ball, ball.GetComponent<PinballPhysicalLogic>());
+				CloneBall(ball, ball.GetComponent<PinballPhysicalLogic>());
 			}
 		}
 	}
@@ -106,7 +106,7 @@ public class LevelChallengeCloneWars : LevelChallengeSpecialMode
 		BattleController.OnStageFinished -= BattleController_OnStageFinished;
 		BattleController.OnStageStart -= BattleController_OnStageStart;
 	}
-	private void CloneBallsCoroutine(PinballGameLogic pinballGameLogic, PinballPhysicalLogic pinballPhysic)
+	private void CloneBall(PinballGameLogic pinballGameLogic, PinballPhysicalLogic pinballPhysic)
 	{
 			// The clone deals out-of-bound damage as a clone and gets a radius modifier of 0.5.
 			// The original ball then reapplies its physical attributes and is set back on the
