@@ -29,7 +29,7 @@ public class LevelChallengeImmortal : LevelChallengeMod
 		string result;
 		try
 		{
-			result = string.Format(base.m_textData.description, 2);
+			result = string.Format(base.m_textData.description, LevelChallengeImmortal.duration);
 		}
 		catch
 		{
@@ -62,7 +62,7 @@ public class LevelChallengeImmortal : LevelChallengeMod
 		if (!this.zombieList.Contains(zombie.gameObject) && damageData.damage >= zombie.CurrentHP && !CustomMethods.ContainsString(zombie.name, "SuicideBomb", StringComparison.OrdinalIgnoreCase))
 		{
 			this.zombieList.Add(zombie.gameObject);
-			zombie.EnterInvulnerable(2);
+			zombie.EnterInvulnerable(LevelChallengeImmortal.duration);
 			zombie.CurrentHP = 1;
 			ExecuteEvents.Execute<IFaintable>(zombie.gameObject, null, delegate(IFaintable x, BaseEventData y)
 			{
