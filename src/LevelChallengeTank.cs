@@ -80,7 +80,7 @@ public class LevelChallengeTank : LevelChallengeMod
 			// effect_param is shared, so the duration is reset here after a survival cap may have
 			// lowered it.
 			effect_param.duration = effect_duration;
-			effect_param.initDegree = 30f;
+			effect_param.initDegree = effect_hpMultiplier;
 			try
 			{
 				// In survival mode the buff is capped to the remaining countdown, truncated to
