@@ -74,7 +74,7 @@ public class LevelChallengeGiantBall : LevelChallengeMod
                 Vector3 position = SingleInstance<BattleController>.Instance.CurrentStage.transform.position + Vector3.back * 20;
                 position = position.RandomHorizontalPointInsideUnit(2, 20);
                 param.position = position;
-                GameObject heavyZ = Singleton<PinballPool>.Instance.Spawn(param);
+                Singleton<PinballPool>.Instance.Spawn(param);
             }
             // increase amount of ball
             increaseAmountCounter++;
