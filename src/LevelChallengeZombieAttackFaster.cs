@@ -34,7 +34,7 @@ public class LevelChallengeZombieAttackFaster : LevelChallengeMod {
     /// </summary>
     private void ZombieLogic_OnZombieActivated(ZombieLogic zombie) {
         if (zombie.ZombieInstance != null && !zombie.ZombieInstance.IsBoss) {
-            zombie.ZombieInstance.GetAttribute(9).AddModifier(this.attackIntervalModifier);
+            zombie.ZombieInstance.GetAttribute(AttributeType.AttackInterval).AddModifier(this.attackIntervalModifier);
         }
     }
 }
