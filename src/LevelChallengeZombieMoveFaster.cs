@@ -38,13 +38,13 @@ public class LevelChallengeZombieMoveFaster : LevelChallengeMod {
     /// </summary>
     private void ZombieLogic_OnZombieActivated(ZombieLogic zombie) {
         if (zombie.ZombieInstance != null && !zombie.ZombieInstance.IsBoss) {
-            zombie.ZombieInstance.GetAttribute(8).AddModifier(this.moveSpeedModifier);
-            zombie.ZombieInstance.GetAttribute(0).AddModifier(this.healthModifier);
+            zombie.ZombieInstance.GetAttribute(AttributeType.Speed).AddModifier(this.moveSpeedModifier);
+            zombie.ZombieInstance.GetAttribute(AttributeType.health).AddModifier(this.healthModifier);
             IHealth component = zombie.GetComponent<IHealth>();
             // MaxHP is copied from the modified attribute so the health component matches it.
             // Example: 200 base HP becomes 180.
             if (component != null) {
-                component.MaxHP = zombie.ZombieInstance.GetAttribute(0).CurrentIntValue;
+                component.MaxHP = zombie.ZombieInstance.GetAttribute(AttributeType.health).CurrentIntValue;
             }
         }
     }
