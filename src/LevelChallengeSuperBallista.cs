@@ -174,7 +174,7 @@ public class LevelChallengeSuperBallista : LevelChallengeSpecialMode
         // would deal now. At threshold 4 the text reads Max instead.
         if(timer > hintTreshold)
         {
-            float time = 120;
+            float fontSize = 120;
             string text = string.Empty;
             
             if(hintTreshold >= max_accumulate_time)
@@ -186,7 +186,7 @@ public class LevelChallengeSuperBallista : LevelChallengeSpecialMode
                 text = string.Format("{0} {1}", Singleton<TextDatabase>.Instance.uielementData.attack, Mathf.RoundToInt(Mathf.Lerp(damage_min, damage_max, timer / max_accumulate_time)));
             }
 
-            SingleInstance<PinballUtility>.Instance.PopupIndicatorByScreenRatio(.5f, .5f, text, time, false, Color.white, 0f, UIDynamicText.PopupStyle.fast);
+            SingleInstance<PinballUtility>.Instance.PopupIndicatorByScreenRatio(.5f, .5f, text, fontSize, false, Color.white, 0f, UIDynamicText.PopupStyle.fast);
             ++hintTreshold;
         }
 
