@@ -168,10 +168,10 @@ public class Meteor : MonoBehaviour, IBomb, IElemental, IHasOwner<Character>
         {
             if (applyPhysic)
             {
-                bool clearAfterEffect = true;
+                bool enableCollider = true;
 
                 // Force is added only when BlowIntoAir reports the target was launched.
-                bool goDown = faintable.BlowIntoAir(explosionData.disableTime, clearAfterEffect);
+                bool goDown = faintable.BlowIntoAir(explosionData.disableTime, enableCollider);
                 if (goDown)
                 {
 
