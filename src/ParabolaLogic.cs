@@ -32,7 +32,7 @@ public class ParabolaLogic : MonoBehaviour {
 
         // The buffer grows to fit the reported size. Only the first event's point is used for the
         // marker, raised 0.1 above the hit.
-        int numCollisionEvents = fx.GetCollisionEvents(other, collisionEvents);
+        fx.GetCollisionEvents(other, collisionEvents);
         Vector3 aimLocation = collisionEvents[0].intersection;
 
         // set the position of aim effect
