@@ -154,8 +154,6 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
 
             foreach (Hero h in GlobalGameController.Instance.CurrentPlayer.heroSequence.heros)
             {
-                HeroLogic heroLogic = h.MyGameObject.GetComponent<HeroLogic>();
-
                 // The value holds the total for all stacks, not one stack, e.g. 5 per stack * 3
                 // stacks = 15.
                 magicMod.value = MagicModValuePerStack * StackLevel;
@@ -192,8 +190,6 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
             }
             foreach (Hero h in GlobalGameController.Instance.CurrentPlayer.heroSequence.heros)
             {
-                HeroLogic heroLogic = h.MyGameObject.GetComponent<HeroLogic>();
-
                 magicMod.value = MagicModValuePerStack * StackLevel;
                 // When the last stack goes, the modifier is removed instead of being left at zero.
                 if (StackLevel > 0)
@@ -214,7 +210,6 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
         StackLevel = 0;
         foreach (Hero h in GlobalGameController.Instance.CurrentPlayer.heroSequence.heros)
         {
-            HeroLogic heroLogic = h.MyGameObject.GetComponent<HeroLogic>();
             if (h != null)
             {
                 h.GetAttribute(102).RemoveModifier(magicMod);
