@@ -118,7 +118,7 @@ public class PassiveSkill_SolidProjectile : PassiveSkill
 
     void createImpactFX(Vector3 position)
     {
-        GameObject impact = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(onImpactFxPrefab, new Vector3(position.x,0.01f,position.z), Quaternion.Euler(new Vector3(-90, 0, 0)));
+        SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(onImpactFxPrefab, new Vector3(position.x,0.01f,position.z), Quaternion.Euler(new Vector3(-90, 0, 0)));
     }
 
     /// <summary>
