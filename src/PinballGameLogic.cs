@@ -585,7 +585,7 @@ public class PinballGameLogic : MonoBehaviour, IHasOwner<Character>, IPinballOnR
 		}
 		// The increment happens inside the dictionary, and the method returns the new count, so
 		// the first contact with a surface returns 1.
-		int v = contactedGroundSurfaceDictionary[surface.ID]++;
+		contactedGroundSurfaceDictionary[surface.ID]++;
 		return contactedGroundSurfaceDictionary[surface.ID];
 	}
 
@@ -595,7 +595,7 @@ public class PinballGameLogic : MonoBehaviour, IHasOwner<Character>, IPinballOnR
 		{
 			// Decrements, then floors at 0, so extra removals never go negative. Unknown IDs
 			// return 0.
-			int v = contactedGroundSurfaceDictionary[surface.ID]--;
+			contactedGroundSurfaceDictionary[surface.ID]--;
             if (contactedGroundSurfaceDictionary[surface.ID] < 0)
             {
                 contactedGroundSurfaceDictionary[surface.ID] = 0;   
