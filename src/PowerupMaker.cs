@@ -83,7 +83,6 @@ public class PowerupMaker : MonoBehaviour
 	{
 		//declare a www and assign it to the file we want to load
 		WWW www = new WWW (localPath);
-		float downloadStart = Time.time;
 		while (!www.isDone) { }
 
 		//assign the xml configuration data to our dictionary lookup
