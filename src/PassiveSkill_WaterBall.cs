@@ -51,13 +51,13 @@ public class PassiveSkill_WaterBall : PassiveSkill {
         hitCount += 1;
 
         if (hitCount >= minHit) {
-            var aaa = Physics.OverlapSphereNonAlloc(hitPosition, radius, zombies, GlobalSettings.enemyLayer);
+            var zombieCount = Physics.OverlapSphereNonAlloc(hitPosition, radius, zombies, GlobalSettings.enemyLayer);
             // The count resets only when an enemy lies within the radius; otherwise it stays at
             // the threshold and the next hit tries again.
-            if (aaa > 0) {
+            if (zombieCount > 0) {
                 hitCount = 0;
                 // The int overload excludes the upper bound, so only filled entries are picked.
-                StartCoroutine(GenerateAmmo(zombies[Random.Range(0, aaa)].transform.position));
+                StartCoroutine(GenerateAmmo(zombies[Random.Range(0, zombieCount)].transform.position));
             }
         }
     }
