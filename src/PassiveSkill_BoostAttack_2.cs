@@ -157,7 +157,7 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
                 // The value holds the total for all stacks, not one stack, e.g. 5 per stack * 3
                 // stacks = 15.
                 magicMod.value = MagicModValuePerStack * StackLevel;
-                h.GetAttribute(102).AddModifier(magicMod);
+                h.GetAttribute(CharacterAttributeName.HighLevelAttack).AddModifier(magicMod);
             }
         }
     }
@@ -194,11 +194,11 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
                 // When the last stack goes, the modifier is removed instead of being left at zero.
                 if (StackLevel > 0)
                 {
-                    h.GetAttribute(102).AddModifier(magicMod);
+                    h.GetAttribute(CharacterAttributeName.HighLevelAttack).AddModifier(magicMod);
                 }
                 else
                 {
-                    h.GetAttribute(102).RemoveModifier(magicMod);
+                    h.GetAttribute(CharacterAttributeName.HighLevelAttack).RemoveModifier(magicMod);
                 }
 
             }
@@ -212,7 +212,7 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
         {
             if (h != null)
             {
-                h.GetAttribute(102).RemoveModifier(magicMod);
+                h.GetAttribute(CharacterAttributeName.HighLevelAttack).RemoveModifier(magicMod);
             }
             if (fx_aura_instance != null)
             {

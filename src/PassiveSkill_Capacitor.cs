@@ -74,10 +74,10 @@ public class PassiveSkill_Capacitor : PassiveSkill
             {
                 fx_buff_instance = Instantiate(fx_buff);
                 h.MyGameObject.GetComponent<HeroLogic>().AddBuffFx(fx_buff_instance);
-                h.GetAttribute(102).AddModifier(atkModifier);
+                h.GetAttribute(CharacterAttributeName.HighLevelAttack).AddModifier(atkModifier);
                 if (withWisdom)
                 {
-                    h.GetAttribute(101).AddModifier(mgcModifier);
+                    h.GetAttribute(CharacterAttributeName.HighLevelNumber).AddModifier(mgcModifier);
                 }
             }
     }

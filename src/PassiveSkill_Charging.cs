@@ -66,10 +66,10 @@ public class PassiveSkill_Charging : PassiveSkill
                 fx_buff_instance = Instantiate(fx_buff);
                 h.MyGameObject.GetComponent<HeroLogic>().AddBuffFx(fx_buff_instance);
 
-                h.GetAttribute(102).AddModifier(atkModifier);
+                h.GetAttribute(CharacterAttributeName.HighLevelAttack).AddModifier(atkModifier);
                 if (level > 3)
                 {
-                    h.GetAttribute(101).AddModifier(mgcModifier);
+                    h.GetAttribute(CharacterAttributeName.HighLevelNumber).AddModifier(mgcModifier);
                 }
             }
         }

@@ -253,7 +253,7 @@ public class PassiveSkill_FrozenFlippers : PassiveSkill
         {
             // At level 5 the damage is added to itself plus a charge bonus. For example, damage
             // 100, a bonus of 0.1, an attribute value of 50 and 2 charges give 210.
-            damageData.damage += (int)(damageData.damage + bonusDamagePerCharge * owner.GetAttribute(3).CurrentValue * currentCharges);
+            damageData.damage += (int)(damageData.damage + bonusDamagePerCharge * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * currentCharges);
         }
     }
 

@@ -39,9 +39,9 @@ public class PassiveSkill_HalfLife : PassiveSkill
     {
         get
         {
-            // Flat zombie bonus scaled by owner attribute 3. For example, base 2, per-level 1,
-            // Level 3 and attribute 10 give (2 + 1 * 2) * 10 = 40.
-            return (baseZombieScalingDamage + zombieScalingDamage * (Level - 1)) * owner.GetAttribute(3).CurrentValue;
+            // Flat zombie bonus scaled by the owner's element attack. For example, base 2, per-level 1,
+            // Level 3 and element attack 10 give (2 + 1 * 2) * 10 = 40.
+            return (baseZombieScalingDamage + zombieScalingDamage * (Level - 1)) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
         }
     }
     protected float calculatedZombieDamageScalingPerEffect
@@ -52,7 +52,7 @@ public class PassiveSkill_HalfLife : PassiveSkill
             {
                 // The level term counts from 3, so Level 3 yields just the base times the
                 // attribute.
-                return (baseExtraZombieScalingDamage + extraZombieScalingDamage * (Level - 3)) * owner.GetAttribute(3).CurrentValue;
+                return (baseExtraZombieScalingDamage + extraZombieScalingDamage * (Level - 3)) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
             }
             return 0f;
         }

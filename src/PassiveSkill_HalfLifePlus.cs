@@ -38,7 +38,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
     {
         get
         {
-            return (baseZombieScalingDamage + zombieScalingDamage * (Level - 1)) * owner.GetAttribute(3).CurrentValue;
+            return (baseZombieScalingDamage + zombieScalingDamage * (Level - 1)) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
         }
     }
     protected float calculatedZombieDamageScalingPerEffect
@@ -47,7 +47,7 @@ public class PassiveSkill_HalfLifePlus : PassiveSkill
         {
             if (Level >= 3)
             {
-                return (baseExtraZombieScalingDamage + extraZombieScalingDamage * (Level - 3)) * owner.GetAttribute(3).CurrentValue;
+                return (baseExtraZombieScalingDamage + extraZombieScalingDamage * (Level - 3)) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
             }
             return 0f;
         }

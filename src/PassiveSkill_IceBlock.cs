@@ -111,8 +111,8 @@ public class PassiveSkill_IceBlock : PassiveSkill
             if(enableNovaDamage)
             {
                 eff.canDealDamage = true;
-                // For example, multiplier 3 with attribute 1 at 40 gives 120.
-                eff.damageData.damage = (int)(novaDamageMultiplier * owner.GetAttribute(1).CurrentValue);
+                // For example, multiplier 3 with an attack of 40 gives 120.
+                eff.damageData.damage = (int)(novaDamageMultiplier * owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue);
             }
         }
         

@@ -42,9 +42,9 @@ public class PassiveSkill_IncendiaryFlippers : PassiveSkill
             calculatedBurningDuration = baseBurningDuration + burningDurationIncreasePerLevel * (value - 1);
             if (value >= 3)
             {
-                // Only the per-level term is scaled by attribute 3, not the base. For example,
-                // base 5, per-level 2, level 5 and attribute 10 give 5 + 2 * 2 * 10 = 45.
-                calculatedFlipperBonus = baseFlipperDamageBonusScale + flipperDamageBonusScalePerLevel * (value - 3) * owner.GetAttribute(3).CurrentValue;
+                // Only the per-level term is scaled by the element attack, not the base. For example,
+                // base 5, per-level 2, level 5 and element attack 10 give 5 + 2 * 2 * 10 = 45.
+                calculatedFlipperBonus = baseFlipperDamageBonusScale + flipperDamageBonusScalePerLevel * (value - 3) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
             }
             else
             {

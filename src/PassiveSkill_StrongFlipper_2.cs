@@ -138,8 +138,8 @@ public class PassiveSkill_StrongFlipper_2 : PassiveSkill_StrongFlipper {
 
         // Both attributes are scaled by the same multiplier: values 40 and 20 with 0.5 add 20 + 10
         // = 30 damage.
-        damageData.damage = damageData.damage + Mathf.RoundToInt(owner.GetAttribute(3).CurrentValue * hitDamageToAttackMultiplier.finalValue(level));
-        damageData.damage = damageData.damage + Mathf.RoundToInt(owner.GetAttribute(1).CurrentValue * hitDamageToAttackMultiplier.finalValue(level));
+        damageData.damage = damageData.damage + Mathf.RoundToInt(owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * hitDamageToAttackMultiplier.finalValue(level));
+        damageData.damage = damageData.damage + Mathf.RoundToInt(owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue * hitDamageToAttackMultiplier.finalValue(level));
     }
 
 

@@ -31,8 +31,8 @@ public class PassiveSkill_ThornyGround : PassiveSkill {
 
 	protected float calculatedDamageScale {
 		// This is read each time, so it follows the current attribute: base 0.5 and 0.1 per level
-		// at level 3 give 0.7 times attribute 3.
-		get { return (baseDamageScalingOnTriggered + (damageScalingOnTriggeredPerLevel * (Level -1))) * owner.GetAttribute(3).CurrentValue; }
+		// at level 3 give 0.7 times the element attack.
+		get { return (baseDamageScalingOnTriggered + (damageScalingOnTriggeredPerLevel * (Level -1))) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue; }
 	}
 
 

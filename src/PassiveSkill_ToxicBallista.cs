@@ -31,7 +31,7 @@ public class PassiveSkill_ToxicBallista : PassiveSkill {
 
 	protected float calculatedSuperGasDamage {
 		// Scales from level 1 and is multiplied by attribute 3 at the moment it is read.
-		get { return (baseSuperGasDamageScale + (superGasDamageScalePerLevel * (Level - 1))) * owner.GetAttribute(3).CurrentValue; }
+		get { return (baseSuperGasDamageScale + (superGasDamageScalePerLevel * (Level - 1))) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue; }
 	}
 
 	public override int Level {
@@ -86,7 +86,7 @@ public class PassiveSkill_ToxicBallista : PassiveSkill {
 				if (Level >= 5 && zl.ZombieInstance.Element == ElementType.Electricity) {
 					// Electric zombies at level 5 also take magicBonusAgainstElectric times
 					// attribute 3.
-					script.damage += (int)(magicBonusAgainstElectric * owner.GetAttribute(3).CurrentValue);
+					script.damage += (int)(magicBonusAgainstElectric * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue);
 				}
 			} else {
 				script.damage = 0;
