@@ -135,11 +135,11 @@ public class Nova : MonoBehaviour
             //effect application
             if (ExecuteEvents.CanHandleEvent<IEffectable>(other.gameObject))
             {
-                BattleEffect effectable = Singleton<BattleEffectPool>.Instance.Get(effectName, effectParam, GlobalGameController.Instance.CurrentPlayer.CurrentHero);
-                if (effectable != null)
+                BattleEffect effect = Singleton<BattleEffectPool>.Instance.Get(effectName, effectParam, GlobalGameController.Instance.CurrentPlayer.CurrentHero);
+                if (effect != null)
                 {
                     ExecuteEvents.Execute<IEffectable>(other.gameObject, null,
-                                        (x, y) => x.Add(effectable, false));
+                                        (x, y) => x.Add(effect, false));
                 }
             }
         }
