@@ -31,7 +31,6 @@ public class PassiveSkill_StrongFlipper_2 : PassiveSkill_StrongFlipper {
 
 #pragma warning disable IDE0060 // Remove unused parameter
     private IEnumerator DelayInit(){
-		var battleController = SingleInstance<BattleController>.Instance;
 		yield return new WaitUntil(() =>
 		{
 			return SingleInstance<BattleController>.Instance != null && SingleInstance<BattleController>.Instance.IsBattleBegan;
