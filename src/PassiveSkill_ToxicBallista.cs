@@ -30,7 +30,7 @@ public class PassiveSkill_ToxicBallista : PassiveSkill {
 	protected float calculatedNatureHPBonus = 0f;
 
 	protected float calculatedSuperGasDamage {
-		// Scales from level 1 and is multiplied by attribute 3 at the moment it is read.
+		// Scales from level 1 and is multiplied by the element attack at the moment it is read.
 		get { return (baseSuperGasDamageScale + (superGasDamageScalePerLevel * (Level - 1))) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue; }
 	}
 
@@ -77,25 +77,25 @@ public class PassiveSkill_ToxicBallista : PassiveSkill {
 		if (zl != null) {
 			var iHealth = zl.GetComponent<IHealth>();
 
-			var script = new CalculatedDamageData();
+			var damageData = new CalculatedDamageData();
 
 
 			// Below level 3 the damage event is still sent, with 0 damage.
 			if (Level >= 3) {
-				script.damage = (int)bonusImpactDamage;
+				damageData.damage = (int)bonusImpactDamage;
 				if (Level >= 5 && zl.ZombieInstance.Element == ElementType.Electricity) {
 					// Electric zombies at level 5 also take magicBonusAgainstElectric times
-					// attribute 3.
-					script.damage += (int)(magicBonusAgainstElectric * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue);
+					// the element attack.
+					damageData.damage += (int)(magicBonusAgainstElectric * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue);
 				}
 			} else {
-				script.damage = 0;
+				damageData.damage = 0;
 			}
 			
-			script.source = owner.MyGameObject;
+			damageData.source = owner.MyGameObject;
 			ExecuteEvents.Execute<IOnAppyDamage>(impactedObject, null, (x, y) =>
 			{
-				x.OnApplyDamage(script, true);
+				x.OnApplyDamage(damageData, true);
 
 			});
 			
