@@ -128,7 +128,6 @@ public class ReflectProjectileController : MonoBehaviour, ISubTriggerOwner
     void OnTriggerEnter(Collider other)
     {
         IAmmo incAmmoAttempt = other.GetComponent<IAmmo>();
-        IActive activeAmmoAttempt = other.GetComponent<IActive>();
     
         // Set Cache-> Wait Until Object Trigger ShieldHit
         if (cachedBlockTarget == null && incAmmoAttempt != null && blockCount < maxBlockAmount && other.gameObject.CompareTag(GlobalSettings.tag_zombie))
