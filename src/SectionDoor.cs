@@ -29,7 +29,6 @@ public class SectionDoor : MonoBehaviour
 
     private void Awake()
     {
-        int x = SingleInstance<UI_CanvasOverlay>.Instance.SectionUnlockLogic.GetInstanceID();
         SingleInstance<UI_CanvasOverlay>.Instance.SectionUnlockLogic.SectionDoors.Add(this);
     }
 
