@@ -96,7 +96,6 @@ public class SnowMan : IceWall, IBallHit {
                 null);
             // A null from the pool skips this shot.
             if (snowball_obj != null) {
-                RigidbodyAmmo snowball = snowball_obj.GetComponent<RigidbodyAmmo>();
                 Rigidbody snowball_rb = snowball_obj.GetComponent<Rigidbody>();
                 float horizontalDistance = CustomMethods.GetHorizontalDistance(transform.position, target.transform.position);
                 float force = CustomMethods.CalculatgeProjectileForce(Time.deltaTime, shootSnowballAngle, 1, shootSnowballAnchor.position.y, horizontalDistance);
