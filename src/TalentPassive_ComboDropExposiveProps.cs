@@ -88,7 +88,7 @@ public class TalentPassive_ComboDropExposiveProps : TalentPassive
             spawnPos = Rect2D.GetRandomLocation(SingleInstance<BattleController>.Instance.CurrentStage.MainZone, 3);
         }
         // Spawning high above the chosen spot lets the crate fall onto it.
-        GameObject tempGO = GameObject.Instantiate(item_bomb_prefab, spawnPos + Vector3.up * 20f, item_bomb_prefab.transform.rotation);
+        GameObject.Instantiate(item_bomb_prefab, spawnPos + Vector3.up * 20f, item_bomb_prefab.transform.rotation);
     }
 
     private void ComboManager_OnComboAdded(int curCombo)
