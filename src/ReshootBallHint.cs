@@ -110,7 +110,6 @@ public class ReshootBallHint : HintComponent
     {
         if (!isShowingHint)
         {
-            Player player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
             isShowingHint = true;
 
             if (hintInstance == null)
