@@ -120,8 +120,6 @@ public class StaffGameLogic : MonoBehaviour
     {
         if (curLevel == 0) // game start
         {
-            var player = Singleton<GlobalGameController>.Instance.CurrentPlayer;
-
             // Casts 0 and 1 to ShipItemSlot to cover the first two slots; every enabled instance
             // does this, so each one raises two events.
             for (int i = 0; i < 2; i++)
