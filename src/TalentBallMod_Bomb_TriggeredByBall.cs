@@ -34,11 +34,6 @@ public class TalentBallMod_Bomb_TriggeredByBall : TalentBallMod_Bomb
     public override void Start(BallModifier ballMod)
     {
         base.Start(ballMod);
-
-        if (ballMod is BallModifier_Bomb)
-        {
-            var tmp = ballMod as BallModifier_Bomb;
-        }
     }
     public override void Die(BallModifier ballMod)
     {
