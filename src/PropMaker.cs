@@ -234,7 +234,6 @@ public class PropMaker : MonoBehaviour, IControlableBySwitch
             ExecuteEvents.Execute<IRevive>(zombie, null, (x, y) => x.Revive(1f));
             ExecuteEvents.Execute<IActive>(zombie, null, (x, y) => x.SetActive(true));
 
-            ZombieLogic zombieLogic = zombie.GetComponent<ZombieLogic>();
             SingleInstance<BattleController>.Instance.CurrentStage.AddZombie(zombie);
 
             ExecuteEvents.Execute<IAttackable>(zombie, null, (x, y) => x.SetAttackTarget(SingleInstance<BattleController>.Instance.ShipStim.gameObject));
