@@ -279,7 +279,6 @@ public class UIMentor : MonoBehaviour
         Text textTemp;
         RectTransform rectTTemp;
         Image avatarTemp;
-        GameObject dialogTemp;
         if (isRight)
         {
             textTemp = rightText;
@@ -287,7 +286,6 @@ public class UIMentor : MonoBehaviour
             avatarTemp = rightAvatar;
             rightInGameDialogBox.SetActive(false);
             rightDialogBox.SetActive(true);
-            dialogTemp = rightDialogBox;
         }
         else
         {
@@ -296,7 +294,6 @@ public class UIMentor : MonoBehaviour
             avatarTemp = leftAvatar;
             leftInGameDialogBox.SetActive(false);
             leftDialogBox.SetActive(true);
-            dialogTemp = leftDialogBox;
         }
 
         switch (speaker)
