@@ -53,7 +53,7 @@ public class CollectiveItemSpring : CollectiveItem
                 // rounded to an int.
                 reward.amount = Mathf.RoundToInt(reward.amount 
                 * GlobalGameController.Instance.CurrentGlobalSetting.survivalModeDroppableCoinAmountMultiplier
-                * (SingleInstance<BattleController>.Instance.CurrentStage as SurvivalModeStageController).SquaredLevelDifficultyToBasicDifficulty);
+                * (SingleInstance<BattleController>.Instance.CurrentStage as SurvivalModeStageController).SqrtLevelDifficultyToBasicDifficulty);
             }
         }
         GlobalGameController.Instance.CurrentPlayer.PickRewardInBattle(reward);

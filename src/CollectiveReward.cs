@@ -85,7 +85,7 @@ public class CollectiveReward : CollectiveItem
                 // Uses the pickable multiplier, for example 10 × 1.2 × difficulty 2 = 24.
                 reward1.amount = Mathf.RoundToInt(reward1.amount *
                     GlobalGameController.Instance.CurrentGlobalSetting.survivalModePickableCoinAmountMultiplier
-                    * (SingleInstance<BattleController>.Instance.CurrentStage as SurvivalModeStageController).SquaredLevelDifficultyToBasicDifficulty);
+                    * (SingleInstance<BattleController>.Instance.CurrentStage as SurvivalModeStageController).SqrtLevelDifficultyToBasicDifficulty);
             }
         }
         GlobalGameController.Instance.CurrentPlayer.PickRewardInBattle(reward1);

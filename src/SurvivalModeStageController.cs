@@ -154,7 +154,7 @@ public class SurvivalModeStageController : LevelLogic {
         }
     }
 
-    public float SquaredLevelDifficultyToBasicDifficulty
+    public float SqrtLevelDifficultyToBasicDifficulty
     {
         get
         {
