@@ -85,7 +85,7 @@ public class SkillPool : Singleton<SkillPool>
     /// <summary>
     /// Counts the owned skills of this genre that are valid for the given hero id and element.
     /// </summary>
-    public int GetAllSkills(SkillMetaData.Genre genre , int heroID, ElementType elem)
+    public int CountOwnedSkills(SkillMetaData.Genre genre , int heroID, ElementType elem)
     {
         List<SkillMetaData> tempList = skills.FindAll(sk => sk.SkillGenre == genre && sk.IsValidForHero(heroID,elem));
         int rAmount = 0;
