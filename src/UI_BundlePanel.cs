@@ -129,7 +129,7 @@ public class UI_BundlePanel : UI_Panel {
         myImage_herostone.sprite = tabOff;
         myImage_cards.sprite = tabOff;
         if (currentFilter == filterType.bundles) { setPackageButton(); }
-        if (currentFilter == filterType.herostones) { setAsciotaButton(); }
+        if (currentFilter == filterType.herostones) { setHerostoneButton(); }
         if (currentFilter == filterType.cards) { setCardButton(); }
     }
 
@@ -145,7 +145,7 @@ public class UI_BundlePanel : UI_Panel {
     /// Choosing this tab clears the player's dot flag and the tab's dot, then has the map canvas
     /// recount its bundle notice dots.
     /// </summary>
-    void setAsciotaButton()
+    void setHerostoneButton()
     {
         Singleton<GlobalGameController>.Instance.CurrentPlayer.metaInfo.showHeroStoneDot = false;
         herostoneDot.setDot(false, 0);
@@ -177,9 +177,9 @@ public class UI_BundlePanel : UI_Panel {
         initLoadingStore();
     }
 
-    public void pressAsciotaButton()
+    public void pressHerostoneButton()
     {
-        setAsciotaButton();
+        setHerostoneButton();
         initLoadingStore();
     }
 
