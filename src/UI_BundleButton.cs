@@ -89,15 +89,13 @@ public class UI_BundleButton : UI_PurchaseableBundle
 			displayItems(cibi.BundledVirtualCurrencies);
 			displayTableItems(cibi.BundledResultTables);
 		}
-		// Items without the ItemBundle tag still need their custom data for the banner lookup and
-		// the visibility check below.
+		// Items without the ItemBundle tag still need their custom data for the visibility check
+		// below.
 		if (cData == null)
 		{
 			cData = PlayFabManager.deserializeString(cItem.CustomData);
 		}
 		Sprite icons;
-		string sBanner;
-		if (!cData.TryGetValue("image_url_banner", out sBanner)) sBanner = string.Empty;
 		// Each comma-separated url fills one image slot in order, so bundleImages needs at least
 		// as many entries as there are urls; extra slots are left untouched.
 		string[] cImages = cItem.ItemImageUrl.Split(',');
