@@ -1005,8 +1005,6 @@ public class UI_HeroInformationPanel : UI_Panel
 			this.upgradeButtonText.text = "ABILITIES";
         }
             
-        Hero currentHeroWithUpgrade = CurrentHero.Clone();
-
 		this.eStat_battlePower.setValues(
 			Singleton<TextDatabase>.Instance.uielementData.battlepower, 
 			this.CurrentHero.Rating,
