@@ -250,7 +250,6 @@ public class UI_LaboratoryPanel : MonoBehaviour
                 CombineCardKillsIntoNormal("Devourer");
                 CombineCardKillsIntoNormal("Heavy_Z");
 
-                int numOwned = 0;
                 foreach (Zombie z in Singleton<ZombiePool>.Instance.zombies)
                 {
                         foreach (ZombieData.ZombieCardStructure zcs in z.BaseData.tiers)
