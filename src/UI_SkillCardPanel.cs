@@ -368,7 +368,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
     
     /// <summary>
     /// Replaces three kinds of tagged percentage: &lt;n&gt; uses the hero's element damage,
-    /// &gt;n&lt; the hero's damage, and ~n~ attribute 0 with the health label. With a reference
+    /// &gt;n&lt; the hero's damage, and ~n~ the hero's health with the health label. With a reference
     /// hero, the text shows the computed value in blue together with the percent; without one, it
     /// shows only the percent and the label.
     /// </summary>
@@ -435,7 +435,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
             analyseValue = float.Parse(m.Value.Replace("~", string.Empty), NumberStyles.Any, CultureInfo.InvariantCulture);
 
             if (refHero != null)
-                finalString = string.Format(Singleton<TextDatabase>.Instance.uielementData.skillcardactualvalue, string.Format("<color=blue>{0:##.##}</color>", (analyseValue / 100f) * refHero.GetAttribute(0).CurrentValue), analyseValue, Singleton<TextDatabase>.Instance.uielementData.health);
+                finalString = string.Format(Singleton<TextDatabase>.Instance.uielementData.skillcardactualvalue, string.Format("<color=blue>{0:##.##}</color>", (analyseValue / 100f) * refHero.GetAttribute(CharacterAttributeName.Health).CurrentValue), analyseValue, Singleton<TextDatabase>.Instance.uielementData.health);
             else
                 finalString = string.Format(Singleton<TextDatabase>.Instance.uielementData.skillcardpercent, analyseValue, Singleton<TextDatabase>.Instance.uielementData.health);
 
