@@ -219,16 +219,16 @@ public class UI_SkillButton_Inventory : MonoBehaviour {
         // Every child needs a UIToggleImageGreyScale. Children whose sibling index is below level
         // are coloured: level 3 with five diamonds colours indices 0 to 2 and greys 3 and 4, while
         // level -1 greys them all.
-        foreach (Transform diamop in levelDiamondGroup)
+        foreach (Transform diamond in levelDiamondGroup)
         {
-            diamop.gameObject.SetActive(true);
-            if (diamop.GetSiblingIndex() < level)
+            diamond.gameObject.SetActive(true);
+            if (diamond.GetSiblingIndex() < level)
             {
-                diamop.GetComponent<UIToggleImageGreyScale>().SetGreyScale(0f);
+                diamond.GetComponent<UIToggleImageGreyScale>().SetGreyScale(0f);
             }
             else
             {
-                diamop.GetComponent<UIToggleImageGreyScale>().SetGreyScale(1f);
+                diamond.GetComponent<UIToggleImageGreyScale>().SetGreyScale(1f);
             }
         }
     }
