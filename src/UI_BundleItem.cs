@@ -103,14 +103,14 @@ public class UI_BundleItem : UI_PurchaseableBundle
             {
                 // A non-empty SaleTagText shows the sale tag with that text; SetPrices may
                 // overwrite it later with a percent label.
-                string sCrossOutString = getValue("SaleTagText");
-                if (string.IsNullOrEmpty(sCrossOutString))
+                string sSaleTagString = getValue("SaleTagText");
+                if (string.IsNullOrEmpty(sSaleTagString))
                 {
                     saleTag.gameObject.SetActive(false);
                 }
                 else
                 {
-                    saleTagText.text = sCrossOutString;
+                    saleTagText.text = sSaleTagString;
                     saleTag.gameObject.SetActive(true);
                 }
             }
