@@ -499,8 +499,7 @@ public class UI_LaboratoryPanel : MonoBehaviour
                         totalKills += t1.zombieKills;
                         if (zomb != null)
                         {
-                                int totalKillsUpgraded = totalKills;
-                                t1.setKillCount(totalKillsUpgraded, zomb.BaseData.getKillsPerUpgrade(1));
+                                t1.setKillCount(totalKills, zomb.BaseData.getKillsPerUpgrade(1));
                         }
 
                 }
