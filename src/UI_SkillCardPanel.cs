@@ -375,8 +375,8 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
     public string skillDescriptionAttributeReplacer (string theText)
     {
         // All three match collections are taken from the text before any replacement is made.
-        MatchCollection damageMatches = Regex.Matches(theText, @"<([0-9]\d*(\.\d+)?)>");
-        MatchCollection elementalDamageMatches = Regex.Matches(theText, @">([0-9]\d*(\.\d+)?)<");
+        MatchCollection elementalDamageMatches = Regex.Matches(theText, @"<([0-9]\d*(\.\d+)?)>");
+        MatchCollection damageMatches = Regex.Matches(theText, @">([0-9]\d*(\.\d+)?)<");
         MatchCollection healthMatches = Regex.Matches(theText, @"~([0-9]\d*(\.\d+)?)~");
 
 
@@ -397,7 +397,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
                 refHero = UI_CanvasOverlay.Instance.SkillPanel.CurrentHero;
         }
 
-        foreach (Match m in damageMatches)
+        foreach (Match m in elementalDamageMatches)
         {
             // Example: '<150>' parses to 150 with the invariant culture. With an element damage of
             // 40 the value is 150 / 100 * 40 = 60, which the '##.##' format prints as '60'; a
@@ -417,7 +417,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
         } 
         
         
-        foreach (Match m in elementalDamageMatches)
+        foreach (Match m in damageMatches)
         {
             analyseValue = float.Parse(m.Value.Replace("<", string.Empty).Replace(">", string.Empty), NumberStyles.Any, CultureInfo.InvariantCulture);
 
