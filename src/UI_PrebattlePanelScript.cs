@@ -564,22 +564,22 @@ public class UI_PrebattlePanelScript : UI_Panel
                     Hero playerOwnedHero = Singleton<GlobalGameController>.Instance.CurrentPlayer.heroInventory.GetHero(hero.ID);
 
                     badge.GetComponent<Image>().sprite = hero.SoloBadgeIcon;
-                    int levelName = 0;
+                    int levelId = 0;
 					
 					try
 					{
 						// Solo completion is keyed by the text data ID, falling back to the level
 						// point ID when text data is missing.
-						levelName = curLevelPoint.LevelTextData.ID;
+						levelId = curLevelPoint.LevelTextData.ID;
 					}
 					catch (System.NullReferenceException e)
 					{
 						Debug.LogErrorFormat("NullReference, add the level name and description to TextDatabase:{0}", e.StackTrace);
-						levelName = curLevelPoint.id;
+						levelId = curLevelPoint.id;
 					}
 					
 
-                    if (playerOwnedHero != null && playerOwnedHero.HasFinishedSoloLevel(levelName))
+                    if (playerOwnedHero != null && playerOwnedHero.HasFinishedSoloLevel(levelId))
                     {
                         badge.GetComponent<UIToggleImageGreyScale>().SetGreyScale(0f);
                     }
