@@ -296,9 +296,7 @@ public class UI_HeroInformationPanel : UI_Panel
 
         tempUsePotionRecord.Clear();
 
-        bool flag = usedPotionRecord.Count > 0;
-
-        if (flag)
+        if (usedPotionRecord.Count > 0)
         {
             // Each record takes the instanceId of the player's current copy of that item. Records
             // with no matching item keep their empty id.
