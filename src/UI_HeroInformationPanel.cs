@@ -1656,7 +1656,7 @@ public class UI_HeroInformationPanel : UI_Panel
 
             if (levelPoint.DynamicLevelData.levelMode == LevelMode.normal)
             {
-                if (levelPoint.DynamicLevelData.supportEliteDifficulty && levelPoint.id < 100)
+                if (levelPoint.DynamicLevelData.supportEliteDifficulty && levelPoint.id < GlobalSettings.MAXLEVELIDFORBADGE)
                 {
                     jokeNumber++;
                 }
