@@ -1011,7 +1011,7 @@ public class UI_HeroInformationPanel : UI_Panel
 		this.eStat_maxLevel.setValues(
 			Singleton<TextDatabase>.Instance.uielementData.evolveMaxLevel, 
 			this.CurrentHero.MaxLevel,
-			this.CurrentHero.MaxLevel + 10);
+			this.CurrentHero.MaxLevel + GlobalSettings.HERO_LEVEL_PER_EVOLVE);
         this.eStat_health.setValues(
 			Singleton<TextDatabase>.Instance.uielementData.highlevelhealth, 
 			(int)this.CurrentHero.Attribute_HighLevelHealth.CurrentValue,
