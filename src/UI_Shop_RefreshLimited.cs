@@ -154,20 +154,20 @@ public class UI_Shop_RefreshLimited : MonoBehaviour
     private void Activate()
     {
         refresh_Button.interactable = true;
-        UIToggleImageGreyScale children = refresh_Button.GetComponent<UIToggleImageGreyScale>();
-        if (children != null)
+        UIToggleImageGreyScale greyScale = refresh_Button.GetComponent<UIToggleImageGreyScale>();
+        if (greyScale != null)
         {
-            children.SetGreyScale(0f);
+            greyScale.SetGreyScale(0f);
         }
     }
 
     private void Deactivate()
     {
         refresh_Button.interactable = false;
-        UIToggleImageGreyScale children = refresh_Button.GetComponent<UIToggleImageGreyScale>();
-        if (children != null)
+        UIToggleImageGreyScale greyScale = refresh_Button.GetComponent<UIToggleImageGreyScale>();
+        if (greyScale != null)
         {
-            children.SetGreyScale(1f);
+            greyScale.SetGreyScale(1f);
         }
     }
 }
