@@ -22,6 +22,6 @@ public class UltimateSkill_Nova : UltimateSkill
         // The blast is centred 15 units behind the stage origin along -z.
         novaCenter = SingleInstance<BattleController>.Instance.CurrentStage.transform.position - Vector3.forward * 15f;
 
-        GameObject fx_nova = GameObject.Instantiate(particle_nova_prefab, novaCenter, particle_nova_prefab.transform.rotation);
+        GameObject.Instantiate(particle_nova_prefab, novaCenter, particle_nova_prefab.transform.rotation);
     }
 }
