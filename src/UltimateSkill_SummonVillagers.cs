@@ -163,7 +163,6 @@ public class UltimateSkill_SummonVillagers : UltimateSkill, IEvolvable
     private bool GetValidSpawnPosition(ref Vector3 position)
     {
         Rect2D mainZone = SingleInstance<BattleController>.Instance.CurrentStage.MainZone;
-        float padding = 1f;
 
         Vector3 candidatePosition = position;
 
