@@ -84,7 +84,6 @@ public class ZombieMaker : MonoBehaviour
 	{
 		//declare a www and assign it to the file we want to load
 		WWW www = new WWW (localPath);
-		float downloadStart = Time.time;
 		while (!www.isDone) { }
 
 		//assign the configuration data to our dictionary lookup
