@@ -109,9 +109,9 @@ public class ZombieGroupLeader : MonoBehaviour, IDeath
         if (reference != null && reference.GetClassInstance() != null)
         {
             Character character = reference.GetClassInstance();
-            // Attribute 0 is treated as HP, and MaxHP is synced from its modified value; with no
+            // The health attribute is treated as HP, and MaxHP is synced from its modified value; with no
             // attribute container MaxHP stays unchanged.
-            CustomAttribute hpAttribute = character.GetAttribute(0);
+            CustomAttribute hpAttribute = character.GetAttribute(CharacterAttributeName.Health);
             hpAttribute.AddModifier(hpMod);
             health.MaxHP = (int)hpAttribute.CurrentValue;
         }
