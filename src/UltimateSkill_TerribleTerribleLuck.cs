@@ -30,8 +30,8 @@ public class UltimateSkill_TerribleTerribleLuck : UltimateSkill
     protected CalculatedDamageData calculatedDamageData;
 
     /// <summary>
-    /// Damage is (base + perLevel * (Level - 1)) * attribute 3. At level 5 it also scales per
-    /// activation. For example, base 1, per level 0.5, attribute 10, increase 0.1 and 2 activations
+    /// Damage is (base + perLevel * (Level - 1)) * element attack. At level 5 it also scales per
+    /// activation. For example, base 1, per level 0.5, element attack 10, increase 0.1 and 2 activations
     /// give 3 * 10 * 1.2 = 36.
     /// </summary>
     protected float calculatedDamagePerStrike
@@ -40,11 +40,11 @@ public class UltimateSkill_TerribleTerribleLuck : UltimateSkill
         {
             if (Level >= 5)
             {
-                return (baseDamageScaling + damageScalingPerLevel * (Level - 1)) * owner.GetAttribute(3).CurrentValue
+                return (baseDamageScaling + damageScalingPerLevel * (Level - 1)) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue
                     * (1f + damageIncreasePerActivation * currentActivations);
             }
 
-            return (baseDamageScaling + damageScalingPerLevel * (Level - 1)) * owner.GetAttribute(3).CurrentValue;
+            return (baseDamageScaling + damageScalingPerLevel * (Level - 1)) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue;
         }
     }
 
