@@ -121,7 +121,7 @@ public class UltimateSkill_MultiBall : UltimateSkill
                 continue;
             }
 
-            var lightning = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(lightningPrefab, cb.transform.position, Quaternion.identity);
+            SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(lightningPrefab, cb.transform.position, Quaternion.identity);
 
             int zCount;
             if (level > 1) {
