@@ -166,7 +166,7 @@ public class UltimateSkill_Regression : UltimateSkill
         Vector3 vfxPos = enemy.transform.position;
         vfxPos.y += 0.1f;
 
-        GameObject fx_regression = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(fx_regressionPrefab,
+        SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(fx_regressionPrefab,
             vfxPos,
             fx_regressionPrefab.transform.rotation,
             SingleInstance<BattleController>.Instance.CurrentStage.transform);
