@@ -295,8 +295,8 @@ public class UltimateSkill_MegaBombArtisan : UltimateSkill
         for (int i = 0; i < spawnPositionHeap.Count; i++) {
             Vector3 pos = spawnPositionHeap[i] + spawnPositionOffset;
 
-            GameObject totemGO = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(prefab, pos, Quaternion.identity);
-            MegaBombArtisan mba = totemGO.GetComponent<MegaBombArtisan>();
+            GameObject bombGO = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(prefab, pos, Quaternion.identity);
+            MegaBombArtisan mba = bombGO.GetComponent<MegaBombArtisan>();
             mba.baseDamage = CalculatedBaseDamage;
             mba.damagePerHit = CalculatedDamagePerHit;
             mba.SetOwner(owner);
