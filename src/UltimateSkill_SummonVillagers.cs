@@ -299,14 +299,13 @@ public class UltimateSkill_SummonVillagers : UltimateSkill, IEvolvable
 
     private void SpawnVillager(Vector3 pos)
     {
-        // Elite and solo difficulty spawn the villager with a factor of 2; all other difficulties
-        // use 1.
-        int difficultyFactor = SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.elite ||
+        // Elite and solo difficulty spawn the villager at tier 2; all others at tier 1.
+        int villagerTier = SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.elite ||
             SingleInstance<BattleController>.Instance.CurrentDifficulty == LevelDifficulty.solo ? 2 : 1;
 
         GameObject human = Singleton<ZombiePool>.Instance.Spawn(HumanName, pos,
             Quaternion.Euler(0f, 180f, 0f),
-            SingleInstance<BattleController>.Instance.CurrentStage.transform, 1f, difficultyFactor);
+            SingleInstance<BattleController>.Instance.CurrentStage.transform, 1f, villagerTier);
 
 
         if (human != null)
