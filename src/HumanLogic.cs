@@ -356,7 +356,7 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 
 	public UIDialogBubble Speak(string str, float min = 2f, float max = 3f)
 	{
-		return Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(base.transform.position, Vector2.up * 3f, str, DialogManager.DialogBubbleStyle.lowerRight_small, UIDialogBubble.Style.typing, min, max, 0.7f);
+		return Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(base.transform.position, Vector2.up * 3f, str, DialogManager.DialogBubbleStyle.lowerRight_small, UIDialogBubble.Style.typing, min, max, DialogManager.worldCanvasSmallBubbleSize);
 	}
 
 	/// <summary>
