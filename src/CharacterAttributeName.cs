@@ -1,11 +1,11 @@
 /// <summary>
-/// Keys of a character's attribute map. The numbers are the attribute ids the code also uses
-/// directly (GetAttribute(0) health, 1 attack, 2 defence, 3 elemental attack, 8 move speed,
-/// 9 attack interval, 101 and 102 a hero's high-level magic and attack). Values 0 to 7 are the
-/// eight attributes a hero spends skill points on. The other index names of the code
-/// (AttributeType, ZombieAttributeType, ...) point at these values; the names after the last
-/// number are other spellings of the same attributes (Enum.GetValues lists each of them too).
-/// Defense and SkillCooldownReduction name only rows of the upgrade-rate table.
+/// Keys of a character's attribute map. The numbers are the attribute ids (0 health, 1 attack,
+/// 2 defence, 3 elemental attack, 8 move speed, 9 attack interval, 101 and 102 a hero's
+/// high-level magic and attack). Values 0 to 7 are the eight attributes a hero spends skill
+/// points on. The other index names of the code (AttributeType, ZombieAttributeType, ...) point
+/// at these values; the names after the last number are other spellings of the same attributes
+/// (Enum.GetValues lists each of them too). Defense and SkillCooldownReduction name only rows of
+/// the upgrade-rate table.
 /// </summary>
 public enum CharacterAttributeName
 {
