@@ -125,7 +125,7 @@ public class PassiveSkill_DesperateStruggle : PassiveSkill {
     private void Awake() {
         // Built once so that OnDisable removes the same entry OnEnable added.
         beforeHeroSufferFatalDamageCallback = new DamagableHeroLogic.BeforeSufferFatalDamageCallback() {
-            priority = 5,
+            priority = DamagableHeroLogic.FatalDamagePriority_Mid,
             callback = new DamagableHeroLogic.BeforeSufferFatalDamageDelegate(beforeHeroSufferFatalDamage)
         };
     }

@@ -57,7 +57,7 @@ public class PassiveSkill_IceBlock : PassiveSkill
         // needs the same reference.
         this.beforeHeroSufferFatalDamageCallback = new DamagableHeroLogic.BeforeSufferFatalDamageCallback
         {
-            priority = 10,
+            priority = DamagableHeroLogic.FatalDamagePriority_High,
             callback = new DamagableHeroLogic.BeforeSufferFatalDamageDelegate(this.DamagableHeroLogic_BeforeHeroSufferFatalDamage)
         };
     }
