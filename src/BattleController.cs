@@ -819,7 +819,7 @@ public class BattleController : SingleInstance<BattleController>
         {
             if (dynamicLevelGenerationData.levelMode == LevelMode.normal)
             {
-                starRaingParam.thresholds = new List<float>() { 4000, 13000, 18000 };
+                starRaingParam.thresholds = new List<float>() { LevelStarRatingLogic.STANDARD_SCORE_1, LevelStarRatingLogic.STANDARD_SCORE_2, LevelStarRatingLogic.STANDARD_SCORE_3 };
             }
         }
         starRatingLogic.parameters = starRaingParam;
