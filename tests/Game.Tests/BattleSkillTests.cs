@@ -361,7 +361,7 @@ public partial class BattleFlowTests
         EnterBattleWithDeck(() =>
         {
             polarBear = player.heroInventory.GetHero(10002);
-            damage = polarBear.GetAttribute(102).CurrentValue;
+            damage = polarBear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue;
             player.AddSkill("PassiveSkill_Charging", 1);
             polarBear.EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_Charging"), 2, 1);
             SkillPrefab<PassiveSkill_Charging>(charging => charging.fx_buff = Resources.Load<GameObject>("Prefabs/Particles/Charging_Buff"));
@@ -369,7 +369,7 @@ public partial class BattleFlowTests
 
         Assert.NotNull(polarBear.MyGameObject.GetComponentInChildren<PassiveSkill_Charging>());
         // Level 1: damage x1.1.
-        Assert.Equal(damage * 1.1f, polarBear.GetAttribute(102).CurrentValue, 3);
+        Assert.Equal(damage * 1.1f, polarBear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue, 3);
     }
 
     [Fact]
@@ -381,8 +381,8 @@ public partial class BattleFlowTests
         EnterBattleWithDeck(() =>
         {
             bear = player.heroInventory.GetHero(10001);
-            attack = bear.GetAttribute(102).CurrentValue;
-            magic = bear.GetAttribute(101).CurrentValue;
+            attack = bear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue;
+            magic = bear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue;
             player.AddSkill("PassiveSkill_BoostAttack_2", 1);
             bear.EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_BoostAttack_2"), 2, 1);
             SkillPrefab<PassiveSkill_BoostAttack_2>(boost => boost.baseInterval = 1);
@@ -392,15 +392,15 @@ public partial class BattleFlowTests
         // Below level 3 a hit on a hero clears the stacks.
         Action hit = () => ExecuteEvents.Execute<IOnAppyDamage>(bear.MyGameObject, null, (x, y) => x.OnApplyDamage(new CalculatedDamageData(1, Relation.none, false), true));
         hit();
-        Assert.Equal(attack, bear.GetAttribute(102).CurrentValue, 3);
+        Assert.Equal(attack, bear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue, 3);
 
         // Level 1: a stack of 3 attack after a second without a hit; magic stays as it was.
         EngineHost.Step(70);
-        Assert.Equal(attack + 3f, bear.GetAttribute(102).CurrentValue, 3);
-        Assert.Equal(magic, bear.GetAttribute(101).CurrentValue, 3);
+        Assert.Equal(attack + 3f, bear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue, 3);
+        Assert.Equal(magic, bear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue, 3);
         hit();
-        Assert.Equal(attack, bear.GetAttribute(102).CurrentValue, 3);
-        Assert.Equal(magic, bear.GetAttribute(101).CurrentValue, 3);
+        Assert.Equal(attack, bear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue, 3);
+        Assert.Equal(magic, bear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue, 3);
     }
 
     // The scene's directional light with its logic.
