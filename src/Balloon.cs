@@ -227,7 +227,7 @@ public class Balloon : MonoBehaviour, IHasOwner<Character>, IMovable, IAttackabl
 			AudioManager.PlayAudio (m_Audio, sfx_dropBomb, false);
 
 			//drop bomb
-			GameObject bomb = (GameObject) Instantiate (currentBombPrefab, transform.position, bombPrefab.transform.rotation);
+			GameObject bomb = Instantiate (currentBombPrefab, transform.position, bombPrefab.transform.rotation);
 			ExecuteEvents.Execute<IActive>(bomb, null, (x,y) => x.SetActive(true));
 			ExecuteEvents.Execute<IHasOwner<Character>>(bomb, null, (x,y) => x.SetOwner(owner));
 
@@ -450,13 +450,12 @@ public class Balloon : MonoBehaviour, IHasOwner<Character>, IMovable, IAttackabl
 	//return true if rotated befor the target
 	public bool RotateTo (Vector3 target, float rotateSpeedMultiplier = 1f)
 	{
-		Vector3 clampedTarget = target;
 		// rotateSpeed is in degrees per second. RotateTowards takes radians, so the value is
 		// converted.
-		float maxDegreesDelta = rotateSpeed * rotateSpeedMultiplier * Mathf.Deg2Rad * Time.deltaTime;
-		Vector3 xzdirection = clampedTarget - transform.position;
+		float maxRadiansDelta = rotateSpeed * rotateSpeedMultiplier * Mathf.Deg2Rad * Time.deltaTime;
+		Vector3 xzdirection = target - transform.position;
 		xzdirection.y = 0f;
-		Vector3 dir = Vector3.RotateTowards(transform.forward, xzdirection, maxDegreesDelta, 0f);
+		Vector3 dir = Vector3.RotateTowards(transform.forward, xzdirection, maxRadiansDelta, 0f);
 		dir.y = 0f;
 		transform.rotation = Quaternion.LookRotation(dir, Vector3.up);
 

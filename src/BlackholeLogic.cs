@@ -547,9 +547,7 @@ public class BlackholeLogic : MonoBehaviour
 		Rigidbody otherRigidbody = other.GetComponent<Rigidbody>();
 
 
-		float normalGravityMultiplier = 1;
 		float returnScaleTimer = returnToNormalScaleTime;
-		float normalMass = otherRigidbody.mass;
 
 		other.transform.rotation = Quaternion.LookRotation(other.transform.position - this.transform.position);
 		otherRigidbody.constraints = RigidbodyConstraints.None;

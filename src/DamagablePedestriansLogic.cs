@@ -187,14 +187,14 @@ public class DamagablePedestriansLogic : DamagableLogic,
 		if(ui_zombie_hpBar == null && hpBarPrefab != null){
             // The bar is parented to the world UI panel, not to the enemy, which is why Update
             // moves it toward HpBarPosition.
-            GameObject then = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(
+            GameObject hpBarInst = SingleInstance<BattleController>.Instance.gameObjectPool.Spawn(
 				hpBarPrefab, HpBarPosition, 
 				hpBarPrefab.transform.rotation, 
 				SingleInstance<WorldUILogic>.Instance.UIPanel.transform);
 			
-            if (then != null)
+            if (hpBarInst != null)
             {
-                ui_zombie_hpBar = then.GetComponent<UIZombieHpBar>();
+                ui_zombie_hpBar = hpBarInst.GetComponent<UIZombieHpBar>();
             }
 		}
 		
@@ -326,16 +326,16 @@ public class DamagablePedestriansLogic : DamagableLogic,
     			// Detailed mode shows "CRIT 42" or " 42" coloured by element relation; otherwise
     			// only "CRIT!" and the element indicator appear.
     			if(SingleInstance<BattleUILogic>.Instance.showDetailedBattleUI){
-                    float infoLifeTime = 55;
+                    float infoSize = 55;
                     Color damageColor = ElementRelation.GetElementRelationColor(damageData.elementEffect);
                     string critIndicator = damageData.isCritical ? "CRIT" : string.Empty;
-                    infoQueue.Enqueue(new BattleInfo(string.Format("{0} {1}", critIndicator, damage), damageColor, infoLifeTime));
+                    infoQueue.Enqueue(new BattleInfo(string.Format("{0} {1}", critIndicator, damage), damageColor, infoSize));
                 }
                 else {
                     if (damageData.isCritical)
                     {
-                        float infoLifeTime = 55;
-                        infoQueue.Enqueue(new BattleInfo("CRIT!", Color.white, infoLifeTime));
+                        float infoSize = 55;
+                        infoQueue.Enqueue(new BattleInfo("CRIT!", Color.white, infoSize));
                     }
 
                     if (damageData.elementEffect != Relation.none && elementOwner != null)
@@ -451,7 +451,7 @@ public class DamagablePedestriansLogic : DamagableLogic,
         MaxHP = (int)character.GetAttribute(CharacterAttributeType.MaxHp).CurrentValue;
         
         // The result is truncated: maxHitPoint 250 with multiplier 0.5 gives 125.
-        hitPoint = (int)((float)maxHitPoint * reviveHPMultiplier);
+        hitPoint = (int)(maxHitPoint * reviveHPMultiplier);
 
         // Enable collider
         GetComponent<Collider>().enabled = true;

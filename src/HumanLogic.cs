@@ -183,7 +183,7 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 			}
 			// Quadratic curve whose control point is 5 units above the midpoint; t runs from 1/40
 			// to 40/40, so the last frame lands exactly on end.
-			base.transform.position = BezierCurve.GetPoint(start, (start + end) / 2f + Vector3.up * 5f, end, ((float)k + 1f) / 40f);
+			base.transform.position = BezierCurve.GetPoint(start, (start + end) / 2f + Vector3.up * 5f, end, (k + 1f) / 40f);
 			yield return null;
 			k++;
 		}
@@ -356,7 +356,7 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 
 	public UIDialogBubble Speak(string str, float min = 2f, float max = 3f)
 	{
-		return Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(base.transform.position, Vector2.up * 3f, str, DialogManager.DialogBubbleStyle.lowerRight_small, UIDialogBubble.Style.typing, min, max, 0.7f);
+		return Singleton<DialogManager>.Instance.ShowDialogInWorldCanvas(base.transform.position, Vector2.up * 3f, str, DialogManager.DialogBubbleStyle.lowerRight_small, UIDialogBubble.Style.typing, min, max, DialogManager.worldCanvasSmallBubbleSize);
 	}
 
 	/// <summary>
@@ -527,7 +527,7 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 				{
 					x.SetTier(tier);
 				});
-				this.m_Rigidbody.constraints = (RigidbodyConstraints)126;
+				this.m_Rigidbody.constraints = RigidbodyConstraints.FreezeAll;
 			}
 			this.isActivated = active;
 		}
@@ -879,8 +879,8 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 
 	public virtual void FreeRigidboy()
 	{
-		// Zero unlocks every position and rotation axis.
-		this.m_Rigidbody.constraints = (RigidbodyConstraints)0;
+		// None unlocks every position and rotation axis.
+		this.m_Rigidbody.constraints = RigidbodyConstraints.None;
 		this.m_Rigidbody.drag = 0f;
 	}
 
@@ -895,7 +895,7 @@ public class HumanLogic : AbstractCharacterLogic, IAttributeContainerReference<C
 	{
 		this.m_Rigidbody.velocity = Vector3.zero;
 		// Same mask that SetActive applies on activation.
-		this.m_Rigidbody.constraints = (RigidbodyConstraints)126;
+		this.m_Rigidbody.constraints = RigidbodyConstraints.FreezeAll;
 		this.m_Rigidbody.drag = this.initDrag;
 		this.m_Rigidbody.angularDrag = this.initAngularDrag;
 	}

@@ -156,7 +156,7 @@ public class MapCamera : MonoBehaviour
         }
         quickFocusCalculations();
         //Since we cannot interact with the map reset all values.
-        if (canPlayerInteractWithMap())
+        if (isMapInteractionBlocked())
         {
 
             isDragging = false;
@@ -281,7 +281,7 @@ public class MapCamera : MonoBehaviour
         }
     }
 
-    public bool canPlayerInteractWithMap(){
+    public bool isMapInteractionBlocked(){
         return hasMenu || isFocusing || PinballUtility.Instance.MovieMaskInstance != null || InputController.IsTouchOverUI();
     }
 
@@ -350,7 +350,7 @@ public class MapCamera : MonoBehaviour
     {
         //Wait until force wait is false.
         yield return new WaitWhile(() => dropLPForceWait);
-        // The movie mask blocks map input through canPlayerInteractWithMap for the whole unlock
+        // The movie mask blocks map input through isMapInteractionBlocked for the whole unlock
         // sequence.
         PinballUtility.Instance.CreateMovieMask();
         yield return new WaitForSeconds(focusOnJustFinishedLevelDuration);
@@ -434,7 +434,6 @@ public class MapCamera : MonoBehaviour
     Vector3 GetCenterPointOfLevelPoints(List<LevelPoint> list)
     {
         Vector3 average = Vector3.zero;
-        Vector3 centerPos = cameraFocusOffset;
         for (int i = 0; i < list.Count; i++)
         {
             average += list[i].transform.position;
@@ -444,7 +443,7 @@ public class MapCamera : MonoBehaviour
         average.y = 0f;
         average.x /= list.Count;
         average.z /= list.Count;
-        average += centerPos;
+        average += cameraFocusOffset;
         return average;
 
     }

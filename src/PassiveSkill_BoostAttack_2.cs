@@ -154,12 +154,10 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
 
             foreach (Hero h in GlobalGameController.Instance.CurrentPlayer.heroSequence.heros)
             {
-                HeroLogic heroLogic = h.MyGameObject.GetComponent<HeroLogic>();
-
                 // The value holds the total for all stacks, not one stack, e.g. 5 per stack * 3
                 // stacks = 15.
                 magicMod.value = MagicModValuePerStack * StackLevel;
-                h.GetAttribute(102).AddModifier(magicMod);
+                h.GetAttribute(CharacterAttributeName.HighLevelAttack).AddModifier(magicMod);
             }
         }
     }
@@ -192,17 +190,15 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
             }
             foreach (Hero h in GlobalGameController.Instance.CurrentPlayer.heroSequence.heros)
             {
-                HeroLogic heroLogic = h.MyGameObject.GetComponent<HeroLogic>();
-
                 magicMod.value = MagicModValuePerStack * StackLevel;
                 // When the last stack goes, the modifier is removed instead of being left at zero.
                 if (StackLevel > 0)
                 {
-                    h.GetAttribute(102).AddModifier(magicMod);
+                    h.GetAttribute(CharacterAttributeName.HighLevelAttack).AddModifier(magicMod);
                 }
                 else
                 {
-                    h.GetAttribute(102).RemoveModifier(magicMod);
+                    h.GetAttribute(CharacterAttributeName.HighLevelAttack).RemoveModifier(magicMod);
                 }
 
             }
@@ -214,10 +210,9 @@ public class PassiveSkill_BoostAttack_2 : PassiveSkill
         StackLevel = 0;
         foreach (Hero h in GlobalGameController.Instance.CurrentPlayer.heroSequence.heros)
         {
-            HeroLogic heroLogic = h.MyGameObject.GetComponent<HeroLogic>();
             if (h != null)
             {
-                h.GetAttribute(102).RemoveModifier(magicMod);
+                h.GetAttribute(CharacterAttributeName.HighLevelAttack).RemoveModifier(magicMod);
             }
             if (fx_aura_instance != null)
             {

@@ -31,7 +31,6 @@ public class PassiveSkill_StrongFlipper_2 : PassiveSkill_StrongFlipper {
 
 #pragma warning disable IDE0060 // Remove unused parameter
     private IEnumerator DelayInit(){
-		var battleController = SingleInstance<BattleController>.Instance;
 		yield return new WaitUntil(() =>
 		{
 			return SingleInstance<BattleController>.Instance != null && SingleInstance<BattleController>.Instance.IsBattleBegan;
@@ -138,8 +137,8 @@ public class PassiveSkill_StrongFlipper_2 : PassiveSkill_StrongFlipper {
 
         // Both attributes are scaled by the same multiplier: values 40 and 20 with 0.5 add 20 + 10
         // = 30 damage.
-        damageData.damage = damageData.damage + Mathf.RoundToInt(owner.GetAttribute(3).CurrentValue * hitDamageToAttackMultiplier.finalValue(level));
-        damageData.damage = damageData.damage + Mathf.RoundToInt(owner.GetAttribute(1).CurrentValue * hitDamageToAttackMultiplier.finalValue(level));
+        damageData.damage = damageData.damage + Mathf.RoundToInt(owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue * hitDamageToAttackMultiplier.finalValue(level));
+        damageData.damage = damageData.damage + Mathf.RoundToInt(owner.GetAttribute(CharacterAttributeName.Attack).CurrentValue * hitDamageToAttackMultiplier.finalValue(level));
     }
 
 

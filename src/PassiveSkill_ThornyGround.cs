@@ -31,8 +31,8 @@ public class PassiveSkill_ThornyGround : PassiveSkill {
 
 	protected float calculatedDamageScale {
 		// This is read each time, so it follows the current attribute: base 0.5 and 0.1 per level
-		// at level 3 give 0.7 times attribute 3.
-		get { return (baseDamageScalingOnTriggered + (damageScalingOnTriggeredPerLevel * (Level -1))) * owner.GetAttribute(3).CurrentValue; }
+		// at level 3 give 0.7 times the element attack.
+		get { return (baseDamageScalingOnTriggered + (damageScalingOnTriggeredPerLevel * (Level -1))) * owner.GetAttribute(CharacterAttributeName.ElementAttack).CurrentValue; }
 	}
 
 
@@ -78,7 +78,7 @@ public class PassiveSkill_ThornyGround : PassiveSkill {
 		// The same thorn object is reused across stages; only the rise animation repeats.
 		if (thornInstance == null)
 		{
-			thornInstance = Instantiate(thornPrefab, SingleInstance<BattleController>.Instance.Ship.transform.position + thornCreationOffset + thornUndergroundLocation, Quaternion.identity) as GameObject;
+			thornInstance = Instantiate(thornPrefab, SingleInstance<BattleController>.Instance.Ship.transform.position + thornCreationOffset + thornUndergroundLocation, Quaternion.identity);
 			thornInstance_dote = thornInstance.GetComponent<DamagableOnTouch_Ext>();
 		}
 

@@ -63,7 +63,7 @@ public class PropMaker : MonoBehaviour, IControlableBySwitch
                 {
                     // This first object is parented to the spawner itself. Objects from
                     // spawnObject are parented to the spawner's parent instead.
-                    currentObject = GameObject.Instantiate(prefabToMake, transform.position, transform.rotation) as GameObject;
+                    currentObject = GameObject.Instantiate(prefabToMake, transform.position, transform.rotation);
 
                     currentObject.transform.SetParent(gameObject.transform);
                 }
@@ -184,7 +184,7 @@ public class PropMaker : MonoBehaviour, IControlableBySwitch
             AudioManager.PlayAudio(m_Audio, sfx_Summon);
             if (prefabToMake.GetComponent<ZombieLogic>() == null)
             {
-                currentObject = GameObject.Instantiate(prefabToMake, transform.position, transform.rotation) as GameObject;
+                currentObject = GameObject.Instantiate(prefabToMake, transform.position, transform.rotation);
                 currentObject.SetActive(true);
                 currentObject.transform.SetParent(transform.parent);
             }
@@ -234,7 +234,6 @@ public class PropMaker : MonoBehaviour, IControlableBySwitch
             ExecuteEvents.Execute<IRevive>(zombie, null, (x, y) => x.Revive(1f));
             ExecuteEvents.Execute<IActive>(zombie, null, (x, y) => x.SetActive(true));
 
-            ZombieLogic zombieLogic = zombie.GetComponent<ZombieLogic>();
             SingleInstance<BattleController>.Instance.CurrentStage.AddZombie(zombie);
 
             ExecuteEvents.Execute<IAttackable>(zombie, null, (x, y) => x.SetAttackTarget(SingleInstance<BattleController>.Instance.ShipStim.gameObject));

@@ -296,9 +296,7 @@ public class UI_HeroInformationPanel : UI_Panel
 
         tempUsePotionRecord.Clear();
 
-        bool flag = usedPotionRecord.Count > 0;
-
-        if (flag)
+        if (usedPotionRecord.Count > 0)
         {
             // Each record takes the instanceId of the player's current copy of that item. Records
             // with no matching item keep their empty id.
@@ -683,7 +681,7 @@ public class UI_HeroInformationPanel : UI_Panel
                 {
                     numHeroStonesText.text = string.Format("{0}/{1}", soulStoneMetaData.amount.ToString(),
                         Hero.NextTierSoulStone(CurrentHero.Tier + 1));
-                    stoneProgressBar.fillAmount = (float)soulStoneMetaData.amount / (float)Hero.NextTierSoulStone(CurrentHero.Tier + 1);
+                    stoneProgressBar.fillAmount = (float)soulStoneMetaData.amount / Hero.NextTierSoulStone(CurrentHero.Tier + 1);
                 }
             }
             else
@@ -915,7 +913,7 @@ public class UI_HeroInformationPanel : UI_Panel
         }
         for (int i = 0; i < amount; i++)
         {
-            GameObject starInstance = Instantiate(starPrefab, this.transform.position, this.transform.rotation) as GameObject;
+            GameObject starInstance = Instantiate(starPrefab, this.transform.position, this.transform.rotation);
             starInstance.transform.SetParent(this.starPanel);
             starInstance.transform.localScale = Vector3.one;
         }
@@ -1005,8 +1003,6 @@ public class UI_HeroInformationPanel : UI_Panel
 			this.upgradeButtonText.text = "ABILITIES";
         }
             
-        Hero currentHeroWithUpgrade = CurrentHero.Clone();
-
 		this.eStat_battlePower.setValues(
 			Singleton<TextDatabase>.Instance.uielementData.battlepower, 
 			this.CurrentHero.Rating,
@@ -1015,7 +1011,7 @@ public class UI_HeroInformationPanel : UI_Panel
 		this.eStat_maxLevel.setValues(
 			Singleton<TextDatabase>.Instance.uielementData.evolveMaxLevel, 
 			this.CurrentHero.MaxLevel,
-			this.CurrentHero.MaxLevel + 10);
+			this.CurrentHero.MaxLevel + GlobalSettings.HERO_LEVEL_PER_EVOLVE);
         this.eStat_health.setValues(
 			Singleton<TextDatabase>.Instance.uielementData.highlevelhealth, 
 			(int)this.CurrentHero.Attribute_HighLevelHealth.CurrentValue,
@@ -1175,7 +1171,7 @@ public class UI_HeroInformationPanel : UI_Panel
     public void setProgressBar()
     {
         expDisplayValue = CurrentHero.CurXP;
-        this.setProgressBar((float)CurrentHero.CurXP);
+        this.setProgressBar(CurrentHero.CurXP);
     }
 
     /// <summary>
@@ -1262,7 +1258,7 @@ public class UI_HeroInformationPanel : UI_Panel
             if (item is XpPotion)
             {
                 // SetParent keeps world scale, so the local scale is reset to one afterwards.
-                GameObject potionInstance = Instantiate(this.potionPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+                GameObject potionInstance = Instantiate(this.potionPrefab, Vector3.zero, Quaternion.identity);
                 potionInstance.transform.SetParent(potionGroup);
                 potionInstance.transform.localScale = Vector3.one;
                 potionInstance.GetComponent<UI_PotionButton>().setPotion((XpPotion)item);
@@ -1660,7 +1656,7 @@ public class UI_HeroInformationPanel : UI_Panel
 
             if (levelPoint.DynamicLevelData.levelMode == LevelMode.normal)
             {
-                if (levelPoint.DynamicLevelData.supportEliteDifficulty && levelPoint.id < 100)
+                if (levelPoint.DynamicLevelData.supportEliteDifficulty && levelPoint.id < GlobalSettings.MAXLEVELIDFORBADGE)
                 {
                     jokeNumber++;
                 }

@@ -250,7 +250,6 @@ public class UI_LaboratoryPanel : MonoBehaviour
                 CombineCardKillsIntoNormal("Devourer");
                 CombineCardKillsIntoNormal("Heavy_Z");
 
-                int numOwned = 0;
                 foreach (Zombie z in Singleton<ZombiePool>.Instance.zombies)
                 {
                         foreach (ZombieData.ZombieCardStructure zcs in z.BaseData.tiers)
@@ -500,8 +499,7 @@ public class UI_LaboratoryPanel : MonoBehaviour
                         totalKills += t1.zombieKills;
                         if (zomb != null)
                         {
-                                int totalKillsUpgraded = totalKills;
-                                t1.setKillCount(totalKillsUpgraded, zomb.BaseData.getKillsPerUpgrade(1));
+                                t1.setKillCount(totalKills, zomb.BaseData.getKillsPerUpgrade(1));
                         }
 
                 }

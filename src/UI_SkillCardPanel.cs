@@ -368,15 +368,15 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
     
     /// <summary>
     /// Replaces three kinds of tagged percentage: &lt;n&gt; uses the hero's element damage,
-    /// &gt;n&lt; the hero's damage, and ~n~ attribute 0 with the health label. With a reference
+    /// &gt;n&lt; the hero's damage, and ~n~ the hero's health with the health label. With a reference
     /// hero, the text shows the computed value in blue together with the percent; without one, it
     /// shows only the percent and the label.
     /// </summary>
     public string skillDescriptionAttributeReplacer (string theText)
     {
         // All three match collections are taken from the text before any replacement is made.
-        MatchCollection damageMatches = Regex.Matches(theText, @"<([0-9]\d*(\.\d+)?)>");
-        MatchCollection elementalDamageMatches = Regex.Matches(theText, @">([0-9]\d*(\.\d+)?)<");
+        MatchCollection elementalDamageMatches = Regex.Matches(theText, @"<([0-9]\d*(\.\d+)?)>");
+        MatchCollection damageMatches = Regex.Matches(theText, @">([0-9]\d*(\.\d+)?)<");
         MatchCollection healthMatches = Regex.Matches(theText, @"~([0-9]\d*(\.\d+)?)~");
 
 
@@ -397,7 +397,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
                 refHero = UI_CanvasOverlay.Instance.SkillPanel.CurrentHero;
         }
 
-        foreach (Match m in damageMatches)
+        foreach (Match m in elementalDamageMatches)
         {
             // Example: '<150>' parses to 150 with the invariant culture. With an element damage of
             // 40 the value is 150 / 100 * 40 = 60, which the '##.##' format prints as '60'; a
@@ -417,7 +417,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
         } 
         
         
-        foreach (Match m in elementalDamageMatches)
+        foreach (Match m in damageMatches)
         {
             analyseValue = float.Parse(m.Value.Replace("<", string.Empty).Replace(">", string.Empty), NumberStyles.Any, CultureInfo.InvariantCulture);
 
@@ -435,7 +435,7 @@ public class UI_SkillCardPanel : SingleInstance<UI_SkillCardPanel>
             analyseValue = float.Parse(m.Value.Replace("~", string.Empty), NumberStyles.Any, CultureInfo.InvariantCulture);
 
             if (refHero != null)
-                finalString = string.Format(Singleton<TextDatabase>.Instance.uielementData.skillcardactualvalue, string.Format("<color=blue>{0:##.##}</color>", (analyseValue / 100f) * refHero.GetAttribute(0).CurrentValue), analyseValue, Singleton<TextDatabase>.Instance.uielementData.health);
+                finalString = string.Format(Singleton<TextDatabase>.Instance.uielementData.skillcardactualvalue, string.Format("<color=blue>{0:##.##}</color>", (analyseValue / 100f) * refHero.GetAttribute(CharacterAttributeName.Health).CurrentValue), analyseValue, Singleton<TextDatabase>.Instance.uielementData.health);
             else
                 finalString = string.Format(Singleton<TextDatabase>.Instance.uielementData.skillcardpercent, analyseValue, Singleton<TextDatabase>.Instance.uielementData.health);
 
