@@ -216,10 +216,10 @@ public class CloudLogic : MonoBehaviour, IEffectable
 			if(additionalEffect != BattleEffectName.none)
 			{
 				BattleEffect beobj = BattleEffectPool.Instance.Get(additionalEffect,effectParam, GlobalGameController.Instance.CurrentPlayer.CurrentHero);
-				beobj.param = effectParam;
 
 				if (beobj != null)
 				{
+					beobj.param = effectParam;
 					// slowPercentage is a percent: 30 becomes a 1 s chill with initDegree 0.3,
 					// added before the main effect.
 					if(slowPercentage > 0)
