@@ -226,9 +226,9 @@ public class DamagingPropLogic : MonoBehaviour, IBallHit, IElemental, IDeath
 						// A fresh pooled effect is taken for each target, so targets never share
 						// one instance.
 						var effect = Singleton<BattleEffectPool>.Instance.Get(additionalEffect);
-						effect.param = effectParam;
 						if(effect != null)
 						{
+							effect.param = effectParam;
 							ExecuteEvents.Execute<IEffectable>(c.gameObject, null, (x, y) => x.Add(effect));
 						}
 					}
