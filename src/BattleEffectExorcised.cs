@@ -76,16 +76,16 @@ public class BattleEffectExorcised : BattleEffect
             return;
         }
 
+        if (param.duration <= 0f)
+        {
+            param.duration = defaultDuration;
+        }
+
         // effect time must be positive
         if (Duration <= 0)
         {
             Debug.LogError("fTime <= 0");
             return;
-        }
-
-        if (param.duration <= 0f)
-        {
-            param.duration = defaultDuration;
         }
 
         // Only the magnitude of initDegree is used; a zero or positive degree becomes -1.
@@ -308,8 +308,11 @@ public class BattleEffectExorcised : BattleEffect
 
             stackLevel--;
 
-            attrMod_def.value = Mathf.RoundToInt(param.initDegree * stackLevel * 1.5f);
-            attr_def.AddModifier(attrMod_def);
+            attrMod_def.value = Mathf.RoundToInt(defModVal * Mathf.Abs(param.initDegree) * stackLevel);
+            if(attr_def != null)
+            {
+                attr_def.AddModifier(attrMod_def);
+            }
             RemoveAmulet();
 
             // Losing the last stack ends the effect.

@@ -140,6 +140,27 @@ public class BattleEffectTests : IDisposable
     }
 
     [Fact]
+    public void ExorcisedWithoutDurationLastsItsDefaultAndEachStackTakesThreeArmour()
+    {
+        GameObject zombieObject = ZombiePrefab.Spawn(new ZombieData { name = "Farmer", Health = 100000, Attack = 10, MovementSpeed = 2, AttackInterval = 2, AttackRange = 1, CritDamageMultiplier = 1 }, out Zombie zombie);
+        Activate(zombieObject);
+        IEffectable effectable = zombieObject.GetComponent<IEffectable>();
+
+        // No duration is set, so the effect takes its default of 10 s.
+        BattleEffect exorcised = new BattleEffectExorcised(null);
+        effectable.Add(exorcised);
+        Assert.Equal(-3f, Value(zombie, CharacterAttributeName.Armor), 3);
+        exorcised.AddStack(2);
+        Assert.Equal(-9f, Value(zombie, CharacterAttributeName.Armor), 3);
+        exorcised.RemoveStack(1);
+        Assert.Equal(-6f, Value(zombie, CharacterAttributeName.Armor), 3);
+
+        EngineHost.Step(610);
+        Assert.False(effectable.ContainsEffect(BattleEffectName.exorcised));
+        Assert.Equal(0f, Value(zombie, CharacterAttributeName.Armor), 3);
+    }
+
+    [Fact]
     public void CharmOnAZombieItCannotTurnLeavesItsOtherEffectsAndGoes()
     {
         // Only some zombie types can be charmed; a Brute is not one of them.
