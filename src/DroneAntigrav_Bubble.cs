@@ -96,7 +96,9 @@ public class DroneAntigrav_Bubble : MonoBehaviour
 
     void endAttachment()
     {
-        attachedObject.GetComponent<ZombieLogic>().enabled = false; // stop act
+        attachedObject.GetComponent<ZombieLogic>().enabled = true; // resume act
+        if (!attachedObject.GetComponent<IHealth>().IsDead)
+            attachedObject.GetComponent<ZombieLogic>().SetActive(true);
         attachedObject.GetComponent<Rigidbody>().mass = 999;
         attachedObject.GetComponent<Rigidbody>().drag = 1;
         attachedObject.GetComponent<Rigidbody>().angularDrag = 1;

@@ -449,6 +449,34 @@ public class BattleSystemsTests : IDisposable
         Assert.Equal(0, satellite.DroneNum);
     }
 
+    [Fact]
+    public void AntigravBubbleLetsItsZombieActAgainWhenItsTimeRunsOut()
+    {
+        GameObject zombieObject = SpawnZombie();
+        zombieObject.tag = GlobalSettings.tag_zombie;
+        // A zombie on the ground as its prefab sets its body: heavy and damped.
+        Rigidbody body = zombieObject.GetComponent<Rigidbody>();
+        body.mass = 1000;
+        body.drag = 5;
+        body.angularDrag = 1;
+        GameObject bubbleObject = new GameObject("bubble");
+        bubbleObject.AddComponent<SphereCollider>().isTrigger = true;
+        DroneAntigrav_Bubble bubble = bubbleObject.AddComponent<DroneAntigrav_Bubble>();
+        bubble.duration = 1f;
+        bubble.attackableLayer = GlobalSettings.enemyLayer;
+
+        bubbleObject.SendMessage("OnTriggerEnter", zombieObject.GetComponent<Collider>());
+        Assert.False(zombieObject.GetComponent<ZombieLogic>().enabled);
+
+        EngineHost.Step(70);
+        Assert.True(bubble == null);
+        // Knocked down after its release, it gets up again.
+        ZombieLogic logic = zombieObject.GetComponent<ZombieLogic>();
+        logic.FallDown(1f);
+        EngineHost.Step(120);
+        Assert.False(logic.IsFallDown);
+    }
+
     // A survival stage in the battle, as the scene holds it, with the battle UI's timer and banners and the utility's
     // movie mask, which it reports to.
     SurvivalModeStageController SurvivalStageInBattle(params SpecifiedDaymomentAtPhase[] moments)
