@@ -164,17 +164,17 @@ public class CoffinLogic : NormalBounceLogic, IBallHit {
             if (vfxGameObject == null)
                 return;
             
+            //Second Check if the object being dropped is the energy bar
+            if (vfxGameObject.GetComponent<CollectiveEnergy>() != null && Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.energy == false) {
+                Destroy(vfxGameObject);
+                return;
+            }
+
             CollectiveItem collectiveItem = vfxGameObject.GetComponent<CollectiveItem>();
             if(collectiveItem != null){
                 collectiveItem.fixAmount = true;
                 collectiveItem.amount = Mathf.Max(goldReward, 1);
                 collectiveItem.OnDrop();
-            }
-
-            //Second Check if the object being dropped is the energy bar
-            if (vfxGameObject.GetComponent<CollectiveEnergy>() != null && Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.energy == false) {
-                Destroy(vfxGameObject);
-                return;
             }
 
             ExecuteEvents.Execute<IActive>(vfxGameObject, null, (x, y) => x.SetActive(true));

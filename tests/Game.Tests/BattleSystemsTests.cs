@@ -369,6 +369,30 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void CoffinDroppingAnEnergyBeanBeforeTheEnergyTutorialGivesNoEnergy()
+    {
+        GameObject bean = new GameObject("energy bean");
+        bean.AddComponent<CollectiveEnergy>().disappearInstantly = true;
+        GameObject coffin = new GameObject("coffin");
+        coffin.SetActive(false);
+        CoffinLogic logic = coffin.AddComponent<CoffinLogic>();
+        logic.doorCollider = new GameObject("door").AddComponent<BoxCollider>();
+        logic.spawnPoint = coffin.transform;
+        logic.units = new List<ZombiePlaceHolderUnit>();
+        logic.lid = new GameObject("lid");
+        logic.lidDisappearTimeAfterOpen = 10f;
+        logic.chestLight = new GameObject("chest light");
+        logic.goldVFX = bean;
+        logic.goldReward = 5;
+        logic.openOnStart = true;
+        coffin.SetActive(true);
+
+        // The player has not had the energy tutorial, so the bean is only destroyed.
+        Assert.Equal(0, player.PotentialEnergy);
+        Assert.Equal(0, player.CurrentEnergy);
+    }
+
+    [Fact]
     public void BallLightShinesOnlyAtDuskAndNight()
     {
         GameObject ball = new GameObject("ball");
