@@ -35,10 +35,10 @@ public class PassiveSkill_Charging : PassiveSkill
             // buffed are visited.
             if (h.Element == ElementType.Water)
             {
-                h.Attribute_Damage.RemoveModifier(atkModifier);
+                h.GetAttribute(CharacterAttributeName.HighLevelAttack).RemoveModifier(atkModifier);
                 if (level > 3)
                 {
-                    h.Attribute_Damage.RemoveModifier(mgcModifier);
+                    h.GetAttribute(CharacterAttributeName.HighLevelNumber).RemoveModifier(mgcModifier);
                 }
             }
         }

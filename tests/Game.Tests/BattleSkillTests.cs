@@ -373,6 +373,30 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void ChargingOfLevel4DisabledInTheBattleTakesItsBoostsOffTheWaterHeroes()
+    {
+        Hero polarBear = null;
+        float attack = 0f;
+        float magic = 0f;
+        EnterBattleWithDeck(() =>
+        {
+            polarBear = player.heroInventory.GetHero(10002);
+            attack = polarBear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue;
+            magic = polarBear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue;
+            player.AddSkill("PassiveSkill_Charging", 4);
+            polarBear.EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_Charging"), 2, 4);
+            SkillPrefab<PassiveSkill_Charging>(charging => charging.fx_buff = Resources.Load<GameObject>("Prefabs/Particles/Charging_Buff"));
+        });
+        PassiveSkill_Charging charging = polarBear.MyGameObject.GetComponentInChildren<PassiveSkill_Charging>();
+        // Level 4: magic x1.15.
+        Assert.Equal(magic * 1.15f, polarBear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue, 3);
+
+        charging.enabled = false;
+        Assert.Equal(attack, polarBear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue, 3);
+        Assert.Equal(magic, polarBear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue, 3);
+    }
+
+    [Fact]
     public void BoostAttackGainsAStackOfAttackWhileNoHeroIsHitAndAHitTakesItAway()
     {
         Hero bear = null;
