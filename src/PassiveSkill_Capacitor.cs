@@ -42,10 +42,10 @@ public class PassiveSkill_Capacitor : PassiveSkill
     {
         foreach (Hero h in GlobalGameController.Instance.CurrentPlayer.heroSequence.heros)
         {
-            h.Attribute_Damage.RemoveModifier(atkModifier);
+            h.GetAttribute(CharacterAttributeName.HighLevelAttack).RemoveModifier(atkModifier);
             if (withWisdom)
             {
-                h.Attribute_Damage.RemoveModifier(mgcModifier);
+                h.GetAttribute(CharacterAttributeName.HighLevelNumber).RemoveModifier(mgcModifier);
             }
         }
 

@@ -397,6 +397,32 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void CapacitorOfLevel4DisabledInTheBattleTakesItsBoostsOffTheHeroes()
+    {
+        Hero bear = null;
+        float attack = 0f;
+        float magic = 0f;
+        EnterBattleWithDeck(() =>
+        {
+            // Clown of the Nature element, as the skill needs one Nature hero in the deck.
+            player.heroInventory.GetHero(10003).Element = ElementType.Nature;
+            bear = player.heroInventory.GetHero(10001);
+            attack = bear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue;
+            magic = bear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue;
+            player.AddSkill("PassiveSkill_Capacitor", 4);
+            bear.EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_Capacitor"), 2, 4);
+            SkillPrefab<PassiveSkill_Capacitor>(capacitor => capacitor.fx_buff = Resources.Load<GameObject>("Prefabs/Particles/Capacitor_Buff"));
+        });
+        PassiveSkill_Capacitor capacitor = bear.MyGameObject.GetComponentInChildren<PassiveSkill_Capacitor>();
+        // Level 4: magic x1.13.
+        Assert.Equal(magic * 1.13f, bear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue, 3);
+
+        capacitor.enabled = false;
+        Assert.Equal(attack, bear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue, 3);
+        Assert.Equal(magic, bear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue, 3);
+    }
+
+    [Fact]
     public void BoostAttackGainsAStackOfAttackWhileNoHeroIsHitAndAHitTakesItAway()
     {
         Hero bear = null;
