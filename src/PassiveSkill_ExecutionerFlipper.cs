@@ -117,7 +117,8 @@ public class PassiveSkill_ExecutionerFlipper : PassiveSkill
         if (Time.time - lastHitTime < 0.5f) return;
         lastHitTime = Time.time;
 
-        if (!InCooldown)
+        IHealth health = zombie.GetComponent<IHealth>();
+        if (!InCooldown && health != null && (float)health.CurrentHP / health.MaxHP <= ExecuteHpTrehold)
         {
             lastExecuteTime = Time.time;
 

@@ -501,6 +501,44 @@ public class BattleSystemsTests : IDisposable
         Assert.False(logic.IsFallDown);
     }
 
+    [Fact]
+    public void ExecutionerFlipperSparesAHealthyZombieAndExecutesOneBelowHalfHealth()
+    {
+        // The ship's flippers, on which the skill hangs its axes.
+        GameObject ship = new GameObject("ship");
+        ship.SetActive(false);
+        ShipLogic shipLogic = ship.AddComponent<ShipLogic>();
+        shipLogic.leftFlipper = new GameObject("left flipper").AddComponent<FlipperPhysicalLogic>();
+        shipLogic.rightFlipper = new GameObject("right flipper").AddComponent<FlipperPhysicalLogic>();
+        FlipperGameLogic flipper = shipLogic.leftFlipper.gameObject.AddComponent<FlipperGameLogic>();
+        typeof(BattleController).GetField("ship", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, shipLogic);
+        GameObject prefab = Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + "PassiveSkill_ExecutionerFlipper");
+        PassiveSkill_ExecutionerFlipper executioner = prefab.AddComponent<PassiveSkill_ExecutionerFlipper>();
+        executioner.left_Axe = new GameObject("left axe");
+        executioner.right_Axe = new GameObject("right axe");
+        executioner.left_Axe.transform.SetParent(prefab.transform);
+        executioner.right_Axe.transform.SetParent(prefab.transform);
+        executioner.fx_left_Axe = executioner.left_Axe.AddComponent<ParticleSystem>();
+        executioner.fx_right_Axe = executioner.right_Axe.AddComponent<ParticleSystem>();
+        Hero hero = MakeHero();
+        hero.MyGameObject = new GameObject("Knight");
+        player.heroSequence.AddHero(hero);
+        Singleton<SkillPool>.Instance.Init();
+        Singleton<SkillPool>.Instance.GetSkillLogicInstance("PassiveSkill_ExecutionerFlipper", hero.MyGameObject.transform, 1);
+        EngineHost.Step(1);
+
+        IHealth healthy = SpawnZombie().GetComponent<IHealth>();
+        flipper.HitZombie(((Component)healthy).gameObject);
+        Assert.False(healthy.IsDead);
+
+        // Level 1 executes at half health or below, past the half second a hit shuts the next out.
+        EngineHost.Step(40);
+        IHealth wounded = SpawnZombie().GetComponent<IHealth>();
+        wounded.CurrentHP = wounded.MaxHP / 2;
+        flipper.HitZombie(((Component)wounded).gameObject);
+        Assert.True(wounded.IsDead);
+    }
+
     // A survival stage in the battle, as the scene holds it, with the battle UI's timer and banners and the utility's
     // movie mask, which it reports to.
     SurvivalModeStageController SurvivalStageInBattle(params SpecifiedDaymomentAtPhase[] moments)
