@@ -30,6 +30,7 @@ public class TalentPassive_IceBlock : TalentPassive
     /// it the same way.
     /// </summary>
     private float lastTriggerTime = -9999f;
+    private DamagableHeroLogic.BeforeSufferFatalDamageCallback beforeHeroSufferFatalDamageCallback;
 
     public TalentPassive_IceBlock(Talent.SerializedData _data)
     {
@@ -66,6 +67,12 @@ public class TalentPassive_IceBlock : TalentPassive
         lastTriggerTime = -99999;
         triggeredGlobally = false;
         fx_nova_prefab = Resources.Load<GameObject>(fx_nova_prefabPath);
+        beforeHeroSufferFatalDamageCallback = new DamagableHeroLogic.BeforeSufferFatalDamageCallback
+        {
+            priority = DamagableHeroLogic.FatalDamagePriority_High,
+            callback = new DamagableHeroLogic.BeforeSufferFatalDamageDelegate(DamagableHeroLogic_BeforeHeroSufferFatalDamage)
+        };
+        DamagableHeroLogic.BeforeHeroSufferFatalDamageCallbackList.Add(beforeHeroSufferFatalDamageCallback);
     }
 
     public override void End(Hero hero)
@@ -75,17 +82,18 @@ public class TalentPassive_IceBlock : TalentPassive
             return;
         }
         base.End(hero);
+        DamagableHeroLogic.BeforeHeroSufferFatalDamageCallbackList.Remove(beforeHeroSufferFatalDamageCallback);
         fx_nova_prefab = null;
         triggeredGlobally = false;
     }
 
 
 
-    private void DamagableHeroLogic_BeforeHeroSufferFatalDamage(Hero _hero, GameObject killer)
+    private bool DamagableHeroLogic_BeforeHeroSufferFatalDamage(Hero _hero, GameObject killer)
     {
         if (triggeredGlobally)
         {
-            return;
+            return false;
         }
         // With cooldown 600, a save at time 100 blocks further saves until Time.time passes 700.
         if (Time.time - lastTriggerTime > cooldown)
@@ -93,7 +101,9 @@ public class TalentPassive_IceBlock : TalentPassive
             lastTriggerTime = Time.time;
             triggeredGlobally = true;
             SingleInstance<BattleController>.Instance.StartCoroutine(MainCoroutine(_hero));
+            return true;
         }
+        return false;
     }
 
     private IEnumerator MainCoroutine(Hero _hero)

@@ -594,4 +594,24 @@ public partial class BattleFlowTests
             EngineHost.Step(1);
         Assert.True(health.IsDead);
     }
+
+    [Fact]
+    public void IceBlockTalentSavesTheHeroInPlayFromAFatalHit()
+    {
+        EnterBattleWithDeck();
+        Shoot();
+        IHealth health = player.CurrentHero.MyGameObject.GetComponent<IHealth>();
+        // PolarBear's talent, of the talent data.
+        TalentPassive iceBlock = (TalentPassive)Singleton<TalentPool>.Instance.GetTalent("iceblock");
+        iceBlock.Start(player.heroInventory.GetHero(10002));
+        try
+        {
+            ExecuteEvents.Execute<IOnAppyDamage>(player.CurrentHero.MyGameObject, null, (x, y) => x.OnApplyDamage(CalculatedDamageData.Max, true));
+        }
+        finally
+        {
+            iceBlock.End(null);
+        }
+        Assert.False(health.IsDead);
+    }
 }
