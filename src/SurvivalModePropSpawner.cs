@@ -90,9 +90,8 @@ public class SurvivalModePropSpawner : MonoBehaviour {
 			int last_pattern_id = pattern_id;
 			// Each call tests each pattern at most once. Example with 3 patterns and pattern_id 2:
 			// index 2 is tried, then the index wraps to 0 and the array is reshuffled before
-			// indices 0 and 1 are tried. When the index returns to 2, the pattern now at that
-			// index is used without its check passing, and its Spawn exits early if it has no
-			// center.
+			// indices 0 and 1 are tried. When the index returns to 2 with no check passed, no
+			// pattern is spawned.
 			while (pattern_id < patterns.Length) {
 				if (pattern_id == 0) {
 					CustomMethods.ShuffleArray(patterns);
@@ -107,7 +106,7 @@ public class SurvivalModePropSpawner : MonoBehaviour {
 					break;
 				}
 				if (pattern_id == last_pattern_id) {
-					lastPropPattern = patterns[last_pattern_id];
+					lastPropPattern = null;
 					break;
 				}
 			}

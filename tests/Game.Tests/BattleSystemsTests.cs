@@ -539,9 +539,14 @@ public class BattleSystemsTests : IDisposable
         Assert.True(wounded.IsDead);
     }
 
-    // A survival stage in the battle, as the scene holds it, with the battle UI's timer and banners and the utility's
-    // movie mask, which it reports to.
     SurvivalModeStageController SurvivalStageInBattle(params SpecifiedDaymomentAtPhase[] moments)
+    {
+        return SurvivalStageInBattle(null, moments);
+    }
+
+    // A survival stage in the battle, as the scene holds it, with the battle UI's timer and banners and the utility's
+    // movie mask, which it reports to; build, when given, adds to the stage's object before it wakes.
+    SurvivalModeStageController SurvivalStageInBattle(Action<GameObject> build, params SpecifiedDaymomentAtPhase[] moments)
     {
         BattleUILogic ui = new GameObject("BattleUI").AddComponent<BattleUILogic>();
         ui.timeCounter.text = new GameObject("time").AddComponent<UnityEngine.UI.Text>();
@@ -555,6 +560,8 @@ public class BattleSystemsTests : IDisposable
         go.SetActive(false);
         SurvivalModeStageController survival = SurvivalStage.Add(go);
         survival.specifiedDaymomentAtPhaseList.AddRange(moments);
+        if (build != null)
+            build(go);
         go.SetActive(true);
         controller.Stages[0] = survival;
         return survival;
@@ -608,6 +615,34 @@ public class BattleSystemsTests : IDisposable
         Assert.False(controller.InCinematic);
         Assert.False(controller.PauseZombieBehavior);
         Assert.Equal(BattleController.State.inStage, controller.CurrentBattleState);
+    }
+
+    [Fact]
+    public void SurvivalPropPatternIsNotSpawnedInAPhaseItIsNotAllowedIn()
+    {
+        StageCoordinatePoint point = null;
+        SurvivalModeStageController survival = SurvivalStageInBattle(go =>
+        {
+            // A point of the area at the stage's centre, and a pattern of one crate there for phases up to 2.
+            point = new GameObject("point").AddComponent<StageCoordinatePoint>();
+            point.transform.SetParent(go.GetComponentInChildren<StageArea>(true).transform);
+            SurvivalModePropPattern pattern = new GameObject("pattern").AddComponent<SurvivalModePropPattern>();
+            pattern.transform.SetParent(go.GetComponentInChildren<SurvivalModePropSpawner>(true).transform);
+            pattern.maxPhase = 2;
+            pattern.preSettings = new List<SurvivalModePropPattern.Settings> { new SurvivalModePropPattern.Settings() };
+            pattern.list = new List<SurvivalModePropPattern.Unit> { new SurvivalModePropPattern.Unit { prefab = Resources.Load<GameObject>("Prefabs/Props/Crate") } };
+        });
+
+        // A frame of the stage first, which starts its prop spawner.
+        EngineHost.Step(1);
+        survival.EnterPhase(2);
+        EngineHost.Step(125);
+        Assert.Equal(StageCoordinatePoint.State.occupied, point.currentState);
+
+        // Phase 4 clears the props and spawns anew, where the pattern may not come.
+        survival.EnterPhase(4);
+        EngineHost.Step(125);
+        Assert.Equal(StageCoordinatePoint.State.empty, point.currentState);
     }
 
     [Fact]

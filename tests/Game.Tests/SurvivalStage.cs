@@ -9,7 +9,10 @@ static class SurvivalStage
 {
     public static SurvivalModeStageController Add(GameObject go)
     {
-        new GameObject("area").AddComponent<StageArea>().transform.SetParent(go.transform);
+        // The area wakes with the stage, with the points beneath it then.
+        GameObject area = new GameObject("area");
+        area.transform.SetParent(go.transform);
+        area.AddComponent<StageArea>();
         new GameObject("zombie spawners").AddComponent<SurvivalModeZombieSpawnerManager>().transform.SetParent(go.transform);
         new GameObject("prop spawner").AddComponent<SurvivalModePropSpawner>().transform.SetParent(go.transform);
         SurvivalModeStageController survival = go.AddComponent<SurvivalModeStageController>();
