@@ -18,10 +18,12 @@ public class DayMomentLightAdapter : MonoBehaviour {
 
 	void OnEnable(){
 		GlobalDayTimeController.OnDaymomentSwitched += HandleOnDaymomentSwitchBegin;
+		PinballGameLogic.OnBallActivated += HandleOnBallSpawned;
 	}
 
 	void OnDisable(){
 		GlobalDayTimeController.OnDaymomentSwitched -= HandleOnDaymomentSwitchBegin;
+		PinballGameLogic.OnBallActivated -= HandleOnBallSpawned;
 		// A disabled adapter always leaves its light off.
 		if (m_light != null)
 			m_light.enabled = false;

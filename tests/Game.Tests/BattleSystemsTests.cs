@@ -413,6 +413,30 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void BallLightOfABallSpawnedAgainAfterNightFellShines()
+    {
+        GameObject prefab = new GameObject("ball");
+        prefab.SetActive(false);
+        prefab.AddComponent<PinballGameLogic>();
+        GameObject lightObject = new GameObject("light");
+        lightObject.transform.SetParent(prefab.transform);
+        lightObject.AddComponent<Light>();
+        lightObject.AddComponent<DayMomentLightAdapter>();
+        PinballPool pool = Singleton<PinballPool>.Instance;
+        // The spawned ball's light moves under the pool.
+        GameObject ball = pool.Spawn(new SpawnPinballParam { prefab = prefab });
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.noon, true);
+        Assert.False(pool.GetComponentInChildren<Light>().enabled);
+
+        // Night falls while the ball rests in the pool.
+        pool.Add(ball);
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.night, false);
+        pool.Spawn(new SpawnPinballParam { prefab = prefab });
+
+        Assert.True(pool.GetComponentInChildren<Light>().enabled);
+    }
+
+    [Fact]
     public void CrateHitByABallDropsCoinsChargedToTheLevelBudget()
     {
         controller.dropRateMultiplier = controller.dropAmountMultiplier = 1f;
