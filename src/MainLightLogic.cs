@@ -15,8 +15,8 @@ public class MainLightLogic : MonoBehaviour, ISwitchToMoment {
     LightingPreset currentLightingPreset;
 
     /// <summary>
-    /// These hold the first preset ever applied and its moment. They are set once and stay the
-    /// starting point of every later blend.
+    /// These hold the preset shown before the latest switch and its moment, the starting point of
+    /// the blend to the new one. On the first switch they take the new preset itself.
     /// </summary>
     LightingPreset initLightingPreset;
     DayMoment initDayMoment;
@@ -51,6 +51,8 @@ public class MainLightLogic : MonoBehaviour, ISwitchToMoment {
             return;
         }
 
+        initLightingPreset = currentLightingPreset;
+        initDayMoment = currentDaymoment;
         currentLightingPreset = Singleton<GlobalConfiguration>.Instance.lightingPresetPool.GetLightingPreset(moment);
 
         try {
@@ -67,8 +69,7 @@ public class MainLightLogic : MonoBehaviour, ISwitchToMoment {
 
         currentDaymoment = moment;
 
-        // Only the first call sets this, so later blends start from the first preset, not from the
-        // one shown last.
+        // Only the first call finds no preset shown before, so it starts from the new one.
         if (initLightingPreset == null) {
             initLightingPreset = currentLightingPreset;
             initDayMoment = currentDaymoment;
@@ -105,7 +106,7 @@ public class MainLightLogic : MonoBehaviour, ISwitchToMoment {
             // Progress runs from 0 to 1: with lightChangeTime 1 and 0.25 s left, t = 0.75.
             float t = 1 - lightChangeTimer / lightChangeTime;
             
-            // Ambient intensity jumps straight to the target. The colours blend from the first
+            // Ambient intensity jumps straight to the target. The colours blend from the previous
             // preset's colour times its intensity to the target colour times the target intensity.
             RenderSettings.ambientIntensity = currentLightingPreset.ambientLightData.ambientLightIntensity;
             float intensity = RenderSettings.ambientIntensity;

@@ -512,6 +512,33 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void DayComingBackAfterNightFellBlendsFromTheNightLight()
+    {
+        LightingPreset noon = new LightingPreset();
+        noon.directionalLightData.enabled = true;
+        noon.directionalLightData.intenstity = 1f;
+        LightingPreset night = new LightingPreset();
+        night.directionalLightData.enabled = true;
+        night.directionalLightData.intenstity = 0.2f;
+        EnterBattleWithDeck(() =>
+        {
+            Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.noon, preset = noon });
+            Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.night, preset = night });
+        });
+        battle.CurrentStage.Data.lightingPresetPool = new LightingPresetPool();
+        MainLightLogic mainLight = MainLight();
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.noon, true);
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.night, false);
+        EngineHost.Step(90);
+        Assert.Equal(0.2f, mainLight.mainDirectionalLight.intensity, 3);
+
+        // The first frame of the blend back to noon still shows about the night light.
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.noon, false);
+        EngineHost.Step(1);
+        Assert.InRange(mainLight.mainDirectionalLight.intensity, 0.2f, 0.4f);
+    }
+
+    [Fact]
     public void ANightLevelStartsAtNight()
     {
         EnterBattleWithDeck(null, DayMoment.night);
