@@ -70,17 +70,17 @@ public class ActivityPool : Singleton<ActivityPool> {
             foreach(Activity act in ea.activities) {
                 foreach (EventActivityMetaData ead in Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.questBasic.savedActivities) {
                     // Adds save entries for activities that are in the current definitions but not
-                    // yet in an already-saved event. Unlike the EventActivityMetaData constructor,
-                    // this pass does not skip Activity_PassiveBonus.
-                    if(ead.eventID == ea.eventID && ead.amdList.FindIndex(amd => amd.activityID == act.activityID) < 0) {
+                    // yet in an already-saved event. Like the EventActivityMetaData constructor,
+                    // this pass skips Activity_PassiveBonus.
+                    if(ead.eventID == ea.eventID && !(act is Activity_PassiveBonus) && ead.amdList.FindIndex(amd => amd.activityID == act.activityID) < 0) {
                         ead.amdList.Add(new ActivityMetaData(act));
                     }
                 }
             }
         }
 
-        // Runs after the pass above, so every defined activity of a saved event has an entry to
-        // copy from.
+        // Runs after the pass above, so every defined activity of a saved event, passive bonuses
+        // aside, has an entry to copy from.
         foreach (EventActivityMetaData ead in Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.questBasic.savedActivities) {
             foreach (ActivityMetaData amd in ead.amdList) {
                 foreach (EventActivity ea in activities) {
@@ -512,7 +512,7 @@ public class EventActivity {
         System.DateTime localTime = new System.DateTime(1970, 1, 1) + Singleton<PlayFabManager>.Instance.currentServerTime;
         customDate playerDate = new customDate(localTime.Year, localTime.Month, localTime.Day, localTime.Hour);
 
-        if (EndDate.CompareTo(playerDate) >= 0) {
+        if (EndDate.CompareTo(playerDate) < 0) {
             return true;
         }
 

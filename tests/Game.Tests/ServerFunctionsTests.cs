@@ -419,6 +419,37 @@ public class ServerFunctionsTests : IDisposable
     }
 
     [Fact]
+    public void ASavedEventWithABonusIsCompleteOnceItsTiersAreClaimedAfterALoad()
+    {
+        Player player = Boot();
+        Activity_PlayerAction action = new Activity_PlayerAction { activityID = "kills", currentAmount = 30 };
+        action.myRewards.Add(new tieredActivityReward { neededAmount = 10 });
+        EventActivity ea = new EventActivity { eventID = "week", disappearsOnCompletion = true };
+        ea.activities.Add(action);
+        ea.activities.Add(new Activity_AttributeBonus { activityID = "strong" });
+        ActivityPool pool = Singleton<ActivityPool>.Instance;
+        pool.activities = new List<EventActivity> { ea };
+        // the event goes into the save, which is then loaded back
+        pool.updateActivities();
+        pool.loadPlayerActivityData();
+
+        action.ClaimedRewards.Add(0);
+        pool.savePlayerActivityData();
+
+        Assert.True(player.currentSave.questBasic.savedActivities.Find(ead => ead.eventID == "week").complete);
+        Assert.True(ea.isComplete());
+    }
+
+    [Fact]
+    public void AnEventHasEndedOnlyOnceItsEndDateIsPast()
+    {
+        Boot();
+
+        Assert.False(EventActivity.hasEnded(new customDate(9999, 1, 1, 0)));
+        Assert.True(EventActivity.hasEnded(new customDate(2000, 1, 1, 0)));
+    }
+
+    [Fact]
     public void GachaRepeatTestMakesItsDrawsAndWritesItsStatistics()
     {
         PlayFabLocalServer.VirtualCurrency["GM"] = 3500;
