@@ -1,5 +1,5 @@
 /*
- * Teaches how to hit shielded zombies. If the save's element flag is set, Init destroys the
+ * Teaches how to hit shielded zombies. If the save's zShield flag is set, Init destroys the
  * component; otherwise it marks zShield in the save straight away. The first phase change of this
  * level starts a coroutine that waits for a cinematic, shows the intro line under slow motion,
  * then listens to shield and ballista hit events. The tutorial completes only after both a hit
@@ -157,6 +157,6 @@ public class ZombieShieldTutorial : TutorialComponent
 
 	public override bool CheckPlayerProgress (Player player)
 	{
-		return Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.element;
+		return Singleton<GlobalGameController>.Instance.CurrentPlayer.currentSave.tutorialData.zShield;
 	}
 }

@@ -360,6 +360,24 @@ public class ServicesAndToolsTests : IDisposable
     }
 
     [Fact]
+    public void ZombieShieldTutorialSeenInAnEarlierBattleDoesNotStartAgain()
+    {
+        Player player = PlayerOfTheGame();
+        player.currentSave.tutorialData.zShield = true;
+        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
+        LevelLogic stage = SleepingStage(battle, 3);
+        new GameObject("shield tutorial").AddComponent<ZombieShieldTutorial>().LevelID = 3;
+        EngineHost.Step();
+
+        ((Action)typeof(BattleController).GetField("OnBattleBegan", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))();
+        stage.gameObject.SetActive(true);
+        stage.EnterPhase(1);
+        EngineHost.Step();
+
+        Assert.False(battle.inTutorial);
+    }
+
+    [Fact]
     public void FirstBallDropTutorialGivesBackFullSpeedOnceTheMentorHasSpoken()
     {
         Player player = PlayerOfTheGame();
