@@ -245,6 +245,7 @@ public class MidlineTutorial : TutorialComponent
 
         if (singlePressCount >= 2)
         {
+            FlipperPhysicalLogic.OnBothFlippersPressed -= Praise_OnBothFlippersPressed;
             FlipperPhysicalLogic.OnSingleFlippersPressed -= ReHitBall_OnSingleFlippersPressed;
             CompleteTutorial();
         }

@@ -360,6 +360,77 @@ public class ServicesAndToolsTests : IDisposable
     }
 
     [Fact]
+    public void MidlineLessonEndedBySingleFlipperPressesGivesNoPraiseForALaterDoublePress()
+    {
+        PlayerOfTheGame();
+        InputController input = new GameObject("input").AddComponent<InputController>();
+        BattleController battle = new GameObject("battle").AddComponent<BattleController>();
+        LevelLogic stage = SleepingStage(battle, 3);
+        GameObject utilityObject = new GameObject("utility");
+        PinballUtility utility = utilityObject.AddComponent<PinballUtility>();
+        utility.slowMotion = utilityObject.AddComponent<SlowMotion>();
+        utility.movieMaskPrefab = new GameObject("movie mask").AddComponent<MovieMaskGroup>().gameObject;
+        utility.canvas = new GameObject("canvas").AddComponent<Canvas>();
+        BattleUILogic ui = new GameObject("battle ui").AddComponent<BattleUILogic>();
+        ui.gameObject.AddComponent<RectTransform>();
+        ui.focusMask = Child(ui.gameObject, "focus").AddComponent<RectTransform>();
+        new GameObject("screen mask").AddComponent<Image>().gameObject.AddComponent<UITutorialScreenMask>();
+        UIGlobalCanvas canvas = Singleton<UIGlobalCanvas>.Instance;
+        canvas.waitingPanel = MetaScreenTests.Make<UI_LoadingPanel>();
+        canvas.waitingPanel.foreground.SetActive(false);
+        canvas.gameObject.AddComponent<RectTransform>();
+        canvas.uiMentor = MetaScreenTests.Make<UIMentor>();
+        canvas.uiMentor.gameObject.AddComponent<RectTransform>();
+        new GameObject("audio").AddComponent<AudioDictionary>();
+        // the main ball is in the air
+        GameObject ball = new GameObject("ball");
+        ball.transform.position = new Vector3(0f, 3f, 1f);
+        ball.AddComponent<Rigidbody>().useGravity = false;
+        ball.AddComponent<PinballPhysicalLogic>();
+        battle.MainBall = ball.AddComponent<PinballGameLogic>();
+        new GameObject("left flipper").AddComponent<FlipperPhysicalLogic>().slot = ShipItemSlot.left;
+        new GameObject("right flipper").AddComponent<FlipperPhysicalLogic>().slot = ShipItemSlot.right;
+        GameObject touch = new GameObject("touch");
+        touch.AddComponent<RectTransform>();
+        MidlineTutorial tutorial = new GameObject("midline").AddComponent<MidlineTutorial>();
+        tutorial.LevelID = 3;
+        tutorial.touchFX = touch;
+        TutorialComponent other = new GameObject("another lesson").AddComponent<TutorialComponent>();
+        EngineHost.Step();
+
+        ((Action)typeof(BattleController).GetField("OnBattleBegan", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))();
+        // phase 3 comes while another lesson runs, which ends before the midline cinematic
+        other.EnterTutorial();
+        stage.gameObject.SetActive(true);
+        stage.EnterPhase(3);
+        other.CompleteTutorial();
+        battle.EnterCinematic();
+        EngineHost.Step(70);
+        battle.ExitCinematic();
+        EngineHost.Step(2);
+        // the player taps the mentor's words away
+        Vector3 tap = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        for (int i = 0; i < 100 && canvas.uiMentor.isShowing; i++)
+        {
+            Input.SetMouse(tap, i % 2 == 0);
+            EngineHost.Step(10);
+        }
+        Input.SetMouse(tap, false);
+        EngineHost.Step(3);
+        Assert.True(input.canInput);
+
+        // two single presses end the lesson; a double press comes later
+        FieldInfo single = typeof(FlipperPhysicalLogic).GetField("OnSingleFlippersPressed", BindingFlags.NonPublic | BindingFlags.Static);
+        ((Action)single.GetValue(null))();
+        ((Action)single.GetValue(null))();
+        Assert.False(canvas.uiMentor.isShowing);
+        ((Action)typeof(FlipperPhysicalLogic).GetField("OnBothFlippersPressed", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Invoke();
+        EngineHost.Step(3);
+
+        Assert.False(canvas.uiMentor.isShowing);
+    }
+
+    [Fact]
     public void ZombieShieldTutorialSeenInAnEarlierBattleDoesNotStartAgain()
     {
         Player player = PlayerOfTheGame();
