@@ -82,10 +82,10 @@ public class BallModifier_KnockDown : BallModifier
     protected override void OnDisable()
     {
         base.OnDisable();
-        // Puts the ball back on its normal layer so it is not left passing through zombies.
-        ChangeMode(Mode.notCharged);
 
         if(pinballGameLogic!=null) {
+            // Puts the ball back on its normal layer so it is not left passing through zombies.
+            ChangeMode(Mode.notCharged);
             pinballGameLogic.delegateOnBallRetrieved -= OnPinballRetrieved;
         }
 

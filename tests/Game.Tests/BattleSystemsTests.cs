@@ -746,4 +746,21 @@ public class BattleSystemsTests : IDisposable
         Assert.Equal(3, stage.GetComponentsInChildren<ZombieLogic>(true).Length);
         Assert.All(dancers, z => Assert.True(z.GetComponent<IHealth>().IsDead));
     }
+
+    [Fact]
+    public void KnockDownBeadDisabledAfterItsBallLogicIsGoneStopsListeningToTheFlippers()
+    {
+        Singleton<SkillPool>.Instance.Init();
+        Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + "BallModifier_KnockDown").AddComponent<BallModifier_KnockDown>();
+        PinballGameLogic ball = BallWithBead(MakeHero(), "BallModifier_KnockDown");
+        BallModifier bead = ball.m_Modifier;
+        EngineHost.Step(1);
+
+        // A scene teardown that destroys the ball's logic before its bead is disabled.
+        UnityEngine.Object.DestroyImmediate(ball);
+        bead.gameObject.SetActive(false);
+
+        Delegate touch = (Delegate)typeof(FlipperPhysicalLogic).GetField("OnFlipperTouchBall", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Assert.True(touch == null || Array.TrueForAll(touch.GetInvocationList(), d => d.Target != bead));
+    }
 }
