@@ -331,8 +331,8 @@ public class BallModifier_TeleportBeacon : BallModifier {
                             if (!timerIsRunning) {
                                 StartCoroutine (timerCoroutine ());
                             }
+                            if (Level >= 3) applyModifier (target.GetComponent<ZombieLogic> ().ZombieInstance.GetAttribute ((int) attributeModifierData.attributeName));
                         }
-                        if (Level >= 3) applyModifier (target.GetComponent<ZombieLogic> ().ZombieInstance.GetAttribute ((int) attributeModifierData.attributeName));
 
                     }
                 }
@@ -434,13 +434,13 @@ public class BallModifier_TeleportBeacon : BallModifier {
 
     /// <summary>
     /// Returns true only for a new target under the cap. An already marked target has its time
-    /// rewritten to Time.time plus the timer field and returns false, so it gets no second beacon,
-    /// color or slow.
+    /// rewritten to Time.time plus calculatedTeleportDuration and returns false, so it gets no
+    /// second beacon, color or slow.
     /// </summary>
     protected bool addTarget (GameObject target) {
         if (calculatedTeleportCount > currentTeleportCount) {
             if (zombieTimePairs.ContainsKey (target)) {
-                zombieTimePairs[target] = Time.time + timer;
+                zombieTimePairs[target] = Time.time + calculatedTeleportDuration;
                 return false;
             } else {
                 zombieTimePairs.Add (target, Time.time + calculatedTeleportDuration);
@@ -478,6 +478,9 @@ public class BallModifier_TeleportBeacon : BallModifier {
     protected IEnumerator teleport (GameObject target) {
         IHealth health = target.GetComponent<IHealth> ();
         Collider targetCollider = target.GetComponent<Collider> ();
+        // Taken now: teleportAll's single wait can end before the three waits below and clear the
+        // dictionary.
+        int zombies = zombieTimePairs.Count;
         if (!health.IsDead) {
             // Hit recovery and faint both last the whole shrink, limbo and grow time, so the enemy
             // cannot act while it is small or hidden.
@@ -518,16 +521,16 @@ public class BallModifier_TeleportBeacon : BallModifier {
         if (disableZombieCollidersWhenTeleporting) {
             targetCollider.enabled = true;
         }
-        // Damage is read from the dictionary count at this moment, so enemies that died since
-        // marking lower it.
+        // Damage uses the dictionary count taken when this teleport started, so enemies that died
+        // since marking lower it.
         if (!health.IsDead) {
             CalculatedDamageData damageData = new CalculatedDamageData ();
             if (Level >= 5 && dealsAdditionalDamage) {
                 // Level 5 example: teleport damage 5 and owner Damage 2 give 10, added to
                 // calculateDamage's result and truncated.
-                damageData.damage = (int) (calculatedTeleportDamage + calculateDamage (zombieTimePairs.Count));
+                damageData.damage = (int) (calculatedTeleportDamage + calculateDamage (zombies));
             } else {
-                damageData.damage = calculateDamage (zombieTimePairs.Count);
+                damageData.damage = calculateDamage (zombies);
             }
 
             damageData.source = owner.MyGameObject;

@@ -763,4 +763,104 @@ public class BattleSystemsTests : IDisposable
         Delegate touch = (Delegate)typeof(FlipperPhysicalLogic).GetField("OnFlipperTouchBall", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         Assert.True(touch == null || Array.TrueForAll(touch.GetInvocationList(), d => d.Target != bead));
     }
+
+    /// <summary>
+    /// A ball carrying the teleport beacon bead of the level given: marks wait 1 s, then shrink,
+    /// limbo and grow take 0.25 s each; 10 damage to each teleported zombie, 5 more for each other
+    /// one of its batch, times the hero's attack.
+    /// </summary>
+    PinballGameLogic BallWithTeleportBeacon(Hero hero, int level, Action<BallModifier_TeleportBeacon> setup = null)
+    {
+        Singleton<SkillPool>.Instance.Init();
+        BallModifier_TeleportBeacon prefab = Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + "BallModifier_TeleportBeacon").AddComponent<BallModifier_TeleportBeacon>();
+        prefab.hitLayer = GlobalSettings.enemyLayer;
+        prefab.ZombieTeleportBeacon = new GameObject("beacon");
+        prefab.BallTeleportBeacon_Hole = new GameObject("hole");
+        prefab.BallTeleportBeacon_Hole.AddComponent<TeleportBeaconFxHandler>();
+        prefab.TeleportFX = new GameObject("teleport fx");
+        prefab.baseTeleportDuration = 1f;
+        prefab.shrinkTime = prefab.limboTime = prefab.growTime = 0.25f;
+        prefab.baseDamageToAll = 10f;
+        prefab.baseAdditionalDamagePerZombie = 5f;
+        if (setup != null)
+            setup(prefab);
+        GameObject ship = new GameObject("ship");
+        ship.SetActive(false);
+        typeof(BattleController).GetField("ship", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, ship.AddComponent<ShipLogic>());
+        PinballGameLogic ball = BallWithBead(hero, "BallModifier_TeleportBeacon");
+        ball.m_Modifier.Level = level;
+        return ball;
+    }
+
+    [Fact]
+    public void TeleportBeaconDamagesEachZombieOfABatchOfTwoByTheCountOfTheBatch()
+    {
+        Hero hero = MakeHero();
+        PinballGameLogic ball = BallWithTeleportBeacon(hero, 1);
+        GameObject[] zombies = { SpawnZombie(), SpawnZombie() };
+        EngineHost.Step(1);
+        foreach (GameObject zombie in zombies)
+            ball.m_Modifier.HitTarget(zombie);
+        float hp = zombies[0].GetComponent<IHealth>().CurrentHP;
+
+        EngineHost.Step(150);
+
+        // (10 + 5 x 1) x the hero's attack.
+        int damage = (int)(15f * hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue);
+        Assert.All(zombies, z => Assert.Equal(hp - damage, z.GetComponent<IHealth>().CurrentHP, 3));
+    }
+
+    [Fact]
+    public void TeleportBeaconOfLevelFiveSlowsOnlyTheZombiesItMarksAndFreesThemAfterTheTeleport()
+    {
+        PinballGameLogic ball = BallWithTeleportBeacon(MakeHero(), 5, beacon =>
+        {
+            beacon.markAdditionalZombie = true;
+            beacon.baseSlow = 0.5f;
+        });
+        GameObject hit = SpawnZombie(out Zombie hitZombie);
+        // A charmed zombie stays among the living but leaves the enemy layer the bead marks.
+        GameObject charmed = SpawnZombie(out Zombie charmedZombie);
+        charmed.tag = GlobalSettings.tag_zombie;
+        charmed.GetComponent<ZombieLogic>().zombieName = "Farmer";
+        BattleEffect charm = new BattleEffectCharm(null);
+        charm.param.duration = 10f;
+        charmed.GetComponent<IEffectable>().Add(charm);
+        EngineHost.Step(1);
+
+        // Each direct hit also picks a living zombie at random for an extra mark.
+        for (int i = 0; i < 20; i++)
+        {
+            ball.m_Modifier.HitTarget(hit);
+            EngineHost.Step(1);
+        }
+        Assert.Equal(1f, hitZombie.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
+        Assert.Equal(2f, charmedZombie.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
+
+        EngineHost.Step(130);
+        Assert.Equal(2f, hitZombie.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
+        Assert.Equal(2f, charmedZombie.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
+    }
+
+    [Fact]
+    public void TeleportBeaconOfLevelFiveTeleportsAZombieMarkedTwiceInOneHit()
+    {
+        Hero hero = MakeHero();
+        PinballGameLogic ball = BallWithTeleportBeacon(hero, 5, beacon =>
+        {
+            beacon.markAdditionalZombie = true;
+            beacon.baseSlow = 0.5f;
+        });
+        GameObject zombie = SpawnZombie(out Zombie data);
+        EngineHost.Step(1);
+
+        // The only living zombie: the extra mark of the hit falls on it again.
+        ball.m_Modifier.HitTarget(zombie);
+        float hp = zombie.GetComponent<IHealth>().CurrentHP;
+        EngineHost.Step(150);
+
+        // 10 x the hero's attack, and the slow ends with the teleport.
+        Assert.Equal(hp - (int)(10f * hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue), zombie.GetComponent<IHealth>().CurrentHP, 3);
+        Assert.Equal(2f, data.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
+    }
 }
