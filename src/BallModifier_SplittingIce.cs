@@ -132,8 +132,9 @@ public class BallModifier_SplittingIce : BallModifier
 		FlipperPhysicalLogic.OnFlipperLoseBall-=FlipperPhysicalLogic_OnFlipperLoseBall;
 	}
 
-	void Update()
+	protected override void Update()
 	{
+		base.Update();
 		if(isBallOnFlipper)
 		{
 			// The ball charges after staying on a flipper longer than baseChargeDuration, 0.7 s by
