@@ -863,4 +863,26 @@ public class BattleSystemsTests : IDisposable
         Assert.Equal(hp - (int)(10f * hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue), zombie.GetComponent<IHealth>().CurrentHP, 3);
         Assert.Equal(2f, data.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
     }
+
+    [Fact]
+    public void SplitterShotEndingItsFlightAtAZombieItMayNotHitGoesBackToThePool()
+    {
+        Hero hero = MakeHero();
+        hero.MyGameObject = new GameObject("Knight");
+        GameObject zombie = SpawnZombie();
+        GameObject shot = new GameObject("splitter");
+        shot.transform.position = new Vector3(0f, 0f, 5f);
+        shot.AddComponent<SphereCollider>();
+        GenericAmmo_Splitter splitter = shot.AddComponent<GenericAmmo_Splitter>();
+        splitter.SetOwner(hero);
+        // Aimed at the zombie whose hit split it.
+        splitter.addInvalidObject(zombie);
+        splitter.SetAttackTarget(zombie);
+        splitter.MoveTo(zombie.transform.position, 10f);
+
+        // 5 units at speed 10: half a second.
+        EngineHost.Step(60);
+        Assert.False(splitter.IsActivated);
+        Assert.False(shot.activeSelf);
+    }
 }
