@@ -40,7 +40,7 @@ public class TalentBallMod_Rolling_AttractBomb : TalentBallMod_Rolling
     {
         try
         {
-            return string.Format(TextDatabase.Instance.uielementDict[data.className + "_d"], maxRollingNumModifier);
+            return string.Format(base.GetDescription(), maxRollingNumModifier);
         }
         catch (System.FormatException)
         {

@@ -885,4 +885,14 @@ public class BattleSystemsTests : IDisposable
         Assert.False(splitter.IsActivated);
         Assert.False(shot.activeSelf);
     }
+
+    [Theory]
+    [InlineData("TalentBallMod_Rolling_AttractBomb")]
+    public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
+    {
+        // The shipped enUS.json has no description text for these talents.
+        Talent talent = TalentPool.CreateTalentFromName(new Talent.SerializedData("talent") { className = className, descriptionRaw = "A talent" });
+
+        Assert.Equal("A talent", talent.GetDescription());
+    }
 }
