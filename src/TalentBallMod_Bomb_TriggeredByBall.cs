@@ -23,7 +23,7 @@ public class TalentBallMod_Bomb_TriggeredByBall : TalentBallMod_Bomb
         {
             // A template that refers to more than the one argument throws FormatException, which
             // falls back to the base description.
-            return string.Format(TextDatabase.Instance.uielementDict[data.className + "_d"], additionalDelayTime);
+            return string.Format(base.GetDescription(), additionalDelayTime);
         }
         catch (System.FormatException)
         {

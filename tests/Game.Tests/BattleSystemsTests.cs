@@ -888,6 +888,7 @@ public class BattleSystemsTests : IDisposable
 
     [Theory]
     [InlineData("TalentBallMod_Rolling_AttractBomb")]
+    [InlineData("TalentBallMod_Bomb_TriggeredByBall")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
