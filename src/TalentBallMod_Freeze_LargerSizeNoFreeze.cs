@@ -23,7 +23,7 @@ public class TalentBallMod_Freeze_LargerSizeNoFreeze : TalentBallMod_Freeze {
         var scale = fx_frozen_scaleMultiplier * 100;
         try
         {
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], scale);
+            return string.Format(base.GetDescription(), scale);
         }
         catch (System.FormatException)
         {

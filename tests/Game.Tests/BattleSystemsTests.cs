@@ -889,6 +889,7 @@ public class BattleSystemsTests : IDisposable
     [Theory]
     [InlineData("TalentBallMod_Rolling_AttractBomb")]
     [InlineData("TalentBallMod_Bomb_TriggeredByBall")]
+    [InlineData("TalentBallMod_Freeze_LargerSizeNoFreeze")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
