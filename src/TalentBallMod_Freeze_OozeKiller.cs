@@ -17,7 +17,7 @@ public class TalentBallMod_Freeze_OozeKiller : TalentBallMod_Freeze {
         try
         {
             // Shown as a percentage: 1.5 becomes 150.
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], durationMultiplier * 100);
+            return string.Format(base.GetDescription(), durationMultiplier * 100);
         }
         catch (System.FormatException)
         {

@@ -890,6 +890,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentBallMod_Rolling_AttractBomb")]
     [InlineData("TalentBallMod_Bomb_TriggeredByBall")]
     [InlineData("TalentBallMod_Freeze_LargerSizeNoFreeze")]
+    [InlineData("TalentBallMod_Freeze_OozeKiller")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
