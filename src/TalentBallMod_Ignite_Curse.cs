@@ -19,8 +19,9 @@ public class TalentBallMod_Ignite_Curse : TalentBallMod_Ignite {
     {
         try
         {
-            // A bad format string falls back to the base description. A missing key still throws.
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], durationMod);
+            // A bad format string falls back to the base description. Without a text of its own the
+            // raw description is formatted.
+            return string.Format(base.GetDescription(), durationMod);
         }
         catch (System.FormatException)
         {

@@ -891,6 +891,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentBallMod_Bomb_TriggeredByBall")]
     [InlineData("TalentBallMod_Freeze_LargerSizeNoFreeze")]
     [InlineData("TalentBallMod_Freeze_OozeKiller")]
+    [InlineData("TalentBallMod_Ignite_Curse")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
