@@ -41,7 +41,7 @@ public class TalentBallMod_Rehit_Penetrate : TalentBallMod_Rehit
     {
         try
         {
-            return string.Format(TextDatabase.Instance.uielementDict[data.className + "_d"], penerateHitNum, penerateTime);
+            return string.Format(base.GetDescription(), penerateHitNum, penerateTime);
         }
         catch (System.FormatException)
         {
