@@ -53,7 +53,7 @@ public class TalentBallMod_Twins_LightningCollision : TalentBallMod_Twins
     {
         try
         {
-            return string.Format(TextDatabase.Instance.uielementDict[data.className + "_d"], comboThreshold);
+            return string.Format(base.GetDescription(), comboThreshold);
         }
         catch (System.FormatException)
         {

@@ -893,6 +893,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentBallMod_Freeze_OozeKiller")]
     [InlineData("TalentBallMod_Ignite_Curse")]
     [InlineData("TalentBallMod_Rehit_Penetrate")]
+    [InlineData("TalentBallMod_Twins_LightningCollision")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
