@@ -24,7 +24,7 @@ public class TalentPassive_RewardRateMultiplier : TalentPassive
         {
             // The description shows the bonus as a percentage above normal: a factor of 2 gives
             // 100, and 1.5 gives 50.
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], (additionalRewardRateMultiplier - 1) * 100);
+            return string.Format(base.GetDescription(), (additionalRewardRateMultiplier - 1) * 100);
         }
         catch (FormatException)
         {

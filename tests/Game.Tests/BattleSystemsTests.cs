@@ -894,6 +894,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentBallMod_Ignite_Curse")]
     [InlineData("TalentBallMod_Rehit_Penetrate")]
     [InlineData("TalentBallMod_Twins_LightningCollision")]
+    [InlineData("TalentPassive_RewardRateMultiplier")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
