@@ -25,7 +25,7 @@ public class TalentPassive_AugmentEnergyDrop : TalentPassive
         {
             // The threshold goes to the description unchanged, so a failed parse shows the default
             // 50.
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], additionalEnergyThreshold);
+            return string.Format(base.GetDescription(), additionalEnergyThreshold);
         }
         catch (FormatException)
         {

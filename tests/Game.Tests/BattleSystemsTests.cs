@@ -895,6 +895,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentBallMod_Rehit_Penetrate")]
     [InlineData("TalentBallMod_Twins_LightningCollision")]
     [InlineData("TalentPassive_RewardRateMultiplier")]
+    [InlineData("TalentPassive_AugmentEnergyDrop")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
