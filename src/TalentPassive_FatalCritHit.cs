@@ -29,7 +29,7 @@ public class TalentPassive_FatalCritHit : TalentPassive
         {
             // Both values are shown as percentages: a threshold of 0.3 becomes 30, and a
             // multiplier of 2.5 becomes a bonus of 150.
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], fatalHealthThreshold * 100, (fatalDamageMultiplier - 1) * 100);
+            return string.Format(base.GetDescription(), fatalHealthThreshold * 100, (fatalDamageMultiplier - 1) * 100);
         }
         catch (FormatException)
         {

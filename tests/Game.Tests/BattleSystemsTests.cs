@@ -896,6 +896,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentBallMod_Twins_LightningCollision")]
     [InlineData("TalentPassive_RewardRateMultiplier")]
     [InlineData("TalentPassive_AugmentEnergyDrop")]
+    [InlineData("TalentPassive_FatalCritHit")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
