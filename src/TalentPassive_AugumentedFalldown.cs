@@ -23,7 +23,7 @@ public class TalentPassive_AugumentedFalldown : TalentPassive
         try
         {
             // The factor is shown as a percentage above normal, so 2 is shown as 100.
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], (additionalFalldownTimMultiplier - 1) * 100);
+            return string.Format(base.GetDescription(), (additionalFalldownTimMultiplier - 1) * 100);
         }
         catch (FormatException)
         {

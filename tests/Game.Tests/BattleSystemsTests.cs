@@ -897,6 +897,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentPassive_RewardRateMultiplier")]
     [InlineData("TalentPassive_AugmentEnergyDrop")]
     [InlineData("TalentPassive_FatalCritHit")]
+    [InlineData("TalentPassive_AugumentedFalldown")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
