@@ -48,7 +48,7 @@ public class TalentPassive_Blizzard : TalentPassive
     {
         try
         {
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], blizzardInterval, blizzardDuration, blizzardMovementSpeedMultiplier * 100);
+            return string.Format(base.GetDescription(), blizzardInterval, blizzardDuration, blizzardMovementSpeedMultiplier * 100);
         }
         catch (FormatException)
         {

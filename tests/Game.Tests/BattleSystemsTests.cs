@@ -898,6 +898,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentPassive_AugmentEnergyDrop")]
     [InlineData("TalentPassive_FatalCritHit")]
     [InlineData("TalentPassive_AugumentedFalldown")]
+    [InlineData("TalentPassive_Blizzard")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
