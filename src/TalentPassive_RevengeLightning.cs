@@ -35,7 +35,7 @@ public class TalentPassive_RevengeLightning : TalentPassive
         try
         {
             // damageMultiplier is shown as a percentage of the damage taken, so 2 becomes 200.
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], damageMultiplier * 100, shockTime);
+            return string.Format(base.GetDescription(), damageMultiplier * 100, shockTime);
         }
         catch (FormatException)
         {

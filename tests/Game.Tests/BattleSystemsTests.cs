@@ -899,6 +899,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentPassive_FatalCritHit")]
     [InlineData("TalentPassive_AugumentedFalldown")]
     [InlineData("TalentPassive_Blizzard")]
+    [InlineData("TalentPassive_RevengeLightning")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
