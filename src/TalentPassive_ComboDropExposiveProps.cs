@@ -31,7 +31,7 @@ public class TalentPassive_ComboDropExposiveProps : TalentPassive
         {
             // The description receives the parsed count rather than the raw param_1 text, so a
             // failed parse shows the default 15.
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], requiredComboNum);
+            return string.Format(base.GetDescription(), requiredComboNum);
 
         }
         catch (FormatException)

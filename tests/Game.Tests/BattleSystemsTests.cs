@@ -900,6 +900,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentPassive_AugumentedFalldown")]
     [InlineData("TalentPassive_Blizzard")]
     [InlineData("TalentPassive_RevengeLightning")]
+    [InlineData("TalentPassive_ComboDropExposiveProps")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
