@@ -23,7 +23,7 @@ public class TalentPassive_AugumentedExplosion : TalentPassive
         try
         {
             // The factor is shown as a percentage above normal, so the default 1.5 shows as 50.
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], (additionalExplosionRadiusMultiplier - 1) * 100);
+            return string.Format(base.GetDescription(), (additionalExplosionRadiusMultiplier - 1) * 100);
         }
         catch (FormatException)
         {

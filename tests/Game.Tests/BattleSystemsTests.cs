@@ -901,6 +901,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentPassive_Blizzard")]
     [InlineData("TalentPassive_RevengeLightning")]
     [InlineData("TalentPassive_ComboDropExposiveProps")]
+    [InlineData("TalentPassive_AugumentedExplosion")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
