@@ -56,7 +56,7 @@ public class TalentPassive_Alien_BoostWhenNoHeroDamaged : TalentPassive, IStacka
     {
         try
         {
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[this.data.className + "_d"],
+            return string.Format(base.GetDescription(),
                 this.timeThreshold, this.attackModValuePerStack, this.speedModValuePerStack);
         }
         catch (System.FormatException)

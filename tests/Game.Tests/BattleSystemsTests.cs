@@ -902,6 +902,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentPassive_RevengeLightning")]
     [InlineData("TalentPassive_ComboDropExposiveProps")]
     [InlineData("TalentPassive_AugumentedExplosion")]
+    [InlineData("TalentPassive_Alien_BoostWhenNoHeroDamaged")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
