@@ -56,7 +56,7 @@ public class TalentPassive_Alien_FasterThanLight : TalentPassive
     {
         try
         {
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[this.data.className + "_d"], this.comboThreshold, this.duration);
+            return string.Format(base.GetDescription(), this.comboThreshold, this.duration);
         } 
         catch (System.FormatException)
         {

@@ -903,6 +903,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentPassive_ComboDropExposiveProps")]
     [InlineData("TalentPassive_AugumentedExplosion")]
     [InlineData("TalentPassive_Alien_BoostWhenNoHeroDamaged")]
+    [InlineData("TalentPassive_Alien_FasterThanLight")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
