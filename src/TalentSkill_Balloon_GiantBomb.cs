@@ -14,7 +14,7 @@ public class TalentSkill_Balloon_GiantBomb : TalentSkill_Balloon
 	{
 		try{
 			// Multiplier 1.5 displays as 50, the percent gained over the normal bomb.
-			return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], ((this.bombAmountMultiplier - 1f) * 100f));
+			return string.Format(base.GetDescription(), ((this.bombAmountMultiplier - 1f) * 100f));
 		}
 		catch(FormatException)
 		{
