@@ -26,7 +26,7 @@ public class TalentSkill_Smith_Guard : TalentSkill_Smith {
     public override string GetDescription()
     {
 		try {
-			return string.Format (Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], data.param_1, data.param_2);
+			return string.Format (base.GetDescription(), data.param_1, data.param_2);
 		} catch (System.FormatException) {
 			return base.GetDescription ();
 		}
