@@ -14,7 +14,7 @@ public class TalentSkill_Balloon_SelfExplosion : TalentSkill_Balloon {
     {
 		try {
 			// Shown as a percentage increase, e.g. 1.5 becomes 50.
-			return string.Format (Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], (bombAmountMultiplier-1)*100f);
+			return string.Format (base.GetDescription(), (bombAmountMultiplier-1)*100f);
 		} catch (System.FormatException) {
 			return base.GetDescription ();
 		}

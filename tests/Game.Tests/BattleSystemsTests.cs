@@ -906,6 +906,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentPassive_Alien_FasterThanLight")]
     [InlineData("TalentSkill_Balloon_GiantBomb")]
     [InlineData("TalentSkill_Smith_Guard")]
+    [InlineData("TalentSkill_Balloon_SelfExplosion")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
