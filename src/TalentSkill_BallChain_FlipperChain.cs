@@ -17,10 +17,10 @@ public class TalentSkill_BallChain_FlipperChain : TalentSkill {
     {
 		try {
 			// Shown as a percent, e.g. 0.05 becomes 5.
-			return string.Format (Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], damageMultplierMod*100f);
+			return string.Format (base.GetDescription(), damageMultplierMod*100f);
 		} catch (System.FormatException) {
 			// Falls back to the unformatted template text.
-			return Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"];
+			return base.GetDescription();
 		}
     }
 

@@ -907,6 +907,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentSkill_Balloon_GiantBomb")]
     [InlineData("TalentSkill_Smith_Guard")]
     [InlineData("TalentSkill_Balloon_SelfExplosion")]
+    [InlineData("TalentSkill_BallChain_FlipperChain")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
