@@ -14,7 +14,7 @@ public class TalentSkill_Blackhole_Wormhole : TalentSkill {
     {
 		try {
 			// Shown as a percent, e.g. 0.3 becomes 30.
-			return string.Format (Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], swapZombieRatio*100f);
+			return string.Format (base.GetDescription(), swapZombieRatio*100f);
 		} catch (System.FormatException) {
 			return base.GetDescription();
 		}

@@ -908,6 +908,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentSkill_Smith_Guard")]
     [InlineData("TalentSkill_Balloon_SelfExplosion")]
     [InlineData("TalentSkill_BallChain_FlipperChain")]
+    [InlineData("TalentSkill_Blackhole_Wormhole")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
