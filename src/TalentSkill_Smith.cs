@@ -36,7 +36,7 @@ public class TalentSkill_Smith_OilRing : TalentSkill_Smith
     {
         try
         {
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[this.data.className + "_d"], (this.hpMultiplier - 1f) * 100);
+            return string.Format(base.GetDescription(), (this.hpMultiplier - 1f) * 100);
         }
         catch (FormatException)
         {

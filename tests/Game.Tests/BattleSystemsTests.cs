@@ -909,6 +909,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentSkill_Balloon_SelfExplosion")]
     [InlineData("TalentSkill_BallChain_FlipperChain")]
     [InlineData("TalentSkill_Blackhole_Wormhole")]
+    [InlineData("TalentSkill_Smith_OilRing")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
