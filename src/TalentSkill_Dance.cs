@@ -75,7 +75,7 @@ public class TalentSkill_Dance_ThreeBalls : TalentSkill_Dance
         {
             // The description shows the reduction as a percentage, e.g. a multiplier of 0.7 gives
             // 30.
-            return string.Format(Singleton<TextDatabase>.Instance.uielementDict[this.data.className + "_d"], (1f - this.durationMultiplier) * 100);
+            return string.Format(base.GetDescription(), (1f - this.durationMultiplier) * 100);
         }
         catch (FormatException)
         {

@@ -910,6 +910,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentSkill_BallChain_FlipperChain")]
     [InlineData("TalentSkill_Blackhole_Wormhole")]
     [InlineData("TalentSkill_Smith_OilRing")]
+    [InlineData("TalentSkill_Dance_ThreeBalls")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
