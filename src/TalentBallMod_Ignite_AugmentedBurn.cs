@@ -28,9 +28,8 @@ public class TalentBallMod_Ignite_AugmentedBurn : TalentBallMod_Ignite {
 
     public override string GetDescription()
     {
-        // Uses the indexer, so a missing "_d" entry throws instead of falling back to
-        // descriptionRaw.
-        return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], additionalStackLevel);
+        // Without a "_d" text of its own, the raw description is formatted.
+        return string.Format(base.GetDescription(), additionalStackLevel);
     }
 
     public override void DecorateEffect(BattleEffectBurn battleEffectBurn)

@@ -911,6 +911,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentSkill_Blackhole_Wormhole")]
     [InlineData("TalentSkill_Smith_OilRing")]
     [InlineData("TalentSkill_Dance_ThreeBalls")]
+    [InlineData("TalentBallMod_Ignite_AugmentedBurn")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
