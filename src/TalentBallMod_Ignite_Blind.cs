@@ -18,7 +18,7 @@ public class TalentBallMod_Ignite_Blind : TalentBallMod_Ignite {
     public override string GetDescription()
     {
         // Shows the raw param_1 text, not the parsed multiplier.
-        return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], data.param_1);
+        return string.Format(base.GetDescription(), data.param_1);
     }
 
     public override void DecorateEffect(BattleEffectBurn battleEffectBurn)

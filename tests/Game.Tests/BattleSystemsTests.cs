@@ -912,6 +912,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentSkill_Smith_OilRing")]
     [InlineData("TalentSkill_Dance_ThreeBalls")]
     [InlineData("TalentBallMod_Ignite_AugmentedBurn")]
+    [InlineData("TalentBallMod_Ignite_Blind")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
