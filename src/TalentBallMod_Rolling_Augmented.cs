@@ -25,7 +25,7 @@ public class TalentBallMod_Rolling_Augmented : TalentBallMod_Rolling {
 
     public override string GetDescription()
     {
-        return string.Format(TextDatabase.Instance.uielementDict[data.className + "_d"]);
+        return string.Format(base.GetDescription());
     }
 
     public override void Start(BallModifier ballMod)

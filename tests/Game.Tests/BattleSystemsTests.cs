@@ -913,6 +913,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentSkill_Dance_ThreeBalls")]
     [InlineData("TalentBallMod_Ignite_AugmentedBurn")]
     [InlineData("TalentBallMod_Ignite_Blind")]
+    [InlineData("TalentBallMod_Rolling_Augmented")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
