@@ -60,7 +60,7 @@ public class TalentBallMod_Twins_CloneBall : TalentBallMod_Twins
 
     public override string GetDescription()
     {
-        return string.Format(TextDatabase.Instance.uielementDict[data.className + "_d"], maxAdditionalCloneBallNum);
+        return string.Format(base.GetDescription(), maxAdditionalCloneBallNum);
     }
 
     public override void HitTarget(BallModifier_Twin ballMod, GameObject target)

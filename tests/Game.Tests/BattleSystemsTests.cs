@@ -914,6 +914,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentBallMod_Ignite_AugmentedBurn")]
     [InlineData("TalentBallMod_Ignite_Blind")]
     [InlineData("TalentBallMod_Rolling_Augmented")]
+    [InlineData("TalentBallMod_Twins_CloneBall")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
