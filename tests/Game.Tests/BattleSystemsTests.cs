@@ -915,6 +915,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentBallMod_Ignite_Blind")]
     [InlineData("TalentBallMod_Rolling_Augmented")]
     [InlineData("TalentBallMod_Twins_CloneBall")]
+    [InlineData("TalentPassive_AccelerateSkillCooldown_Crit")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
