@@ -35,7 +35,7 @@ public class TalentPassive_Ignite_ComboMeteor : TalentPassive
 
     public override string GetDescription()
     {
-        return string.Format(Singleton<TextDatabase>.Instance.uielementDict[data.className + "_d"], data.param_1);
+        return string.Format(base.GetDescription(), data.param_1);
     }
 
     public override void Start(Hero hero)

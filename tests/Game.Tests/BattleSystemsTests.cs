@@ -916,6 +916,7 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentBallMod_Rolling_Augmented")]
     [InlineData("TalentBallMod_Twins_CloneBall")]
     [InlineData("TalentPassive_AccelerateSkillCooldown_Crit")]
+    [InlineData("TalentPassive_Ignite_ComboMeteor")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
