@@ -23,7 +23,7 @@ public class TalentSkill_Meteor_Amount : TalentSkill
     public override string GetDescription()
     {
         // The description formats the raw param_1 string rather than the parsed field.
-        return string.Format(Singleton<TextDatabase>.Instance.uielementDict[this.data.className + "_d"], this.data.param_1);
+        return string.Format(base.GetDescription(), this.data.param_1);
     }
 
     public override void Init(UltimateSkill skill)
@@ -56,7 +56,7 @@ public class TalentSkill_Meteor_Oil : TalentSkill
 
     public override string GetDescription()
     {
-        return string.Format(Singleton<TextDatabase>.Instance.uielementDict[this.data.className + "_d"], this.data.param_1);
+        return string.Format(base.GetDescription(), this.data.param_1);
     }
 
     public override void Init(UltimateSkill skill)

@@ -917,6 +917,8 @@ public class BattleSystemsTests : IDisposable
     [InlineData("TalentBallMod_Twins_CloneBall")]
     [InlineData("TalentPassive_AccelerateSkillCooldown_Crit")]
     [InlineData("TalentPassive_Ignite_ComboMeteor")]
+    [InlineData("TalentSkill_Meteor_Amount")]
+    [InlineData("TalentSkill_Meteor_Oil")]
     public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
     {
         // The shipped enUS.json has no description text for these talents.
