@@ -373,6 +373,56 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void ChargingOfLevel4DisabledInTheBattleTakesItsBoostsOffTheWaterHeroes()
+    {
+        Hero polarBear = null;
+        float attack = 0f;
+        float magic = 0f;
+        EnterBattleWithDeck(() =>
+        {
+            polarBear = player.heroInventory.GetHero(10002);
+            attack = polarBear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue;
+            magic = polarBear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue;
+            player.AddSkill("PassiveSkill_Charging", 4);
+            polarBear.EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_Charging"), 2, 4);
+            SkillPrefab<PassiveSkill_Charging>(charging => charging.fx_buff = Resources.Load<GameObject>("Prefabs/Particles/Charging_Buff"));
+        });
+        PassiveSkill_Charging charging = polarBear.MyGameObject.GetComponentInChildren<PassiveSkill_Charging>();
+        // Level 4: magic x1.15.
+        Assert.Equal(magic * 1.15f, polarBear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue, 3);
+
+        charging.enabled = false;
+        Assert.Equal(attack, polarBear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue, 3);
+        Assert.Equal(magic, polarBear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue, 3);
+    }
+
+    [Fact]
+    public void CapacitorOfLevel4DisabledInTheBattleTakesItsBoostsOffTheHeroes()
+    {
+        Hero bear = null;
+        float attack = 0f;
+        float magic = 0f;
+        EnterBattleWithDeck(() =>
+        {
+            // Clown of the Nature element, as the skill needs one Nature hero in the deck.
+            player.heroInventory.GetHero(10003).Element = ElementType.Nature;
+            bear = player.heroInventory.GetHero(10001);
+            attack = bear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue;
+            magic = bear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue;
+            player.AddSkill("PassiveSkill_Capacitor", 4);
+            bear.EquipSkill(Singleton<SkillPool>.Instance.GetSkill("PassiveSkill_Capacitor"), 2, 4);
+            SkillPrefab<PassiveSkill_Capacitor>(capacitor => capacitor.fx_buff = Resources.Load<GameObject>("Prefabs/Particles/Capacitor_Buff"));
+        });
+        PassiveSkill_Capacitor capacitor = bear.MyGameObject.GetComponentInChildren<PassiveSkill_Capacitor>();
+        // Level 4: magic x1.13.
+        Assert.Equal(magic * 1.13f, bear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue, 3);
+
+        capacitor.enabled = false;
+        Assert.Equal(attack, bear.GetAttribute(CharacterAttributeName.HighLevelAttack).CurrentValue, 3);
+        Assert.Equal(magic, bear.GetAttribute(CharacterAttributeName.HighLevelNumber).CurrentValue, 3);
+    }
+
+    [Fact]
     public void BoostAttackGainsAStackOfAttackWhileNoHeroIsHitAndAHitTakesItAway()
     {
         Hero bear = null;
@@ -462,6 +512,33 @@ public partial class BattleFlowTests
     }
 
     [Fact]
+    public void DayComingBackAfterNightFellBlendsFromTheNightLight()
+    {
+        LightingPreset noon = new LightingPreset();
+        noon.directionalLightData.enabled = true;
+        noon.directionalLightData.intenstity = 1f;
+        LightingPreset night = new LightingPreset();
+        night.directionalLightData.enabled = true;
+        night.directionalLightData.intenstity = 0.2f;
+        EnterBattleWithDeck(() =>
+        {
+            Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.noon, preset = noon });
+            Singleton<GlobalConfiguration>.Instance.lightingPresetPool.presets.Add(new LightingPresetPool.MomentPreset { moment = DayMoment.night, preset = night });
+        });
+        battle.CurrentStage.Data.lightingPresetPool = new LightingPresetPool();
+        MainLightLogic mainLight = MainLight();
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.noon, true);
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.night, false);
+        EngineHost.Step(90);
+        Assert.Equal(0.2f, mainLight.mainDirectionalLight.intensity, 3);
+
+        // The first frame of the blend back to noon still shows about the night light.
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.noon, false);
+        EngineHost.Step(1);
+        Assert.InRange(mainLight.mainDirectionalLight.intensity, 0.2f, 0.4f);
+    }
+
+    [Fact]
     public void ANightLevelStartsAtNight()
     {
         EnterBattleWithDeck(null, DayMoment.night);
@@ -543,5 +620,25 @@ public partial class BattleFlowTests
         while (Time.time - start < 5.5f)
             EngineHost.Step(1);
         Assert.True(health.IsDead);
+    }
+
+    [Fact]
+    public void IceBlockTalentSavesTheHeroInPlayFromAFatalHit()
+    {
+        EnterBattleWithDeck();
+        Shoot();
+        IHealth health = player.CurrentHero.MyGameObject.GetComponent<IHealth>();
+        // PolarBear's talent, of the talent data.
+        TalentPassive iceBlock = (TalentPassive)Singleton<TalentPool>.Instance.GetTalent("iceblock");
+        iceBlock.Start(player.heroInventory.GetHero(10002));
+        try
+        {
+            ExecuteEvents.Execute<IOnAppyDamage>(player.CurrentHero.MyGameObject, null, (x, y) => x.OnApplyDamage(CalculatedDamageData.Max, true));
+        }
+        finally
+        {
+            iceBlock.End(null);
+        }
+        Assert.False(health.IsDead);
     }
 }

@@ -369,6 +369,30 @@ public class BattleSystemsTests : IDisposable
     }
 
     [Fact]
+    public void CoffinDroppingAnEnergyBeanBeforeTheEnergyTutorialGivesNoEnergy()
+    {
+        GameObject bean = new GameObject("energy bean");
+        bean.AddComponent<CollectiveEnergy>().disappearInstantly = true;
+        GameObject coffin = new GameObject("coffin");
+        coffin.SetActive(false);
+        CoffinLogic logic = coffin.AddComponent<CoffinLogic>();
+        logic.doorCollider = new GameObject("door").AddComponent<BoxCollider>();
+        logic.spawnPoint = coffin.transform;
+        logic.units = new List<ZombiePlaceHolderUnit>();
+        logic.lid = new GameObject("lid");
+        logic.lidDisappearTimeAfterOpen = 10f;
+        logic.chestLight = new GameObject("chest light");
+        logic.goldVFX = bean;
+        logic.goldReward = 5;
+        logic.openOnStart = true;
+        coffin.SetActive(true);
+
+        // The player has not had the energy tutorial, so the bean is only destroyed.
+        Assert.Equal(0, player.PotentialEnergy);
+        Assert.Equal(0, player.CurrentEnergy);
+    }
+
+    [Fact]
     public void BallLightShinesOnlyAtDuskAndNight()
     {
         GameObject ball = new GameObject("ball");
@@ -386,6 +410,30 @@ public class BattleSystemsTests : IDisposable
         ball.SetActive(false);
         Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.dusk, false);
         Assert.False(light.enabled);
+    }
+
+    [Fact]
+    public void BallLightOfABallSpawnedAgainAfterNightFellShines()
+    {
+        GameObject prefab = new GameObject("ball");
+        prefab.SetActive(false);
+        prefab.AddComponent<PinballGameLogic>();
+        GameObject lightObject = new GameObject("light");
+        lightObject.transform.SetParent(prefab.transform);
+        lightObject.AddComponent<Light>();
+        lightObject.AddComponent<DayMomentLightAdapter>();
+        PinballPool pool = Singleton<PinballPool>.Instance;
+        // The spawned ball's light moves under the pool.
+        GameObject ball = pool.Spawn(new SpawnPinballParam { prefab = prefab });
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.noon, true);
+        Assert.False(pool.GetComponentInChildren<Light>().enabled);
+
+        // Night falls while the ball rests in the pool.
+        pool.Add(ball);
+        Singleton<GlobalDayTimeController>.Instance.SwitchToMoment(DayMoment.night, false);
+        pool.Spawn(new SpawnPinballParam { prefab = prefab });
+
+        Assert.True(pool.GetComponentInChildren<Light>().enabled);
     }
 
     [Fact]
@@ -449,9 +497,80 @@ public class BattleSystemsTests : IDisposable
         Assert.Equal(0, satellite.DroneNum);
     }
 
-    // A survival stage in the battle, as the scene holds it, with the battle UI's timer and banners and the utility's
-    // movie mask, which it reports to.
+    [Fact]
+    public void AntigravBubbleLetsItsZombieActAgainWhenItsTimeRunsOut()
+    {
+        GameObject zombieObject = SpawnZombie();
+        zombieObject.tag = GlobalSettings.tag_zombie;
+        // A zombie on the ground as its prefab sets its body: heavy and damped.
+        Rigidbody body = zombieObject.GetComponent<Rigidbody>();
+        body.mass = 1000;
+        body.drag = 5;
+        body.angularDrag = 1;
+        GameObject bubbleObject = new GameObject("bubble");
+        bubbleObject.AddComponent<SphereCollider>().isTrigger = true;
+        DroneAntigrav_Bubble bubble = bubbleObject.AddComponent<DroneAntigrav_Bubble>();
+        bubble.duration = 1f;
+        bubble.attackableLayer = GlobalSettings.enemyLayer;
+
+        bubbleObject.SendMessage("OnTriggerEnter", zombieObject.GetComponent<Collider>());
+        Assert.False(zombieObject.GetComponent<ZombieLogic>().enabled);
+
+        EngineHost.Step(70);
+        Assert.True(bubble == null);
+        // Knocked down after its release, it gets up again.
+        ZombieLogic logic = zombieObject.GetComponent<ZombieLogic>();
+        logic.FallDown(1f);
+        EngineHost.Step(120);
+        Assert.False(logic.IsFallDown);
+    }
+
+    [Fact]
+    public void ExecutionerFlipperSparesAHealthyZombieAndExecutesOneBelowHalfHealth()
+    {
+        // The ship's flippers, on which the skill hangs its axes.
+        GameObject ship = new GameObject("ship");
+        ship.SetActive(false);
+        ShipLogic shipLogic = ship.AddComponent<ShipLogic>();
+        shipLogic.leftFlipper = new GameObject("left flipper").AddComponent<FlipperPhysicalLogic>();
+        shipLogic.rightFlipper = new GameObject("right flipper").AddComponent<FlipperPhysicalLogic>();
+        FlipperGameLogic flipper = shipLogic.leftFlipper.gameObject.AddComponent<FlipperGameLogic>();
+        typeof(BattleController).GetField("ship", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, shipLogic);
+        GameObject prefab = Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + "PassiveSkill_ExecutionerFlipper");
+        PassiveSkill_ExecutionerFlipper executioner = prefab.AddComponent<PassiveSkill_ExecutionerFlipper>();
+        executioner.left_Axe = new GameObject("left axe");
+        executioner.right_Axe = new GameObject("right axe");
+        executioner.left_Axe.transform.SetParent(prefab.transform);
+        executioner.right_Axe.transform.SetParent(prefab.transform);
+        executioner.fx_left_Axe = executioner.left_Axe.AddComponent<ParticleSystem>();
+        executioner.fx_right_Axe = executioner.right_Axe.AddComponent<ParticleSystem>();
+        Hero hero = MakeHero();
+        hero.MyGameObject = new GameObject("Knight");
+        player.heroSequence.AddHero(hero);
+        Singleton<SkillPool>.Instance.Init();
+        Singleton<SkillPool>.Instance.GetSkillLogicInstance("PassiveSkill_ExecutionerFlipper", hero.MyGameObject.transform, 1);
+        EngineHost.Step(1);
+
+        IHealth healthy = SpawnZombie().GetComponent<IHealth>();
+        flipper.HitZombie(((Component)healthy).gameObject);
+        Assert.False(healthy.IsDead);
+
+        // Level 1 executes at half health or below, past the half second a hit shuts the next out.
+        EngineHost.Step(40);
+        IHealth wounded = SpawnZombie().GetComponent<IHealth>();
+        wounded.CurrentHP = wounded.MaxHP / 2;
+        flipper.HitZombie(((Component)wounded).gameObject);
+        Assert.True(wounded.IsDead);
+    }
+
     SurvivalModeStageController SurvivalStageInBattle(params SpecifiedDaymomentAtPhase[] moments)
+    {
+        return SurvivalStageInBattle(null, moments);
+    }
+
+    // A survival stage in the battle, as the scene holds it, with the battle UI's timer and banners and the utility's
+    // movie mask, which it reports to; build, when given, adds to the stage's object before it wakes.
+    SurvivalModeStageController SurvivalStageInBattle(Action<GameObject> build, params SpecifiedDaymomentAtPhase[] moments)
     {
         BattleUILogic ui = new GameObject("BattleUI").AddComponent<BattleUILogic>();
         ui.timeCounter.text = new GameObject("time").AddComponent<UnityEngine.UI.Text>();
@@ -465,6 +584,8 @@ public class BattleSystemsTests : IDisposable
         go.SetActive(false);
         SurvivalModeStageController survival = SurvivalStage.Add(go);
         survival.specifiedDaymomentAtPhaseList.AddRange(moments);
+        if (build != null)
+            build(go);
         go.SetActive(true);
         controller.Stages[0] = survival;
         return survival;
@@ -518,6 +639,34 @@ public class BattleSystemsTests : IDisposable
         Assert.False(controller.InCinematic);
         Assert.False(controller.PauseZombieBehavior);
         Assert.Equal(BattleController.State.inStage, controller.CurrentBattleState);
+    }
+
+    [Fact]
+    public void SurvivalPropPatternIsNotSpawnedInAPhaseItIsNotAllowedIn()
+    {
+        StageCoordinatePoint point = null;
+        SurvivalModeStageController survival = SurvivalStageInBattle(go =>
+        {
+            // A point of the area at the stage's centre, and a pattern of one crate there for phases up to 2.
+            point = new GameObject("point").AddComponent<StageCoordinatePoint>();
+            point.transform.SetParent(go.GetComponentInChildren<StageArea>(true).transform);
+            SurvivalModePropPattern pattern = new GameObject("pattern").AddComponent<SurvivalModePropPattern>();
+            pattern.transform.SetParent(go.GetComponentInChildren<SurvivalModePropSpawner>(true).transform);
+            pattern.maxPhase = 2;
+            pattern.preSettings = new List<SurvivalModePropPattern.Settings> { new SurvivalModePropPattern.Settings() };
+            pattern.list = new List<SurvivalModePropPattern.Unit> { new SurvivalModePropPattern.Unit { prefab = Resources.Load<GameObject>("Prefabs/Props/Crate") } };
+        });
+
+        // A frame of the stage first, which starts its prop spawner.
+        EngineHost.Step(1);
+        survival.EnterPhase(2);
+        EngineHost.Step(125);
+        Assert.Equal(StageCoordinatePoint.State.occupied, point.currentState);
+
+        // Phase 4 clears the props and spawns anew, where the pattern may not come.
+        survival.EnterPhase(4);
+        EngineHost.Step(125);
+        Assert.Equal(StageCoordinatePoint.State.empty, point.currentState);
     }
 
     [Fact]
@@ -596,5 +745,185 @@ public class BattleSystemsTests : IDisposable
         Assert.False(controller.feverManager.InFever);
         Assert.Equal(3, stage.GetComponentsInChildren<ZombieLogic>(true).Length);
         Assert.All(dancers, z => Assert.True(z.GetComponent<IHealth>().IsDead));
+    }
+
+    [Fact]
+    public void KnockDownBeadDisabledAfterItsBallLogicIsGoneStopsListeningToTheFlippers()
+    {
+        Singleton<SkillPool>.Instance.Init();
+        Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + "BallModifier_KnockDown").AddComponent<BallModifier_KnockDown>();
+        PinballGameLogic ball = BallWithBead(MakeHero(), "BallModifier_KnockDown");
+        BallModifier bead = ball.m_Modifier;
+        EngineHost.Step(1);
+
+        // A scene teardown that destroys the ball's logic before its bead is disabled.
+        UnityEngine.Object.DestroyImmediate(ball);
+        bead.gameObject.SetActive(false);
+
+        Delegate touch = (Delegate)typeof(FlipperPhysicalLogic).GetField("OnFlipperTouchBall", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Assert.True(touch == null || Array.TrueForAll(touch.GetInvocationList(), d => d.Target != bead));
+    }
+
+    /// <summary>
+    /// A ball carrying the teleport beacon bead of the level given: marks wait 1 s, then shrink,
+    /// limbo and grow take 0.25 s each; 10 damage to each teleported zombie, 5 more for each other
+    /// one of its batch, times the hero's attack.
+    /// </summary>
+    PinballGameLogic BallWithTeleportBeacon(Hero hero, int level, Action<BallModifier_TeleportBeacon> setup = null)
+    {
+        Singleton<SkillPool>.Instance.Init();
+        BallModifier_TeleportBeacon prefab = Resources.Load<GameObject>(SkillMetaData.PREFAB_PREFIX + "BallModifier_TeleportBeacon").AddComponent<BallModifier_TeleportBeacon>();
+        prefab.hitLayer = GlobalSettings.enemyLayer;
+        prefab.ZombieTeleportBeacon = new GameObject("beacon");
+        prefab.BallTeleportBeacon_Hole = new GameObject("hole");
+        prefab.BallTeleportBeacon_Hole.AddComponent<TeleportBeaconFxHandler>();
+        prefab.TeleportFX = new GameObject("teleport fx");
+        prefab.baseTeleportDuration = 1f;
+        prefab.shrinkTime = prefab.limboTime = prefab.growTime = 0.25f;
+        prefab.baseDamageToAll = 10f;
+        prefab.baseAdditionalDamagePerZombie = 5f;
+        if (setup != null)
+            setup(prefab);
+        GameObject ship = new GameObject("ship");
+        ship.SetActive(false);
+        typeof(BattleController).GetField("ship", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, ship.AddComponent<ShipLogic>());
+        PinballGameLogic ball = BallWithBead(hero, "BallModifier_TeleportBeacon");
+        ball.m_Modifier.Level = level;
+        return ball;
+    }
+
+    [Fact]
+    public void TeleportBeaconDamagesEachZombieOfABatchOfTwoByTheCountOfTheBatch()
+    {
+        Hero hero = MakeHero();
+        PinballGameLogic ball = BallWithTeleportBeacon(hero, 1);
+        GameObject[] zombies = { SpawnZombie(), SpawnZombie() };
+        EngineHost.Step(1);
+        foreach (GameObject zombie in zombies)
+            ball.m_Modifier.HitTarget(zombie);
+        float hp = zombies[0].GetComponent<IHealth>().CurrentHP;
+
+        EngineHost.Step(150);
+
+        // (10 + 5 x 1) x the hero's attack.
+        int damage = (int)(15f * hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue);
+        Assert.All(zombies, z => Assert.Equal(hp - damage, z.GetComponent<IHealth>().CurrentHP, 3));
+    }
+
+    [Fact]
+    public void TeleportBeaconOfLevelFiveSlowsOnlyTheZombiesItMarksAndFreesThemAfterTheTeleport()
+    {
+        PinballGameLogic ball = BallWithTeleportBeacon(MakeHero(), 5, beacon =>
+        {
+            beacon.markAdditionalZombie = true;
+            beacon.baseSlow = 0.5f;
+        });
+        GameObject hit = SpawnZombie(out Zombie hitZombie);
+        // A charmed zombie stays among the living but leaves the enemy layer the bead marks.
+        GameObject charmed = SpawnZombie(out Zombie charmedZombie);
+        charmed.tag = GlobalSettings.tag_zombie;
+        charmed.GetComponent<ZombieLogic>().zombieName = "Farmer";
+        BattleEffect charm = new BattleEffectCharm(null);
+        charm.param.duration = 10f;
+        charmed.GetComponent<IEffectable>().Add(charm);
+        EngineHost.Step(1);
+
+        // Each direct hit also picks a living zombie at random for an extra mark.
+        for (int i = 0; i < 20; i++)
+        {
+            ball.m_Modifier.HitTarget(hit);
+            EngineHost.Step(1);
+        }
+        Assert.Equal(1f, hitZombie.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
+        Assert.Equal(2f, charmedZombie.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
+
+        EngineHost.Step(130);
+        Assert.Equal(2f, hitZombie.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
+        Assert.Equal(2f, charmedZombie.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
+    }
+
+    [Fact]
+    public void TeleportBeaconOfLevelFiveTeleportsAZombieMarkedTwiceInOneHit()
+    {
+        Hero hero = MakeHero();
+        PinballGameLogic ball = BallWithTeleportBeacon(hero, 5, beacon =>
+        {
+            beacon.markAdditionalZombie = true;
+            beacon.baseSlow = 0.5f;
+        });
+        GameObject zombie = SpawnZombie(out Zombie data);
+        EngineHost.Step(1);
+
+        // The only living zombie: the extra mark of the hit falls on it again.
+        ball.m_Modifier.HitTarget(zombie);
+        float hp = zombie.GetComponent<IHealth>().CurrentHP;
+        EngineHost.Step(150);
+
+        // 10 x the hero's attack, and the slow ends with the teleport.
+        Assert.Equal(hp - (int)(10f * hero.GetAttribute(CharacterAttributeName.Attack).CurrentValue), zombie.GetComponent<IHealth>().CurrentHP, 3);
+        Assert.Equal(2f, data.GetAttribute(CharacterAttributeName.MovementSpeed).CurrentValue, 3);
+    }
+
+    [Fact]
+    public void SplitterShotEndingItsFlightAtAZombieItMayNotHitGoesBackToThePool()
+    {
+        Hero hero = MakeHero();
+        hero.MyGameObject = new GameObject("Knight");
+        GameObject zombie = SpawnZombie();
+        GameObject shot = new GameObject("splitter");
+        shot.transform.position = new Vector3(0f, 0f, 5f);
+        shot.AddComponent<SphereCollider>();
+        GenericAmmo_Splitter splitter = shot.AddComponent<GenericAmmo_Splitter>();
+        splitter.SetOwner(hero);
+        // Aimed at the zombie whose hit split it.
+        splitter.addInvalidObject(zombie);
+        splitter.SetAttackTarget(zombie);
+        splitter.MoveTo(zombie.transform.position, 10f);
+
+        // 5 units at speed 10: half a second.
+        EngineHost.Step(60);
+        Assert.False(splitter.IsActivated);
+        Assert.False(shot.activeSelf);
+    }
+
+    [Theory]
+    [InlineData("TalentBallMod_Rolling_AttractBomb")]
+    [InlineData("TalentBallMod_Bomb_TriggeredByBall")]
+    [InlineData("TalentBallMod_Freeze_LargerSizeNoFreeze")]
+    [InlineData("TalentBallMod_Freeze_OozeKiller")]
+    [InlineData("TalentBallMod_Ignite_Curse")]
+    [InlineData("TalentBallMod_Rehit_Penetrate")]
+    [InlineData("TalentBallMod_Twins_LightningCollision")]
+    [InlineData("TalentPassive_RewardRateMultiplier")]
+    [InlineData("TalentPassive_AugmentEnergyDrop")]
+    [InlineData("TalentPassive_FatalCritHit")]
+    [InlineData("TalentPassive_AugumentedFalldown")]
+    [InlineData("TalentPassive_Blizzard")]
+    [InlineData("TalentPassive_RevengeLightning")]
+    [InlineData("TalentPassive_ComboDropExposiveProps")]
+    [InlineData("TalentPassive_AugumentedExplosion")]
+    [InlineData("TalentPassive_Alien_BoostWhenNoHeroDamaged")]
+    [InlineData("TalentPassive_Alien_FasterThanLight")]
+    [InlineData("TalentSkill_Balloon_GiantBomb")]
+    [InlineData("TalentSkill_Smith_Guard")]
+    [InlineData("TalentSkill_Balloon_SelfExplosion")]
+    [InlineData("TalentSkill_BallChain_FlipperChain")]
+    [InlineData("TalentSkill_Blackhole_Wormhole")]
+    [InlineData("TalentSkill_Smith_OilRing")]
+    [InlineData("TalentSkill_Dance_ThreeBalls")]
+    [InlineData("TalentBallMod_Ignite_AugmentedBurn")]
+    [InlineData("TalentBallMod_Ignite_Blind")]
+    [InlineData("TalentBallMod_Rolling_Augmented")]
+    [InlineData("TalentBallMod_Twins_CloneBall")]
+    [InlineData("TalentPassive_AccelerateSkillCooldown_Crit")]
+    [InlineData("TalentPassive_Ignite_ComboMeteor")]
+    [InlineData("TalentSkill_Meteor_Amount")]
+    [InlineData("TalentSkill_Meteor_Oil")]
+    public void TalentWithoutATextOfItsOwnShowsItsRawDescription(string className)
+    {
+        // The shipped enUS.json has no description text for these talents.
+        Talent talent = TalentPool.CreateTalentFromName(new Talent.SerializedData("talent") { className = className, descriptionRaw = "A talent" });
+
+        Assert.Equal("A talent", talent.GetDescription());
     }
 }
