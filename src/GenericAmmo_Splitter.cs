@@ -58,7 +58,11 @@ public class GenericAmmo_Splitter : GenericAmmo {
         // A listed target is ignored entirely: there is no split and no damage, and no hit is used
         // up. At the end of the flight the hit count is zero, and the projectile still goes back
         // to the pool.
-        if (invalidObjects.Contains(target)) { if (curHitAmount <= 0) OnDeath(); return; }
+        if (invalidObjects.Contains(target))
+        {
+            if (curHitAmount <= 0) OnDeath();
+            return;
+        }
         if(this.isExorcised && target != null && target.GetComponent<IEffectable>() != null)
         {
             var effect = target.GetComponent<IEffectable>().GetEffect(BattleEffectName.exorcised);
